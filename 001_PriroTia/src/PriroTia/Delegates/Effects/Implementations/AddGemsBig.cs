@@ -1,0 +1,58 @@
+using ConnectorLib.JSON;
+using PriroTia.Harmony;
+using HutongGames.PlayMaker;
+using System;
+using TMPro;
+using UnityEngine;
+
+namespace PriroTia.Delegates.Effects.Implementations
+{
+    /// <summary>
+    /// Adds 5 gems and shows a notice naming the viewer.
+    /// </summary>
+    [Effect("addgemsbig")]
+    public class AddGemsBig : Effect
+    {
+        public AddGemsBig(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+        }
+
+        public override ConnectorLib.JSON.EffectResponse Start(ConnectorLib.JSON.EffectRequest request)
+        {
+            try
+            {
+                UnityStandardAssets.Characters.FirstPerson.FirstPersonController instance = UnityStandardAssets.Characters.FirstPerson.FirstPersonController.Active;
+                // Answers Retry while there is no active controller or it cannot move, so the
+                // request is not reported as failed.
+                if (instance == null || !instance.CanMove)
+                    return EffectResponse.Retry(request.ID, null);
+
+                PlayMakerFSM gems = GameObject.Find("/__SYSTEM/HUD/Gems").GetComponent<PlayMakerFSM>();
+                FsmInt gemsTick = gems.FsmVariables.GetFsmInt("GEMS");
+                if (gemsTick == null)
+                    return EffectResponse.Retry(request.ID, null);
+                else
+                {
+                    // The compound assignment already stores the sum. The next line writes the
+                    // same value again.
+                    var newValue = gemsTick.Value += 5;
+                    gemsTick.Value = newValue;
+                    // The HUD text is set from the same sum, keeping the shown count equal to
+                    // GEMS.
+                    var tmp = GameObject.Find("/__SYSTEM/HUD/Gems/Gems Icon/Gem #").GetComponent<TextMeshPro>();
+                    tmp.SetText(newValue.ToString(), true);
+                }
+                PriroTia.Harmony.Patches.ShowMsg(request.viewer, "{viewer} gave you 5 gems");
+            }
+            catch (Exception ex)
+            {
+                // Exceptions, such as a missing HUD object, are logged and answered with Retry
+                // instead of failure.
+                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                return EffectResponse.Retry(request.ID, null);
+            }
+
+            return EffectResponse.Success(request.ID, null);
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using ConnectorLib.JSON;
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace PriroTia.Delegates.Effects.Implementations
+{
+    [Effect(new string[]
+    {
+        "Construction_up",
+        "Construction_down",
+        "Digging_up",
+        "Digging_down",
+        "Machinery_up",
+        "Machinery_down",
+        "Athletics_up",
+        "Athletics_down",
+        "Learning_up",
+        "Learning_down",
+        "Cooking_up",
+        "Cooking_down",
+        "Art_up",
+        "Art_down",
+        "Caring_up",
+        "Caring_down",
+        "Strength_up",
+        "Strength_down",
+        "Botanist_up",
+        "Botanist_down",
+        "Ranching_up",
+        "Ranching_down"
+    })]
+    public class Attributes : Effect
+    {
+        public Attributes(PriroTiaMod mod, NetworkClient client)
+            : base(mod, client)
+        {
+        }
+
+        // Codes look like "Skill_up" or "Skill_down"; anything other than "down" counts as an
+        // increase of one point.
+        public override EffectResponse Start(EffectRequest request)
+        {
+            try
+            {
+                string[] strArray = request.code.Split('_');
+                if (strArray.Length < 2)
+                    return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAM);
+                float amount = 1f;
+                string msg = "increased";
+                if (strArray[1] == "down")
+                {
+                    amount *= -1f;
+                    msg = "decreased";
+                }
+                // The displayed name can differ from the code's prefix, for example "Digging" is
+                // shown as "Excavation"; an unknown prefix leaves it empty.
+                string str1 = "";
+                switch (strArray[0])
+                {
+                    case "Construction":
+                        str1 = "Construction";
+                        break;
+                    case "Digging":
+                        str1 = "Excavation";
+                        break;
+                    case "Machinery":
+                        str1 = "Machinery";
+                        break;
+                    case "Athletics":
+                        str1 = "Athletics";
+                        break;
+                    case "Learning":
+                        str1 = "Science";
+                        break;
+                    case "Cooking":
+                        str1 = "Cuisine";
+                        break;
+                    case "Art":
+                        str1 = "Creativity";
+                        break;
+                    case "Caring":
+                        str1 = "Medicine";
+                        break;
+                    case "Strength":
+                        str1 = "Strength";
+                        break;
+                    case "Botanist":
+                        str1 = "Agriculture";
+                        break;
+                    case "Ranching":
+                        str1 = "Husbandry";
+                        break;
+                }
+                MinionIdentity minionIdentity = null;
+                // Retry rather than fail when no live colonists exist, so the request can succeed
+                // later.
+                if (Components.LiveMinionIdentities.Count() == 0)
+                    return EffectResponse.Retry(request.ID);
+                
+                minionIdentity = Util.GetRandom(Components.LiveMinionIdentities);
+                
+                var modifiers = minionIdentity.GetComponent<MinionModifiers>();
+                // The lookup uses the raw code prefix, not the display name in str1.
+                var attributeInstance = modifiers.attributes.Get(strArray[0]);
+                // Keeps the base value within 0 to 20; for example, 20 plus 1 is refused and the
+                // request is retried.
+                if (attributeInstance.GetBaseValue() + amount > 20f || attributeInstance.GetBaseValue() + amount < 0f)
+                    return EffectResponse.Retry(request.ID);
+                
+                attributeInstance.Attribute.BaseValue += amount;
+                PriroTiaMod.showMessage(str1 + " " + msg,
+                    request.viewer + " " + msg + " " + minionIdentity.GetProperName() + "'s " + str1, amount,
+                    minionIdentity.gameObject.transform);
+                return EffectResponse.Success(request.ID);
+            }
+            catch (Exception ex)
+            {
+                PriroTiaMod.LogDebug(string.Format("Effect error: {0}", ex));
+                return EffectResponse.Retry(request.ID);
+            }
+        }
+    }
+}
