@@ -49,7 +49,7 @@ namespace PriroTia.Common
 
                     return true;
                 }
-                catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                catch (Exception ex) { Log.Error(ex, suppress: false); }
             }
 
             // Reached on a null delegate or after any failure, so callers must check the return
@@ -74,7 +74,7 @@ namespace PriroTia.Common
 
                     return true;
                 }
-                catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                catch (Exception ex) { Log.Error(ex, suppress: false); }
             }
 
             result = default;

@@ -15,10 +15,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(sender, e); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
 
         /// <summary>
@@ -33,10 +33,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(sender, e); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
 
         /// <summary>
@@ -53,10 +53,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
 
         public static void InvokeSafe<T1>(this Action<T1> eventHandler, T1 p1)
@@ -69,10 +69,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(p1); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
 
         public static void InvokeSafe<T1, T2>(this Action<T1, T2> eventHandler, T1 p1, T2 p2)
@@ -85,10 +85,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(p1, p2); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
 
         public static void InvokeSafe<T1, T2, T3>(this Action<T1, T2, T3> eventHandler, T1 p1, T2 p2, T3 p3)
@@ -101,10 +101,10 @@ namespace PriroTia.Common
                 foreach (var target in eventHandler.GetInvocationList())
                 {
                     try { target.DynamicInvoke(p1, p2, p3); }
-                    catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+                    catch (Exception ex) { Log.Error(ex, suppress: false); }
                 }
             }
-            catch (Exception ex) { Log.Error(ex, throwAlways: false); }
+            catch (Exception ex) { Log.Error(ex, suppress: false); }
         }
     }
 }

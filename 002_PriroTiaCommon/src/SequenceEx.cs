@@ -23,21 +23,21 @@ namespace PriroTia.Common
         /// </summary>
         public static ushort SliceReadUInt16(this ref ReadOnlySequence<byte> buffer)
         {
-            var val = ReadUInt16(in buffer);
+            var val = buffer.First.Span.ReadUInt16();
             buffer = buffer.Slice(2);
             return val;
         }
 
         public static uint SliceReadUInt32(this ref ReadOnlySequence<byte> buffer)
         {
-            var val = ReadUInt32(in buffer);
+            var val = buffer.First.Span.ReadUInt32();
             buffer = buffer.Slice(4);
             return val;
         }
 
         public static ulong SliceReadUInt64(this ref ReadOnlySequence<byte> buffer)
         {
-            var val = ReadUInt64(in buffer);
+            var val = buffer.First.Span.ReadUInt64();
             buffer = buffer.Slice(8);
             return val;
         }

@@ -29,6 +29,7 @@ namespace PriroTia
 		const string modVersion = "1.3.0.0";
 		internal static PriroTiaMod Instance { get; private set; } = null;
 		public static ManualLogSource mls;
+		public ManualLogSource Logger => mls;
 		private readonly HarmonyLib.Harmony harmony = new HarmonyLib.Harmony(modGUID);
 
 		// CC Accessors
@@ -504,6 +505,15 @@ namespace PriroTia
 			}
 
 			mls.LogInfo($"PriroTia Initialized");
+			AddComponent<FrameDriver>();
+		}
+
+		/// <summary>
+		/// Calls Update on every game frame.
+		/// </summary>
+		private sealed class FrameDriver : MonoBehaviour
+		{
+			private void Update() => Instance?.Update();
 		}
 
 		private void PatchEverything()

@@ -38,7 +38,7 @@ namespace PriroTia.Common.Converters
             }
             else
             {
-                serializer.Serialize(writer, value.GetName());
+                serializer.Serialize(writer, EnumEx.GetName(value));
             }
         }
 

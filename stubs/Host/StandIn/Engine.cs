@@ -1,0 +1,42 @@
+/*
+ * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
+ * Each frame advances Time, starts new behaviours and calls Update on every enabled one.
+ */
+using System.Reflection;
+using UnityEngine;
+
+namespace StandIn;
+
+public static class Engine
+{
+    private const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    public const float FRAME_SECONDS = 1f / 60f;
+
+    public static void RunFrame(float deltaTime = FRAME_SECONDS)
+    {
+        Time.deltaTime = deltaTime;
+        Time.time += deltaTime;
+        Time.unscaledTime += deltaTime;
+        Time.frameCount++;
+        foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().ToArray())
+        {
+            if (behaviour.destroyed || !behaviour.enabled || !behaviour.gameObject.activeInHierarchy) continue;
+            if (!behaviour.started)
+            {
+                behaviour.started = true;
+                Call(behaviour, "Start");
+            }
+            Call(behaviour, "Update");
+        }
+    }
+
+    /// <summary>Runs frames until the callback says stop or the frame limit is reached.</summary>
+    public static void RunUntil(Func<bool> done, int maxFrames = 600)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) RunFrame();
+    }
+
+    internal static void Call(object target, string method) =>
+        target.GetType().GetMethod(method, ANY, Type.EmptyTypes)?.Invoke(target, null);
+}

@@ -1,0 +1,58 @@
+/* Stand-in for UnityEngine.GameObject and its components. */
+namespace UnityEngine;
+
+public sealed partial class GameObject : Object
+{
+    internal readonly List<Component> components = new();
+    private bool m_active = true;
+
+    public GameObject() : this("GameObject") { }
+
+    public GameObject(string name)
+    {
+        this.name = name;
+        transform = AddComponent<Transform>();
+    }
+
+    public Transform transform { get; }
+
+    public bool activeSelf => m_active;
+
+    public bool activeInHierarchy => m_active && (transform?.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+    public void SetActive(bool value) => m_active = value;
+
+    public T AddComponent<T>() where T : Component, new()
+    {
+        var component = new T { gameObject = this };
+        components.Add(component);
+        StandIn.Engine.Call(component, "Awake");
+        return component;
+    }
+
+    public T GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault();
+}
+
+public partial class Component : Object
+{
+    public GameObject gameObject { get; internal set; }
+
+    public Transform transform => gameObject?.transform;
+
+    public T GetComponent<T>() where T : class => gameObject?.GetComponent<T>();
+}
+
+public partial class Transform : Component
+{
+    public Transform parent { get; set; }
+}
+
+public partial class Behaviour : Component
+{
+    public bool enabled { get; set; } = true;
+}
+
+public partial class MonoBehaviour : Behaviour
+{
+    internal bool started;
+}
