@@ -31,10 +31,17 @@ public static class Engine
         }
     }
 
-    /// <summary>Runs frames until the callback says stop or the frame limit is reached.</summary>
-    public static void RunUntil(Func<bool> done, int maxFrames = 600)
+    /// <summary>
+    /// Runs frames until the callback says stop or the frame limit is reached; in real time each
+    /// frame also waits its 16 ms, so that other threads (the network) get their turn.
+    /// </summary>
+    public static void RunUntil(Func<bool> done, int maxFrames = 600, bool realTime = false)
     {
-        for (int i = 0; i < maxFrames && !done(); i++) RunFrame();
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            RunFrame();
+            if (realTime) Thread.Sleep(16);
+        }
     }
 
     internal static void Call(object target, string method) =>
