@@ -45,6 +45,11 @@ public partial class Component : Object
 public partial class Transform : Component
 {
     public Transform parent { get; set; }
+    public Vector3 position { get; set; }
+    public Vector3 localScale { get; set; } = Vector3.one;
+    public Quaternion rotation { get; set; } = Quaternion.identity;
+
+    public void SetParent(Transform newParent) => parent = newParent;
 }
 
 public partial class Behaviour : Component

@@ -18,7 +18,7 @@ public static partial class Debug
     public static void LogError(object message) => Console.Error.WriteLine(message);
 }
 
-public struct Quaternion
+public partial struct Quaternion
 {
     public float x, y, z, w;
 }
