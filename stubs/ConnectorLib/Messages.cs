@@ -79,6 +79,7 @@ public class EffectRequest : SimpleJSONRequest
     public JToken parameters;
 
     [JsonIgnore] public uint ID => id;
+    public string requestID;
 }
 
 /// <summary>A message from the game to the app.</summary>

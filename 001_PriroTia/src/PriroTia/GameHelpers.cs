@@ -1431,7 +1431,7 @@ namespace PriroTia
         }
         
         // EffectRequestからターゲットプレイヤーを取得（VoiceUID重視）
-        public static Mimic.Actors.ProtoActor? GetTargetPlayer(ConnectorLib.JSON.EffectRequest request, out bool wasVoiceUIDProvided, MelonLoader.MelonLogger.Instance? logger = null)
+        public static Mimic.Actors.ProtoActor? GetTargetPlayer(ConnectorLib.JSON.EffectRequest request, out bool wasVoiceUIDProvided, BepInEx.Logging.ManualLogSource? logger = null)
         {
             wasVoiceUIDProvided = false;
             
@@ -1609,7 +1609,7 @@ namespace PriroTia
             return null;
         }
 
-        public static Mimic.Actors.ProtoActor? GetRequesterPlayer(ConnectorLib.JSON.EffectRequest request, MelonLoader.MelonLogger.Instance? logger = null)
+        public static Mimic.Actors.ProtoActor? GetRequesterPlayer(ConnectorLib.JSON.EffectRequest request, BepInEx.Logging.ManualLogSource? logger = null)
         {
             if (request == null) return null;
 
@@ -1675,7 +1675,7 @@ namespace PriroTia
             return playerRoomID != null && maintenanceRoomID != null && playerRoomID.Equals(maintenanceRoomID);
         }
 
-        public static Mimic.Actors.ProtoActor? GetTargetPlayer(ConnectorLib.JSON.EffectRequest request, MelonLoader.MelonLogger.Instance? logger = null)
+        public static Mimic.Actors.ProtoActor? GetTargetPlayer(ConnectorLib.JSON.EffectRequest request, BepInEx.Logging.ManualLogSource? logger = null)
         {
             bool wasVoiceUIDProvided;
             return GetTargetPlayer(request, out wasVoiceUIDProvided, logger);

@@ -18,7 +18,7 @@ using UnityEngine;
 namespace PriroTia
 {
 	[BepInPlugin(modGUID, modName, modVersion)]
-	public class PriroTiaMod : BasePlugin
+	public partial class PriroTiaMod : BasePlugin
 	{
 
 		#region CC Required Overrides

@@ -6,7 +6,7 @@ using UnityEngine;
 using ConnectorLib.JSON;
 using System.Reflection;
 using ReluProtocol.C2S;
-using MelonLoader;
+using BepInEx.Logging;
 using System.Collections.Generic;
 using PriroTia.Helpers;
 

@@ -52,7 +52,7 @@ namespace PriroTia.Helpers
         /// <param name="localSteamID">The local player's SteamID to subtract</param>
         /// <param name="logger">Optional logger for error logging</param>
         /// <returns>The decoded SteamID as string, or null if decoding fails</returns>
-        public static string? DecodeSteamID(string encoded, ulong? localSteamID = null, MelonLoader.MelonLogger.Instance? logger = null)
+        public static string? DecodeSteamID(string encoded, ulong? localSteamID = null, BepInEx.Logging.ManualLogSource? logger = null)
         {
             if (string.IsNullOrEmpty(encoded))
             {
@@ -96,7 +96,7 @@ namespace PriroTia.Helpers
         /// <param name="localSteamID">The local player's Steam ID to subtract</param>
         /// <param name="logger">Optional logger for error logging</param>
         /// <returns>True if decoding succeeded</returns>
-        public static bool Decode(string encoded, out string steamID, ulong localSteamID, MelonLoader.MelonLogger.Instance? logger = null)
+        public static bool Decode(string encoded, out string steamID, ulong localSteamID, BepInEx.Logging.ManualLogSource? logger = null)
         {
             // The out value must be assigned on every path; it stays null whenever false is
             // returned.
@@ -134,7 +134,7 @@ namespace PriroTia.Helpers
         /// <param name="localSteamID">The local player's SteamID for decoding</param>
         /// <param name="logger">Optional logger for error logging</param>
         /// <returns>The decoded SteamID as string, or null if decoding fails</returns>
-        public static string? ExtractSteamIDFromEffectCode(string effectCode, ulong? localSteamID = null, MelonLoader.MelonLogger.Instance? logger = null)
+        public static string? ExtractSteamIDFromEffectCode(string effectCode, ulong? localSteamID = null, BepInEx.Logging.ManualLogSource? logger = null)
         {
             if (string.IsNullOrEmpty(effectCode))
             {

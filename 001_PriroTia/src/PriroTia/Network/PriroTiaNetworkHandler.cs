@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Reflection;
-using MelonLoader;
-using MelonLoader.Utils;
+using BepInEx.Logging;
 using Mimic;
 using Mimic.Actors;
 using UnityEngine;
 using ReluProtocol;
 using Mirage;
-using PriroTia.Licensing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ConnectorLib.JSON;
-using PriroTia.Delegates.Monsters;
-using PriroTia.Delegates.Spawn;
 
 namespace PriroTia.Network
 {
@@ -526,7 +522,7 @@ namespace PriroTia.Network
                 }
 
                 // Get logger instance
-                MelonLogger.Instance logger = PriroTiaMod.Instance?.Logger;
+                ManualLogSource logger = PriroTiaMod.Instance?.Logger;
 
                 // Forward requester identity context so host-side handlers can resolve requester-local effects.
                 GameHelpers.SetCurrentForwardedRequesterContext(request.RequesterActorId, request.RequesterVoiceUID);
@@ -749,7 +745,7 @@ namespace PriroTia.Network
         /// <summary>
         /// Schedule timed removal on host so Tick runs.
         /// </summary>
-        private static void EnqueueTimedEffectOnHost(EffectRequest effectRequest, string effectCode, int durationMs, MelonLogger.Instance logger)
+        private static void EnqueueTimedEffectOnHost(EffectRequest effectRequest, string effectCode, int durationMs, ManualLogSource logger)
         {
             try
             {
@@ -784,7 +780,7 @@ namespace PriroTia.Network
         /// <summary>
         /// Send effect notification to player (Host -> All Players)
         /// </summary>
-        public static void SendEffectNotificationToPlayer(int targetActorID, string effectName, float durationSeconds, bool isRemoval, MelonLogger.Instance logger)
+        public static void SendEffectNotificationToPlayer(int targetActorID, string effectName, float durationSeconds, bool isRemoval, ManualLogSource logger)
         {
             try
             {
@@ -878,7 +874,7 @@ namespace PriroTia.Network
         /// <summary>
         /// Send bind/unbind state to target actor (Host -> All Players).
         /// </summary>
-        public static void SendBindStateToPlayer(int targetActorID, bool isRemoval, MelonLogger.Instance logger)
+        public static void SendBindStateToPlayer(int targetActorID, bool isRemoval, ManualLogSource logger)
         {
             try
             {
@@ -1023,7 +1019,7 @@ namespace PriroTia.Network
         /// <summary>
         /// Send unfreeze AI request from client to host (e.g. when client leaves dungeon).
         /// </summary>
-        public static void SendUnfreezeAIToHost(MelonLogger.Instance logger)
+        public static void SendUnfreezeAIToHost(ManualLogSource logger)
         {
             try
             {
@@ -1082,7 +1078,7 @@ namespace PriroTia.Network
         /// <summary>
         /// Send scale change to all players (Host -> All Clients)
         /// </summary>
-        public static void SendScaleChangeToAllPlayers(int actorID, float scaleMultiplier, bool isRemoval, MelonLogger.Instance logger = null)
+        public static void SendScaleChangeToAllPlayers(int actorID, float scaleMultiplier, bool isRemoval, ManualLogSource logger = null)
         {
             try
             {
@@ -1164,7 +1160,7 @@ namespace PriroTia.Network
                     return;
                 }
 
-                MelonLogger.Instance logger = PriroTiaMod.Instance?.Logger;
+                ManualLogSource logger = PriroTiaMod.Instance?.Logger;
 
                 if (notification.IsRemoval)
                 {
@@ -1192,7 +1188,7 @@ namespace PriroTia.Network
         {
             try
             {
-                MelonLogger.Instance logger = PriroTiaMod.Instance?.Logger;
+                ManualLogSource logger = PriroTiaMod.Instance?.Logger;
                 ProtoActor localPlayer = GameHelpers.GetLocalPlayer();
                 if (localPlayer == null)
                 {

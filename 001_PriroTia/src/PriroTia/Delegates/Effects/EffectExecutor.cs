@@ -3,13 +3,11 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using Mimic.Actors;
-using MelonLoader;
+using BepInEx.Logging;
 using UnityEngine;
 using ConnectorLib.JSON;
 using PriroTia.Delegates.Effects.Implementations;
-using PriroTia.Events;
 using PriroTia.Network;
-using PriroTia.Utils;
 
 namespace PriroTia.Delegates.Effects
 {
@@ -21,7 +19,7 @@ namespace PriroTia.Delegates.Effects
         private static EffectResponse HandleMissingTargetPlayer(
             EffectRequest request,
             bool wasVoiceUIDProvided,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             string defaultMessage = "Target player not found")
         {
             // A VoiceUID that no longer resolves to a player means the tracked effects for it can
@@ -55,7 +53,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteDamagePlayer(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -143,7 +141,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteHealPlayer(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -218,7 +216,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteRestoreStamina(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -288,7 +286,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteDrainStamina(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -359,7 +357,7 @@ namespace PriroTia.Delegates.Effects
         /// <returns>EffectResponse indicating success, failure, or retry</returns>
         public static EffectResponse ExecuteInfiniteStamina(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -428,7 +426,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteNoStamina(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -491,7 +489,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteInfiniteStaminaRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -521,7 +519,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteNoStaminaRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -550,7 +548,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteInfiniteStaminaTick(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -608,7 +606,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteNoStaminaTick(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -666,7 +664,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteAddCurrency(
             EffectRequest request,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             int? currencyAmount = 100)
         {
             try
@@ -712,7 +710,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteRemoveCurrency(
             EffectRequest request,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             int? currencyAmount = -50)
         {
             try
@@ -775,7 +773,7 @@ namespace PriroTia.Delegates.Effects
             float? originalRunSpeed,
             out float? storedWalkSpeed,
             out float? storedRunSpeed,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             float? speedMultiplier = 1.5f)
         {
             // Initialize output parameters with input values
@@ -861,7 +859,7 @@ namespace PriroTia.Delegates.Effects
             float? originalRunSpeed,
             out float? storedWalkSpeed,
             out float? storedRunSpeed,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             float? speedMultiplier = 0.5f)
         {
             // Initialize output parameters with input values
@@ -930,7 +928,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSpeedBoostRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             return ExecuteSpeedEffectRemove(request, ActiveSpeedBoosts, "Speed Boost", logger);
         }
@@ -940,7 +938,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSlowDownRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             return ExecuteSpeedEffectRemove(request, ActiveSlowDowns, "Slow Down", logger);
         }
@@ -969,7 +967,7 @@ namespace PriroTia.Delegates.Effects
             EffectRequest request,
             ConcurrentDictionary<int, SpeedEffectState> stateStore,
             string notificationName,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1014,7 +1012,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSpawnRandomItem(
             EffectRequest request,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             int itemId = 1)
         {
             try
@@ -1055,7 +1053,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSpawnMonster(
             EffectRequest request,
-            MelonLogger.Instance? logger,
+            ManualLogSource? logger,
             int monsterIdToSpawn = 1)
         {
             try
@@ -1197,7 +1195,7 @@ namespace PriroTia.Delegates.Effects
         public static EffectResponse ExecuteBind(
             EffectRequest request,
             float durationSeconds,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1269,7 +1267,7 @@ namespace PriroTia.Delegates.Effects
         /// <returns>EffectResponse indicating success, failure, or retry</returns>
         public static EffectResponse ExecuteBindRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1314,7 +1312,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteGiant(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             // 2x scale for 10 s. The duration only drives the notification; the caller issues the
             // removal.
@@ -1328,7 +1326,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSmall(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             return ExecuteScaleChange(request, 0.5f, "Small", 10f, logger);
         }
@@ -1347,7 +1345,7 @@ namespace PriroTia.Delegates.Effects
             float scaleMultiplier,
             string effectName,
             float durationSeconds,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1396,7 +1394,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteGiantRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             return ExecuteScaleChangeRemove(request, "Giant", logger);
         }
@@ -1406,7 +1404,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteSmallRemove(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             return ExecuteScaleChangeRemove(request, "Small", logger);
         }
@@ -1417,7 +1415,7 @@ namespace PriroTia.Delegates.Effects
         private static EffectResponse ExecuteScaleChangeRemove(
             EffectRequest request,
             string effectName,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1469,7 +1467,7 @@ namespace PriroTia.Delegates.Effects
         /// <returns>EffectResponse indicating success or failure</returns>
         public static EffectResponse ExecutePollutionNaturalRecovery(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1513,7 +1511,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteHpNaturalRecovery(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1581,7 +1579,7 @@ namespace PriroTia.Delegates.Effects
         public static EffectResponse ExecuteFreezeMonsterAI(
             EffectRequest request,
             bool enableAI,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1630,7 +1628,7 @@ namespace PriroTia.Delegates.Effects
         /// Executes freeze monster AI unfreeze (host only): Re-enables AI for all monsters in the room.
         /// Called when CC effect stack empties to properly unfreeze monsters.
         /// </summary>
-        public static void ExecuteFreezeMonsterAIUnfreeze(MelonLogger.Instance? logger)
+        public static void ExecuteFreezeMonsterAIUnfreeze(ManualLogSource? logger)
         {
             // This has the same host-only logic as ExecuteFreezeMonsterAI but returns nothing. It
             // is used when no request exists to answer, so every failure is silent.
@@ -1667,7 +1665,7 @@ namespace PriroTia.Delegates.Effects
         public static EffectResponse ExecuteAddPollution(
             EffectRequest request,
             int amount,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1717,7 +1715,7 @@ namespace PriroTia.Delegates.Effects
         public static EffectResponse ExecuteAdjustDungeonDuration(
             EffectRequest request,
             long plusSeconds,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1759,7 +1757,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         public static EffectResponse ExecuteResetDungeonElapsedTime(
             EffectRequest request,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -1844,7 +1842,7 @@ namespace PriroTia.Delegates.Effects
             string effectName,
             float durationSeconds,
             bool isRemoval,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             // This accepts null because some callers pass GetLocalPlayer() directly, which can be
             // null.
@@ -1919,7 +1917,7 @@ namespace PriroTia.Delegates.Effects
             VActor vActor,
             ProtoActor protoActor,
             uint requestId,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {
@@ -2046,7 +2044,7 @@ namespace PriroTia.Delegates.Effects
         /// </summary>
         private static int? SelectRandomMonster(
             object excelDataManager,
-            MelonLogger.Instance? logger)
+            ManualLogSource? logger)
         {
             try
             {

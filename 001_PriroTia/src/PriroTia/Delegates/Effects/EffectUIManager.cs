@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelonLoader;
+using BepInEx.Logging;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -39,7 +39,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Initialize the notification system UI.
         /// </summary>
-        public static void Initialize(MelonLogger.Instance logger)
+        public static void Initialize(ManualLogSource logger)
         {
             // Initialization runs once. If it threw partway through, the flag stays false and the
             // next show call retries, creating another root object.
@@ -94,7 +94,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Show a notification for an effect with duration.
         /// </summary>
-        public static void ShowEffectNotification(string effectName, float durationSeconds, MelonLogger.Instance logger)
+        public static void ShowEffectNotification(string effectName, float durationSeconds, ManualLogSource logger)
         {
             try
             {
@@ -226,7 +226,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Remove the notification for an effect.
         /// </summary>
-        public static void RemoveEffect(string effectName, MelonLogger.Instance logger)
+        public static void RemoveEffect(string effectName, ManualLogSource logger)
         {
             try
             {
@@ -286,7 +286,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Update all active effects (called every frame from Update).
         /// </summary>
-        public static void UpdateAllEffects(MelonLogger.Instance logger)
+        public static void UpdateAllEffects(ManualLogSource logger)
         {
             try
             {
@@ -402,7 +402,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Show an instant notification (shown for 2 seconds).
         /// </summary>
-        public static void ShowInstantNotification(string effectName, MelonLogger.Instance logger)
+        public static void ShowInstantNotification(string effectName, ManualLogSource logger)
         {
             try
             {
@@ -519,7 +519,7 @@ namespace PriroTia.Delegates.Effects
         /// <summary>
         /// Clear all active notifications.
         /// </summary>
-        public static void ClearAll(MelonLogger.Instance logger)
+        public static void ClearAll(ManualLogSource logger)
         {
             try
             {

@@ -30,7 +30,7 @@ public class LowGravity : Effect
 
             // The stored vector is scaled as a whole, so the direction of gravity is kept and only
             // its magnitude changes.
-            Physics.gravity = _originalGravity * 20.25f;
+            Physics.gravity = _originalGravity * 0.25f;
 
             Mod.Logger.Msg("LowGravity: Reduced gravity to 25% for 15 seconds");
             EffectUIManager.ShowEffectNotification("Low Gravity", 15f, Mod.Logger);

@@ -2,7 +2,7 @@ using System;
 using ConnectorLib.JSON;
 using PriroTia.Common;
 using PriroTia.Network;
-using MelonLoader;
+using BepInEx.Logging;
 using Mimic.Actors;
 using UnityEngine;
 

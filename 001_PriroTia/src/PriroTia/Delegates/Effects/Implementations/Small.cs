@@ -71,7 +71,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 PriroTiaNetworkHandler.StoreOriginalScaleForActor(_targetActorID, _originalScale);
                 
                 // Broadcast scale change to all players so they can see it
-                PriroTiaNetworkHandler.SendScaleChangeToAllPlayers(_targetActorID, ScaleMultiplier, clearScale: false, Mod.Logger);
+                PriroTiaNetworkHandler.SendScaleChangeToAllPlayers(_targetActorID, ScaleMultiplier, isRemoval: false, Mod.Logger);
                 Mod.Logger.Msg($"Small: Made player (ActorID={_targetActorID}) small for 10 seconds");
                 
                 // Show UI (only if this is the local player)
@@ -82,7 +82,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 else
                 {
                     // Send notification to specific remote player
-                    PriroTiaNetworkHandler.SendEffectNotificationToPlayer(_targetActorID, "Small", 10f, clearNotification: false, Mod.Logger);
+                    PriroTiaNetworkHandler.SendEffectNotificationToPlayer(_targetActorID, "Small", 10f, isRemoval: false, Mod.Logger);
                 }
                 
                 return EffectResponse.Success(request.ID);
@@ -124,11 +124,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                         // actor is no longer found, so other players do not keep the half-size
                         // scale.
                         PriroTiaNetworkHandler.ClearStoredOriginalScale(_targetActorID);
-                        PriroTiaNetworkHandler.SendScaleChangeToAllPlayers(_targetActorID, 0f, clearScale: true, Mod.Logger);
+                        PriroTiaNetworkHandler.SendScaleChangeToAllPlayers(_targetActorID, 0f, isRemoval: true, Mod.Logger);
                     }
                     else
                     {
-                        PriroTiaNetworkHandler.SendScaleChangeRequestToHost(_targetActorID, 0f, clearScale: true);
+                        PriroTiaNetworkHandler.SendScaleChangeRequestToHost(_targetActorID, 0f, isRemoval: true);
                     }
                     
                     // Clear UI (only if this was the local player)
@@ -141,7 +141,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                     {
                         // A remote target gets a clear message, with 0 as the duration because
                         // clearNotification is true.
-                        PriroTiaNetworkHandler.SendEffectNotificationToPlayer(_targetActorID, "Small", 0f, clearNotification: true, Mod.Logger);
+                        PriroTiaNetworkHandler.SendEffectNotificationToPlayer(_targetActorID, "Small", 0f, isRemoval: true, Mod.Logger);
                     }
                     
                     // This is reset so a second Stop does not restore or broadcast again.

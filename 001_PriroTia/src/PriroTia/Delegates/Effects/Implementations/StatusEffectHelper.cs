@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using MelonLoader;
+using BepInEx.Logging;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
@@ -28,7 +28,7 @@ namespace PriroTia.Delegates.Effects.Implementations
     /// <summary>
     /// One-time dump of all CCTypes present in AbnormalDict ElementList (for discovering p.elements[*].CCType names in game data).
     /// </summary>
-    public static void DumpAllAbnormalCCTypesOnce(MelonLoader.MelonLogger.Instance logger)
+    public static void DumpAllAbnormalCCTypesOnce(BepInEx.Logging.ManualLogSource logger)
     {
         // A null logger returns without setting the flag, so a later call with a logger still
         // performs the dump.
@@ -104,7 +104,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         /// Returns null both when nothing matches and on any exception, so the caller cannot tell
         /// the two apart and falls back to AddCC in both cases.
         /// </summary>
-        private static int? FindAbnormalMasterIDForCCType(object ccTypeValue, string ccTypeName, MelonLoader.MelonLogger.Instance logger)
+        private static int? FindAbnormalMasterIDForCCType(object ccTypeValue, string ccTypeName, BepInEx.Logging.ManualLogSource logger)
         {
             try
             {
@@ -237,7 +237,7 @@ namespace PriroTia.Delegates.Effects.Implementations
     /// <summary>
     /// Returns true if the status effect was applied successfully.
     /// </summary>
-        public static bool ApplyCCEffect(VActor vActor, string ccTypeName, float durationSeconds, int casterObjectID, MelonLoader.MelonLogger.Instance logger)
+        public static bool ApplyCCEffect(VActor vActor, string ccTypeName, float durationSeconds, int casterObjectID, BepInEx.Logging.ManualLogSource logger)
         {
             try
             {
@@ -338,7 +338,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         /// Direct application method that creates AbnormalCCInputArgs manually.
         /// This bypasses AppendAbnormal and applies the effect via AddCC.
         /// </summary>
-        private static bool ApplyCCEffectDirect(VActor vActor, string ccTypeName, float durationSeconds, int casterObjectID, MelonLoader.MelonLogger.Instance logger)
+        private static bool ApplyCCEffectDirect(VActor vActor, string ccTypeName, float durationSeconds, int casterObjectID, BepInEx.Logging.ManualLogSource logger)
         {
             try
             {
@@ -426,7 +426,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         /// Returns true whenever DispelCC was found and invoked, whether or not the actor had that
         /// effect; false covers a missing actor, unit, enum or method, or an exception.
         /// </summary>
-        public static bool DispelCCEffect(VActor vActor, string ccTypeName, MelonLoader.MelonLogger.Instance logger)
+        public static bool DispelCCEffect(VActor vActor, string ccTypeName, BepInEx.Logging.ManualLogSource logger)
         {
             try
             {
