@@ -80,6 +80,7 @@ public class EffectRequest : SimpleJSONRequest
 
     [JsonIgnore] public uint ID => id;
     public string requestID;
+    public JToken arguments;
 }
 
 /// <summary>A message from the game to the app.</summary>

@@ -144,6 +144,7 @@ namespace Mirage
 public partial class VActor(ProtoActor actor)
 {
     public ProtoActor Actor { get; } = actor;
+    public IVroom VRoom;
     public int ObjectID => Actor.ActorID;
     public StatController StatControlUnit { get; } = new(actor.netSyncActorData);
     public Mimic.Actors.AbnormalController AbnormalControlUnit { get; } = new();
@@ -168,7 +169,7 @@ public partial class IVroom
     public readonly List<(int monsterID, PosWithRot at)> Monsters = new();
     public readonly List<(ItemElement item, PosWithRot at)> Items = new();
 
-    public void Add(VActor actor) => _vPlayerDict[actor.Actor.UID] = actor;
+    public void Add(VActor actor) => (_vPlayerDict[actor.Actor.UID] = actor).VRoom = this;
     public VActor FindActorByObjectID(int objectID) => _vPlayerDict.Values.FirstOrDefault(v => v.ObjectID == objectID);
     public VActor FindPlayerByUID(long uid) => _vPlayerDict.GetValueOrDefault(uid);
     public ItemElement GetNewItemElement(int itemMasterID, bool isExclusive, int count, int a, int b, int c) => new() { ItemMasterID = itemMasterID };
