@@ -13,21 +13,43 @@ switch (start)
         // BepInEx: the plugin is constructed, then Load.
         new PriroTia.PriroTiaMod().Load();
         break;
+    case "CCMod":
+        // BepInEx 5: the plugin is added as a component, so Awake now and Update each frame.
+        new UnityEngine.GameObject("BepInEx_Manager").AddComponent<AngerFootPriroTia.CCMod>();
+        break;
+    case "Main":
+        // RedLoader: the mod is constructed, its Harmony patches applied, then its start hooks.
+        var main = new PriroTia.Main();
+        if (main.HarmonyPatchAll) PatchMod(typeof(PriroTia.Main));
+        main.Start();
+        break;
     default:
         Console.Error.WriteLine($"unknown start '{start}'");
         return 1;
 }
 
+var typed = new System.Collections.Concurrent.ConcurrentQueue<string[]>();
 bool open = true;
 new Thread(() =>
 {
-    while (Console.ReadLine() != null) { }
+    // Each line is typed into the game's terminal: a command and its parameters.
+    for (string line; (line = Console.ReadLine()) != null;)
+        if (line.Trim().Length > 0) typed.Enqueue(line.Trim().Split(' '));
     open = false;
 }) { IsBackground = true }.Start();
 
 while (open)
 {
+    if (typed.TryDequeue(out string[] words)) Terminal.instance?.ExecuteCommand(words[0], words[1..]);
     StandIn.Engine.RunFrame();
     Thread.Sleep(16);
 }
 return 0;
+
+// The loader patches the mod's own patch classes (here: those nested in the mod class).
+static void PatchMod(Type mod)
+{
+    var harmony = new HarmonyLib.Harmony(mod.FullName);
+    foreach (Type patch in mod.GetNestedTypes(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+        harmony.CreateClassProcessor(patch).Patch();
+}

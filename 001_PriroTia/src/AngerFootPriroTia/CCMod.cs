@@ -27,7 +27,7 @@ namespace AngerFootPriroTia
 
         ControlClient client = null;
 
-        public static Queue<Action> ActionQueue = new Queue<Action>();
+        public static Queue<Action> ActionQueue = Mod.ActionQueue;
 
         private void Awake()
         {
@@ -36,7 +36,7 @@ namespace AngerFootPriroTia
             mls.LogInfo("Loaded EvveTix.PriroTia. Patching.");
 
             //"Patch" this instance
-            harmony.PatchAll(typeof(CCMod));
+            harmony.CreateClassProcessor(typeof(CCMod)).Patch();
             harmony.PatchAll();
 
             //end patches

@@ -117,13 +117,15 @@ namespace BepinControl
         private bool Running { get; set; }  //is the client intended to run? use for stopping child threads
 
         public static Socket Socket { get; set; } = null;  //socket object used to connect to PriroTia
+        public static bool connected => Socket?.Connected ?? false;
+        public static readonly object SocketSendLock = new object();
 
         /// <summary>
         /// Rewritten by every timeUpdate tick; it reflects only the most recent readiness check.
         /// </summary>
         public bool inGame = true;
 
-        private ControlClient()
+        public ControlClient()
         {
             Endpoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(CV_HOST), CV_PORT);
 
@@ -187,10 +189,16 @@ namespace BepinControl
             return Send(new ConnectorLib.JSON.EffectUpdate(code, ConnectorLib.JSON.EffectStatus.Selectable));
         }
 
+        public static void EnableAllEffects()
+        {
+            foreach (string code in Delegate.Keys) Instance.EnableEffect(code);
+        }
+
         private void ClientLoop()
         {
             //inform player that the client has connected to PriroTia
             Mod.mls.LogInfo("Connected to PriroTia");
+            UpdateGameState(true);
 
             // The timer fires every 200 ms on a thread-pool thread, and timeUpdate hands the same
             // 200 ms to TimedThread, so the interval and the amounts passed there must stay equal.
@@ -306,7 +314,7 @@ namespace BepinControl
             try
             {
                 // A short send counts as failure, just like a socket error or a disposed socket.
-                return socket.Send(response) == response.Length;
+                lock (SocketSendLock) return socket.Send(response) == response.Length;
             }
             catch (System.Net.Sockets.SocketException)
             {

@@ -24,7 +24,7 @@ namespace PriroTia
         /// Work to run on the game thread. One action is dequeued per frame, so a backlog of N
         /// actions takes N frames to clear.
         /// </summary>
-        public static Queue<Action> ActionQueue = new Queue<Action>();
+        public static Queue<Action> ActionQueue = Mod.ActionQueue;
         public static System.Random rnd = new System.Random();
         private ControlClient client;
 

@@ -12,5 +12,6 @@ public static partial class World
         UnityEngine.Object.Live.Clear();
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
+        LoadControl();
     }
 }

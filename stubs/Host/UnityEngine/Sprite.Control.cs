@@ -1,0 +1,42 @@
+/* Stand-in for UnityEngine's Sprite, Camera, Object.Instantiate and the scene, event-system, event and UI namespaces the mod names. */
+namespace UnityEngine
+{
+    public partial class Sprite : Object { }
+
+    public partial class Camera : Behaviour
+    {
+        public float fieldOfView = 60f;
+    }
+
+    public partial class Object
+    {
+        /// <summary>A new object named after the original, at the given place.</summary>
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
+        {
+            var copy = new GameObject(original.name + "(Clone)");
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
+            return copy;
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public static partial class SceneManager { }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public partial class EventSystem : Behaviour { }
+}
+
+namespace UnityEngine.Events
+{
+    public partial class UnityEvent { }
+}
+
+namespace UnityEngine.UI
+{
+    public partial class Graphic : Behaviour { }
+}
