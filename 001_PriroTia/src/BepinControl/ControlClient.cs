@@ -202,7 +202,8 @@ namespace BepinControl
 
             // The timer fires every 200 ms on a thread-pool thread, and timeUpdate hands the same
             // 200 ms to TimedThread, so the interval and the amounts passed there must stay equal.
-            var timer = new Timer(timeUpdate, null, 0, 200);
+            // It ends with this connection, so a reconnect does not leave two timers ticking.
+            using var timer = new Timer(timeUpdate, null, 0, 200);
 
             try
             {

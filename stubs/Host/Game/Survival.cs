@@ -33,7 +33,7 @@ public partial class Character : MonoBehaviour
 {
     public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Boss }
 
-    internal static readonly List<Character> s_characters = new();
+    public static readonly List<Character> s_characters = new();
 
     public Faction m_faction = Faction.ForestMonsters;
     public bool m_tamed;
@@ -70,7 +70,7 @@ public partial class Player : Character
     }
 
     public static Player m_localPlayer;
-    internal static readonly List<Player> s_players = new();
+    public static readonly List<Player> s_players = new();
 
     public bool m_inCutscene;
     public float m_stamina = 100f, m_maxStamina = 100f;

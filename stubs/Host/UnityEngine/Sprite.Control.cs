@@ -1,4 +1,4 @@
-/* Stand-in for UnityEngine's Sprite, Camera, Object.Instantiate and the scene, event-system, event and UI namespaces the mod names. */
+/* Stand-in for UnityEngine's Sprite, Camera, GameObject.Find, Object.Instantiate and the scene, event-system, event and UI namespaces the mod names. */
 namespace UnityEngine
 {
     public partial class Sprite : Object { }
@@ -6,6 +6,11 @@ namespace UnityEngine
     public partial class Camera : Behaviour
     {
         public float fieldOfView = 60f;
+    }
+
+    public sealed partial class GameObject
+    {
+        public static GameObject Find(string name) => Live.OfType<GameObject>().FirstOrDefault(g => g.name == name);
     }
 
     public partial class Object
