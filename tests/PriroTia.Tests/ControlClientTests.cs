@@ -166,6 +166,18 @@ public class CCModTests(CCModFixture fx) : ControlJobs(fx)
     }
 }
 
+[Collection("ccmod")]
+public class ControlClientFaultTests(CCModFixture fx)
+{
+    [Fact]
+    public void ClosedAppIsNoticedAndTheModConnectsAgainWithItsState()
+    {
+        fx.RestartApp();
+        fx.App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
+        fx.App.WaitForEffect(fx.App.Send("lowhealth"), "Success");
+    }
+}
+
 [Collection("main")]
 public class MainTests(MainFixture fx) : ControlJobs(fx)
 {

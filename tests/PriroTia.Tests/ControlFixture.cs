@@ -10,7 +10,7 @@ namespace PriroTia.Tests;
 /// </summary>
 public abstract class ControlFixture : IDisposable
 {
-    public AppSocket App { get; }
+    public AppSocket App { get; private set; }
     private readonly ControlClient m_client;
     private readonly string m_harmonyId;
 
@@ -23,6 +23,14 @@ public abstract class ControlFixture : IDisposable
         m_client = (ControlClient)mod.GetType().GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mod);
         App.AcceptMod();
         App.WaitFor(m => (string)m["type"] == "GameUpdate");
+    }
+
+    /// <summary>Closes the app and opens it again on the same port; the mod connects again.</summary>
+    public void RestartApp()
+    {
+        App.Dispose();
+        App = new AppSocket(ControlClient.CV_PORT);
+        App.AcceptMod();
     }
 
     public void Dispose()

@@ -260,9 +260,9 @@ namespace BepinControl
                     //read pending data
                     msgLength = socket.Receive(request);
 
-                    //unknown error occurred
-                    if (msgLength < 0)
-                        return null;
+                    //nothing to read from a readable socket: the app closed the connection
+                    if (msgLength <= 0)
+                        throw new SocketException((int)SocketError.ConnectionReset);
 
                     //add data to request string
                     requestStr += System.Text.Encoding.ASCII.GetString(request, 0, msgLength);
