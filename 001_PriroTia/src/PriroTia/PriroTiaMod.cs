@@ -28,7 +28,7 @@ namespace PriroTia
 		const string modName = "PriroTia";
 		const string modVersion = "1.3.0.0";
 		internal static PriroTiaMod Instance { get; private set; } = null;
-		public static ManualLogSource mls;
+		public static ManualLogSource mls = BepInEx.Logging.Logger.CreateLogSource(modName);
 		public ManualLogSource Logger => mls;
 		private readonly HarmonyLib.Harmony harmony = new HarmonyLib.Harmony(modGUID);
 

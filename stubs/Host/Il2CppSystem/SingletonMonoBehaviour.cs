@@ -5,4 +5,5 @@ public class SingletonMonoBehaviour<T> : UnityEngine.MonoBehaviour where T : Uni
 {
     public static T instance => FindObjectOfType<T>();
     public static T Instance => instance;
+    public static bool isAvailable => instance != null;
 }

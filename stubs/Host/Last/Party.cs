@@ -20,13 +20,10 @@ namespace Last.Data.User
         public int ConditionType;
     }
 
-    public partial class CharacterParameter
+    public partial class CharacterParameter : Last.Data.CharacterParameterBase
     {
-        public int currentHP;
-        public int maxHP;
         public Il2CppSystem.Collections.Generic.List<Condition> CurrentConditionList = new();
 
-        public int ConfirmedMaxHp() => maxHP;
         public Il2CppSystem.Collections.Generic.List<Condition> ConfirmedConditionList() => CurrentConditionList;
     }
 
@@ -52,9 +49,9 @@ namespace Last.Management
         public OwnedCharacterData GetMemberData(int index) => index >= 0 && index < Members.Count ? Members[index] : null;
     }
 
-    public enum GameStates { BootStartup, Title, Field, Battle, GameOver, GameCleared, Tutorial }
+    public enum GameStates { BootStartup, Title, Field, Battle, GameOver, GameCleared, Tutorial, InGame }
 
-    public partial class GameStateTracker : UnityEngine.MonoBehaviour
+    public partial class GameStateTracker : Il2CppSystem.SingletonMonoBehaviour<GameStateTracker>
     {
         public GameStates CurrentState { get; set; } = GameStates.Field;
     }
@@ -104,11 +101,8 @@ namespace Last.UI
 
 namespace Last.Battle
 {
-    public partial class BattleUnitParameter
+    public partial class BattleUnitParameter : Last.Data.CharacterParameterBase
     {
-        public int currentHP;
-        public int maxHP;
-        public int ConfirmedMaxHp() => maxHP;
     }
 
     public partial class BattleUnitDataInfo
@@ -209,11 +203,12 @@ namespace StandIn
             UserDataManager.Reset();
             string[] names = ["Hero", "Mage", "Thief", "Knight"];
             for (int i = 0; i < names.Length; i++)
-                UserDataManager.Instance().Members.Add(new OwnedCharacterData { Id = i + 1, Name = names[i], parameter = { currentHP = 100, maxHP = 100 } });
+                UserDataManager.Instance().Members.Add(new OwnedCharacterData { Id = i + 1, Name = names[i], parameter = { currentHP = 100, maxHP = 100, BaseLevel = 10 } });
             BattlePlugManager.instance = new BattlePlugManager();
             new UnityEngine.GameObject("GameStateTracker").AddComponent<GameStateTracker>();
             new UnityEngine.GameObject("FieldMap").AddComponent<FieldMap>();
             new UnityEngine.GameObject("SystemMessageWindow").AddComponent<SystemMessageWindowManager>();
+            LoadLastEncounters();
         }
     }
 }

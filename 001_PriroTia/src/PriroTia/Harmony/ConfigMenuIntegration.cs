@@ -236,7 +236,7 @@ namespace PriroTia.Harmony
             };
             foreach (var role in TwitchChat.Roles)
             {
-                string who = role.Role == TwitchChat.Role.Viewer ? "viewers with no badge" : role.Label.ToLowerInvariant();
+                string who = role.Role == ChatRole.Everyone ? "viewers with no badge" : role.Label.ToLowerInvariant();
                 rows.Add(RoleRow(role, who));
             }
             rows.Add(new Row
@@ -285,6 +285,12 @@ namespace PriroTia.Harmony
             if (commands == null) return false;
             for (int i = 0; i < commands.Count; i++) if (IsEntryRow(commands[i])) return true;
             return false;
+        }
+
+        // The mod's entry row is known by the object name its clone was given
+        private static bool IsEntryRow(ConfigCommandController command)
+        {
+            return command != null && command.gameObject.name == ENTRY_NAME;
         }
 
         private static bool HasOurRows(Il2CppSystem.Collections.Generic.List<ConfigCommandController> commands)

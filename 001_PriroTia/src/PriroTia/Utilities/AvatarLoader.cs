@@ -5,6 +5,9 @@ using UnityEngine;
 
 namespace PriroTia.Utilities;
 
+/// <summary>Where an avatar stands: still downloading, ready to use, or not to be had.</summary>
+public enum AvatarStatus { Pending, Ready, Failed }
+
 public static class AvatarLoader
 {
 	// Images get resampled to a square of this size.

@@ -11,6 +11,9 @@ using UnityEngine;
 
 namespace PriroTia.Utilities
 {
+    /// <summary>The chatter roles a role setting can allow; Everyone stands for viewers with no badge.</summary>
+    public enum ChatRole { Broadcaster, Moderator, Vip, Subscriber, Everyone }
+
     /// <summary>One message from the viewer's chat.</summary>
     public readonly struct ChatLine
     {
