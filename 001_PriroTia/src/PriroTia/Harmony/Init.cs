@@ -12,7 +12,7 @@ namespace PriroTia.Harmony
         public static void Prefix()
         {
             Framework.mod = new PriroTiaMod();
-            Framework.mod.OnInitialze();
+            Framework.mod.Load();
         }
     }
 }

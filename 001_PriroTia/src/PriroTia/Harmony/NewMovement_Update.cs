@@ -8,5 +8,5 @@ namespace PriroTia.Harmony;
 [HarmonyPatch(typeof(NewMovement), "Update")]
 internal static class NewMovement_Update
 {
-    private static void Postfix() => PriroTiaMod.Instance?.OnGameTick();
+    private static void Postfix() => PriroTiaMod.Instance?.Update();
 }

@@ -8,6 +8,6 @@ namespace PriroTia.Harmony
         /// <summary>
         /// Runs before each Game.LateUpdate; requires Init to have already set Framework.mod.
         /// </summary>
-        public static void Prefix() => Framework.mod.OnLateUpdate();
+        public static void Prefix() => Framework.mod.Update();
     }
 }
