@@ -66,7 +66,7 @@ namespace PriroTia
 		/// HP was changed. In battle it returns false when nothing would change or no player unit
 		/// has that corpsIndex. Without zeroAllowed, damage stops at 1 HP.
 		/// </summary>
-		public static bool changeHP(int charid, int value, bool zeroAllowed)
+		public static bool changeHP(int charid, int value, bool zeroAllowed = false)
 		{
 			var _instance = Last.Battle.BattlePlugManager.instance;
 			// Check if we're in a battle

@@ -91,9 +91,8 @@ namespace Last.Battle
         public BattleSpriteEntity BattleSpriteEntity = new();
     }
 
-    public partial class BattleEnemyData
+    public partial class BattleEnemyData : BattleUnitData
     {
-        public BattleUnitDataInfo BattleUnitDataInfo = new();
         public Monster MonsterMaster;
     }
 

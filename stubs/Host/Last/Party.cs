@@ -10,21 +10,33 @@ using Last.Management;
 
 namespace Last.Defaine
 {
-    public enum ConditionType { None, KO, Dead, Stone, Poison }
+    public enum ConditionType
+    {
+        None, Poison, Dark, Stone, Dead, KO, Down, Dying, HP0, Fright, Pain, Chaos, Poison2, Charm, Agility, HP_AUTO_RECOVERY,
+        ATK_UP_SMALL, ATK_UP_MEDIUM, ATK_UP_STRONG, ATK_UP_VERY_STRONG,
+        DEF_UP_SMALL, DEF_UP_MEDIUM, DEF_UP_STRONG, DEF_UP_VERY_STRONG, DEF_UP_EXTRA_STRONG, DEF_UP2
+    }
 }
 
-namespace Last.Data.User
+namespace Last.Data
 {
     public partial class Condition
     {
         public int ConditionType;
     }
 
-    public partial class CharacterParameter : Last.Data.CharacterParameterBase
+    public partial class CharacterParameterBase
     {
         public Il2CppSystem.Collections.Generic.List<Condition> CurrentConditionList = new();
 
         public Il2CppSystem.Collections.Generic.List<Condition> ConfirmedConditionList() => CurrentConditionList;
+    }
+}
+
+namespace Last.Data.User
+{
+    public partial class CharacterParameter : Last.Data.CharacterParameterBase
+    {
     }
 
     public partial class OwnedCharacterData
@@ -43,6 +55,8 @@ namespace Last.Management
         public readonly List<OwnedCharacterData> Members = new();
 
         public static UserDataManager Instance() => s_instance ??= new UserDataManager();
+        public static UserDataManager instance => Instance();
+        public int OwendGil;
 
         internal static void Reset() => s_instance = new UserDataManager();
 
@@ -112,10 +126,26 @@ namespace Last.Battle
         public List<ConditionType> GetConditionType() => Conditions;
     }
 
-    public partial class BattlePlayerData
+    /// <summary>What player and enemy units share: their data, whether they have left the battle, whether they may act, and their pose.</summary>
+    public partial class BattleUnitData
+    {
+        public BattleUnitDataInfo BattleUnitDataInfo = new();
+        public bool IsRemove;
+        public bool actNotPossible;
+        public AnimStateController.StandingState standingState;
+
+        public void SetActNotPossible(bool value) => actNotPossible = value;
+        public void SetStandingState(AnimStateController.StandingState state) => standingState = state;
+    }
+
+    public partial class AnimStateController
+    {
+        public enum StandingState { Normal, Dying, Dead }
+    }
+
+    public partial class BattlePlayerData : BattleUnitData
     {
         public int corpsIndex;
-        public BattleUnitDataInfo BattleUnitDataInfo = new();
         internal OwnedCharacterData owned;
         public OwnedCharacterData GetOwnedCharacterData() => owned;
     }
@@ -139,15 +169,16 @@ namespace Last.Battle
         internal bool inBattle;
 
         public bool IsBattle() => inBattle;
-        public List<BattlePlayerData> GetPlayerUnits() => playerUnits;
+        public Il2CppReferenceArray<BattlePlayerData> GetPlayerUnits() => playerUnits.ToArray();
+        public bool isBattle => inBattle;
     }
 
     public static partial class BattleUtility
     {
         /// <summary>The last damage or heal number shown.</summary>
-        public static (BattlePlayerData unit, int value, bool heal) LastDamageView { get; private set; }
+        public static (BattleUnitData unit, int value, bool heal) LastDamageView { get; private set; }
 
-        public static void CreateDamageView(BattlePlayerData unit, int value, bool isRecovery) => LastDamageView = (unit, value, isRecovery);
+        public static void CreateDamageView(BattleUnitData unit, int value, bool isHPRecovery, bool isCritical = false) => LastDamageView = (unit, value, isHPRecovery);
     }
 
     public partial class BattleController : UnityEngine.MonoBehaviour
@@ -186,6 +217,9 @@ public partial class FieldController
         p.currentHP = Math.Min(p.maxHP, p.currentHP + value);
     }
 
+    public void Last_Map_IEntityAccessor_AddConditionToPartyCharacter(int id, int conditionType) =>
+        Member(id).parameter.CurrentConditionList.Add(new Last.Data.Condition { ConditionType = conditionType });
+
     public void Last_Map_IEntityAccessor_SubtractionHpToPartyCharacter(int id, int value, bool zeroAllowed)
     {
         var p = Member(id).parameter;
@@ -208,7 +242,33 @@ namespace StandIn
             new UnityEngine.GameObject("GameStateTracker").AddComponent<GameStateTracker>();
             new UnityEngine.GameObject("FieldMap").AddComponent<FieldMap>();
             new UnityEngine.GameObject("SystemMessageWindow").AddComponent<SystemMessageWindowManager>();
+            new UnityEngine.GameObject("AudioManager").AddComponent<AudioManager>();
             LoadLastEncounters();
+        }
+    }
+}
+
+namespace Last.Management
+{
+    /// <summary>Plays the game's sound effects; the ids played are kept in order.</summary>
+    public partial class AudioManager : Il2CppSystem.SingletonMonoBehaviour<AudioManager>
+    {
+        public readonly List<int> played = new();
+
+        public void PlaySe(int id, float volume = 0f, float pitch = 0f, float delay = 0f) => played.Add(id);
+    }
+}
+
+namespace Last.Interpreter.Instructions.External
+{
+    /// <summary>The event script's character commands.</summary>
+    public static partial class Character
+    {
+        public static void RemoveCondition(int id, int conditionType, object owner)
+        {
+            var list = Last.Management.UserDataManager.Instance().Members.First(m => m.Id == id).parameter.CurrentConditionList;
+            for (int i = list.Count - 1; i >= 0; i--)
+                if (list[i].ConditionType == conditionType) list.RemoveAt(i);
         }
     }
 }

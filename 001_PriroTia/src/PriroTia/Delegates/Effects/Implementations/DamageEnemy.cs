@@ -1,3 +1,4 @@
+using System.Linq;
 using Last.Battle;
 using Last.Data;
 using Last.Data.Master;

@@ -1,5 +1,4 @@
 using PriroTia.Utilities;
-using PriroTia.Utilities.Triggers;
 using ConnectorLib;
 using ConnectorLib.JSON;
 using Il2CppSystem.Collections.Generic;
@@ -7,17 +6,12 @@ using Last.Data;
 using Last.Data.Master;
 using Last.Data.User;
 using Last.Defaine;
-using Last.Event;
 using Last.Management;
 using Last.Map;
-using Last.Push;
-using Last.Scenario.Message;
 using Last.UI;
 using Last.UI.KeyInput;
-using Last.Utility;
 using UnityEngine;
 using UnityEngine.UI;
-using Il2CppString = Il2CppSystem.String;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

@@ -6,16 +6,10 @@ using System.Collections.Concurrent;
 using UnityEngine;
 using Last.Management;
 
-using Il2CppScheduler = Il2CppSystem.Collections.Generic.Dictionary<UnityEngine.MonoBehaviour, Il2CppSystem.Collections.Generic.List<Il2CppSystem.Action>>;
-using Il2CppAction = Il2CppSystem.Action;
 using Last.Battle;
 using Last.Defaine;
 using Last.Entity.Field;
 using Last.Map;
-using Last.Message;
-using Last.ReMap;
-using Last.StateMachine;
-using Last.State.Field;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {

@@ -8,13 +8,7 @@ using Last.Data;
 using Last.Data.User;
 using Last.Management;
 using Last.Defaine;
-using Il2CppInterop.Runtime.Injection;
-using Last.State;
-using Last.UI.NonKeyAssist;
 using Last.UI.KeyInput;
-using Last.Interpreter.Instructions.External;
-using Last.Interpreter.Instructions;
-using Last.UI.Dungeon;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Last.Interpreter.Instructions.External;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ConnectorLib.JSON;
 using PriroTia.Common;
-using PriroTia.Games.Packs;
 using HarmonyLib;
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
