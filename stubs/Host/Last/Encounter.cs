@@ -118,7 +118,27 @@ namespace Last.Battle
                 parameter.BaseDefense = monster.Defense;
                 enemyUnits.Add(enemy);
             }
+            playerUnits.Clear();
+            var members = Last.Management.UserDataManager.Instance().Members;
+            for (int i = 0; i < members.Count; i++)
+            {
+                var unit = new BattlePlayerData { corpsIndex = i, owned = members[i] };
+                unit.BattleUnitDataInfo.Parameter.maxHP = members[i].parameter.maxHP;
+                unit.BattleUnitDataInfo.Parameter.currentHP = members[i].parameter.currentHP;
+                playerUnits.Add(unit);
+            }
+            new UnityEngine.GameObject("BattleController").AddComponent<BattleController>();
             inBattle = true;
+        }
+
+        /// <summary>The battle ends: the units leave with their HP, and the field comes back.</summary>
+        public void End()
+        {
+            foreach (BattlePlayerData unit in playerUnits) unit.owned.parameter.currentHP = unit.BattleUnitDataInfo.Parameter.currentHP;
+            playerUnits.Clear();
+            enemyUnits.Clear();
+            UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<BattleController>());
+            inBattle = false;
         }
     }
 }

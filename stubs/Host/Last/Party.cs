@@ -231,11 +231,11 @@ namespace StandIn
 {
     public static partial class World
     {
-        /// <summary>On the field with a party of four at full HP, input enabled, no battle.</summary>
+        /// <summary>On the field with a party of five at full HP, input enabled, no battle.</summary>
         private static void LoadLast()
         {
             UserDataManager.Reset();
-            string[] names = ["Hero", "Mage", "Thief", "Knight"];
+            string[] names = ["Hero", "Mage", "Thief", "Knight", "Monk"];
             for (int i = 0; i < names.Length; i++)
                 UserDataManager.Instance().Members.Add(new OwnedCharacterData { Id = i + 1, Name = names[i], parameter = { currentHP = 100, maxHP = 100, BaseLevel = 10 } });
             BattlePlugManager.instance = new BattlePlugManager();
