@@ -128,4 +128,33 @@ public class LastTests(ModFixture fx)
         StandIn.Engine.RunUntil(() => window.IsOpen, 100);
         Assert.Equal("Renamed Hero to tester", window.systemWindowController.view.Message);
     });
+
+    [Fact]
+    public void ViewerBattleJoinsTheChannelAndShowsTheViewersChat() => Restoring(() =>
+    {
+        var irc = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        irc.Start();
+        fx.Mod.Config.Bind("Twitch Chat", "ChatServer", "").Value = "127.0.0.1";
+        fx.Mod.Config.Bind("Twitch Chat", "ChatPort", 0).Value = ((System.Net.IPEndPoint)irc.LocalEndpoint).Port;
+        try
+        {
+            var request = new ConnectorLib.JSON.EffectRequest { id = 4242, code = "viewerbattle", viewer = "tester", targets = Newtonsoft.Json.Linq.JArray.Parse("[{\"service\":\"twitch\",\"name\":\"chan\"}]") };
+            fx.App.Write(request);
+            fx.App.WaitForEffect(4242, "Success");
+            Assert.True(BattlePlugManager.instance.IsBattle());
+            var accept = irc.AcceptTcpClientAsync();
+            StandIn.Engine.RunUntil(() => accept.IsCompleted, 600, realTime: true);
+            using var chat = accept.Result;
+            var reader = new StreamReader(chat.GetStream());
+            var writer = new StreamWriter(chat.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            var login = new List<string>();
+            while (!login.Any(l => l.StartsWith("JOIN"))) login.Add(reader.ReadLine());
+            Assert.Contains("JOIN #chan", login);
+            writer.WriteLine("@badges=vip/1;display-name=chan :chan!chan@chan.tmi.twitch.tv PRIVMSG #chan :hello there");
+            var window = Il2CppSystem.SingletonMonoBehaviour<SystemMessageWindowManager>.Instance;
+            StandIn.Engine.RunUntil(() => window.systemWindowController.view.Message == "chan: hello there", 900, realTime: true);
+            Assert.Equal("chan: hello there", window.systemWindowController.view.Message);
+        }
+        finally { PriroTia.Utilities.TwitchChat.Disconnect(); irc.Stop(); }
+    });
 }

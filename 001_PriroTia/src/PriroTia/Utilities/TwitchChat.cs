@@ -78,6 +78,8 @@ namespace PriroTia.Utilities
         private static ConfigEntry<bool> m_enabled;              // relay at all
         private static ConfigEntry<string> m_channelSetting;     // optional: override the channel the app reports
         private static ConfigEntry<int> m_crowdMessages;         // messages shared per crowd battle (0 = silent)
+        private static ConfigEntry<string> m_server;             // chat server host
+        private static ConfigEntry<int> m_port;                  // chat server port
         /// <summary>
         /// Starts as "" so the Length checks below never see null.
         /// </summary>
@@ -148,6 +150,9 @@ namespace PriroTia.Utilities
 
                 m_channelSetting = config.Bind(SECTION, "TwitchChannel", "",
                     "Twitch channel name (without #) to read chat from. Leave empty to use the channel the PriroTia app reports with each effect.");
+
+                m_server = config.Bind(SECTION, "ChatServer", SERVER, "Host name of the Twitch chat (IRC) server.");
+                m_port = config.Bind(SECTION, "ChatPort", PORT, "Port of the Twitch chat (IRC) server.");
 
                 m_crowdMessages = config.Bind(SECTION, "CrowdMessages", 5,
                     "When 'the crowd' buys a battle, anyone in chat with an allowed role may talk, sharing this many messages between them for the whole battle. 0 keeps crowd battles silent.");
@@ -344,7 +349,7 @@ namespace PriroTia.Utilities
             string channel = m_channel;
             try
             {
-                using TcpClient client = new TcpClient(SERVER, PORT);
+                using TcpClient client = new TcpClient(m_server.Value, m_port.Value);
                 // Published so Disconnect on another thread can close the socket.
                 m_client = client;
                 using NetworkStream stream = client.GetStream();

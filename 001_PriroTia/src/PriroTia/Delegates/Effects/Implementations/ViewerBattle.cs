@@ -96,6 +96,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
+                TwitchChat.ApplyChannelFromRequest(request);
                 // Retry asks for the effect to be tried again later instead of failing it.
                 if (!EncounterUtility.CanStartEncounter()) return EffectResponse.Retry(request.ID);
 
