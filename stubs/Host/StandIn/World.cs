@@ -12,6 +12,7 @@ public static partial class World
         UnityEngine.Object.Live.Clear();
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
+        LoadControl();
         LoadMimic();
     }
 }

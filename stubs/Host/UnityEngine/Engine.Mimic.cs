@@ -14,7 +14,6 @@ public enum Space { World, Self }
 public partial class Transform
 {
     public Vector3 eulerAngles;
-    public Vector3 forward => Vector3.forward;
     public Vector3 right => new(1, 0, 0);
 
     public void SetParent(Transform newParent, bool worldPositionStays) => parent = newParent;
