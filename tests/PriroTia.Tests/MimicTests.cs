@@ -60,4 +60,36 @@ public class MimicTests(ModFixture fx)
         Assert.Contains("removed stale", (string)fx.App.WaitForEffect(77, "Failure")["message"]);
         Assert.False(fx.Mod.HasCreatedEffectsForPlayer("gone"));
     }
+
+    [Fact]
+    public void WorldEffectsChangeCurrencyMonstersItemsAndTheDungeonClock()
+    {
+        IVroom room = StandIn.World.Room;
+        int money = Hub.s.PData.main.CurrentCurrency;
+        fx.App.WaitForEffect(fx.App.Send("addCurrency"), "Success");
+        fx.App.WaitForEffect(fx.App.Send("removeCurrency"), "Success");
+        Assert.Equal(money + 50, Hub.s.PData.main.CurrentCurrency);
+        fx.App.WaitForEffect(fx.App.Send("spawnMonster_20001"), "Success");
+        Assert.Equal(20001, room.Monsters[^1].monsterID);
+        fx.App.WaitForEffect(fx.App.Send("spawnItem_3005"), "Success");
+        Assert.Equal(3005, room.Items[^1].item.ItemMasterID);
+        uint freeze = fx.App.Send("freezeMonsterAI", durationMs: 300);
+        fx.App.WaitForEffect(freeze, "Success");
+        Assert.False(room.AIControlEnabled);
+        fx.App.WaitForEffect(freeze, "Finished");
+        Assert.True(room.AIControlEnabled);
+        long end = room.EndTimeMs;
+        room.CurrentTime = 5000;
+        Me.netSyncActorData.conta = 30;
+        fx.App.WaitForEffect(fx.App.Send("adjustDungeonDuration"), "Success");
+        fx.App.WaitForEffect(fx.App.Send("resetDungeonElapsedTime"), "Success");
+        fx.App.WaitForEffect(fx.App.Send("pollutionNaturalRecovery"), "Success");
+        Assert.Equal(end + 60_000, room.EndTimeMs);
+        Assert.Equal(0, room.CurrentTime);
+        Assert.Equal(0, Me.netSyncActorData.conta);
+        room.Monsters.Clear();
+        room.Items.Clear();
+        room.EndTimeMs = end;
+        StandIn.World.MaintenanceRoom.AddCurrency(-50);
+    }
 }

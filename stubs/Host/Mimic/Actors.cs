@@ -168,18 +168,30 @@ public partial class IVroom
     public GameRoomProperty Property = new();
     public readonly List<(int monsterID, PosWithRot at)> Monsters = new();
     public readonly List<(ItemElement item, PosWithRot at)> Items = new();
+    public bool AIControlEnabled = true;
+    public long EndTimeMs, CurrentTime;
+    public int Currency;
 
     public void Add(VActor actor) => (_vPlayerDict[actor.Actor.UID] = actor).VRoom = this;
     public VActor FindActorByObjectID(int objectID) => _vPlayerDict.Values.FirstOrDefault(v => v.ObjectID == objectID);
     public VActor FindPlayerByUID(long uid) => _vPlayerDict.GetValueOrDefault(uid);
     public ItemElement GetNewItemElement(int itemMasterID, bool isExclusive, int count, int a, int b, int c) => new() { ItemMasterID = itemMasterID };
     public int CreateMonster(int monsterID, PosWithRot at, bool isIndoor, string ownerMemberKey, string appointedMemberKeyForTag, ReasonOfSpawn reason) { Monsters.Add((monsterID, at)); return Monsters.Count; }
+    public int SpawnLootingObject(ItemElement item, PosWithRot at, bool isIndoor, ReasonOfSpawn reason) { Items.Add((item, at)); return Items.Count; }
+    public void EnableAIControl(bool enable) => AIControlEnabled = enable;
+    public void OverwriteEndTime(long plusMs) => EndTimeMs += plusMs;
+    public void ResetCurrentTime() => CurrentTime = 0;
+    public void RecoverAllMemberConta() { foreach (var v in _vPlayerDict.Values) v.Actor.netSyncActorData.conta = 0; }
+    /// <summary>The maintenance room's shared money; the client's count (GameMain.CurrentCurrency) follows it.</summary>
+    public void AddCurrency(int amount) => Hub.s.PData.main.CurrentCurrency = Currency += amount;
 }
 
 public partial class VRoomManager
 {
     private Dictionary<long, IVroom> _vrooms = new();
+    public long MaintenanceRoomUID;
     public void Add(long id, IVroom room) => _vrooms[id] = room;
+    public long GetMaintenenceRoomUID() => MaintenanceRoomUID;
 }
 
 public partial class VWorld
@@ -196,6 +208,7 @@ public partial class GameMainBase : MonoBehaviour
 public partial class GameMain : GameMainBase
 {
     public ProtoActor MyAvatar;
+    public int CurrentCurrency { get; set; }
     public readonly List<ProtoActor> Players = new();
     public ProtoActor GetMyAvatar() => MyAvatar;
     public List<ProtoActor> GetAllPlayers() => Players;
@@ -231,8 +244,24 @@ public partial class Hub : MonoBehaviour
     private NetworkManagerV2 netman2 { get; set; } = new();
     private VWorld vworld { get; set; } = new();
     private UIManager uiman { get; set; } = new();
+    private DataManager dataman { get; set; } = new();
 
     public PData PData => pdata;
     public VWorld VWorld => vworld;
     public NetworkManagerV2 Network => netman2;
+    public DataManager Data => dataman;
+}
+
+public partial class DataManager
+{
+    public ExcelDataManager ExcelDataManager { get; } = new();
+}
+
+/// <summary>The game's tables: monsters and items by master id.</summary>
+public partial class ExcelDataManager
+{
+    public Dictionary<int, string> MonsterInfoDict { get; } = new();
+    public Dictionary<int, string> ItemInfoDict { get; } = new();
+    public string GetMonsterInfo(int id) => MonsterInfoDict.GetValueOrDefault(id);
+    public string GetItemInfo(int id) => ItemInfoDict.GetValueOrDefault(id);
 }

@@ -20,6 +20,8 @@ public static partial class World
 
     public static IVroom Room { get; private set; }
 
+    public static IVroom MaintenanceRoom { get; private set; }
+
     private static void LoadMimic()
     {
         Hub.s = new GameObject("Hub").AddComponent<Hub>();
@@ -27,6 +29,10 @@ public static partial class World
         Hub.s.PData.main = new GameObject("GameMain").AddComponent<GameMain>();
         Room = new IVroom();
         Hub.s.VWorld.VRoomManager.Add(1, Room);
+        Hub.s.VWorld.VRoomManager.Add(Hub.s.VWorld.VRoomManager.MaintenanceRoomUID = 2, MaintenanceRoom = new IVroom());
+        Hub.s.Data.ExcelDataManager.MonsterInfoDict[20001] = "Monster 20001";
+        Hub.s.Data.ExcelDataManager.ItemInfoDict[1] = "Item 1";
+        Hub.s.Data.ExcelDataManager.ItemInfoDict[3005] = "Item 3005";
         Hub.s.PData.main.MyAvatar = AddMimicPlayer(1, "Host");
         Hub.s.PData.main.MyAvatar.isAvatar = true;
         Physics.gravity = new Vector3(0, -9.81f, 0);
