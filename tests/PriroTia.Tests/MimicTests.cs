@@ -92,4 +92,57 @@ public class MimicTests(ModFixture fx)
         room.EndTimeMs = end;
         StandIn.World.MaintenanceRoom.AddCurrency(-50);
     }
+
+    [Fact]
+    public void ControlEffectsBindTeleportSwapBlinkAndReverseThePlayer()
+    {
+        VActor me = StandIn.World.Room.FindPlayerByUID(Me.UID);
+        ProtoActor other = StandIn.World.AddMimicPlayer(2, "Other");
+        other.transform.position = new UnityEngine.Vector3(5, 0, 5);
+        ProtoActor puppet = new UnityEngine.GameObject("puppet").AddComponent<ProtoActor>();
+        puppet.ActorID = 50;
+        puppet.playerMasterID = Me.playerMasterID = 3;
+        puppet.transform.position = new UnityEngine.Vector3(1, 0, 1);
+        Hub.s.PData.main.OutdoorTeleporters.Add(new UnityEngine.Vector3(40, 0, 40));
+        try
+        {
+            uint bind = fx.App.Send("bind", durationMs: 300);
+            fx.App.WaitForEffect(bind, "Success");
+            Assert.Contains(me.AbnormalControlUnit.CCs, cc => cc.CCType == Bifrost.ConstEnum.CCType.Bind);
+            Assert.True(Me.dontMoveFlag);
+            fx.App.WaitForEffect(bind, "Finished");
+            Assert.Empty(me.AbnormalControlUnit.CCs);
+            Assert.False(Me.dontMoveFlag);
+
+            fx.App.WaitForEffect(fx.App.Send("randomTeleport"), "Success");
+            Assert.Equal(new UnityEngine.Vector3(40, 0, 40), Me.transform.position);
+            fx.App.WaitForEffect(fx.App.Send("teleportToPlayer"), "Success");
+            Assert.Equal(other.transform.position, Me.transform.position);
+            fx.App.WaitForEffect(fx.App.Send("puppetSwap"), "Success");
+            Assert.Equal(new UnityEngine.Vector3(1, 0, 1), Me.transform.position);
+            Assert.Equal(new UnityEngine.Vector3(5, 0, 5), puppet.transform.position);
+
+            fx.App.WaitForEffect(fx.App.Send("invincible", durationMs: 5000), "Success");
+            Assert.Equal(5000, me.InvincibleMs);
+            fx.App.WaitForEffect(fx.App.Send("blinkEffect"), "Success");
+            Assert.True(Hub.s.UI.blinkAnimation.EyeClosed);
+
+            Me.MoveInput = new UnityEngine.Vector2(1, 0.5f);
+            uint reverse = fx.App.Send("reverseControls", durationMs: 300);
+            fx.App.WaitForEffect(reverse, "Success");
+            Assert.Equal(new UnityEngine.Vector2(-1, -0.5f), Me.GetMovementInput());
+            fx.App.WaitForEffect(reverse, "Finished");
+            Assert.Equal(Me.MoveInput, Me.GetMovementInput());
+        }
+        finally
+        {
+            StandIn.World.RemoveMimicPlayer(other);
+            UnityEngine.Object.Destroy(puppet.gameObject);
+            Hub.s.PData.main.OutdoorTeleporters.Clear();
+            Me.transform.position = UnityEngine.Vector3.zero;
+            Me.playerMasterID = 0;
+            Me.MoveInput = default;
+            me.InvincibleMs = 0;
+        }
+    }
 }

@@ -539,6 +539,7 @@ namespace PriroTia
 					mls.LogWarning($"Harmony patch {type.FullName} failed and was skipped: {ex.Message}");
 				}
 			}
+			ReverseControlsPatch.ApplyPatches(harmony);
 		}
 
 		/// <summary>

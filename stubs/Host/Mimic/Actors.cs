@@ -51,6 +51,10 @@ namespace Mimic.Actors
         public void InvalidateMoveSyncTarget() { }
         public bool AmIAvatar() => isAvatar;
         public Mimic.Audio.IndoorOutdoorDetector GetIndoorOutdoorDetector() => indoorOutdoorDetector;
+        /// <summary>The stick's direction this frame, as the player's input gives it.</summary>
+        public Vector2 MoveInput;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public Vector2 GetMovementInput() => MoveInput;
 
         public partial class FakeJumper
         {
@@ -79,8 +83,15 @@ namespace Mimic.Actors
         public void IncreaseConta(long amount) => data.conta += amount;
     }
 
+    /// <summary>The crowd-control conditions on one actor, added and dispelled by kind.</summary>
     public partial class AbnormalController
     {
+        private long m_lastSyncID;
+        public readonly List<AbnormalCCInputArgs> CCs = new();
+
+        public long GetNewAbnormalSyncID() => ++m_lastSyncID;
+        public bool AddCC(AbnormalCCInputArgs args) { CCs.Add(args); return true; }
+        public void DispelCC(Bifrost.ConstEnum.CCType type) => CCs.RemoveAll(cc => cc.CCType == type);
     }
 }
 
@@ -99,8 +110,6 @@ namespace ReluNetwork.ConstEnum
 
 namespace ReluProtocol
 {
-    public partial interface IMsg { }
-
     public partial class PosWithRot
     {
         public Vector3 pos;
@@ -149,6 +158,8 @@ public partial class VActor(ProtoActor actor)
     public StatController StatControlUnit { get; } = new(actor.netSyncActorData);
     public Mimic.Actors.AbnormalController AbnormalControlUnit { get; } = new();
     public PosWithRot Position => new() { pos = Actor.transform.position };
+    public long InvincibleMs;
+    public void SetInvincible(long durationMs) => InvincibleMs = durationMs;
     public void Teleport(PosWithRot to, TeleportReason reason) => Actor.transform.position = to.pos;
 }
 
@@ -173,6 +184,7 @@ public partial class IVroom
     public int Currency;
 
     public void Add(VActor actor) => (_vPlayerDict[actor.Actor.UID] = actor).VRoom = this;
+    public void Remove(long uid) => _vPlayerDict.Remove(uid);
     public VActor FindActorByObjectID(int objectID) => _vPlayerDict.Values.FirstOrDefault(v => v.ObjectID == objectID);
     public VActor FindPlayerByUID(long uid) => _vPlayerDict.GetValueOrDefault(uid);
     public ItemElement GetNewItemElement(int itemMasterID, bool isExclusive, int count, int a, int b, int c) => new() { ItemMasterID = itemMasterID };
@@ -212,6 +224,8 @@ public partial class GameMain : GameMainBase
     public readonly List<ProtoActor> Players = new();
     public ProtoActor GetMyAvatar() => MyAvatar;
     public List<ProtoActor> GetAllPlayers() => Players;
+    public readonly List<Vector3> IndoorTeleporters = new(), OutdoorTeleporters = new();
+    public List<Vector3> GetTeleporterPositions(bool isIndoor) => isIndoor ? IndoorTeleporters : OutdoorTeleporters;
 }
 
 public partial class PData
@@ -250,6 +264,7 @@ public partial class Hub : MonoBehaviour
     public VWorld VWorld => vworld;
     public NetworkManagerV2 Network => netman2;
     public DataManager Data => dataman;
+    public UIManager UI => uiman;
 }
 
 public partial class DataManager

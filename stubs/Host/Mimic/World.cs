@@ -18,6 +18,13 @@ public static partial class World
         return actor;
     }
 
+    public static void RemoveMimicPlayer(ProtoActor actor)
+    {
+        Hub.s.PData.main.Players.Remove(actor);
+        Room.Remove(actor.UID);
+        UnityEngine.Object.Destroy(actor.gameObject);
+    }
+
     public static IVroom Room { get; private set; }
 
     public static IVroom MaintenanceRoom { get; private set; }
