@@ -7,6 +7,13 @@ public class MimicTests(ModFixture fx)
 {
     private static ProtoActor Me => Hub.s.PData.main.MyAvatar;
 
+    /// <summary>Several effects run at once: waits until each has answered with the status.</summary>
+    private void WaitForAll(uint[] ids, string status)
+    {
+        var seen = new HashSet<uint>();
+        fx.App.WaitFor(m => (string)m["status"] == status && ids.Contains((uint)m["id"]) && seen.Add((uint)m["id"]) && seen.Count == ids.Length);
+    }
+
     [Fact]
     public void DamageHealAndStaminaChangeTheLocalPlayer()
     {
@@ -144,5 +151,43 @@ public class MimicTests(ModFixture fx)
             Me.MoveInput = default;
             me.InvincibleMs = 0;
         }
+    }
+
+    [Fact]
+    public void MovementStaminaAndSizeEffectsApplyAndUndo()
+    {
+        var data = Me.netSyncActorData;
+        data.stamina = 10;
+        fx.App.WaitForEffect(fx.App.Send("restoreStamina"), "Success");
+        Assert.Equal(10 + data.maxStamina / 2, data.stamina);
+        long walk = data.MoveSpeedWalk;
+        var gravity = UnityEngine.Physics.gravity;
+        var turn = Me.transform.eulerAngles;
+        int jumps = Me.Jumper.Jumps;
+        uint[] ids = new[] { "noStamina", "slowDown", "small", "spin", "gravityFlip" }.Select(code => fx.App.Send(code, durationMs: 600)).ToArray();
+        uint jump = fx.App.Send("randomJump", durationMs: 2500);
+        WaitForAll(ids, "Success");
+        StandIn.Engine.RunUntil(() => data.stamina == 0 && Me.transform.eulerAngles != turn, 30, realTime: true);
+        Assert.Equal(0, data.stamina);
+        Assert.NotEqual(turn, Me.transform.eulerAngles);
+        Assert.True(data.MoveSpeedWalk < walk);
+        Assert.True(Me.transform.localScale.y < 1f);
+        Assert.True(UnityEngine.Physics.gravity.y > 0);
+        WaitForAll(ids, "Finished");
+        Assert.Equal(walk, data.MoveSpeedWalk);
+        Assert.Equal(UnityEngine.Vector3.one, Me.transform.localScale);
+        Assert.Equal(gravity, UnityEngine.Physics.gravity);
+        fx.App.WaitForEffect(jump, "Finished", 300);
+        Assert.True(Me.Jumper.Jumps > jumps);
+        Me.transform.eulerAngles = turn;
+        data.stamina = data.maxStamina;
+    }
+
+    [Fact]
+    public void DamageToADeadPlayerFails()
+    {
+        Me.dead = true;
+        try { Assert.EndsWith("is dead", (string)fx.App.WaitForEffect(fx.App.Send("damagePlayer"), "Failure")["message"]); }
+        finally { Me.dead = false; }
     }
 }

@@ -35,7 +35,8 @@ namespace Mimic.Actors
         public bool isAvatar;
         public NetSyncActorData netSyncActorData = new();
         public readonly HashSet<InputBlockReason> BlockedInputs = new();
-        public FakeJumper fakeJumper = new();
+        private FakeJumper fakeJumper = new();
+        public FakeJumper Jumper => fakeJumper;
         public Mimic.Audio.IndoorOutdoorDetector indoorOutdoorDetector;
 
         public void UpdateHp(long hp, long maxHP) { netSyncActorData.hp = hp; netSyncActorData.maxHP = maxHP; }
