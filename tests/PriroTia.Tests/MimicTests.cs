@@ -190,4 +190,15 @@ public class MimicTests(ModFixture fx)
         try { Assert.EndsWith("is dead", (string)fx.App.WaitForEffect(fx.App.Send("damagePlayer"), "Failure")["message"]); }
         finally { Me.dead = false; }
     }
+
+    [Fact]
+    public void APlayerJoiningAndLeavingAddsAndRemovesTheirEffectsInTheApp()
+    {
+        Hub.s.PData.main.Receive(new ReluProtocol.C2S.JoinServerSig { playerUID = 9, steamID = 90, nickName = "Guest", voiceUID = "guest" });
+        Assert.Contains("damagePlayer_guest", fx.App.WaitFor(m => (string)m["method"] == "addEffects").ToString());
+        Assert.True(fx.Mod.HasCreatedEffectsForPlayer("guest"));
+        Hub.s.PData.main.Receive(new ReluProtocol.C2S.LeaveServerSig { steamID = 90, nickName = "Guest" });
+        Assert.Contains("damagePlayer_guest", fx.App.WaitFor(m => (string)m["method"] == "removeEffect").ToString());
+        Assert.False(fx.Mod.HasCreatedEffectsForPlayer("guest"));
+    }
 }

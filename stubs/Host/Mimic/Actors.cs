@@ -5,6 +5,7 @@
  * share one NetSyncActorData, as the game's sync would leave them.
  */
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Mimic.Actors;
 using ReluProtocol;
 using ReluProtocol.Enum;
@@ -54,7 +55,7 @@ namespace Mimic.Actors
         public Mimic.Audio.IndoorOutdoorDetector GetIndoorOutdoorDetector() => indoorOutdoorDetector;
         /// <summary>The stick's direction this frame, as the player's input gives it.</summary>
         public Vector2 MoveInput;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Vector2 GetMovementInput() => MoveInput;
 
         public partial class FakeJumper
@@ -214,8 +215,17 @@ public partial class VWorld
 
 public partial class GameMainBase : MonoBehaviour
 {
-    protected void OnPacket(ReluProtocol.C2S.JoinServerSig sig) { }
-    protected void OnPacket(ReluProtocol.C2S.LeaveServerSig sig) { }
+    /// <summary>A packet reaches this player's game, which hands it to the OnPacket for its kind.</summary>
+    public void Receive(IMsg msg)
+    {
+        if (msg is ReluProtocol.C2S.JoinServerSig join) OnPacket(join);
+        else if (msg is ReluProtocol.C2S.LeaveServerSig leave) OnPacket(leave);
+        else if (msg is RelayPacket relay) OnPacket(relay);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)] protected void OnPacket(ReluProtocol.C2S.JoinServerSig sig) { }
+    [MethodImpl(MethodImplOptions.NoInlining)] protected void OnPacket(ReluProtocol.C2S.LeaveServerSig sig) { }
+    [MethodImpl(MethodImplOptions.NoInlining)] protected void OnPacket(RelayPacket packet) { }
 }
 
 public partial class GameMain : GameMainBase
