@@ -201,4 +201,18 @@ public class MimicTests(ModFixture fx)
         Assert.Contains("damagePlayer_guest", fx.App.WaitFor(m => (string)m["method"] == "removeEffect").ToString());
         Assert.False(fx.Mod.HasCreatedEffectsForPlayer("guest"));
     }
+
+    [Fact]
+    public void TheEffectPanelCountsDownAndGoesWhenTheEffectEnds()
+    {
+        static string Panel() => UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Select(t => t.text).FirstOrDefault(t => t.StartsWith("Reverse Controls"));
+        static float SecondsLeft() => float.Parse(System.Text.RegularExpressions.Regex.Match(Panel(), @"^Reverse Controls: (\d+\.\d)s$").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        uint id = fx.App.Send("reverseControls", durationMs: 1500);
+        fx.App.WaitForEffect(id, "Success");
+        float first = SecondsLeft();
+        StandIn.Engine.RunUntil(() => SecondsLeft() != first, 60, realTime: true);
+        Assert.InRange(SecondsLeft(), 0.1f, first - 0.1f);
+        fx.App.WaitForEffect(id, "Finished");
+        Assert.Null(Panel());
+    }
 }

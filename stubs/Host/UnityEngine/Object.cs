@@ -18,7 +18,7 @@ public partial class Object
         obj.destroyed = true;
         Live.Remove(obj);
         if (obj is GameObject go)
-            foreach (Component c in go.components.ToArray()) Destroy(c);
+            foreach (Object part in go.components.Concat<Object>(Live.OfType<GameObject>().Where(child => child.transform?.parent == go.transform)).ToArray()) Destroy(part);
     }
 
     public static void DontDestroyOnLoad(Object obj) { }
