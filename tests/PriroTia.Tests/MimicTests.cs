@@ -215,4 +215,63 @@ public class MimicTests(ModFixture fx)
         fx.App.WaitForEffect(id, "Finished");
         Assert.Null(Panel());
     }
+
+    [Fact]
+    public void AClientRelaysTheEffectToTheHostAndAnswersWithTheHostsResult()
+    {
+        ProtoActor host = StandIn.World.HostedBy(2, "Other", "other-voice");
+        try
+        {
+            Me.netSyncActorData.hp = 100;
+            var request = new ConnectorLib.JSON.EffectRequest { id = 501, code = "damagePlayer", requestID = "relay-501", viewer = "tester" };
+            fx.App.Write(request);
+            fx.App.WaitForEffect(501, "Retry");
+            fx.App.Write(request);
+            fx.App.WaitForEffect(501, "Success");
+            Assert.Equal(75, Me.netSyncActorData.hp);
+            Assert.Equal(100, host.netSyncActorData.hp);
+        }
+        finally
+        {
+            StandIn.World.EndHosting(host);
+            Me.netSyncActorData.hp = 100;
+        }
+    }
+
+    [Fact]
+    public void ARelayedEffectRetriesWhileTheHostIsSilentThenFails()
+    {
+        Hub.s.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.C;
+        try
+        {
+            var request = new ConnectorLib.JSON.EffectRequest { id = 502, code = "damagePlayer", requestID = "relay-502", viewer = "tester" };
+            fx.App.Write(request);
+            fx.App.WaitForEffect(502, "Retry");
+            fx.App.Write(request);
+            fx.App.WaitForEffect(502, "Retry");
+            var timeout = DateTime.Now.AddSeconds(5.2);
+            StandIn.Engine.RunUntil(() => DateTime.Now > timeout, 1000, realTime: true);
+            fx.App.Write(request);
+            fx.App.WaitForEffect(502, "Failure");
+        }
+        finally { Hub.s.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.H; }
+    }
+
+    [Fact]
+    public void ATargetIsFoundByVoiceUidElseByDisplayName()
+    {
+        ProtoActor other = StandIn.World.AddMimicPlayer(2, "Other", "other-voice-0123456789");
+        Me.netSyncActorData.hp = 100;
+        try
+        {
+            fx.App.Write(new ConnectorLib.JSON.EffectRequest { id = 601, code = "damagePlayer_other", arguments = new Newtonsoft.Json.Linq.JObject { ["voiceUID"] = "other-voice-0123456789" } });
+            fx.App.WaitForEffect(601, "Success");
+            Assert.Equal(75, other.netSyncActorData.hp);
+            fx.App.Write(new ConnectorLib.JSON.EffectRequest { id = 602, code = "damagePlayer_other", arguments = new Newtonsoft.Json.Linq.JObject { ["voiceUID"] = "Other" } });
+            fx.App.WaitForEffect(602, "Success");
+            Assert.Equal(50, other.netSyncActorData.hp);
+            Assert.Equal(100, Me.netSyncActorData.hp);
+        }
+        finally { StandIn.World.RemoveMimicPlayer(other); }
+    }
 }

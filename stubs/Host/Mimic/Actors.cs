@@ -161,6 +161,7 @@ public partial class VActor(ProtoActor actor)
     public Mimic.Actors.AbnormalController AbnormalControlUnit { get; } = new();
     public PosWithRot Position => new() { pos = Actor.transform.position };
     public long InvincibleMs;
+    public string VoiceUID { get; set; }
     public void SetInvincible(long durationMs) => InvincibleMs = durationMs;
     public void Teleport(PosWithRot to, TeleportReason reason) => Actor.transform.position = to.pos;
 }
@@ -195,6 +196,8 @@ public partial class IVroom
     public void EnableAIControl(bool enable) => AIControlEnabled = enable;
     public void OverwriteEndTime(long plusMs) => EndTimeMs += plusMs;
     public void ResetCurrentTime() => CurrentTime = 0;
+    /// <summary>The host's packet to every player of the session.</summary>
+    public void SendToAllPlayers(IMsg msg, VActor except) => NetworkManagerV2.Deliver(msg, NetworkManagerV2.Session);
     public void RecoverAllMemberConta() { foreach (var v in _vPlayerDict.Values) v.Actor.netSyncActorData.conta = 0; }
     /// <summary>The maintenance room's shared money; the client's count (GameMain.CurrentCurrency) follows it.</summary>
     public void AddCurrency(int amount) => Hub.s.PData.main.CurrentCurrency = Currency += amount;
@@ -245,8 +248,27 @@ public partial class PData
     public GameMain main { get; set; }
 }
 
+/// <summary>
+/// The game's packet channel. The games of one session's players live in this process, each with
+/// its own hub; a packet reaches each receiving game with that game's hub current meanwhile.
+/// </summary>
 public partial class NetworkManagerV2
 {
+    public static readonly List<Hub> Session = new();
+
+    /// <summary>A client's packet to the host.</summary>
+    public void SendNoCallback(IMsg msg) => Deliver(msg, Session.Where(h => h.PData.ClientMode == ReluNetwork.ConstEnum.NetworkClientMode.H));
+
+    public static void Deliver(IMsg msg, IEnumerable<Hub> to)
+    {
+        Hub sender = Hub.s;
+        foreach (Hub hub in to.ToList())
+        {
+            Hub.s = hub;
+            hub.PData.main.Receive(msg);
+        }
+        Hub.s = sender;
+    }
 }
 
 public partial class UIManager
@@ -270,6 +292,9 @@ public partial class Hub : MonoBehaviour
     private VWorld vworld { get; set; } = new();
     private UIManager uiman { get; set; } = new();
     private DataManager dataman { get; set; } = new();
+
+    /// <summary>Another player's game in this process: the server's world and tables are the one session's.</summary>
+    public void ShareWorldOf(Hub other) => (vworld, dataman) = (other.vworld, other.dataman);
 
     public PData PData => pdata;
     public VWorld VWorld => vworld;

@@ -14,8 +14,34 @@ public static partial class World
         actor.nickName = name;
         actor.netSyncActorData = new() { actorName = name, hp = 100, maxHP = 100, stamina = 100, maxStamina = 100, MoveSpeedWalk = 300, MoveSpeedRun = 600 };
         Hub.s.PData.main.Players.Add(actor);
-        Room.Add(new VActor(actor));
+        Room.Add(new VActor(actor) { VoiceUID = voiceUID });
         return actor;
+    }
+
+    /// <summary>
+    /// Another player hosts the session: their game joins this process as host and the local game
+    /// becomes its client. Returns the host's avatar; <see cref="EndHosting"/> makes the local game host again.
+    /// </summary>
+    public static ProtoActor HostedBy(int actorID, string name, string voiceUID)
+    {
+        Hub local = Hub.s;
+        ProtoActor host = AddMimicPlayer(actorID, name, voiceUID);
+        Hub hostHub = new GameObject("HostHub").AddComponent<Hub>();
+        hostHub.ShareWorldOf(local);
+        hostHub.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.H;
+        hostHub.PData.main = new GameObject("HostGameMain").AddComponent<GameMain>();
+        hostHub.PData.main.MyAvatar = host;
+        hostHub.PData.main.Players.AddRange(local.PData.main.Players);
+        local.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.C;
+        NetworkManagerV2.Session.Add(hostHub);
+        return host;
+    }
+
+    public static void EndHosting(ProtoActor host)
+    {
+        NetworkManagerV2.Session.RemoveAll(h => h != Hub.s);
+        Hub.s.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.H;
+        RemoveMimicPlayer(host);
     }
 
     public static void RemoveMimicPlayer(ProtoActor actor)
@@ -33,6 +59,8 @@ public static partial class World
     {
         Hub.s = new GameObject("Hub").AddComponent<Hub>();
         Hub.s.PData.ClientMode = ReluNetwork.ConstEnum.NetworkClientMode.H;
+        NetworkManagerV2.Session.Clear();
+        NetworkManagerV2.Session.Add(Hub.s);
         Hub.s.PData.main = new GameObject("GameMain").AddComponent<GameMain>();
         Room = new IVroom();
         Hub.s.VWorld.VRoomManager.Add(1, Room);

@@ -27,4 +27,11 @@ namespace PriroTia.Network
             return EffectResponse.Success(request.ID);
         }
     }
+
+    /// <summary>Each relay packet the game receives is handed to GameMainBase.OnPacket; the mod reads its own there.</summary>
+    [HarmonyLib.HarmonyPatch(typeof(GameMainBase), "OnPacket", typeof(RelayPacket))]
+    internal static class RelayPacketReceivePatch
+    {
+        private static void Postfix(RelayPacket packet) => PriroTiaNetworkHandler.ProcessRelayPacket(packet);
+    }
 }
