@@ -39,9 +39,10 @@ public class EffectLoader
 
             foreach (string id in effect.Attributes.SelectMany(a => a.IDs))
             {
+                // Every code also stands for itself, so "Phoenix+Down" is found as written.
                 if (EffectAttribute.IsPattern(id))
                     m_patterns.Add((new Regex($"^(?:{id})$", RegexOptions.Compiled), effect));
-                else if (!Effects.TryAdd(id, effect))
+                if (!Effects.TryAdd(id, effect))
                     PriroTiaMod.mls.LogWarning($"Effect code '{id}' of {type.FullName} is already taken by {Effects[id].GetType().FullName}.");
             }
         }

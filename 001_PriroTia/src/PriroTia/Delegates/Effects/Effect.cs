@@ -37,7 +37,7 @@ public abstract class Effect
 
     /// <summary>The attribute that claims the code: an exact code first, then a pattern.</summary>
     public EffectAttribute GetAttribute(string code) =>
-        Attributes.FirstOrDefault(a => a.IDs.Any(id => !EffectAttribute.IsPattern(id) && id == code))
+        Attributes.FirstOrDefault(a => a.IDs.Contains(code))
         ?? Attributes.FirstOrDefault(a => a.IDs.Any(id => EffectAttribute.IsPattern(id) && Regex.IsMatch(code ?? "", $"^(?:{id})$")))
         ?? Attributes.FirstOrDefault();
 
