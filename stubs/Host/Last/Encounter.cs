@@ -64,7 +64,7 @@ namespace Last.Management
         private static MasterManager s_instance;
         public readonly Dictionary<int, Monster> Monsters = new();
 
-        public static MasterManager Instance() => s_instance ??= new MasterManager();
+        public static MasterManager Instance => s_instance ??= new MasterManager();
 
         internal static void Reset() => s_instance = new MasterManager();
     }
@@ -109,7 +109,7 @@ namespace Last.Battle
             int[] slots = [party.Monster1, party.Monster2, party.Monster3, party.Monster4, party.Monster5, party.Monster6, party.Monster7, party.Monster8, party.Monster9];
             foreach (int id in slots.Where(id => id > 0))
             {
-                Monster monster = MasterManager.Instance().Monsters[id];
+                Monster monster = MasterManager.Instance.Monsters[id];
                 var enemy = new BattleEnemyData { MonsterMaster = monster };
                 var parameter = enemy.BattleUnitDataInfo.Parameter;
                 parameter.BaseLevel = monster.Lv;
@@ -214,7 +214,7 @@ namespace StandIn
             {
                 var (name, lv, hp, attack, defense) = monsters[i];
                 string key = "mes_monster_" + name.ToLowerInvariant();
-                MasterManager.Instance().Monsters[i + 1] = new Monster { MesIdName = key, Lv = lv, Hp = hp, Attack = attack, Defense = defense };
+                MasterManager.Instance.Monsters[i + 1] = new Monster { MesIdName = key, Lv = lv, Hp = hp, Attack = attack, Defense = defense };
                 messages[key] = name;
             }
             FieldController field = UnityEngine.Object.FindObjectOfType<FieldMap>().fieldController;

@@ -14,7 +14,8 @@ namespace Last.Defaine
     {
         None, Poison, Dark, Stone, Dead, KO, Down, Dying, HP0, Fright, Pain, Chaos, Poison2, Charm, Agility, HP_AUTO_RECOVERY,
         ATK_UP_SMALL, ATK_UP_MEDIUM, ATK_UP_STRONG, ATK_UP_VERY_STRONG,
-        DEF_UP_SMALL, DEF_UP_MEDIUM, DEF_UP_STRONG, DEF_UP_VERY_STRONG, DEF_UP_EXTRA_STRONG, DEF_UP2
+        DEF_UP_SMALL, DEF_UP_MEDIUM, DEF_UP_STRONG, DEF_UP_VERY_STRONG, DEF_UP_EXTRA_STRONG, DEF_UP2,
+        POISON, BURN, SHORT_UNIT_IM_HEAL, SLEEP, STRIKE_BACK, NORMALITY_COUNT, COUNTDOWN_GAUGE_00, DRAIN
     }
 }
 
@@ -244,6 +245,7 @@ namespace StandIn
             new UnityEngine.GameObject("SystemMessageWindow").AddComponent<SystemMessageWindowManager>();
             new UnityEngine.GameObject("AudioManager").AddComponent<AudioManager>();
             LoadLastEncounters();
+            LoadLastItems();
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Last.Battle;
 using Last.Data;
 using Last.Data.Master;
 using Last.Data.User;

@@ -1,3 +1,8 @@
+using Last.Data.Master;
+using Last.Defaine.Content;
+using Last.Management;
+using Last.Systems;
+
 namespace PriroTia.Delegates.Effects.Implementations;
 
 /// <summary>

@@ -1,4 +1,9 @@
 using System.Linq;
+using System.Collections.Generic;
+using Last.Battle;
+using Last.Data.User;
+using Last.Defaine;
+using Last.Management;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 
