@@ -2,6 +2,9 @@ using Last.Battle;
 using Last.Data.User;
 using Last.Defaine;
 using Last.Management;
+using Last.Systems;
+using Last.UI.KeyInput;
+using PriroTia.Utilities;
 
 namespace PriroTia.Tests;
 
@@ -23,6 +26,8 @@ public class LastTests(ModFixture fx)
             string[] names = ["Hero", "Mage", "Thief", "Knight", "Monk"];
             for (int i = 0; i < names.Length; i++) Member(i).Name = names[i];
             UserDataManager.Instance().OwendGil = 0;
+            var items = UserDataManager.Instance().normalOwnedItems;
+            foreach (int id in items.Keys.ToList()) if (items[id].Weapon == null) items.Remove(id);
             PriroTiaMod._msgs.Clear();
         }
     }
@@ -157,4 +162,135 @@ public class LastTests(ModFixture fx)
         }
         finally { PriroTia.Utilities.TwitchChat.Disconnect(); irc.Stop(); }
     });
+
+    private static Last.Data.User.OwnedItemData Owned(string name) => UserDataManager.Instance().normalOwnedItems.Values.FirstOrDefault(i => i.NaturalName == name);
+
+    [Fact]
+    public void GilIsTakenItemsGivenAndTheWeaponStepped() => Restoring(() =>
+    {
+        fx.Mod.inventoryDict.Clear();
+        UserDataManager.Instance().OwendGil = 250;
+        Ok("takegil_1000");
+        Assert.Equal(0, UserDataManager.Instance().OwendGil);
+        fx.App.WaitForEffect(fx.App.Send("takegil_100"), "Retry");
+        Ok("giveitem_Ether_4");
+        Assert.Equal(1, Owned("Ether").Count);
+        Ok("weapon_upgrade_1");
+        Assert.Equal("Great Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
+        Assert.Null(Owned("Sword"));
+        Ok("weapon_downgrade_1");
+        Assert.Equal("Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
+        Assert.Null(Owned("Great Sword"));
+        Ok("testeffect");
+        Assert.Equal([1, 1, 2], new[] { "Potion", "Phoenix Down", "Ether" }.Select(n => Owned(n).Count));
+        Assert.Equal(2, fx.Mod.inventoryDict["Ether"]);
+        fx.Mod.inventoryDict.Clear();
+    });
+
+    [Fact]
+    public void StatusesAreRemovedOnTheFieldAndInBattle() => Restoring(() =>
+    {
+        var conditions = Member(0).parameter.CurrentConditionList;
+        conditions.Add(new Last.Data.Condition { ConditionType = 10 });
+        conditions.Add(new Last.Data.Condition { ConditionType = 9 });
+        Ok("statusremovepoison_all");
+        Assert.Equal([9], conditions.Select(c => c.ConditionType));
+        Ok("statusremoveall_all");
+        Assert.Empty(conditions);
+        EnterBattle();
+        Unit(1).BattleUnitDataInfo.Conditions.Add(ConditionType.SLEEP);
+        Ok("statusremoveall_random");
+        Assert.Empty(Unit(1).BattleUnitDataInfo.Conditions);
+    });
+
+    [Fact]
+    public void EnemiesAreHealedByTheirMaxHp() => Restoring(() =>
+    {
+        fx.App.WaitForEffect(fx.App.Send("healenemy_all"), "Retry");
+        EnterBattle();
+        var enemy = BattlePlugManager.instance.GetEnemyUnits()[0].BattleUnitDataInfo.Parameter;
+        enemy.currentHP = 1;
+        Ok("healenemy_all");
+        Assert.Equal(1 + enemy.ConfirmedMaxHp(), enemy.currentHP);
+    });
+
+    [Fact]
+    public void ViewerBattleNamesAndScalesTheEnemiesThenRestoresTheNames() => Restoring(() =>
+    {
+        var messages = Il2CppSystem.SingletonMonoBehaviour<MessageManager>.Instance.GetMessageDictionary();
+        var names = messages.ToDictionary(m => m.Key, m => m.Value);
+        Ok("viewerbattle");
+        var enemies = BattlePlugManager.instance.GetEnemyUnits();
+        StandIn.Engine.RunUntil(() => enemies.All(e => e.BattleUnitDataInfo.Parameter.ConfirmedLevel() == 12), 120);
+        Assert.All(enemies, e => Assert.Equal("tester", messages[e.MonsterMaster.MesIdName]));
+        Assert.All(enemies, e => Assert.True(e.BattleUnitDataInfo.Parameter.currentHP > e.MonsterMaster.Hp));
+        BattlePlugManager.instance.End();
+        StandIn.Engine.RunUntil(() => !messages.ContainsValue("tester"), 120);
+        Assert.Equal(names, messages.ToDictionary(m => m.Key, m => m.Value));
+    });
+
+    [Fact]
+    public void ThePriroTiaEntryOfTheSettingsScreenChangesTheChatSettings()
+    {
+        var config = UnityEngine.Object.FindObjectOfType<ConfigController>();
+        var page = config.cheatSettingsController;
+        var settings = UnityEngine.GameObject.Find("SettingsPage").GetComponent<ConfigActualDetailsControllerBase>();
+        var moderators = TwitchChat.Roles.First(r => r.Role == ChatRole.Moderator);
+        (bool talk, int mods, int crowd) = (TwitchChat.Enabled, moderators.Messages, TwitchChat.CrowdMessages);
+        ConfigCommandController Row(string label) => page.commandList.First(c => c.gameObject.activeSelf && c.view.nameText.text == label);
+        try
+        {
+            settings.InitializeCommandList();
+            page.InitializeCommandList();
+            settings.commandList.First(c => c.view.nameText.text == "PriroTia").SetFocus(true);
+            config.InitializeGameBoosterSetting();
+            Assert.Equal("PriroTia", config.view.cheatSettingTitleText.text);
+            page.SwitchArrowSelectTypeProcess(Row("Enemies Talk"), Il2CppSystem.Input.Key.Right);
+            Assert.Equal(!talk, TwitchChat.Enabled);
+            page.SwitchArrowSelectTypeProcess(Row("Moderators"), Il2CppSystem.Input.Key.Left);
+            Assert.Equal(mods - 1, moderators.Messages);
+            Assert.Equal((mods - 1).ToString(), Row("Moderators").view.arrowCommandText.text);
+            page.SwitchArrowSelectTypeProcess(Row("Crowd Battles"), Il2CppSystem.Input.Key.Right);
+            Assert.Equal(crowd + 1, fx.Mod.Config.Bind("Twitch Chat", "CrowdMessages", 0).Value);
+        }
+        finally
+        {
+            (TwitchChat.Enabled, moderators.Messages, TwitchChat.CrowdMessages) = (talk, mods, crowd);
+            settings.commandList.First(c => c.view.nameText.text == "Boost").SetFocus(true);
+            config.InitializeGameBoosterSetting();
+        }
+    }
+
+    [Fact]
+    public void PartyNamesGoToTheAppAsMetadata() => Restoring(() =>
+    {
+        fx.App.Send("rename_3");
+        var name = fx.App.WaitFor(m => (string)m["type"] == "DataResponse" && (string)m["key"] == "charactername3");
+        Assert.Equal("tester", (string)name["data"]);
+    });
+
+    [Fact]
+    public void ChangeHpStopsAtOneAndHealsNoFurtherThanMax() => Restoring(() =>
+    {
+        Assert.True(PriroTiaMod.changeHP(0, -500));
+        Assert.Equal(1, Member(0).parameter.currentHP);
+        Assert.False(PriroTiaMod.changeHP(0, -5));
+        Assert.True(PriroTiaMod.changeHP(0, 500));
+        Assert.Equal(100, Member(0).parameter.currentHP);
+    });
+
+    [Fact]
+    public void ChatAllowanceGoesByTheFirstAllowedRole()
+    {
+        Assert.True(TwitchChat.TryGetAllowance(new ChatLine("a", "A", "hi", false, true, false, true), out ChatRole role, out int messages));
+        Assert.Equal((ChatRole.Moderator, 5), (role, messages));
+        Assert.False(TwitchChat.TryGetAllowance(new ChatLine("b", "B", "hi", false, false, false, false), out _, out _));
+    }
+
+    [Fact]
+    public void ChatMessagesAreSanitisedAndCutAtSixty()
+    {
+        Assert.Equal("hi b there", TwitchChat.SanitizeMessage("  hi <b>  there\u0001 "));
+        Assert.Equal(new string('x', 60), TwitchChat.SanitizeMessage(new string('x', 100)));
+    }
 }

@@ -6,6 +6,7 @@
  * those methods, which the mod hooks, leave a game row as it is.
  */
 using Il2CppInterop.Runtime.InteropTypes;
+using Last.UI.KeyInput;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -119,5 +120,46 @@ namespace Last.UI.KeyInput
 
         /// <summary>Opens the booster page.</summary>
         public void InitializeGameBoosterSetting() => cheatSettingsController?.gameObject.SetActive(true);
+    }
+}
+
+namespace StandIn
+{
+    public static partial class World
+    {
+        /// <summary>
+        /// The settings screen, closed: the settings page ("SettingsPage") holding the booster
+        /// selector row, and the booster page holding two booster rows, neither yet built into its
+        /// command list; the booster page's title reads "Boost".
+        /// </summary>
+        private static void LoadLastConfig()
+        {
+            ConfigActualDetailsControllerBase Page(string name, params (ConfigCommandType type, string name)[] rows)
+            {
+                var page = new GameObject(name).AddComponent<ConfigActualDetailsControllerBase>();
+                page.gameObject.SetActive(false);
+                foreach (var (type, label) in rows)
+                {
+                    var row = new GameObject(label);
+                    row.transform.parent = page.transform;
+                    GameObject Part(string part) { var child = new GameObject(part); child.transform.parent = row.transform; return child; }
+                    var view = row.AddComponent<ConfigCommandView>();
+                    (view.nameText, view.arrowCommandText) = (Part("Name").AddComponent<Text>(), Part("Arrow").AddComponent<Text>());
+                    (view.arrowSelectTypeRoot, view.sliderTypeRoot, view.dropDownRoot) = (Part("ArrowRoot"), Part("SliderRoot"), Part("DropDownRoot"));
+                    var command = row.AddComponent<ConfigCommandController>();
+                    (command.view, command.commandsData, command.nameList) = (view, new ConfigCommandsData { configCommandType = type }, new());
+                    command.commandClickController = Part("Click").AddComponent<CommandClickController>();
+                    command.SetNameText(label);
+                }
+                return page;
+            }
+            Page("SettingsPage", (ConfigCommandType.RESETMENUITEM, "Boost"));
+            var booster = Page("BoosterPage", (ConfigCommandType.CHATRESETENEMYSTATUS, "Reset Enemies"), (ConfigCommandType.WILDCARDPOINTS_1, "Points"));
+            var controller = new GameObject("Config").AddComponent<ConfigController>();
+            controller.cheatSettingsController = booster;
+            controller.view = controller.gameObject.AddComponent<ConfigView>();
+            controller.view.cheatSettingTitleText = new GameObject("Title").AddComponent<Text>();
+            controller.view.cheatSettingTitleText.text = "Boost";
+        }
     }
 }

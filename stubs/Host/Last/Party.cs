@@ -246,6 +246,7 @@ namespace StandIn
             new UnityEngine.GameObject("AudioManager").AddComponent<AudioManager>();
             LoadLastEncounters();
             LoadLastItems();
+            LoadLastConfig();
         }
     }
 }
