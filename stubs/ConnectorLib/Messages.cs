@@ -79,6 +79,8 @@ public class EffectRequest : SimpleJSONRequest
     public JToken parameters;
 
     [JsonIgnore] public uint ID => id;
+    public string requestID;
+    public JToken arguments;
 }
 
 /// <summary>A message from the game to the app.</summary>

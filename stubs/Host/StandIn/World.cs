@@ -13,5 +13,6 @@ public static partial class World
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
         LoadControl();
+        LoadMimic();
     }
 }
