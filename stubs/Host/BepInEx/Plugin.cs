@@ -1,4 +1,4 @@
-/* Stand-in for the BepInEx plugin loader (IL2CPP flavour): plugin base, attribute, config and logging. */
+/* Stand-in for the BepInEx plugin loader (IL2CPP flavour): plugin base, attribute, config (with the values of the plugin's .cfg file) and logging. */
 using BepInEx.Configuration;
 using BepInEx.Logging;
 
@@ -19,7 +19,10 @@ namespace BepInEx.Unity.IL2CPP
     {
         public ManualLogSource Log { get; } = Logger.CreateLogSource("Plugin");
 
-        public ConfigFile Config { get; } = new();
+        private ConfigFile m_config;
+
+        /// <summary>The plugin's settings, read from BepInEx/config/&lt;GUID&gt;.cfg under the working directory when that file exists.</summary>
+        public ConfigFile Config => m_config ??= new(Path.Combine("BepInEx", "config", GetType().GetCustomAttributes(typeof(BepInPlugin), false).OfType<BepInPlugin>().FirstOrDefault()?.GUID + ".cfg"));
 
         public abstract void Load();
 
@@ -62,11 +65,24 @@ namespace BepInEx.Configuration
     public partial class ConfigFile
     {
         private readonly Dictionary<(string, string), object> m_entries = new();
+        /// <summary>The "Key = Value" lines of the file, by their "[Section]".</summary>
+        private readonly Dictionary<(string, string), string> m_saved = new();
+
+        public ConfigFile(string path = null)
+        {
+            string section = "";
+            foreach (string line in path != null && File.Exists(path) ? File.ReadAllLines(path) : [])
+                if (line.Trim() is ['[', .. var name, ']']) section = name;
+                else if (line.IndexOf('=') is > 0 and int eq && !line.TrimStart().StartsWith('#')) m_saved[(section, line[..eq].Trim())] = line[(eq + 1)..].Trim();
+        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description = null)
         {
             if (!m_entries.TryGetValue((section, key), out object entry))
-                m_entries[(section, key)] = entry = new ConfigEntry<T>(defaultValue, description);
+                m_entries[(section, key)] = entry = new ConfigEntry<T>(defaultValue, description)
+                {
+                    Value = m_saved.TryGetValue((section, key), out string saved) ? (T)Convert.ChangeType(saved, typeof(T), System.Globalization.CultureInfo.InvariantCulture) : defaultValue
+                };
             return (ConfigEntry<T>)entry;
         }
     }
