@@ -8,14 +8,15 @@ using PriroTia.Utilities;
 
 namespace PriroTia.Tests;
 
-/// <summary>The Last family's effects through the running mod: party HP, conditions, enemies, gil, names and the message window.</summary>
+/// <summary>The Last family's effects through the running mod: party HP, conditions, enemies, gil, items, equipment, names, the message window, the settings rows and chat.</summary>
 [Collection("mod")]
 public class LastTests(ModFixture fx)
 {
     private static OwnedCharacterData Member(int slot) => UserDataManager.Instance().GetMemberData(slot);
     private static BattlePlayerData Unit(int slot) => BattlePlugManager.instance.GetPlayerUnits().First(u => u.corpsIndex == slot);
+    private static Last.Data.User.OwnedItemData Owned(string name) => UserDataManager.Instance().normalOwnedItems.Values.FirstOrDefault(i => i.NaturalName == name);
 
-    /// <summary>Runs body with the party restored afterwards (HP, conditions, names, gil, no battle, no queued message).</summary>
+    /// <summary>Runs body with the party restored afterwards (HP, conditions, names, gil, items, no battle, no queued message).</summary>
     private static void Restoring(Action body)
     {
         try { body(); }
@@ -162,8 +163,6 @@ public class LastTests(ModFixture fx)
         }
         finally { PriroTia.Utilities.TwitchChat.Disconnect(); irc.Stop(); }
     });
-
-    private static Last.Data.User.OwnedItemData Owned(string name) => UserDataManager.Instance().normalOwnedItems.Values.FirstOrDefault(i => i.NaturalName == name);
 
     [Fact]
     public void GilIsTakenItemsGivenAndTheWeaponStepped() => Restoring(() =>
