@@ -172,8 +172,8 @@ public class LastTests(ModFixture fx)
         Ok("takegil_1000");
         Assert.Equal(0, UserDataManager.Instance().OwendGil);
         fx.App.WaitForEffect(fx.App.Send("takegil_100"), "Retry");
-        Ok("giveitem_Ether_4");
-        Assert.Equal(1, Owned("Ether").Count);
+        Ok("giveitem_Phoenix+Down_3");
+        Assert.Equal(1, Owned("Phoenix Down").Count);
         Ok("weapon_upgrade_1");
         Assert.Equal("Great Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
         Assert.Null(Owned("Sword"));
@@ -181,8 +181,8 @@ public class LastTests(ModFixture fx)
         Assert.Equal("Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
         Assert.Null(Owned("Great Sword"));
         Ok("testeffect");
-        Assert.Equal([1, 1, 2], new[] { "Potion", "Phoenix Down", "Ether" }.Select(n => Owned(n).Count));
-        Assert.Equal(2, fx.Mod.inventoryDict["Ether"]);
+        Assert.Equal([1, 2, 1], new[] { "Potion", "Phoenix Down", "Ether" }.Select(n => Owned(n).Count));
+        Assert.Equal(2, fx.Mod.inventoryDict["Phoenix Down"]);
         fx.Mod.inventoryDict.Clear();
     });
 
