@@ -29,8 +29,13 @@ public class Scheduler
     /// <summary>Queues a request for the next frame. Safe to call from any thread.</summary>
     public void Enqueue(SimpleJSONRequest request, Effect effect) => m_pending.Enqueue((request, effect));
 
+    /// <summary>
+    /// True while a timed effect of this code (or of a "code_..." form) runs for the target: the
+    /// player its request names, else the local player, as the effects that ask resolve it.
+    /// </summary>
     public bool IsEffectActiveForTarget(string code, string target) =>
-        m_timed.Any(s => s.Request.code != null && s.Request.code.StartsWith(code, StringComparison.Ordinal) && TargetOf(s.Request) == target);
+        m_timed.Any(s => (s.Request.code == code || (s.Request.code?.StartsWith(code + "_", StringComparison.Ordinal) ?? false))
+            && (GameHelpers.GetTargetVoiceUIDFromRequest(s.Request) ?? GameHelpers.GetLocalVoiceUID()) == target);
 
     internal bool HasConflict(Effect effect, EffectRequest request)
     {
@@ -148,8 +153,4 @@ public class Scheduler
             return EffectResponse.Failure(request.ID, ex.Message);
         }
     }
-
-    /// <summary>The first target's id, else the viewer, as the request names who it is for.</summary>
-    private static string TargetOf(EffectRequest request) =>
-        request.targets?.FirstOrDefault()?["id"]?.ToString() ?? request.viewer;
 }
