@@ -1,4 +1,7 @@
-/* Stand-in for a loaded `Mimic.*` session: a hub, one room, the local player alive as host. */
+/*
+ * Stand-in for a loaded `Mimic.*` session: a hub, a room and a maintenance room, the game's tables,
+ * the local player alive as host; another player may take over as host with the local game as client.
+ */
 using Mimic.Actors;
 using UnityEngine;
 
