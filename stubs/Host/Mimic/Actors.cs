@@ -1,8 +1,8 @@
 /*
  * Stand-in for the `Mimic.*` game's actors, rooms, session hub, data tables, packet channel and
- * network types that the mod reads and changes. Plain state: HP, stamina, speed, scale, position and pollution are held so
- * that a change can be read back; the server-side actor (VActor) and the client view (ProtoActor)
- * share one NetSyncActorData, as the game's sync would leave them.
+ * network types that the mod reads and changes. Plain state: HP, stamina, speed, scale, position
+ * and pollution are held so that a change can be read back; the server-side actor (VActor) and
+ * the client view (ProtoActor) share one NetSyncActorData, as the game's sync would leave them.
  */
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
