@@ -274,4 +274,14 @@ public class MimicTests(ModFixture fx)
         }
         finally { StandIn.World.RemoveMimicPlayer(other); }
     }
+
+    [Fact]
+    public void ASecondGiantForTheSameTargetWaits()
+    {
+        uint first = fx.App.Send("giant", durationMs: 2000);
+        fx.App.WaitForEffect(first, "Success");
+        uint second = fx.App.Send("giant", durationMs: 2000);
+        Assert.Equal("Retry", (string)fx.App.WaitFor(m => (uint?)m["id"] == second)["status"]);
+        fx.App.WaitForEffect(first, "Finished");
+    }
 }
