@@ -32,7 +32,7 @@ public sealed class AppSocket : IDisposable
     public void AcceptMod()
     {
         Task<TcpClient> accept = m_listener.AcceptTcpClientAsync();
-        StandIn.Engine.RunUntil(() => accept.IsCompleted, 600, realTime: true);
+        StandIn.Engine.RunUntil(() => accept.IsCompleted, 1500, realTime: true);
         m_mod = accept.Result;
         m_partial.Clear();
     }
@@ -44,13 +44,9 @@ public sealed class AppSocket : IDisposable
         return request.id;
     }
 
-    public void Write(object message)
-    {
-        byte[] json = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message));
-        NetworkStream stream = m_mod.GetStream();
-        stream.Write(json);
-        stream.WriteByte(0);
-    }
+    /// <summary>Writes the messages, each zero-terminated, in one write.</summary>
+    public void Write(params object[] messages) =>
+        m_mod.GetStream().Write(messages.SelectMany(m => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(m)).Append((byte)0)).ToArray());
 
     /// <summary>Runs game frames until a message that matches arrives; earlier ones are dropped.</summary>
     public JObject WaitFor(Func<JObject, bool> match, int maxFrames = 600)

@@ -176,6 +176,15 @@ public class ControlClientFaultTests(CCModFixture fx)
         fx.App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
         fx.App.WaitForEffect(fx.App.Send("lowhealth"), "Success");
     }
+
+    [Fact]
+    public void RequestsArrivingTogetherAreEachAnswered()
+    {
+        fx.App.Write(new EffectRequest { type = RequestType.Start, id = 1, code = "no_such_effect" },
+            new EffectRequest { type = RequestType.Start, id = 2, code = "no_such_effect" });
+        var answered = new HashSet<uint>();
+        fx.App.WaitFor(m => (uint?)m["id"] is uint id && answered.Add(id) && answered.Count == 2);
+    }
 }
 
 [Collection("main")]

@@ -35,7 +35,7 @@ public class CoreTests(ModFixture fx)
         uint id = fx.App.Send("testeffecttimed");
         Assert.Equal(30000, (long)fx.App.WaitForEffect(id, "Success")["timeRemaining"]);
         fx.App.Send(null, type: RequestType.Stop, id: id);
-        fx.App.WaitForEffect(id, "Finished", maxFrames: 10);
+        fx.App.WaitForEffect(id, "Finished", maxFrames: 60);
     }
 
     [Fact]

@@ -198,6 +198,7 @@ namespace BepinControl
         {
             //inform player that the client has connected to PriroTia
             Mod.mls.LogInfo("Connected to PriroTia");
+            receivedRest = "";
             UpdateGameState(true);
 
             // The timer fires every 200 ms on a thread-pool thread, and timeUpdate hands the same
@@ -239,16 +240,19 @@ namespace BepinControl
 
         }
 
+        /// <summary>
+        /// What arrived after the end of the last message returned; the next Recieve starts there.
+        /// </summary>
+        private string receivedRest = "";
+
         public ConnectorLib.JSON.SimpleJSONRequest Recieve(ControlClient client, Socket socket)
         {
             byte[] request = new byte[RECV_BUF];
-            string requestStr = "";
+            string requestStr = receivedRest;
             int msgLength = 0;
 
-            // The loop keeps reading while nothing has arrived yet, or while the last read filled
-            // the whole buffer without a trailing zero byte, which means the message may continue
-            // in the next read.
-            do
+            // The loop keeps reading until a whole message, ended by a zero byte, has arrived.
+            while (requestStr.IndexOf('\0') < 0)
             {
                 //prepare to exit if client is stopped
                 if (!client.IsRunning())
@@ -272,10 +276,12 @@ namespace BepinControl
                     //nothing pending, respond with "keep alive" to keep client alive
                     KeepAlive();
                 }
-            } while (msgLength == 0 || (msgLength == RECV_BUF && request[RECV_BUF - 1] != 0));
+            }
 
-            //return parsed request
-            return ConnectorLib.JSON.SimpleJSONRequest.Parse(requestStr);
+            // Messages sent together arrive in one read: the first is parsed, the rest kept.
+            int end = requestStr.IndexOf('\0');
+            receivedRest = requestStr.Substring(end + 1);
+            return ConnectorLib.JSON.SimpleJSONRequest.Parse(requestStr.Substring(0, end));
         }
 
         /// <summary>
