@@ -24,8 +24,13 @@ public abstract class ControlJobs(ControlFixture fx)
         App.Write(new SimpleJSONRequest { type = RequestType.GameUpdate });
         App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
         Game.m_paused = true;
-        try { Answer("lowhealth", "Retry"); }
+        try
+        {
+            App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Paused");
+            Answer("lowhealth", "Retry");
+        }
         finally { Game.m_paused = false; }
+        App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
         Answer("", "Unavailable");
         Answer("no_such_effect", "Unavailable");
     }

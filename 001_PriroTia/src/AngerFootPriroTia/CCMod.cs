@@ -59,6 +59,8 @@ namespace AngerFootPriroTia
             mls = Logger;
         }
 
+        private void FixedUpdate() => client?.FixedUpdate();
+
         [HarmonyPatch(typeof(Player))]
         [HarmonyPatch("Update")]
         [HarmonyPrefix]

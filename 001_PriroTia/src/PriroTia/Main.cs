@@ -66,6 +66,7 @@ namespace PriroTia
         /// </summary>
         private void MyUpdateMethod()
         {
+            client?.FixedUpdate();
             if(TPcooldown > 0)
             {
                 TPcooldown -= 1;

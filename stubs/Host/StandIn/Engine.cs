@@ -1,6 +1,7 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
- * Each frame advances Time, starts new behaviours and calls Update on every enabled one.
+ * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step) and
+ * Update on every enabled one.
  */
 using System.Reflection;
 using UnityEngine;
@@ -27,6 +28,7 @@ public static class Engine
                 behaviour.started = true;
                 Call(behaviour, "Start");
             }
+            Call(behaviour, "FixedUpdate");
             Call(behaviour, "Update");
         }
     }
