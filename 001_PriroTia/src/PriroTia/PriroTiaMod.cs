@@ -34,6 +34,7 @@ namespace PriroTia
 
 		// CC Accessors
 		float m_gameStatusUpdateTimer;
+		int m_lastUpdateFrame = -1;
 		const float GAME_STATUS_UPDATE_INTERVAL = 1f;
 
 
@@ -555,8 +556,11 @@ namespace PriroTia
 			return base.Unload();
 		}
 
+		/// <summary>Called by the frame driver and by game hooks; works once per engine frame.</summary>
 		public void Update()
 		{
+			if (m_lastUpdateFrame == Time.frameCount) return;
+			m_lastUpdateFrame = Time.frameCount;
 			m_gameStatusUpdateTimer += Time.deltaTime;
 
 			// Game state is evaluated about once per second. The timer resets to 0, dropping any

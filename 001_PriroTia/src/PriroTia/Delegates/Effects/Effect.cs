@@ -23,6 +23,8 @@ public abstract class Effect
 
     public NetworkClient Client { get; }
 
+    public GameStateManager GameStateManager => Mod.GameStateManager;
+
     public EffectAttribute[] Attributes { get; }
 
     public abstract EffectResponse Start(EffectRequest request);

@@ -45,7 +45,7 @@ public class EffectAttribute : Attribute
 
     public EffectAttribute(string id, float duration, params string[] conflicts) : this([id], duration, conflicts) { }
 
-    public EffectAttribute(string[] ids, float duration = 0f, string[] groups = null)
+    public EffectAttribute(string[] ids, float duration = 0f, params string[] groups)
     {
         IDs = ids;
         Duration = duration;
