@@ -81,6 +81,9 @@ public class EffectRequest : SimpleJSONRequest
     [JsonIgnore] public uint ID => id;
     public string requestID;
     public JToken arguments;
+
+    public EffectResponse Success(string message = null) => EffectResponse.Success(id, message);
+    public EffectResponse Retry(string message = null) => EffectResponse.Retry(id, message);
 }
 
 /// <summary>A message from the game to the app.</summary>
