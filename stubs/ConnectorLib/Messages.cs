@@ -57,6 +57,8 @@ public class SimpleJSONRequest
         try
         {
             JObject obj = JObject.Parse(json);
+            // A member sent as null arrives as none.
+            foreach (JProperty empty in obj.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList()) empty.Remove();
             RequestType kind = obj["type"]?.ToObject<RequestType>() ?? RequestType.Start;
             return kind is RequestType.Start or RequestType.Stop
                 ? obj.ToObject<EffectRequest>()

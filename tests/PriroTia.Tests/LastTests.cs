@@ -172,17 +172,23 @@ public class LastTests(ModFixture fx)
         Ok("takegil_1000");
         Assert.Equal(0, UserDataManager.Instance().OwendGil);
         fx.App.WaitForEffect(fx.App.Send("takegil_100"), "Retry");
-        Ok("giveitem_Phoenix+Down_3");
-        Assert.Equal(1, Owned("Phoenix Down").Count);
+        Ok("giveitem_Eye+Drops_6");
+        Assert.Equal(1, Owned("Eye Drops").Count);
         Ok("weapon_upgrade_1");
         Assert.Equal("Great Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
         Assert.Null(Owned("Sword"));
         Ok("weapon_downgrade_1");
         Assert.Equal("Sword", Member(0).EquipmentData[EquipSlotType.Slot1].NaturalName);
         Assert.Null(Owned("Great Sword"));
+        Ok("armor_upgrade_1");
+        Ok("armor_upgrade_1");
+        Ok("gauntlets_upgrade_1");
+        Assert.Equal(["Leather Armor", "Bronze Gloves"], new[] { EquipSlotType.Slot3, EquipSlotType.Slot5 }.Select(s => Member(0).EquipmentData[s].NaturalName));
+        Ok("armor_downgrade_1");
+        Assert.Equal("Bronze Armor", Member(0).EquipmentData[EquipSlotType.Slot3].NaturalName);
         Ok("testeffect");
-        Assert.Equal([1, 2, 1], new[] { "Potion", "Phoenix Down", "Ether" }.Select(n => Owned(n).Count));
-        Assert.Equal(2, fx.Mod.inventoryDict["Phoenix Down"]);
+        Assert.Equal([1, 2, 1], new[] { "Potion", "Eye Drops", "Lightning Scroll" }.Select(n => Owned(n).Count));
+        Assert.Equal(2, fx.Mod.inventoryDict["Eye Drops"]);
         fx.Mod.inventoryDict.Clear();
     });
 

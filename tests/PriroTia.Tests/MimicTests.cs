@@ -62,10 +62,10 @@ public class MimicTests(ModFixture fx)
     [Fact]
     public void DamageWithAnUnknownVoiceUidDropsThatPlayersStaleEffects()
     {
-        fx.Mod.AddPlayerToTracking("gone", 7, "Gone");
-        fx.App.Write(new ConnectorLib.JSON.EffectRequest { id = 77, code = "damagePlayer_gone", arguments = new Newtonsoft.Json.Linq.JObject { ["voiceUID"] = "gone" } });
-        Assert.Contains("removed stale", (string)fx.App.WaitForEffect(77, "Failure")["message"]);
-        Assert.False(fx.Mod.HasCreatedEffectsForPlayer("gone"));
+        fx.Mod.AddPlayerToTracking("departedplayer", 7, "Gone");
+        Assert.Contains("removed stale", (string)fx.App.WaitForEffect(fx.App.Send("damagePlayer_departedplayer"), "Failure")["message"]);
+        Assert.Equal("Target player not found", (string)fx.App.WaitForEffect(fx.App.Send("healPlayer_nobody"), "Failure")["message"]);
+        Assert.False(fx.Mod.HasCreatedEffectsForPlayer("departedplayer"));
     }
 
     [Fact]
@@ -194,6 +194,8 @@ public class MimicTests(ModFixture fx)
     [Fact]
     public void APlayerJoiningAndLeavingAddsAndRemovesTheirEffectsInTheApp()
     {
+        Hub.s.PData.main.Receive(new ReluProtocol.C2S.JoinServerSig { playerUID = 1, steamID = 10, nickName = "Host", voiceUID = "host" });
+        Assert.False(fx.Mod.HasCreatedEffectsForPlayer("host"));
         Hub.s.PData.main.Receive(new ReluProtocol.C2S.JoinServerSig { playerUID = 9, steamID = 90, nickName = "Guest", voiceUID = "guest" });
         Assert.Contains("damagePlayer_guest", fx.App.WaitFor(m => (string)m["method"] == "addEffects").ToString());
         Assert.True(fx.Mod.HasCreatedEffectsForPlayer("guest"));

@@ -13,7 +13,7 @@ public partial class PriroTiaMod
     private readonly Dictionary<string, (ulong steamID, string name)> m_trackedPlayers = new();
 
     /// <summary>The local player's Steam id, as the platform reports it.</summary>
-    public ulong LocalSteamID { get; set; }
+    public ulong LocalSteamID => Steamworks.SteamClient.SteamId;
 
     public bool HasCreatedEffectsForPlayer(string voiceUID) => m_trackedPlayers.ContainsKey(voiceUID);
 

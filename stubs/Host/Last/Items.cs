@@ -179,15 +179,15 @@ namespace StandIn
 {
     public static partial class World
     {
-        /// <summary>Items, weapons and helms in the content list; the Hero (job 1) holds and wields a Sword between a Dagger and a Great Sword.</summary>
+        /// <summary>Every item the giveitem codes name, weapons and armour in the content list; the Hero (job 1) holds and wields a Sword between a Dagger and a Great Sword.</summary>
         private static void LoadLastItems()
         {
             var master = MasterManager.Instance;
             var contents = master.GetList<Content>();
             void Add(int id, ContentType type, int value, string name) => contents[id] = new Content { Id = id, TypeId = (int)type, TypeValue = value, Name = name };
-            Add(1, ContentType.ITEM, 1, "Potion");
-            Add(3, ContentType.ITEM, 3, "Phoenix Down");
-            Add(4, ContentType.ITEM, 4, "Ether");
+            (int id, string name)[] items = [(1, "Potion"), (2, "Hi-Potion"), (3, "Phoenix Down"), (4, "Ether"), (5, "Antidote"), (6, "Eye Drops"), (7, "Gold Needle"), (8, "Maiden's Kiss"),
+                (9, "Mallet"), (10, "Holy Water"), (11, "Tent"), (12, "Cottage"), (13, "Elixir"), (22, "Magic Lamp"), (23, "Flame Scroll"), (24, "Water Scroll"), (25, "Lightning Scroll")];
+            foreach (var (id, name) in items) Add(id, ContentType.ITEM, id, name);
             master.GetList<JobGroup>()[1] = new JobGroup { JobIds = { 1 } };
             var hand = new PartsGroup { Equip1Possible = 1 };
             string[] weapons = ["Dagger", "Sword", "Great Sword"];
@@ -196,9 +196,14 @@ namespace StandIn
                 master.GetList<Weapon>()[i + 1] = new Weapon { Id = i + 1, EquipJobGroupId = 1, SortId = 1, Attack = 10 * (i + 1), PartsGroup = hand };
                 Add(101 + i, ContentType.Weapon, i + 1, weapons[i]);
             }
-            var head = new PartsGroup { Equip4Possible = 1 };
-            master.GetList<Armor>()[1] = new Armor { Id = 1, EquipJobGroupId = 1, SortId = 1, Defense = 5, PartsGroup = head };
-            Add(201, ContentType.Armor, 1, "Cap");
+            // A helm, two body armours (slot 3) and two pairs of gauntlets (slot 5), none worn.
+            (string name, int slot, int defense)[] armors = [("Cap", 4, 5), ("Leather Armor", 3, 4), ("Bronze Armor", 3, 8), ("Leather Gloves", 5, 1), ("Bronze Gloves", 5, 2)];
+            for (int i = 0; i < armors.Length; i++)
+            {
+                var parts = new PartsGroup { Equip3Possible = armors[i].slot == 3 ? 1 : 0, Equip4Possible = armors[i].slot == 4 ? 1 : 0, Equip5Possible = armors[i].slot == 5 ? 1 : 0 };
+                master.GetList<Armor>()[i + 1] = new Armor { Id = i + 1, EquipJobGroupId = 1, SortId = 1, Defense = armors[i].defense, PartsGroup = parts };
+                Add(201 + i, ContentType.Armor, i + 1, armors[i].name);
+            }
             var hero = UserDataManager.Instance().GetMemberData(0);
             (hero.JobId, hero.DominantArm) = (1, EquipSlotType.Slot1);
             new OwnedItemClient().AddOwnedItem(102, 1);

@@ -73,6 +73,7 @@ public static partial class World
         Hub.s.Data.ExcelDataManager.ItemInfoDict[3005] = "Item 3005";
         Hub.s.PData.main.MyAvatar = AddMimicPlayer(1, "Host");
         Hub.s.PData.main.MyAvatar.isAvatar = true;
+        Steamworks.SteamClient.SteamId = 10;
         Physics.gravity = new Vector3(0, -9.81f, 0);
     }
 }
