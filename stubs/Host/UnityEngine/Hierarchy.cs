@@ -7,7 +7,7 @@ namespace UnityEngine;
 
 public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
-public partial class Object : Il2CppObjectBase
+public partial class Object : Il2CppSystem.Object
 {
     private static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 

@@ -10,7 +10,7 @@ namespace UnityEngine
 
     public sealed partial class GameObject
     {
-        public static GameObject Find(string name) => Live.OfType<GameObject>().FirstOrDefault(g => g.name == name);
+        public static GameObject Find(string name) => name.Contains('/') ? FindPath(name) : Live.OfType<GameObject>().FirstOrDefault(g => g.name == name);
     }
 
     public partial class Object

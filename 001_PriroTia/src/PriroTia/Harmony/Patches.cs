@@ -50,7 +50,7 @@ namespace PriroTia.Harmony
         [HarmonyPrefix]
         public static void Prefix2(RoomDraftHelper __instance)
         {
-            PriroTiaMod.Logger.LogError($"Starting Room Draft");
+            PriroTiaMod.mls.LogError($"Starting Room Draft");
             draft = __instance;
             drafting = true;
             slotcount = 0;
@@ -290,9 +290,9 @@ namespace PriroTia.Harmony
                     if (opacity < 0)
                         opacity = 0;
                     labels[i].opacity -= 8;
-                    // The alpha is appended as two hex digits, giving an RGBA colour. For example,
-                    // 127 gives #FFFFFF7F.
-                    textStr = "<i><color=#FFFFFF" + opacity.ToString("X2") + ">" + labels[i].text + "</color></i>";
+                    // The alpha is appended as two hex digits, giving an RGBA colour, and fills
+                    // each {op} of the text. For example, 127 gives #FFFFFF7F.
+                    textStr = "<i><color=#FFFFFF" + opacity.ToString("X2") + ">" + labels[i].text.Replace("{op}", opacity.ToString("X2")) + "</color></i>";
                     // Rows are 50 px apart starting at y 40, so row 7 sits at 390.
                     GUI.Label(new Rect(0, 40 + 50 * labels[i].slot, Screen.width, 40), textStr, style);
                 }
