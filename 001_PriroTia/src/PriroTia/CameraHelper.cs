@@ -3,6 +3,7 @@
  * search, and returns it only if its cam is set.
  */
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace PriroTia;
 

@@ -9,6 +9,7 @@ using System.Linq;
 using Sandbox;
 using Sandbox.Arm;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace PriroTia;
 

@@ -19,6 +19,7 @@ public static class Engine
         Time.deltaTime = deltaTime;
         Time.time += deltaTime;
         Time.unscaledTime += deltaTime;
+        Time.unscaledDeltaTime = deltaTime;
         Time.frameCount++;
         foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().ToArray())
         {

@@ -7,6 +7,7 @@
 using ConnectorLib.JSON;
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

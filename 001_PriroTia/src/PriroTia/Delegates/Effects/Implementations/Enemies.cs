@@ -9,6 +9,8 @@
 using System.Linq;
 using ConnectorLib.JSON;
 using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 
