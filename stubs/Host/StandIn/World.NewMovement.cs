@@ -13,6 +13,7 @@ public static partial class World
     {
         GameProgressSaver.money = 0;
         var player = new GameObject("NewMovement").AddComponent<NewMovement>();
+        player.difficulty = 2;
         player.groundProperties = new GroundProperties();
         player.cc = new GameObject("Main Camera").AddComponent<CameraController>();
         player.cc.cam = player.cc.gameObject.AddComponent<Camera>();
