@@ -15,5 +15,6 @@ public static partial class World
         LoadControl();
         LoadMimic();
         LoadNewMovement();
+        LoadDraft();
     }
 }
