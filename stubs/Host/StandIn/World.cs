@@ -14,6 +14,7 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadNewMovement();
         LoadDraft();
         LoadSlots();
     }
