@@ -3,7 +3,7 @@
  * additively, together with an asset bundle, and the requested objects are copied out, kept across
  * scene loads and deactivated; the scene is then unloaded. addPreload registers entries,
  * checkPreload starts the loading coroutine once and reports whether it has finished, and
- * getPrefab hands out the stored copies. PriroTiaMod.preload holds the shared state: 0 means
+ * getPrefab hands out the stored copies. PriroTiaMod.Preload holds the shared state: 0 means
  * not started, 1 means loading and 2 means done. asyncops maps each scene to its load and unload
  * operations and drives the progress wait in preloadObjects.
  */
@@ -14,7 +14,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
 using HutongGames.PlayMaker;
-using Logger = UnityEngine.Logger;
 
 namespace PriroTia.Utilities;
 
@@ -66,13 +65,13 @@ public static class PrefabLoader {
     {
         // Returns false while loading has not started or is still running, and true only after
         // preloadObjects sets preload to 2. Only the first call starts the coroutine.
-        if (PriroTiaMod.preload == 0)
+        if (PriroTiaMod.Preload == 0)
         {
             PriroTiaMod.Instance.StartCoroutine(preloadObjects());
-            PriroTiaMod.preload++;
+            PriroTiaMod.Preload++;
             return false;
         }
-        else if (PriroTiaMod.preload == 1)
+        else if (PriroTiaMod.Preload == 1)
         {
             return false;
         }
@@ -183,7 +182,7 @@ public static class PrefabLoader {
             progress = asyncops.Values.Select(x => (x.Item1?.progress ?? 0f) * 0.5f + (x.Item2?.progress ?? 0f) * 0.5f).Average();
             yield return null;
         }
-        PriroTiaMod.preload = 2;
+        PriroTiaMod.Preload = 2;
     }
         
     private static IEnumerator GetObjects(string sceneName, List<PreloadInfo> loading)

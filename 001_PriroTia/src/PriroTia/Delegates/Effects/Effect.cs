@@ -48,4 +48,16 @@ public abstract class Effect
     /// group is in this code's conflicts, or, for an unstacked effect, the same code.
     /// </summary>
     protected bool HasConflict(EffectRequest request) => Mod.Scheduler?.HasConflict(this, request) ?? false;
+
+    protected static EffectResponse Success(uint id, string message = null) => EffectResponse.Success(id, message);
+
+    protected static EffectResponse Retry(uint id, string message = null) => EffectResponse.Retry(id, message);
+
+    protected static EffectResponse Finished(uint id, string message = null) => EffectResponse.Finished(id, message);
+
+    protected static EffectResponse Failure(uint id, string message = null) => EffectResponse.Failure(id, message);
+
+    protected static void ShowMsg(string viewer, string msg, string key = null) => PriroTiaMod.ShowMsg(viewer, msg, key);
+
+    protected static void LogDebug(string message) => PriroTiaMod.LogDebug(message);
 }

@@ -34,6 +34,14 @@ public class CameraFlip : Effect
 
     public CameraFlip(PriroTiaMod mod, NetworkClient client) : base(mod, client) { }
 
+    /// <summary>The scheduler ticks no paused effect: a flipped view is put back here through Tick, whose
+    /// pause branch calls this again once the view is back.</summary>
+    public override EffectResponse Pause(EffectRequest request)
+    {
+        if (m_flipped) Tick(request);
+        return base.Pause(request);
+    }
+
     public override EffectResponse Start(EffectRequest request)
     {
         try

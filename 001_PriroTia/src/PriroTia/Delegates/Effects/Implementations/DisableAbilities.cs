@@ -36,6 +36,15 @@ namespace PriroTia.Delegates.Effects.Implementations
         // every tick.
         private bool wasPaused = false; // Track pause state
 
+        public DisableAbilities(PriroTiaMod mod, NetworkClient client) : base(mod, client) { }
+
+        /// <summary>The scheduler ticks no paused effect: the pause branch of Tick runs here.</summary>
+        public override EffectResponse Pause(EffectRequest request)
+        {
+            Tick(request);
+            return base.Pause(request);
+        }
+
         public override EffectResponse Start(EffectRequest request)
         {
             try

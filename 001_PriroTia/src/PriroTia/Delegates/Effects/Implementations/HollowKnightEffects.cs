@@ -46,6 +46,18 @@ namespace PriroTia.Delegates.Effects.Implementations
         // logged only when the state changes, not on every tick.
         private bool wasPaused;
 
+        public GiveAbilities(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            priroTiaMod = mod;
+        }
+
+        /// <summary>The scheduler ticks no paused effect: the pause branch of Tick runs here.</summary>
+        public override EffectResponse Pause(EffectRequest request)
+        {
+            Tick(request);
+            return base.Pause(request);
+        }
+
         // Resolves the request code to a display name and a PlayerData bool field, refuses if the
         // player already has the ability, then sets the field to true. Each refusal returns
         // Failure, and so does any exception.

@@ -36,6 +36,13 @@ namespace PriroTia.Delegates.Effects.Implementations
 
         public InvertedControls(PriroTiaMod mod, NetworkClient client) : base(mod, client) { }
 
+        /// <summary>The scheduler ticks no paused effect: the pause branch of Tick runs here.</summary>
+        public override EffectResponse Pause(EffectRequest request)
+        {
+            Tick(request);
+            return base.Pause(request);
+        }
+
         public override EffectResponse Start(EffectRequest request)
         {
             try

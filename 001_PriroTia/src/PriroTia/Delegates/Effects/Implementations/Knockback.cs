@@ -29,6 +29,11 @@ namespace PriroTia.Delegates.Effects.Implementations
         // than the enumerator.
         private Coroutine knockbackCoroutine;
 
+        public Knockback(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            this.mod = mod;
+        }
+
         public override EffectResponse Start(EffectRequest request)
         {
             try
