@@ -33,7 +33,7 @@ public static partial class World
         hero.gameObject.AddComponent<Collider2D>();
         hero.playerData = new PlayerData
         {
-            health = 5, maxHealth = 5, maxHealthBase = 5, silkMax = 9, beamDamage = 10, nailDamage = 5,
+            health = 5, maxHealth = 5, maxHealthBase = 5, silkMax = 9, beamDamage = 10, nailDamage = 6,
             hasDash = true, hasDoubleJump = true,
         };
 

@@ -31,6 +31,7 @@ public partial class Object : Il2CppSystem.Object
     {
         var copy = new GameObject(original.name);
         copy.SetActive(original.activeSelf);
+        (copy.layer, copy.tag) = (original.layer, original.tag);
         copy.transform.parent = parent;
         copy.transform.position = original.transform.position;
         copy.transform.localScale = original.transform.localScale;
