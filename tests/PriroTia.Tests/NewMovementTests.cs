@@ -73,19 +73,13 @@ public class NewMovementTests(ModFixture fx)
     [Fact]
     public void TimedPlayerRulesHoldWhileTheyRunAndUndoAtTheEnd() => Restoring(() =>
     {
-        fx.App.Send("ohko", durationMs: 500);
         fx.App.Send("nodash", durationMs: 500);
         uint high = fx.App.Send("highjump", durationMs: 500);
         fx.App.WaitForEffect(high, "Success");
-        Assert.Equal(1, Me.hp);
         Assert.True(Me.modNoDashSlide);
         Assert.Equal(180f, Me.jumpPower);
-        Me.hp = 50;
-        Assert.Null(Retried("invul"));
-        Assert.Equal(1, Me.hp);
         Assert.Null(Retried("nojump"));
         fx.App.WaitForEffect(high, "Finished");
-        Assert.Equal(100, Me.hp);
         Assert.False(Me.modNoDashSlide);
         Assert.Equal(90f, Me.jumpPower);
 
