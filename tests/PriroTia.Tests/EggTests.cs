@@ -1,0 +1,199 @@
+using Last.Management;
+using UnityEngine;
+
+namespace PriroTia.Tests;
+
+/// <summary>The egg family's effects through the running mod: egg state, course progress, pushes, the narrator and the timed physics.</summary>
+[Collection("mod")]
+public class EggTests(ModFixture fx)
+{
+    private static global::World W => global::World.instance;
+    private static EggController Egg => W.egg;
+    private static float Private(object obj, string name) => obj.GetProperty<float>(name);
+
+    /// <summary>Runs body with the egg world put back afterwards (whole egg, fragility, raw egg, narrator, save, forces, camera).</summary>
+    private static void Restoring(Action body)
+    {
+        try { body(); }
+        finally
+        {
+            Egg.coreData.yolkState = false;
+            Egg.coreData.fragility = 2.5f;
+            Egg.coreData.freeze = false;
+            Egg.coreData.rigidbody.addedForce = Vector3.zero;
+            Egg.SetProperty("eggJumpForce", 10f);
+            Egg.fullCrack = null;
+            Egg.preCrack = null;
+            Egg.semiCrack = null;
+            W.rawEgg.fryProgress = 0;
+            W.rawEgg.SetProperty("startRebuildProgress", 0f);
+            W.narrator.line = null;
+            Persistent.instance.saveData.progress = 10;
+            Il2CppSystem.SingletonMonoBehaviour<GameStateTracker>.instance.CurrentState = GameStates.Field;
+        }
+    }
+
+    private void Ok(string code) => fx.App.WaitForEffect(fx.App.Send(code), "Success");
+
+    private void Retry(string code) => fx.App.WaitForEffect(fx.App.Send(code), "Retry");
+
+    /// <summary>Waits until every one of the effects has answered with the status.</summary>
+    private void AllAnswer(uint[] ids, string status)
+    {
+        var left = new HashSet<uint>(ids);
+        fx.App.WaitFor(m => (string)m["status"] == status && left.Remove((uint)m["id"]) && left.Count == 0);
+    }
+
+    [Fact]
+    public void BreakDamageRepairFryAndUnfryChangeTheEgg() => Restoring(() =>
+    {
+        Ok("break");
+        Assert.Equal((Egg.highestPoint, Egg.lowestPoint, false), Egg.fullCrack);
+        Egg.transform.position = new Vector3(1, 2, 3);
+        Ok("damage");
+        Assert.Equal((new Vector3(1, 2.3f, 3), 32f), Egg.preCrack);
+        Assert.Equal(32f, Egg.semiCrack);
+        Ok("repair");
+        Assert.Equal(1.5f, Egg.coreData.fragility);
+
+        Egg.coreData.yolkState = true;
+        Ok("fry");
+        Assert.Equal(180.1f, W.rawEgg.fryProgress, 3);
+        Ok("unfry");
+        Assert.Equal(0f, W.rawEgg.fryProgress);
+        Ok("repair");
+        Assert.Equal(100f, Private(W.rawEgg, "startRebuildProgress"));
+    });
+
+    [Fact]
+    public void EggStateGuardsRetryAndLeaveTheEggAsItIs() => Restoring(() =>
+    {
+        Retry("fry");
+        Retry("unfry");
+        Assert.Equal(0f, W.rawEgg.fryProgress);
+
+        Egg.coreData.yolkState = true;
+        Retry("break");
+        Retry("damage");
+        Assert.Null(Egg.fullCrack);
+        Assert.Null(Egg.preCrack);
+        Retry("unfry");
+        W.rawEgg.fryProgress = 5;
+        Retry("fry");
+        Assert.Equal(5f, W.rawEgg.fryProgress);
+    });
+
+    [Fact]
+    public void RepairFloorsFragilityAtZeroAndRetriesThere() => Restoring(() =>
+    {
+        Egg.coreData.fragility = 0.4f;
+        Ok("repair");
+        Assert.Equal(0f, Egg.coreData.fragility);
+        Retry("repair");
+        Assert.Equal(0f, Egg.coreData.fragility);
+    });
+
+    [Fact]
+    public void DamageIsTheEggsNotTheMimicPlayers() => Restoring(() =>
+    {
+        var me = Hub.s.PData.main.MyAvatar;
+        long hp = me.netSyncActorData.hp;
+        Ok("damage");
+        Assert.NotNull(Egg.preCrack);
+        Assert.Equal(hp, me.netSyncActorData.hp);
+    });
+
+    [Fact]
+    public void NextPrevAndBottomMoveAlongTheCourse() => Restoring(() =>
+    {
+        int swaps = W.progress.biomeSwaps, unstuck = Egg.unstuckCount;
+        Ok("next");
+        Assert.Equal(15, Persistent.instance.saveData.progress);
+        Ok("prev");
+        Assert.Equal(10, Persistent.instance.saveData.progress);
+        Ok("bottom");
+        Assert.Equal(0, Persistent.instance.saveData.progress);
+        Assert.Equal(swaps + 3, W.progress.biomeSwaps);
+        Assert.Equal(unstuck + 3, Egg.unstuckCount);
+    });
+
+    [Fact]
+    public void NextAtTheTopAndPrevAtTheBottomRetry() => Restoring(() =>
+    {
+        int swaps = W.progress.biomeSwaps;
+        Persistent.instance.saveData.progress = 35;
+        Retry("next");
+        Persistent.instance.saveData.progress = 0;
+        Retry("prev");
+        Assert.Equal(0, Persistent.instance.saveData.progress);
+        Assert.Equal(swaps, W.progress.biomeSwaps);
+    });
+
+    [Fact]
+    public void LaunchesAndShovesAddTheirForceToTheEgg() => Restoring(() =>
+    {
+        Rigidbody body = Egg.coreData.rigidbody;
+        (string code, Vector3 force)[] pushes =
+        [
+            ("launch", new(0, 1000, 0)), ("launch_big", new(0, 2000, 0)), ("shove_forward", new(0, 0, 1000)),
+            ("shove_back", new(0, 0, -1000)), ("shove_left", new(-1000, 0, 0)), ("shove_right", new(1000, 0, 0)),
+        ];
+        foreach ((string code, Vector3 force) in pushes)
+        {
+            Vector3 before = body.addedForce;
+            Ok(code);
+            Assert.Equal(before + force, body.addedForce);
+        }
+    });
+
+    [Fact]
+    public void NarratorPlaysItsLineAndRetriesWhileOnePlays() => Restoring(() =>
+    {
+        W.narrator.narratorEnabled = W.narrator.active = false;
+        Ok("narrate_fall");
+        Assert.True(W.narrator.narratorEnabled && W.narrator.active);
+        Assert.Equal("progressloss", W.narrator.line);
+        Retry("narrate_fail");
+        Assert.Equal("progressloss", W.narrator.line);
+
+        W.narrator.line = null;
+        Retry("narrate_foul");
+        Assert.Equal("foul", W.narrator.line);
+    });
+
+    [Fact]
+    public void TimedPhysicsApplyPauseWithTheGameAndAreUndoneAtFinished() => Restoring(() =>
+    {
+        Transform[] scaled = [Egg.transform, W.rawEgg.transform, Egg.shell.transform];
+        var lens = ((Cinemachine.CinemachineVirtualCamera)W.GetProperty<Cinemachine.CinemachinePOV>("pov").VirtualCamera);
+        uint[] ids = new[] { "jump_high", "scale_50", "speed_zero", "grav_anti", "fov_wide" }.Select(code => fx.App.Send(code, durationMs: 500)).ToArray();
+        AllAnswer(ids, "Success");
+        StandIn.Engine.RunFrame();
+        Assert.Equal(20f, Private(Egg, "eggJumpForce"));
+        Assert.All(scaled, t => Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), t.localScale));
+        Assert.Equal((0f, 0f, true), (Private(Egg, "maxAngularVelocity"), Private(Egg, "accelerationSpeed"), Egg.coreData.freeze));
+        Assert.Equal(9.81f * 0.5f, Physics.gravity.y, 3);
+        Assert.Equal(120f, lens.m_Lens.FieldOfView);
+
+        Il2CppSystem.SingletonMonoBehaviour<GameStateTracker>.instance.CurrentState = GameStates.GameOver;
+        AllAnswer(ids, "Paused");
+        Il2CppSystem.SingletonMonoBehaviour<GameStateTracker>.instance.CurrentState = GameStates.Field;
+        AllAnswer(ids, "Finished");
+        Assert.Equal(10f, Private(Egg, "eggJumpForce"));
+        Assert.All(scaled, t => Assert.Equal(Vector3.one, t.localScale));
+        Assert.Equal((10f, 6f, false), (Private(Egg, "maxAngularVelocity"), Private(Egg, "accelerationSpeed"), Egg.coreData.freeze));
+        Assert.Equal(-9.81f, Physics.gravity.y, 3);
+        Assert.Equal(60f, lens.m_Lens.FieldOfView);
+    });
+
+    [Fact]
+    public void TimedCodesRunFifteenSecondsAndOneGroupRunsTogether() => Restoring(() =>
+    {
+        uint high = fx.App.Send("jump_high");
+        Assert.Equal(15000, (long)fx.App.WaitForEffect(high, "Success")["timeRemaining"]);
+        uint low = fx.App.Send("jump_low");
+        fx.App.WaitForEffect(low, "Success");
+        foreach (uint id in new[] { high, low }) fx.App.Send(null, type: ConnectorLib.JSON.RequestType.Stop, id: id);
+        AllAnswer([high, low], "Finished");
+    });
+}
