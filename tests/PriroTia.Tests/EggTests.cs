@@ -1,4 +1,5 @@
 using Last.Management;
+using PriroTia.Harmony;
 using UnityEngine;
 
 namespace PriroTia.Tests;
@@ -33,7 +34,17 @@ public class EggTests(ModFixture fx)
         }
     }
 
-    private void Ok(string code) => fx.App.WaitForEffect(fx.App.Send(code), "Success");
+    /// <summary>The texts of the notices added while the action ran.</summary>
+    private static string[] Shown(Action action)
+    {
+        var before = Patches.labels.ToList();
+        action();
+        return Patches.labels.Except(before).Select(l => l.text).ToArray();
+    }
+
+    /// <summary>The code succeeds and shows its text with the viewer's name.</summary>
+    private void Ok(string code, string text) =>
+        Assert.Contains(Shown(() => fx.App.WaitForEffect(fx.App.Send(code), "Success")), t => t.Contains("tester") && t.Contains(text));
 
     private void Retry(string code) => fx.App.WaitForEffect(fx.App.Send(code), "Retry");
 
@@ -47,21 +58,21 @@ public class EggTests(ModFixture fx)
     [Fact]
     public void BreakDamageRepairFryAndUnfryChangeTheEgg() => Restoring(() =>
     {
-        Ok("break");
+        Ok("break", "broke the egg");
         Assert.Equal((Egg.highestPoint, Egg.lowestPoint, false), Egg.fullCrack);
         Egg.transform.position = new Vector3(1, 2, 3);
-        Ok("damage");
+        Ok("damage", "damaged the egg");
         Assert.Equal((new Vector3(1, 2.3f, 3), 32f), Egg.preCrack);
         Assert.Equal(32f, Egg.semiCrack);
-        Ok("repair");
+        Ok("repair", "repaired the egg");
         Assert.Equal(1.5f, Egg.coreData.fragility);
 
         Egg.coreData.yolkState = true;
-        Ok("fry");
+        Ok("fry", "fried the egg");
         Assert.Equal(180.1f, W.rawEgg.fryProgress, 3);
-        Ok("unfry");
+        Ok("unfry", "unfried the egg");
         Assert.Equal(0f, W.rawEgg.fryProgress);
-        Ok("repair");
+        Ok("repair", "repaired the egg");
         Assert.Equal(100f, Private(W.rawEgg, "startRebuildProgress"));
     });
 
@@ -87,7 +98,7 @@ public class EggTests(ModFixture fx)
     public void RepairFloorsFragilityAtZeroAndRetriesThere() => Restoring(() =>
     {
         Egg.coreData.fragility = 0.4f;
-        Ok("repair");
+        Ok("repair", "repaired the egg");
         Assert.Equal(0f, Egg.coreData.fragility);
         Retry("repair");
         Assert.Equal(0f, Egg.coreData.fragility);
@@ -98,7 +109,7 @@ public class EggTests(ModFixture fx)
     {
         var me = Hub.s.PData.main.MyAvatar;
         long hp = me.netSyncActorData.hp;
-        Ok("damage");
+        Ok("damage", "damaged the egg");
         Assert.NotNull(Egg.preCrack);
         Assert.Equal(hp, me.netSyncActorData.hp);
     });
@@ -107,11 +118,11 @@ public class EggTests(ModFixture fx)
     public void NextPrevAndBottomMoveAlongTheCourse() => Restoring(() =>
     {
         int swaps = W.progress.biomeSwaps, unstuck = Egg.unstuckCount;
-        Ok("next");
+        Ok("next", "sent you to the next area");
         Assert.Equal(15, Persistent.instance.saveData.progress);
-        Ok("prev");
+        Ok("prev", "sent you to the last area");
         Assert.Equal(10, Persistent.instance.saveData.progress);
-        Ok("bottom");
+        Ok("bottom", "sent you to the bottom");
         Assert.Equal(0, Persistent.instance.saveData.progress);
         Assert.Equal(swaps + 3, W.progress.biomeSwaps);
         Assert.Equal(unstuck + 3, Egg.unstuckCount);
@@ -141,7 +152,7 @@ public class EggTests(ModFixture fx)
         foreach ((string code, Vector3 force) in pushes)
         {
             Vector3 before = body.addedForce;
-            Ok(code);
+            Ok(code, code.StartsWith("launch") ? "launched your egg" : "shoved your egg");
             Assert.Equal(before + force, body.addedForce);
         }
     });
@@ -150,7 +161,7 @@ public class EggTests(ModFixture fx)
     public void NarratorPlaysItsLineAndRetriesWhileOnePlays() => Restoring(() =>
     {
         W.narrator.narratorEnabled = W.narrator.active = false;
-        Ok("narrate_fall");
+        Ok("narrate_fall", "triggered the narrator");
         Assert.True(W.narrator.narratorEnabled && W.narrator.active);
         Assert.Equal("progressloss", W.narrator.line);
         Retry("narrate_fail");
@@ -166,8 +177,15 @@ public class EggTests(ModFixture fx)
     {
         Transform[] scaled = [Egg.transform, W.rawEgg.transform, Egg.shell.transform];
         var lens = ((Cinemachine.CinemachineVirtualCamera)W.GetProperty<Cinemachine.CinemachinePOV>("pov").VirtualCamera);
-        uint[] ids = new[] { "jump_high", "scale_50", "speed_zero", "grav_anti", "fov_wide" }.Select(code => fx.App.Send(code, durationMs: 500)).ToArray();
-        AllAnswer(ids, "Success");
+        uint[] ids = null;
+        string[] shown = Shown(() =>
+        {
+            ids = new[] { "jump_high", "scale_50", "speed_zero", "grav_anti", "fov_wide" }.Select(code => fx.App.Send(code, durationMs: 500)).ToArray();
+            AllAnswer(ids, "Success");
+        });
+        Assert.Equal(4, shown.Length);
+        foreach (string text in new[] { "changed your jump height", "changed your speed", "changed gravity", "adjusted the camera" })
+            Assert.Contains(shown, t => t.Contains("tester") && t.Contains(text));
         StandIn.Engine.RunFrame();
         Assert.Equal(20f, Private(Egg, "eggJumpForce"));
         Assert.All(scaled, t => Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), t.localScale));
