@@ -14,7 +14,9 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadNewMovement();
         LoadDraft();
+        LoadSlots();
         LoadEgg();
     }
 }
