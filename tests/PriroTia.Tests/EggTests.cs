@@ -12,7 +12,7 @@ public class EggTests(ModFixture fx)
     private static EggController Egg => W.egg;
     private static float Private(object obj, string name) => obj.GetProperty<float>(name);
 
-    /// <summary>Runs body with the egg world put back afterwards (whole egg, fragility, raw egg, narrator, save, forces, camera).</summary>
+    /// <summary>Runs body with the egg world put back afterwards (whole egg, fragility, forces, raw egg, narrator, save, game state).</summary>
     private static void Restoring(Action body)
     {
         try { body(); }
@@ -105,13 +105,17 @@ public class EggTests(ModFixture fx)
     });
 
     [Fact]
-    public void DamageIsTheEggsNotTheMimicPlayers() => Restoring(() =>
+    public void DamageAndLaunchAreTheEggsNotTheOtherGamesPlayers() => Restoring(() =>
     {
         var me = Hub.s.PData.main.MyAvatar;
         long hp = me.netSyncActorData.hp;
+        int launches = MonoSingleton<NewMovement>.Instance.launches.Count;
         Ok("damage", "damaged the egg");
+        Ok("launch", "launched your egg");
         Assert.NotNull(Egg.preCrack);
+        Assert.Equal(new Vector3(0, 1000, 0), Egg.coreData.rigidbody.addedForce);
         Assert.Equal(hp, me.netSyncActorData.hp);
+        Assert.Equal(launches, MonoSingleton<NewMovement>.Instance.launches.Count);
     });
 
     [Fact]
