@@ -5,11 +5,13 @@ namespace PriroTia;
 
 /// <summary>
 /// The room-drafting game's PlayMaker machines by name, the stats logger that the Awake prefix
-/// keeps, and the on-screen notices of the later effects.
+/// keeps, the draft timer's countdown, and the on-screen notices of the later effects.
 /// </summary>
 public partial class PriroTiaMod
 {
     public static StatsLogger StatsLogger;
+
+    private static float s_draftSecond;
 
     /// <summary>The live PlayMaker machine of that name; null when there is none.</summary>
     public static PlayMakerFSM getScript(string name)
@@ -39,4 +41,18 @@ public partial class PriroTiaMod
     /// the label's alpha. The key is not read.
     /// </summary>
     public static void ShowMsg(string viewer, string msg, string key = null) => Harmony.Patches.ShowMsg(viewer, msg);
+
+    /// <summary>Counts the redrafts' timer down by one each second.</summary>
+    private static void TickDraftTimer()
+    {
+        if (Harmony.Patches.drafttimer <= 0)
+        {
+            s_draftSecond = 0f;
+            return;
+        }
+        s_draftSecond += Time.deltaTime;
+        if (s_draftSecond < 1f) return;
+        s_draftSecond -= 1f;
+        Harmony.Patches.drafttimer--;
+    }
 }

@@ -572,6 +572,7 @@ namespace PriroTia
 			}
 
 			Scheduler?.Tick();
+			TickDraftTimer();
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle

@@ -48,7 +48,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Any exception is logged and answered with Retry. That includes a HUD object
                 // missing from the scene, which makes GetComponent run on null.
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
                 return EffectResponse.Retry(request.ID, null);
             }
             

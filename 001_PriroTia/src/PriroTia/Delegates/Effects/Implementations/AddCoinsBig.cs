@@ -48,7 +48,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Exceptions, such as a missing HUD object, are logged and answered with Retry
                 // instead of failure.
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
                 return EffectResponse.Retry(request.ID, null);
             }
 

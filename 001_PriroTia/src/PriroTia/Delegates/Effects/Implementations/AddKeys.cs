@@ -42,12 +42,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 TextMeshPro text = GameObject.Find("/__SYSTEM/HUD/Keys/Keys Icon/Key #").GetComponent<TextMeshPro>();
                 text.SetText(increase.ToString());
 
-                Patches.ShowMsg(request.viewer, "{viewer} gave you a key");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} gave you a key");
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

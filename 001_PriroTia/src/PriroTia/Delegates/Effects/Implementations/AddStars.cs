@@ -40,12 +40,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // checked throws on overflow, so the catch retries and the total stays as it was.
                 star.value = checked(star.value + 1);
 
-                Patches.ShowMsg(request.viewer, "{viewer} gave you 1 star");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} gave you 1 star");
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

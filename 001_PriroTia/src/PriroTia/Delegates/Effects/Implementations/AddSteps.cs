@@ -41,12 +41,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 num.value = 5;
                 script.SendEvent("Event 0");
 
-                Patches.ShowMsg(request.viewer, "{viewer} gave you 5 steps");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} gave you 5 steps");
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

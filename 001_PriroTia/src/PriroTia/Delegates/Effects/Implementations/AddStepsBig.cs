@@ -41,16 +41,16 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // read the new values when "Update" is sent.
                 script.SendEvent("Event 5");
                 num.value = 25;
-                PriroTiaMod.Logger.LogError("steps text: - " + text.value);
+                PriroTiaMod.mls.LogError("steps text: - " + text.value);
                 text.value = "+25";
                 script.SendEvent("Update");
 
-                Patches.ShowMsg(request.viewer, "{viewer} gave you 25 steps");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} gave you 25 steps");
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -37,12 +37,12 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 firstPersonController.m_WalkSpeed *= mult;
                 firstPersonController.m_RunSpeed *= mult;
-                Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
                 return EffectResponse.Success(request.ID);
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
         }
@@ -69,11 +69,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // Zeroing marks the boost as over, so Tick returns early from now on.
                 oldwalk = 0f;
                 oldrun = 0f;
-                Patches.ShowMsg(request.viewer, "Movement speed has worn off");
+                Harmony.Patches.ShowMsg(request.viewer, "Movement speed has worn off");
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
             }
             return EffectResponse.Finished(request.ID);
         }
@@ -101,12 +101,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 firstPersonController._actualRunSpeed = firstPersonController.m_RunSpeed;
                 firstPersonController._actualWalkSpeed = firstPersonController.m_WalkSpeed;
 
-                PriroTiaMod.Logger.LogError("player can move " + firstPersonController.CanMove);
-                PriroTiaMod.Logger.LogError("player enabled " + firstPersonController.enabled);
+                PriroTiaMod.mls.LogError("player can move " + firstPersonController.CanMove);
+                PriroTiaMod.mls.LogError("player enabled " + firstPersonController.enabled);
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
             }
             return null;
         }

@@ -15,20 +15,20 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Only one next-room override can be pending. A queued room or colour makes this
                 // retry until both are empty again.
-                if (Patches.roomover != "" || Patches.roomcolor != "")
+                if (Harmony.Patches.roomover != "" || Harmony.Patches.roomcolor != "")
                 {
                     return EffectResponse.Retry(request.ID);
                 }
 
                 // The colour is the part after the underscore, e.g. "color_gear" gives "gear".
-                Patches.roomcolor = request.code.Split('_')[1];
-                Patches.ShowMsg(request.viewer, "{viewer} made the next room " + Patches.roomcolor);
+                Harmony.Patches.roomcolor = request.code.Split('_')[1];
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} made the next room " + Harmony.Patches.roomcolor);
 
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

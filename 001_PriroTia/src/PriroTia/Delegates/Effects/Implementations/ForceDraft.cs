@@ -14,7 +14,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             try
             {
                 // Retried while any room or colour override is pending, so at most one is queued.
-                if (Patches.roomover!= "" || Patches.roomcolor != "")
+                if (Harmony.Patches.roomover!= "" || Harmony.Patches.roomcolor != "")
                 {
                     return EffectResponse.Retry(request.ID);
                 }
@@ -23,13 +23,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                 string value = request.code.Split('_')[1];
                 value = value.Replace("-", " ");
                 value = value.Replace(" and ", " & ");
-                Patches.roomover = value;
-                Patches.ShowMsg(request.viewer, "{viewer} made the next room " + Patches.roomover);
+                Harmony.Patches.roomover = value;
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} made the next room " + Harmony.Patches.roomover);
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

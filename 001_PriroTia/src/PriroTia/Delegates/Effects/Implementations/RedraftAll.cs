@@ -17,7 +17,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Retried unless drafting is set and drafttimer is zero. Each redraft sets the
                 // timer to 30, so back-to-back redrafts wait.
-                if (Patches.drafting == false || Patches.drafttimer > 0)
+                if (Harmony.Patches.drafting == false || Harmony.Patches.drafttimer > 0)
                 {
                     return EffectResponse.Retry(request.ID);
                 }
@@ -32,18 +32,18 @@ namespace PriroTia.Delegates.Effects.Implementations
                 slot.Value = 1;
 
                 string s = "";
-                Patches.slotcount = 0;
-                Patches.drafttimer = 30;
+                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.drafttimer = 30;
                 script.SendEvent("Pick a Plan");
                 script.SendEvent("Update");
 
-                Patches.ShowMsg(request.viewer, "{viewer} redrafted the rooms");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} redrafted the rooms");
 
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -16,12 +16,12 @@ namespace PriroTia.Delegates.Effects.Implementations
             try
             {
                 // Needs drafting set and drafttimer at zero.
-                if (Patches.drafting == false || Patches.drafttimer > 0)
+                if (Harmony.Patches.drafting == false || Harmony.Patches.drafttimer > 0)
                 {
                     return EffectResponse.Retry(request.ID);
                 }
                 // No room or colour override may already be pending, or the request is retried.
-                if (Patches.roomover != "" || Patches.roomcolor != "")
+                if (Harmony.Patches.roomover != "" || Harmony.Patches.roomcolor != "")
                 {
                     return EffectResponse.Retry(request.ID);
                 }
@@ -31,11 +31,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 PlayMakerFSM script = PriroTiaMod.getScript("MASTER PICKER - OVERRIDE");
                 string s = "";
                 // drafttimer 30 blocks further redraft effects until it is back to zero.
-                Patches.slotcount = 0;
-                Patches.drafttimer = 30;
+                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.drafttimer = 30;
                 // roomcolor and coloronce are set before "Pick a Plan" is sent.
-                Patches.roomcolor = param;
-                Patches.coloronce = true;
+                Harmony.Patches.roomcolor = param;
+                Harmony.Patches.coloronce = true;
                 FsmInt slot = PriroTiaMod.getVariableInt(script, "SLOT");
                 if (slot == null)
                 {
@@ -45,13 +45,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                 script.SendEvent("Pick a Plan");
                 script.SendEvent("Update");
 
-                Patches.ShowMsg(request.viewer, "{viewer} redrafted " + param + " rooms");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} redrafted " + param + " rooms");
 
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -16,7 +16,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             try
             {
                 // Retried until a draft is active and drafttimer has returned to zero.
-                if (Patches.drafting == false || Patches.drafttimer > 0)
+                if (Harmony.Patches.drafting == false || Harmony.Patches.drafttimer > 0)
                 {
                     return EffectResponse.Retry(request.ID);
                 }
@@ -33,21 +33,21 @@ namespace PriroTia.Delegates.Effects.Implementations
                 slot.Value = 1;
 
                 // drafttimer 30 makes other redraft effects retry until it is zero again.
-                Patches.slotcount = 0;
-                Patches.drafttimer = 30;
+                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.drafttimer = 30;
 
                 // The 1-based slot in the code maps to the 0-based slotlock, e.g. "redraft_3"
                 // gives 2. Any other value leaves slotlock unchanged.
                 switch (param)
                 {
                     case "1":
-                        Patches.slotlock = 0;
+                        Harmony.Patches.slotlock = 0;
                         break;
                     case "2":
-                        Patches.slotlock = 1;
+                        Harmony.Patches.slotlock = 1;
                         break;
                     case "3":
-                        Patches.slotlock = 2;
+                        Harmony.Patches.slotlock = 2;
                         break;
                 }
                 // SLOT, slotcount, drafttimer and slotlock are all set before "Pick a Plan", then
@@ -55,13 +55,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                 script.SendEvent(s);
                 script.SendEvent("Update");
 
-                Patches.ShowMsg(request.viewer, "{viewer} redrafted a room");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} redrafted a room");
 
 
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -48,11 +48,11 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 p.m_WalkSpeed *= mult;
                 p.m_RunSpeed *= mult;
-                Harmony.Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} decreased your movement speed");
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
             return EffectResponse.Success(request.ID);
@@ -86,7 +86,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
             }
 
             return EffectResponse.Finished(request.ID);
@@ -114,7 +114,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
             }
 
             return null;

@@ -59,7 +59,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // If a HUD object is missing, Find returns null, the next call throws, and the
                 // request is logged and retried.
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 
@@ -107,7 +107,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -55,7 +55,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             catch (Exception e)
             {
                 // A missing HUD object or component throws; it is logged and the request retried.
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 
@@ -105,7 +105,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

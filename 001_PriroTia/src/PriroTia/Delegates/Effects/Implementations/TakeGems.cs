@@ -56,7 +56,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Find returns null for a missing HUD object, so the next call throws; the request
                 // is logged and retried.
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 
@@ -105,7 +105,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

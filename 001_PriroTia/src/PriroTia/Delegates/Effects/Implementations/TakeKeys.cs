@@ -56,7 +56,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // A missing HUD object makes the next call throw; the request is logged and
                 // retried.
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 
@@ -105,7 +105,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception e)
             {
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

@@ -48,7 +48,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 steps = PriroTiaMod.getVariableInt(m_Fsm, "AddSteps");
                 m_Fsm.SendEvent("Event 5");
                 steps.value = -5;
-                PriroTiaMod.Logger.LogError($"steps text: - {sign.value}");
+                PriroTiaMod.mls.LogError($"steps text: - {sign.value}");
                 sign.value = "-5";
                 m_Fsm.SendEvent("Update");
 
@@ -59,7 +59,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             catch (Exception e)
             {
                 // Any exception is logged and the request retried.
-                PriroTiaMod.Logger.LogError($"{e.Message}");
+                PriroTiaMod.mls.LogError($"{e.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 

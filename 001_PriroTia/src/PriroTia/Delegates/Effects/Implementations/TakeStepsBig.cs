@@ -48,14 +48,14 @@ namespace PriroTia.Delegates.Effects.Implementations
                 fsm.SendEvent("Event 5");
                 newSteps.value = -25;
 
-                PriroTiaMod.Logger.LogError($"steps text: - {text.value}");
+                PriroTiaMod.mls.LogError($"steps text: - {text.value}");
                 text.value = "-25";
                 fsm.SendEvent("Update");
-                Patches.ShowMsg(request.viewer, "{viewer} took 25 steps");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} took 25 steps");
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
                 return EffectResponse.Retry(request.ID);
             }
             // Success is reached only if no step above threw.

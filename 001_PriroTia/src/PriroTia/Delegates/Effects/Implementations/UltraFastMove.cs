@@ -43,12 +43,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 localPlayer.m_WalkSpeed *= mult;
                 localPlayer.m_RunSpeed *= mult;
 
-                Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
 
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
                 return EffectResponse.Retry(request.ID);
             }
 
@@ -77,11 +77,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 localPlayer._actualRunSpeed = localPlayer.m_RunSpeed;
                 localPlayer._actualWalkSpeed = localPlayer.m_WalkSpeed;
 
-                Patches.ShowMsg(request.viewer, "Movement speed has worn off");
+                Harmony.Patches.ShowMsg(request.viewer, "Movement speed has worn off");
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
             }
             return EffectResponse.Finished(request.ID);
         }
@@ -110,7 +110,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
             }
 
             return null;

@@ -42,12 +42,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 localPlayer.m_WalkSpeed *= mult;
                 localPlayer.m_RunSpeed *= mult;
 
-                Patches.ShowMsg(request.viewer, "{viewer} decreased your movement speed");
+                Harmony.Patches.ShowMsg(request.viewer, "{viewer} decreased your movement speed");
 
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
                 return EffectResponse.Retry(request.ID);
             }
             return EffectResponse.Success(request.ID);
@@ -79,12 +79,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 oldwalk = 0;
                 oldrun = 0;
 
-                Patches.ShowMsg(request.viewer, "Movement speed has worn off");
+                Harmony.Patches.ShowMsg(request.viewer, "Movement speed has worn off");
 
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
             }
             return EffectResponse.Finished(request.ID);
         }
@@ -108,7 +108,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch (Exception ex)
             {
-                PriroTiaMod.Logger.LogError($"{ex.Message}");
+                PriroTiaMod.mls.LogError($"{ex.Message}");
             }
 
             return null;
