@@ -20,7 +20,7 @@ public partial class RoomCard
 /// <summary>Every room template; null where none matches.</summary>
 public partial class RoomDatabase
 {
-    public List<RoomTemplate> Rooms { get; } = new();
+    internal List<RoomTemplate> Rooms { get; } = new();
 
     public RoomTemplate GetRoom(GameObject prefab) => Rooms.FirstOrDefault(r => r.Prefab == prefab);
 
@@ -36,7 +36,7 @@ public partial class PlayMakerArrayListProxy
 /// <summary>The cards still to be drawn, the top one first; PickTop takes it off the deck.</summary>
 public partial class RoomDeck : MonoBehaviour
 {
-    public List<RoomTemplate> Cards { get; } = new();
+    internal List<RoomTemplate> Cards { get; } = new();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public RoomCard PickTop(bool draft)
@@ -58,8 +58,8 @@ public partial class RoomDraftHelper : MonoBehaviour
     public PlayMakerArrayListProxy GreenRooms = new(), BlueRooms = new(), RedRooms = new(), BedroomRooms = new(), ShopRooms = new(),
         HallwayRooms = new(), GearRooms = new(), TimeRooms = new(), DeadEnds = new(), FourWays = new();
 
-    public RoomDeck Deck;
-    public PlayMakerFSM Picker;
+    internal RoomDeck Deck;
+    internal PlayMakerFSM Picker;
 
     /// <summary>The cards on offer, slot 1 first.</summary>
     public RoomCard[] Drawn { get; } = new RoomCard[3];

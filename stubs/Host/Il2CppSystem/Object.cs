@@ -15,7 +15,7 @@ namespace Il2CppSystem.Collections
     {
         private readonly System.Collections.Generic.List<Il2CppSystem.Object> m_items = new();
 
-        public int Add(Il2CppSystem.Object value)
+        internal int Add(Il2CppSystem.Object value)
         {
             m_items.Add(value);
             return m_items.Count - 1;
