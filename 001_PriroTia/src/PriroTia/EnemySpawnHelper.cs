@@ -14,6 +14,8 @@ using HarmonyLib;
 using MMBiomeGeneration;
 using MMRoomGeneration;
 using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 namespace PriroTia;
 

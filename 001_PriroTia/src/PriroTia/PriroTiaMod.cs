@@ -506,7 +506,7 @@ namespace PriroTia
 			}
 
 			mls.LogInfo($"PriroTia Initialized");
-			AddComponent<FrameDriver>();
+			m_frameDriver = AddComponent<FrameDriver>();
 		}
 
 		/// <summary>

@@ -48,7 +48,7 @@ public partial class MonoBehaviour
     public Coroutine StartCoroutine(IEnumerator routine)
     {
         if (FindObjectOfType<CoroutineRunner>() == null) new GameObject("Coroutines").AddComponent<CoroutineRunner>();
-        var coroutine = new Coroutine(routine);
+        var coroutine = new Coroutine(routine) { owner = this };
         s_running.Add(coroutine);
         return coroutine;
     }

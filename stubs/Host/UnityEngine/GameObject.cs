@@ -20,13 +20,19 @@ public sealed partial class GameObject : Object
 
     public bool activeInHierarchy => m_active && (transform?.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-    public void SetActive(bool value) => m_active = value;
+    public void SetActive(bool value)
+    {
+        bool wasActive = activeInHierarchy;
+        m_active = value;
+        if (!wasActive && activeInHierarchy) foreach (Behaviour behaviour in components.OfType<Behaviour>().Where(b => b.enabled).ToArray()) StandIn.Engine.Call(behaviour, "OnEnable");
+    }
 
     public T AddComponent<T>() where T : Component, new()
     {
         var component = new T { gameObject = this };
         components.Add(component);
         StandIn.Engine.Call(component, "Awake");
+        if (component is Behaviour { enabled: true } && activeInHierarchy) StandIn.Engine.Call(component, "OnEnable");
         return component;
     }
 
