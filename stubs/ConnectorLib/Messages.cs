@@ -57,6 +57,8 @@ public class SimpleJSONRequest
         try
         {
             JObject obj = JObject.Parse(json);
+            // A field sent as null reads as absent (null), as the handlers test it.
+            foreach (JProperty empty in obj.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList()) empty.Remove();
             RequestType kind = obj["type"]?.ToObject<RequestType>() ?? RequestType.Start;
             return kind is RequestType.Start or RequestType.Stop
                 ? obj.ToObject<EffectRequest>()
