@@ -381,4 +381,211 @@ public class FollowerTests(ModFixture fx)
             foreach (SimpleSpineFlash f in new[] { kept, hidden, broken }) Object.Destroy(f.gameObject);
         }
     });
+
+    [Fact]
+    public void CrusadeCodesRetryAtBaseAndBaseCodesInACrusade()
+    {
+        World.ReturnToBase();
+        foreach (string code in new[] { "damage", "heal", "poison", "curseup", "fervour_20", "castblast", "giverelic", "givetarot", "spawn", "killenemy" })
+            Assert.True("Retry" == Run(code), code);
+        InDungeon(() =>
+        {
+            foreach (string code in new[] { "break", "repair", "build", "cooldowns", "grow", "killfollower", "levelup", "sleep", "mess" })
+                Assert.True("Retry" == Run(code), code);
+            Assert.Equal("Failure", Run("forcepoopandpuke"));
+        });
+    }
+
+    [Fact]
+    public void HeartSumsDecideWhetherDamageAndHealingLand() => InDungeon(() =>
+    {
+        Health h = PlayerHealth;
+        try
+        {
+            (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (1, 6, 0, 0, 0, 0);
+            Assert.Equal("Retry", Run("damage"));
+            h.BlueHearts = 1;
+            Assert.Equal("Retry", Run("money100"));
+            Ok("damage");
+            (h.HP, h.BlueHearts, h.BlackHearts) = (2, 0, 2);
+            Assert.Equal("Retry", Run("damage4"));
+            h.SpiritHearts = 1;
+            Ok("damage4");
+
+            (h.HP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts) = (6, 0, 2, 0);
+            Ok("heal");
+            (h.HP, h.SpiritHearts) = (6, 2);
+            Assert.Equal("Retry", Run("heal"));
+
+            (h.TotalSpiritHearts, h.SpiritHearts) = (4, 3);
+            Ok("takespirit");
+            Assert.Equal((2f, 2f), (h.TotalSpiritHearts, h.SpiritHearts));
+            (h.TotalSpiritHearts, h.SpiritHearts, h.BlueHearts, h.BlackHearts) = (0, 1, 0, 0);
+            Assert.Equal("Retry", Run("takehearts"));
+            Assert.Equal("Retry", Run("takeblue"));
+        }
+        finally { (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (6, 6, 0, 0, 0, 0); }
+    });
+
+    [Fact]
+    public void FervourStaysWithinItsRangeAndNeedsCurses() => InDungeon(() =>
+    {
+        FaithAmmo ammo = Player.playerSpells.faithAmmo;
+        ammo.Ammo = 10f;
+        Ok("fervour_50");
+        Assert.Equal(12f, ammo.Ammo);
+        Assert.Equal("Retry", Run("fervour_20"));
+        ammo.Ammo = 1f;
+        Ok("fervour_-100");
+        Assert.Equal(0f, ammo.Ammo);
+        Assert.Equal("Retry", Run("fervour_-20"));
+        Data.EnabledSpells = false;
+        try
+        {
+            Assert.Equal("Retry", Run("fervour_50"));
+            Assert.Equal("Retry", Run("curse_500"));
+        }
+        finally { Data.EnabledSpells = true; }
+        Data.CurrentRunCurseLevel = 1;
+        Assert.Equal("Retry", Run("cursedown"));
+    });
+
+    [Fact]
+    public void FaithStopsAtItsCaps()
+    {
+        World.ReturnToBase();
+        foreach (FollowerInfo f in Data.Followers) f.Faith = 95f;
+        CultFaithManager.StaticFaith = 78f;
+        Ok("faithup");
+        Assert.Equal(85f, CultFaithManager.StaticFaith);
+        Assert.Equal(1f, CultFaithManager.Instance.BarController.Size);
+        Assert.All(Data.Followers, f => Assert.Equal(100f, f.Faith));
+        CultFaithManager.StaticFaith = 81f;
+        Assert.Equal("Retry", Run("faithup"));
+        foreach (FollowerInfo f in Data.Followers) f.Faith = 5f;
+        CultFaithManager.StaticFaith = 4f;
+        Ok("faithdown");
+        Assert.Equal(0f, CultFaithManager.StaticFaith);
+        Assert.All(Data.Followers, f => Assert.Equal(0f, f.Faith));
+        Assert.Equal("Retry", Run("faithdown"));
+        CultFaithManager.StaticFaith = 40f;
+    }
+
+    [Fact]
+    public void SpecialPoopsFollowTheirWeightsAndTheShrine()
+    {
+        World.ReturnToBase();
+        StructureBrain.TYPES[] Poops()
+        {
+            int before = StructureManager.Structures.Count;
+            Ok("forcepoopandpuke");
+            StructureBrain.TYPES[] types = StructureManager.Structures.Skip(before).Select(s => s.Data.Type).ToArray();
+            StructureManager.Structures.RemoveRange(before, types.Length);
+            return types;
+        }
+        WithExtraFollowers(400, () =>
+        {
+            Data.HasBuiltShrine1 = false;
+            StructureBrain.TYPES[] types = Poops();
+            Assert.DoesNotContain(StructureBrain.TYPES.SHRINE_POOP_STACK, types);
+            Assert.InRange(types.Count(t => t == StructureBrain.TYPES.POOP) / (float)types.Length, 0.2f, 0.4f);
+            Assert.InRange(types.Count(t => t == StructureBrain.TYPES.SHRINE_2_POOP_STACK) / (float)types.Length, 0.1f, 0.3f);
+            Data.HasBuiltShrine1 = true;
+            try
+            {
+                types = Poops();
+                Assert.InRange(types.Count(t => t == StructureBrain.TYPES.SHRINE_POOP_STACK) / (float)types.Length, 0.04f, 0.16f);
+                Assert.InRange(types.Count(t => t == StructureBrain.TYPES.DOO_DOO_STACK) / (float)types.Length, 0.12f, 0.28f);
+            }
+            finally { Data.HasBuiltShrine1 = false; }
+        });
+    }
+
+    [Fact]
+    public void AilmentsDoNotStackAndImmunityRetries() => InDungeon(() =>
+    {
+        Health h = PlayerHealth;
+        Assert.Equal("Retry", Run("rempoison"));
+        Ok("poison");
+        Assert.Equal("Retry", Run("ice"));
+        Ok("rempoison");
+        TrinketManager.PoisonImmunePlayers.Add(Player);
+        try { Assert.Equal("Retry", Run("poison")); }
+        finally { TrinketManager.PoisonImmunePlayers.Clear(); }
+        h.CanBeCharmed = false;
+        try { Assert.Equal("Retry", Run("charm")); }
+        finally { h.CanBeCharmed = true; }
+        Assert.False(h.IsAilemented);
+    });
+
+    [Fact]
+    public void AddSelfTakesTheSpeciesFromTheParametersFailsForAnUnknownOneAndSpawnsAtAManagedBase()
+    {
+        World.ReturnToBase();
+        Assert.Equal("Success", (string)RunFor("bob", "addself", new JObject { ["species"] = new JObject { ["value"] = "Owl" } })["status"]);
+        Assert.Equal(("bob", 16), (Data.Followers[^1].Name, Data.Followers[^1].SkinCharacter));
+        JObject unknown = RunFor("carl", "addself", new JObject { ["Species"] = "Unicorn" });
+        Assert.Equal(("Failure", "Unknown follower species: Unicorn"), ((string)unknown["status"], (string)unknown["message"]));
+        Assert.DoesNotContain(Data.Followers, f => f.Name == "carl");
+
+        LocationManager.LocationManagers[FollowerLocation.Base] = new GameObject("Base").AddComponent<LocationManager>();
+        try
+        {
+            Assert.Equal("Success", (string)RunFor("dora", "addself_Crab")["status"]);
+            Follower dora = FollowerManager.FindFollowerByID(Data.Followers[^1].ID);
+            Assert.Equal(("dora", FollowerOutfitType.Builder), (dora.Brain.Info.Name, dora.Brain.Info.Outfit));
+            Assert.Equal(Player.transform.position, dora.transform.position);
+        }
+        finally { LocationManager.LocationManagers.Clear(); }
+    }
+
+    [Fact]
+    public void TarotAndRelicCodesRetryWithNothingToGiveOrTake() => InDungeon(() =>
+    {
+        Player.RunTrinkets.Clear();
+        Assert.Equal("Retry", Run("taketarot"));
+        List<TarotCards.TarotCard> deck = [.. TarotCards.Deck];
+        TarotCards.Deck.RemoveRange(1, deck.Count - 1);
+        try
+        {
+            Ok("givetarot");
+            StandIn.Engine.RunUntil(() => false, 3);
+            Assert.Equal([deck[0]], Player.RunTrinkets);
+            Assert.Equal("Retry", Run("givetarot"));
+        }
+        finally { TarotCards.Deck.Clear(); TarotCards.Deck.AddRange(deck); Player.RunTrinkets.Clear(); }
+
+        Assert.Equal("Retry", Run("takerelic"));
+        UIManager.Instance.CurrentMenu = new GameObject("Menu").AddComponent<UIMenuBase>();
+        try { Assert.Equal("Retry", Run("giverelic")); }
+        finally { UIManager.Instance.CurrentMenu = null; }
+        Player.playerRelic.RequiredChargeAmount = 0f;
+        try
+        {
+            Ok("giverelic");
+            Assert.Equal("Retry", Run("chargerelic"));
+        }
+        finally { Player.playerRelic.RequiredChargeAmount = 10f; Player.playerRelic.CurrentRelic = null; }
+    });
+
+    [Fact]
+    public void EnemyCodesRetryInBossAndClearedRooms() => InDungeon(() =>
+    {
+        Health patroller = World.Patroller.health;
+        patroller.HP = 0;
+        Assert.Equal("Retry", Run("killenemies"));
+        Assert.Equal("Retry", Run("killenemy"));
+        patroller.HP = 3;
+        World.DungeonRoom.Completed = true;
+        try { Assert.Equal("Retry", Run("spawn")); }
+        finally { World.DungeonRoom.Completed = false; }
+        World.DungeonRoom.IsBoss = true;
+        try
+        {
+            Assert.Equal("Retry", Run("killenemy"));
+            Assert.Equal("Retry", Run("spawn3"));
+        }
+        finally { World.DungeonRoom.IsBoss = false; }
+        Assert.Equal(3f, patroller.HP);
+    });
 }
