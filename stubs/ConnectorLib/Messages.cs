@@ -57,7 +57,7 @@ public class SimpleJSONRequest
         try
         {
             JObject obj = JObject.Parse(json);
-            // A field sent as null reads as absent (null), as the handlers test it.
+            // A member sent as null arrives as none.
             foreach (JProperty empty in obj.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList()) empty.Remove();
             RequestType kind = obj["type"]?.ToObject<RequestType>() ?? RequestType.Start;
             return kind is RequestType.Start or RequestType.Stop
@@ -83,6 +83,9 @@ public class EffectRequest : SimpleJSONRequest
     [JsonIgnore] public uint ID => id;
     public string requestID;
     public JToken arguments;
+
+    public EffectResponse Success(string message = null) => EffectResponse.Success(id, message);
+    public EffectResponse Retry(string message = null) => EffectResponse.Retry(id, message);
 }
 
 /// <summary>A message from the game to the app.</summary>

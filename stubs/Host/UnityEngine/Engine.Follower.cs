@@ -11,8 +11,6 @@ public sealed partial class GameObject
     public static GameObject FindWithTag(string tag) =>
         Live.OfType<GameObject>().FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
 
-    public bool TryGetComponent<T>(out T component) where T : class => (component = GetComponent<T>()) != null;
-
     /// <summary>The components on this object and every object under it, inactive ones only when asked.</summary>
     public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
     {
