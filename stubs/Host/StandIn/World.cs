@@ -17,6 +17,7 @@ public static partial class World
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
+        LoadFollower();
         LoadEgg();
     }
 }
