@@ -105,16 +105,21 @@ public class EggTests(ModFixture fx)
     });
 
     [Fact]
-    public void DamageAndLaunchAreTheEggsNotTheOtherGamesPlayers() => Restoring(() =>
+    public void DamageBreakAndLaunchAreTheEggsNotTheOtherGames() => Restoring(() =>
     {
         var me = Hub.s.PData.main.MyAvatar;
         long hp = me.netSyncActorData.hp;
         int launches = MonoSingleton<NewMovement>.Instance.launches.Count;
+        var bed = StructureManager.GetAllStructuresOfType<Structures_Bed>().Single();
+        bool collapsed = bed.Data.IsCollapsed;
         Ok("damage", "damaged the egg");
+        Ok("break", "broke the egg");
         Ok("launch", "launched your egg");
         Assert.NotNull(Egg.preCrack);
+        Assert.NotNull(Egg.fullCrack);
         Assert.Equal(new Vector3(0, 1000, 0), Egg.coreData.rigidbody.addedForce);
         Assert.Equal(hp, me.netSyncActorData.hp);
+        Assert.Equal(collapsed, bed.Data.IsCollapsed);
         Assert.Equal(launches, MonoSingleton<NewMovement>.Instance.launches.Count);
     });
 
