@@ -118,6 +118,8 @@ namespace BepinControl
 
         public static Socket Socket { get; set; } = null;  //socket object used to connect to PriroTia
         public static bool connected => Socket?.Connected ?? false;
+        /// <summary>Players in the session; the effects that reach others check it.</summary>
+        public static int playerCount => GameDirector.instance?.PlayerList.Count ?? 0;
         public static readonly object SocketSendLock = new object();
 
         /// <summary>

@@ -1,11 +1,7 @@
-using BepinControl.AssetLoading;
 using BepInEx.Logging;
-using ExitGames.Client.Photon;
 using MyBox;
 using Photon.Pun;
 using Photon.Realtime;
-using REPOLib.Modules;
-using Steamworks.Data;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,11 +9,9 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using UnityEngine;
-using static BepinControl.PlayerUtils;
 using Debug = UnityEngine.Debug;
 using Img = UnityEngine.UI.Image;
 using Random = UnityEngine.Random;
-using Steamworks;
 using HarmonyLib;
 using TMPro;
 

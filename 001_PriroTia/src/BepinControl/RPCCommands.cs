@@ -11,8 +11,6 @@ using Photon.Realtime;
 using UnityEngine;
 using HarmonyLib;
 using BepinControl.Effects;
-using Steamworks;
-using System.ComponentModel;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
 

@@ -9,7 +9,7 @@ namespace BepinControl
     {
         public int timeRemaining;
 
-        public TimedResponse(int id, int dur, Status status = Status.STATUS_SUCCESS, string message = "") : base(id, status, message)
+        public TimedResponse(uint id, int dur, Status status = Status.STATUS_SUCCESS, string message = "") : base(id, status, message)
         {
             this.timeRemaining = dur;
         }

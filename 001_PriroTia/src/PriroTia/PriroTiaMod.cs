@@ -571,6 +571,7 @@ namespace PriroTia
 				m_gameStatusUpdateTimer = 0;
 			}
 
+			RunQueuedAction();
 			Scheduler?.Tick();
 			_msgs.Tick();
 			ViewerBattle.Tick();

@@ -19,8 +19,11 @@ public partial class Terminal : MonoBehaviour
         Console.WriteLine("[terminal] " + text);
     }
 
-    public void ExecuteCommand(string command, string[] parameters) =>
+    public void ExecuteCommand(string command, string[] parameters)
+    {
         AddLine("> " + string.Join(" ", new[] { command }.Concat(parameters)), Color.white);
+        RunCommand(command, parameters);
+    }
 }
 
 public partial class PlayerMovement : MonoBehaviour

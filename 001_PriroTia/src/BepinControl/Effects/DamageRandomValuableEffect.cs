@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using UnityEngine;
 using System;
 using Photon.Pun;

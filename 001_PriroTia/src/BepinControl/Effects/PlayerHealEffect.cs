@@ -1,14 +1,13 @@
 using Photon.Pun;
 using Photon.Realtime;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using System;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
-using Steamworks;
 using UnityEngine;
-using static PriroTia.Common.CrowdResponse;
-using Status = PriroTia.Common.CrowdResponse.Status;
+using static BepinControl.CrowdResponse;
+using Status = BepinControl.CrowdResponse.Status;
 using System.Threading.Tasks;
 
 namespace BepinControl.Effects

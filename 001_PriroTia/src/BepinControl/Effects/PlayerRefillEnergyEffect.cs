@@ -1,9 +1,9 @@
 using Photon.Pun;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using Status = PriroTia.Common.CrowdResponse.Status;
+using Status = BepinControl.CrowdResponse.Status;
 
 namespace BepinControl.Effects
 {

@@ -1,11 +1,11 @@
 using Newtonsoft.Json;
 using Photon.Pun;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
 using UnityEngine;
-using Status = PriroTia.Common.CrowdResponse.Status;
+using Status = BepinControl.CrowdResponse.Status;
 
 namespace BepinControl.Effects
 {

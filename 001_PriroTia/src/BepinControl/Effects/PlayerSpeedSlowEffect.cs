@@ -3,7 +3,6 @@ using Photon.Pun;
 using System.Collections.Generic;
 using System;
 using System.Collections.Concurrent;
-using Steamworks;
 using UnityEngine;
 using Photon.Realtime;
 using System.Threading.Tasks;
@@ -11,7 +10,7 @@ using System.Threading;
 using Object = UnityEngine.Object;
 using Newtonsoft.Json.Linq;
 using MyBox;
-using static CrowdResponse;
+using static BepinControl.CrowdResponse;
 
 namespace BepinControl.Effects
 {

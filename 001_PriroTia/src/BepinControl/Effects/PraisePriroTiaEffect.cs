@@ -99,7 +99,7 @@ namespace BepinControl.Effects
 
             // The PRAISE timer starts even when the effect failed, so a failed request still
             // blocks another praise for 3000 ms.
-            Thread newThread = new(new ThreadStart(new TimedThread(request.GetReqID(), TimedType.PRAISE, 3000, null).Run))
+            Thread newThread = new(new ThreadStart(new TimedThread(request.GetReqID(), TimedType.PRAISE, 3000).Run))
             {
                 IsBackground = true
             };

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Photon.Pun;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using UnityEngine;
 using MyBox;
 

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 using UnityEngine;
-using RPCCommands;
+using static BepinControl.RPCCommands;
 using Photon.Pun;
-using REPOLib.Modules;
 using MyBox;
 using Random = System.Random;
 
