@@ -40,8 +40,8 @@ public partial class PlayerAvatar : MonoBehaviour
 {
     public string playerName;
     public string steamID;
-    private bool isDisabled;
-    private PlayerVoiceChat voiceChat;
+    internal bool isDisabled;
+    internal PlayerVoiceChat voiceChat;
     public PlayerDeathHead playerDeathHead;
 
     public void Revive(bool _revivedByTruck) => isDisabled = false;
@@ -57,8 +57,8 @@ public partial class PlayerHealth : MonoBehaviour
 {
     public enum EyeOverrideState { None, Cross }
 
-    private int health = 100;
-    private int maxHealth = 100;
+    internal int health = 100;
+    internal int maxHealth = 100;
     public EyeOverrideState eyeOverride;
 
     public void HealOther(int healAmount, bool effect) => health = Math.Min(health + healAmount, maxHealth);
@@ -105,7 +105,7 @@ public partial class ExtractionPoint : MonoBehaviour
 {
     public enum State { Idle, Active, Success }
 
-    private State currentState;
+    internal State currentState;
     public int haulGoal;
 
     private void HaulGoalSet(int value) => haulGoal = value;

@@ -9,10 +9,12 @@ public static partial class World
 {
     public static void Load()
     {
+        foreach (UnityEngine.Object obj in UnityEngine.Object.Live) obj.destroyed = true;
         UnityEngine.Object.Live.Clear();
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadBus();
     }
 }

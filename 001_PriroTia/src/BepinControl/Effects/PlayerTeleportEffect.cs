@@ -192,7 +192,7 @@ namespace BepinControl.Effects
                 // Teleport the player through RPC to the host
                 RPCCommands.MessageHandler.SendMessageToHost("player_teleport", request.id, localActor, localActorId, new()
                 {
-                    {"position", (pos.x, pos.y, pos.z) }
+                    {"position", new { x = pos.x, y = pos.y, z = pos.z } }
                 });
 
                 // On timeout the responder is removed and RETRY lets the request be sent again

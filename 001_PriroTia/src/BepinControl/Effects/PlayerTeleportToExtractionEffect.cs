@@ -60,7 +60,7 @@ namespace BepinControl.Effects
                 // Teleport the player through RPC to the host
                 RPCCommands.MessageHandler.SendMessageToHost("player_teleport", request.id, localActor, localActorId, new()
                 {
-                    {"position", (pos.x, pos.y, pos.z) }
+                    {"position", new { x = pos.x, y = pos.y, z = pos.z } }
                 });
 
                 // Blocks for up to SERVER_TIMEOUT. With no reply the request returns RETRY, and
