@@ -33,12 +33,11 @@ public partial struct ZDOID : IEquatable<ZDOID>
 {
     public static readonly ZDOID None = default;
 
-    public long UserID;
-    public uint ID;
+    public long id;
 
-    public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
+    public bool Equals(ZDOID other) => id == other.id;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
-    public override int GetHashCode() => HashCode.Combine(UserID, ID);
+    public override int GetHashCode() => id.GetHashCode();
     public static bool operator ==(ZDOID a, ZDOID b) => a.Equals(b);
     public static bool operator !=(ZDOID a, ZDOID b) => !a.Equals(b);
 }
@@ -50,7 +49,7 @@ public partial class UserInfo
 
 public partial class Talker
 {
-    public enum Type { Whisper, Normal, Shout, Ping }
+    public enum Type { Shout }
 }
 
 public partial class ZRoutedRpc
@@ -58,7 +57,7 @@ public partial class ZRoutedRpc
     public partial class RoutedRPCData
     {
         public long m_senderPeerID;
-        public long m_targetPeerID;
+        public long m_target;
         public int m_methodHash;
         public string m_method;
         public object[] m_parameters;
@@ -76,13 +75,13 @@ public partial class ZRoutedRpc
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_functions[name] = f;
 
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters) =>
-        RouteRPC(new RoutedRPCData { m_senderPeerID = ZNet.instance.m_uid, m_targetPeerID = targetPeerID, m_methodHash = methodName.GetHashCode(), m_method = methodName, m_parameters = parameters });
+        RouteRPC(new RoutedRPCData { m_senderPeerID = ZNet.instance.m_uid, m_target = targetPeerID, m_methodHash = methodName.GetHashCode(), m_method = methodName, m_parameters = parameters });
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void RouteRPC(RoutedRPCData rpcData)
     {
-        if (rpcData.m_targetPeerID == ZNet.instance.m_uid) HandleRoutedRPC(rpcData);
-        else lock (m_sent) (m_sent.TryGetValue(rpcData.m_targetPeerID, out var calls) ? calls : m_sent[rpcData.m_targetPeerID] = new()).Add(rpcData);
+        if (rpcData.m_target == ZNet.instance.m_uid) HandleRoutedRPC(rpcData);
+        else lock (m_sent) (m_sent.TryGetValue(rpcData.m_target, out var calls) ? calls : m_sent[rpcData.m_target] = new()).Add(rpcData);
     }
 
     /// <summary>A call that reached this peer: its registered method runs, given the sender.</summary>

@@ -12,13 +12,12 @@ public partial class GameManager : MonoBehaviour
 {
     public static GameManager instance;
 
-    /// <summary>0 single player, 1 multiplayer.</summary>
-    public int gameMode;
+    public bool multiplayer;
 }
 
 public static partial class SemiFunc
 {
-    public static bool IsMultiplayer() => GameManager.instance.gameMode == 1;
+    public static bool IsMultiplayer() => GameManager.instance.multiplayer;
 
     public static string PlayerGetName(PlayerAvatar player) => player.playerName;
 }
@@ -44,9 +43,9 @@ public partial class PlayerAvatar : MonoBehaviour
     internal PlayerVoiceChat voiceChat;
     public PlayerDeathHead playerDeathHead;
 
-    public void Revive(bool _revivedByTruck) => isDisabled = false;
+    public void Revive(bool effect) => isDisabled = false;
 
-    public void Spawn(Vector3 position, Quaternion rotation, bool _respawn)
+    public void Spawn(Vector3 position, Quaternion rotation, bool flag)
     {
         transform.position = position;
         transform.rotation = rotation;
@@ -61,11 +60,11 @@ public partial class PlayerHealth : MonoBehaviour
     internal int maxHealth = 100;
     public EyeOverrideState eyeOverride;
 
-    public void HealOther(int healAmount, bool effect) => health = Math.Min(health + healAmount, maxHealth);
+    public void HealOther(int amount, bool effect) => health = Math.Min(health + amount, maxHealth);
 
-    public void HurtOther(int damage, Vector3 hurtPosition, bool savingGrace, int enemyIndex) => health = Math.Max(health - damage, 0);
+    public void HurtOther(int damage, Vector3 position, bool flag, int source) => health = Math.Max(health - damage, 0);
 
-    public void EyeMaterialOverride(EyeOverrideState state, float time, int priority) => eyeOverride = state;
+    public void EyeMaterialOverride(EyeOverrideState state, float time, int order) => eyeOverride = state;
 
     public void EyeMaterialOverrideRPC(EyeOverrideState state, bool active) => eyeOverride = active ? state : EyeOverrideState.None;
 }
@@ -77,10 +76,10 @@ public partial class PlayerVoiceChat : MonoBehaviour
     public float overridePitch = 1f;
     public float overridePitchTime;
 
-    public void OverridePitch(float pitch, float timeIn, float timeOut, float overrideTime, float pitchOverride, float speedOverride)
+    public void OverridePitch(float pitch, float a, float b, float duration, float c, float d)
     {
         overridePitch = pitch;
-        overridePitchTime = overrideTime;
+        overridePitchTime = duration;
     }
 }
 
@@ -95,10 +94,10 @@ public partial class PhysGrabObject : MonoBehaviour
 
 public partial class PhysGrabObjectImpactDetector : MonoBehaviour
 {
-    /// <summary>Heavy breaks taken, with where each hit.</summary>
+    /// <summary>Heavy breaks taken, with where each was.</summary>
     public readonly List<Vector3> heavyBreaks = new();
 
-    public void BreakHeavy(Vector3 contactPoint, bool _forceBreak) => heavyBreaks.Add(contactPoint);
+    public void BreakHeavy(Vector3 position, bool flag) => heavyBreaks.Add(position);
 }
 
 public partial class ExtractionPoint : MonoBehaviour
@@ -149,8 +148,8 @@ public partial class ChatManager : MonoBehaviour
     /// <summary>Possession lines said, last one last.</summary>
     public readonly List<string> possessed = new();
 
-    public void PossessChatScheduleStart(int messagePrio) { }
-    public void PossessChat(PossessChatID id, string message, float typingSpeed, Color color) => possessed.Add(message);
+    public void PossessChatScheduleStart(int order) { }
+    public void PossessChat(PossessChatID id, string message, float time, Color color) => possessed.Add(message);
     public void PossessChatScheduleEnd() { }
 }
 
@@ -166,9 +165,9 @@ public partial class PlayerController : MonoBehaviour
     public void CrouchDisable(float time) => crouchDisableTime = time;
     public void InputDisable(float time) => inputDisableTime = time;
     public void Feather(float time) => featherTime = time;
-    public void OverrideSpeed(float speedMulti, float time, float lerpSpeed) => speedMultiplier = speedMulti;
-    public void OverrideLookSpeed(float lookSpeed, float lerpIn, float lerpOut, float time) => lookSpeedMultiplier = lookSpeed;
-    public void OverrideAnimationSpeed(float speed, float lerpIn, float lerpOut, float time) => animationSpeedMultiplier = speed;
+    public void OverrideSpeed(float multiplier, float time, float rate) => speedMultiplier = multiplier;
+    public void OverrideLookSpeed(float multiplier, float rateIn, float rateOut, float time) => lookSpeedMultiplier = multiplier;
+    public void OverrideAnimationSpeed(float multiplier, float rateIn, float rateOut, float time) => animationSpeedMultiplier = multiplier;
 
     public void OverrideTimeScale(float scale, float time)
     {

@@ -67,14 +67,14 @@ namespace StandIn
         public static void StartSession(int master)
         {
             Avatars = [Avatars[0], NewAvatar(2, new Vector3(0, 0, 20))];
-            GameManager.instance.gameMode = 1;
+            GameManager.instance.multiplayer = true;
             PhotonNetwork.JoinRoom(Avatars[0].GetComponent<PhotonView>().Owner, master, Avatars[1].GetComponent<PhotonView>().Owner);
         }
 
         public static void EndSession()
         {
             PhotonNetwork.LeaveRoom();
-            GameManager.instance.gameMode = 0;
+            GameManager.instance.multiplayer = false;
             GameDirector.instance.PlayerList.Remove(Avatars[1]);
             UnityEngine.Object.Destroy(Avatars[1].playerDeathHead.gameObject);
             UnityEngine.Object.Destroy(Avatars[1].gameObject);
