@@ -15,6 +15,9 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadNewMovement();
+        LoadDraft();
+        LoadSlots();
         LoadBus();
     }
 }
