@@ -573,6 +573,7 @@ namespace PriroTia
 
 			RunQueuedAction();
 			Scheduler?.Tick();
+			TickDraftTimer();
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle
