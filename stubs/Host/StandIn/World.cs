@@ -18,6 +18,7 @@ public static partial class World
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
+        LoadFollower();
         LoadBus();
     }
 }

@@ -1,12 +1,7 @@
-/* Stand-in for the engine members BepinControl's message bus and its effects call: tags, the root
- * of a hierarchy, active-and-enabled behaviours, colliders found by a sphere, prefabs loaded by
- * resource path and links opened in the browser. */
+/* Stand-in for the engine members BepinControl's message bus and its effects call: comparing tags,
+ * the root of a hierarchy, colliders found by a sphere, prefabs loaded by resource path, links
+ * opened in the browser, magenta and rounding up. */
 namespace UnityEngine;
-
-public sealed partial class GameObject
-{
-    public string tag { get; set; } = "Untagged";
-}
 
 public partial class Component
 {
@@ -16,11 +11,6 @@ public partial class Component
 public partial class Transform
 {
     public Transform root => parent == null ? this : parent.root;
-}
-
-public partial class Behaviour
-{
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 }
 
 public partial class Collider : Component { }
