@@ -1,6 +1,7 @@
 /*
  * Stand-in for the in-game terminal and the player movement of the game CCMod patches (global
- * namespace). The terminal keeps every line it shows; ExecuteCommand shows the typed line.
+ * namespace). The terminal keeps every line it shows; ExecuteCommand shows the typed line and runs
+ * the console command it names.
  */
 using UnityEngine;
 
