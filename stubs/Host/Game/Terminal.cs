@@ -1,6 +1,7 @@
 /*
  * Stand-in for the in-game terminal and the player movement of the game CCMod patches (global
- * namespace). The terminal keeps every line it shows; ExecuteCommand shows the typed line.
+ * namespace). The terminal keeps every line it shows; ExecuteCommand shows the typed line and runs
+ * the console command it names.
  */
 using UnityEngine;
 
@@ -19,8 +20,11 @@ public partial class Terminal : MonoBehaviour
         Console.WriteLine("[terminal] " + text);
     }
 
-    public void ExecuteCommand(string command, string[] parameters) =>
+    public void ExecuteCommand(string command, string[] parameters)
+    {
         AddLine("> " + string.Join(" ", new[] { command }.Concat(parameters)), Color.white);
+        RunCommand(command, parameters);
+    }
 }
 
 public partial class PlayerMovement : MonoBehaviour
