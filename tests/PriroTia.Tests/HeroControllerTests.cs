@@ -285,6 +285,7 @@ public class HeroControllerTests
         Assert.Equal("Init", crawler.GetComponent<PlayMakerFSM>().Fsm.ActiveStateName);
         Assert.Contains("<color=#FFD93D>Crawler</color>!", Labels.Last());
 
+        StandIn.Engine.RunUntil(() => Time.time >= 0.5f, 60);
         uint burst = fx.App.Send("geo_explode", 700);
         fx.App.WaitForEffect(burst, "Finished");
         GameObject[] geo = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == "ExplodedGeo").ToArray();
@@ -375,7 +376,7 @@ public class HeroControllerTests
         PriroTiaMod.Preload = 0;
         StandIn.World.LoadHeroController();
         Frames(1);
-        Assert.Equal(1, UnityEngine.Object.FindObjectOfType<GameManager>().heroEntries);
+        Assert.Equal(1, UnityEngine.Object.FindObjectsOfType<GameManager>().Sum(m => m.heroEntries));
         Assert.NotEqual(0, PriroTiaMod.Preload);
         Frames(2);
         Assert.Equal(2, PriroTiaMod.Preload);

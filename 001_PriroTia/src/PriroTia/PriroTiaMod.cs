@@ -571,7 +571,9 @@ namespace PriroTia
 				m_gameStatusUpdateTimer = 0;
 			}
 
+			RunQueuedAction();
 			Scheduler?.Tick();
+			TickDraftTimer();
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle

@@ -9,6 +9,7 @@ public static partial class World
 {
     public static void Load()
     {
+        foreach (UnityEngine.Object obj in UnityEngine.Object.Live) obj.destroyed = true;
         UnityEngine.Object.Live.Clear();
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
@@ -17,6 +18,9 @@ public static partial class World
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
+        LoadFollower();
+        LoadEgg();
+        LoadBus();
         LoadHeroController();
     }
 }

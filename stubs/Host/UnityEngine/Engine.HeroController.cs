@@ -136,7 +136,6 @@ namespace UnityEngine
     public sealed partial class GameObject
     {
         public int layer;
-        public string tag = "Untagged";
 
         public bool CompareTag(string value) => tag == value;
 
@@ -156,8 +155,6 @@ namespace UnityEngine
 
     public partial class Component
     {
-        public bool CompareTag(string value) => gameObject.CompareTag(value);
-
         public T[] GetComponents<T>() where T : class => gameObject.GetComponents<T>();
     }
 
