@@ -300,6 +300,7 @@ public class HeroControllerTests
     {
         GameObject.Find("Crawler").GetComponent<HealthManager>().hp = 0;
         Assert.Equal("No enemies found to spawn.", Failed("spawn_random_enemy"));
+        Ok("checkenemy");
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "Crawler(Clone)");
     }
 

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
  * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step),
- * Update, LateUpdate and OnGUI on every enabled one.
+ * Update, LateUpdate and OnGUI on every enabled one; an exception one of them throws is logged.
  */
 using System.Reflection;
 using UnityEngine;
@@ -49,6 +49,10 @@ public static class Engine
         }
     }
 
-    internal static void Call(object target, string method) =>
-        target.GetType().GetMethod(method, ANY, Type.EmptyTypes)?.Invoke(target, null);
+    /// <summary>As in the engine, an exception that a behaviour's method throws is logged and the loop goes on.</summary>
+    internal static void Call(object target, string method)
+    {
+        try { target.GetType().GetMethod(method, ANY, Type.EmptyTypes)?.Invoke(target, null); }
+        catch (TargetInvocationException ex) { Debug.LogError(ex.InnerException); }
+    }
 }
