@@ -1005,7 +1005,7 @@ namespace BepinControl
                     // The status-effect list and its hash set are private to SEMan, so they are
                     // read by reflection and edited in place. Both are changed together so a hash
                     // is never left behind for an effect no longer in the list.
-                    var list = (List<StatusEffect>)getProperty(seman, "m_statusEffects");
+                    var list = (List<global::StatusEffect>)getProperty(seman, "m_statusEffects");
                     var hash = (HashSet<int>)getProperty(seman, "m_statusEffectsHashSet");
 
                     int count = list.Count;
@@ -1013,7 +1013,7 @@ namespace BepinControl
                     // onto the current index and skip it.
                     for (int i = count - 1; i >= 0; i--)
                     {
-                        StatusEffect statusEffect = list[i];
+                        global::StatusEffect statusEffect = list[i];
                         if (statusEffect.NameHash() == statusCode)
                         {
                             // Stop runs before removal so the effect can undo its own changes

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PriroTia.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -257,6 +258,20 @@ namespace BepinControl
                     GameObject.Destroy(effect.UIElement);
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows an effect's banner on the UI for ModSettings.MessageSeconds while effect messages
+        /// are on; an empty text clears the banners.
+        /// </summary>
+        public static void CustomUIMessage(string message)
+        {
+            if (string.IsNullOrEmpty(message))
+            {
+                Instance.ClearAllEffects();
+                return;
+            }
+            Overlay.Show(message, false);
         }
 
         // Clear all effects

@@ -34,11 +34,12 @@ public class NetworkClient
         new Thread(NetworkLoop) { IsBackground = true, Name = "PriroTia network" }.Start();
     }
 
-    /// <summary>Drops the current connection (if any) and connects again without waiting.</summary>
-    public void RequestReconnect()
+    /// <summary>Drops the current connection (if any) and connects again without waiting; true once asked.</summary>
+    public bool RequestReconnect()
     {
         m_tcp?.Close();
         m_reconnect.Set();
+        return true;
     }
 
     public bool Send(SimpleJSONResponse message)

@@ -9,6 +9,7 @@ using Il2CppScheduleOne.Tools;
 
 namespace PriroTia
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
     /// <summary>
     /// Compatibility layer for NPC behaviour methods that have shifted between
     /// mod framework/game revisions. We keep a list of known names, then fall

@@ -579,6 +579,7 @@ namespace PriroTia
 
 			// Keep config menu in sync and instantiated when ready
 			PriroTia.Harmony.ConfigMenuIntegration.Tick();
+			PriroTia.UI.PhoneApp.Tick();
 		}
 
 

@@ -13,7 +13,7 @@ namespace PriroTia;
 /// while the game is not ready and resumed after, and stopped with a Finished answer when its
 /// time is up.
 /// </summary>
-public class Scheduler
+public partial class Scheduler
 {
     private readonly PriroTiaMod m_mod;
     private readonly NetworkClient m_client;

@@ -1,10 +1,11 @@
 using System;
-using PriroTia.Harmony.PlayerPatch;
+using static PriroTia.Harmony.PlayerPatch;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
 
 namespace PriroTia
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
     /// <summary>
     /// Host/multiplayer state for the current session.
     /// </summary>

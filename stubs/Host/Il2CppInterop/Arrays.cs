@@ -17,7 +17,7 @@ public class Il2CppReferenceArray<T>(T[] items) : Il2CppArrayBase<T>(items) wher
     public static implicit operator Il2CppReferenceArray<T>(T[] items) => new(items);
 }
 
-public class Il2CppStructArray<T>(T[] items) : Il2CppArrayBase<T>(items) where T : unmanaged
+public partial class Il2CppStructArray<T>(T[] items) : Il2CppArrayBase<T>(items) where T : unmanaged
 {
     public static implicit operator Il2CppStructArray<T>(T[] items) => new(items);
 }

@@ -5,7 +5,7 @@ namespace UnityEngine;
 
 public enum TextureFormat { RGBA32 = 4 }
 
-public enum FilterMode { Point = 0 }
+public enum FilterMode { Point = 0, Bilinear = 1 }
 
 public enum TextureWrapMode { Clamp = 1 }
 

@@ -38,7 +38,7 @@ namespace UnityEngine.UI
         public FitMode horizontalFit, verticalFit;
     }
 
-    public partial class Image : MonoBehaviour
+    public partial class Image : Graphic
     {
         public Color color;
         public bool raycastTarget;

@@ -4,8 +4,6 @@ using Il2CppScheduleOne.PlayerScripts.Health;
 using Il2CppScheduleOne.Vehicles;
 using Il2CppSystem.Collections.Generic;
 using BepinControl;
-using Il2CppFishNet.Managing.Object;
-using Il2CppFishNet.Object;
 using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations

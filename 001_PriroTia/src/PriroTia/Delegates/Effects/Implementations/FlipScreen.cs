@@ -1,5 +1,4 @@
 using ConnectorLib.JSON;
-using Il2CppFishNet.Serializing;
 using Il2CppScheduleOne.UI;
 
 namespace PriroTia.Delegates.Effects.Implementations

@@ -4,6 +4,7 @@ using Il2CppScheduleOne.PlayerScripts;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
     [Effect("forceSprint", 60, "forceSprint", "noSprint")]
     public class ForceSprint : TimedPlayerEffect
     {

@@ -4,6 +4,7 @@ using Il2CppScheduleOne.PlayerScripts;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
     [Effect("freezePlayer", 10, true)]
     public class FreezePlayer : TimedPlayerEffect
     {

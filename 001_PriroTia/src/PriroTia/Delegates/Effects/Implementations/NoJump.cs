@@ -4,6 +4,7 @@ using Il2CppScheduleOne.PlayerScripts;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
     [Effect("noJump", 60, true)]
     public class NoJump : TimedPlayerEffect
     {

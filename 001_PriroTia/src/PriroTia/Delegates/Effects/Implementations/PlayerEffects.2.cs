@@ -1,7 +1,7 @@
 using System;
 using BepinControl;
 using ConnectorLib.JSON;
-using PriroTia.Harmony.PlayerPatch;
+using static PriroTia.Harmony.PlayerPatch;
 using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
@@ -15,6 +15,8 @@ using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
     [EffectAttribute("noSprint", 60.0f, ["noSprint", "forceSprint"])]
     public class NoSprint : TimedPlayerEffect
     {

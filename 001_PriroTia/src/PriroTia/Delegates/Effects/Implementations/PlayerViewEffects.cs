@@ -1,11 +1,13 @@
 using ConnectorLib.JSON;
-using PriroTia.Harmony.PlayerPatch;
+using static PriroTia.Harmony.PlayerPatch;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
     public abstract class PlayerFovEffect : TimedPlayerEffect
     {
         private const float LERP_TIME = 0.4f;

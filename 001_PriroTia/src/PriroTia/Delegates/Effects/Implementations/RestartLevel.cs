@@ -1,15 +1,16 @@
 using ConnectorLib.JSON;
 using System;
 using System.Linq;
-using ScheduleOne.PlayerScripts.Health;
+using Il2CppScheduleOne.PlayerScripts.Health;
 using PriroTia.Delegates;
 using PriroTia.Delegates.Effects;
 
-using ScheduleOne.NPCs;
-using ScheduleOne.PlayerScripts;
+using Il2CppScheduleOne.NPCs;
+using Il2CppScheduleOne.PlayerScripts;
 using PriroTia.Harmony;
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
     [Effect("level_restart")]
     public class RestartLevel : Effect
     {
@@ -19,7 +20,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         }
         public override EffectResponse Start(EffectRequest request)
         {
-            PriroTiaMod.Logger.LogInfo("Passing out?");
+            PriroTiaMod.mls.LogInfo("Passing out?");
             Player player = PlayerPatch.PlayerReference.Instance;
             PlayerHealth m_PlayerHealth = new();
 
@@ -34,13 +35,13 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // Send a text message via the NPC
                 npc.SendTextMessage("Hello Customer!");
-                PriroTiaMod.Logger.LogInfo("Message sent via NPC.");
+                PriroTiaMod.mls.LogInfo("Message sent via NPC.");
             }
             else
             {
                 // Reached when no NPC in the scene has this exact name, including when the scene
                 // holds no NPCs at all.
-                PriroTiaMod.Logger.LogWarning("NPC not found!");
+                PriroTiaMod.mls.LogWarning("NPC not found!");
             }
 
             // Success is returned whether or not the NPC was found, so this effect never reports a

@@ -15,6 +15,7 @@ using EffectResponse = ConnectorLib.JSON.EffectResponse;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
     [EffectAttribute("spawnPolice")]
     public class SpawnPolice : Effect
     {

@@ -10,6 +10,7 @@ using EffectResponse = ConnectorLib.JSON.EffectResponse;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
     [EffectAttribute(new string[6]
         {
         "giveCash_100",
