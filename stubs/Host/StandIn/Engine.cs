@@ -1,7 +1,7 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
  * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step) and
- * Update on every enabled one.
+ * Update on every enabled one, then LateUpdate on each.
  */
 using System.Reflection;
 using UnityEngine;
@@ -22,7 +22,7 @@ public static class Engine
         Time.frameCount++;
         foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().ToArray())
         {
-            if (behaviour.destroyed || !behaviour.enabled || !behaviour.gameObject.activeInHierarchy) continue;
+            if (behaviour.destroyed || !behaviour.enabled || behaviour.gameObject?.activeInHierarchy != true) continue;
             if (!behaviour.started)
             {
                 behaviour.started = true;
@@ -31,6 +31,7 @@ public static class Engine
             Call(behaviour, "FixedUpdate");
             Call(behaviour, "Update");
         }
+        foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().Where(b => b.started && !b.destroyed && b.enabled && b.gameObject?.activeInHierarchy == true).ToArray()) Call(behaviour, "LateUpdate");
     }
 
     /// <summary>
