@@ -401,7 +401,8 @@ public class Il2CppScheduleOneTests(ModFixture fx)
         void Click(string label) => Value(label).transform.parent.GetComponent<Button>().onClick.Invoke();
         try
         {
-            StandIn.Engine.RunUntil(() => Texts().Contains("Connected"), 60, realTime: true);
+            StandIn.Engine.RunUntil(() => Scheduler.ActiveTimedEffects().Length == 0 && Texts().Contains("Nothing running"), 900, realTime: true);
+            Assert.Contains("Connected", Texts());
             Assert.Contains("v1.3.0.0", Texts());
             Assert.Contains("Game state: Ready", Texts());
             Assert.Contains("Nothing running", Texts());
