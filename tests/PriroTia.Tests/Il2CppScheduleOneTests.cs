@@ -269,6 +269,7 @@ public class Il2CppScheduleOneTests(ModFixture fx)
             NPC neighbour = NPCManager.NPCRegistry.Single(n => n.name == "Neighbour");
             fx.App.WaitForEffect(fx.App.Send("drugNPC"), "Success");
             Assert.NotEmpty(neighbour.Statuses);
+            Assert.Equal(neighbour.Statuses.Distinct(), neighbour.Statuses);
             Assert.Contains("Drugged Neighbour!", Banners());
             neighbour.transform.position = new Vector3(3, 0, 0);
             Assert.Equal("The closest NPC is too far away.", Message(fx.App.Send("drugNPC"), "Failure"));
@@ -394,6 +395,7 @@ public class Il2CppScheduleOneTests(ModFixture fx)
         GameObject panel = GameObject.Find("PriroTiaApp");
         ProductManagerApp app = panel.GetComponent<ProductManagerApp>();
         Assert.Equal("PriroTia", app.AppName);
+        Assert.Equal("PriroTia", app.appIconButton.transform.Find("Label").GetComponent<Text>().text);
         app.isOpen = true;
         string[] Texts() => panel.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         Text Value(string label) => panel.GetComponentsInChildren<Button>()
