@@ -506,7 +506,7 @@ namespace PriroTia
 			}
 
 			mls.LogInfo($"PriroTia Initialized");
-			AddComponent<FrameDriver>();
+			m_frameDriver = AddComponent<FrameDriver>();
 		}
 
 		/// <summary>
@@ -572,6 +572,7 @@ namespace PriroTia
 			}
 
 			Scheduler?.Tick();
+			TickDraftTimer();
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle

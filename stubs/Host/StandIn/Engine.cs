@@ -1,7 +1,7 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
- * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step) and
- * Update on every enabled one, then LateUpdate on each.
+ * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step),
+ * Update and OnGUI on every enabled one, then LateUpdate on each.
  */
 using System.Reflection;
 using UnityEngine;
@@ -19,6 +19,7 @@ public static class Engine
         Time.deltaTime = deltaTime;
         Time.time += deltaTime;
         Time.unscaledTime += deltaTime;
+        Time.unscaledDeltaTime = deltaTime;
         Time.frameCount++;
         foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().ToArray())
         {
@@ -30,6 +31,7 @@ public static class Engine
             }
             Call(behaviour, "FixedUpdate");
             Call(behaviour, "Update");
+            Call(behaviour, "OnGUI");
         }
         foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().Where(b => b.started && !b.destroyed && b.enabled && b.gameObject?.activeInHierarchy == true).ToArray()) Call(behaviour, "LateUpdate");
     }

@@ -14,6 +14,10 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadNewMovement();
+        LoadDraft();
+        LoadSlots();
+        LoadFollower();
         LoadIl2CppScheduleOne();
     }
 }

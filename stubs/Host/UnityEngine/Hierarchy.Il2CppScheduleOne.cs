@@ -1,7 +1,7 @@
 /*
  * Stand-in for the engine members the family under Il2CppScheduleOne calls: searching components
  * up and down the hierarchy, finding children by path, instance ids, generic Instantiate, the
- * rectangle maths of RectTransform, rotations and the real-time clock.
+ * rectangle maths of RectTransform, turning one rotation by another and the real-time clock.
  */
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
@@ -14,12 +14,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
-        /// <summary>This object's components of the type and its children's, depth first; inactive ones only when asked.</summary>
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
-        {
-            if (!includeInactive && !activeInHierarchy) return [];
-            return components.OfType<T>().Concat(transform.Children().SelectMany(c => c.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
-        }
+        public T[] GetComponentsInChildren<T>() where T : class => GetComponentsInChildren<T>(false);
 
         public T GetComponentInParent<T>() where T : class
         {
@@ -31,9 +26,9 @@ namespace UnityEngine
 
     public partial class Component
     {
-        public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => gameObject?.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() where T : class => GetComponentInChildren<T>(false);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class => gameObject?.GetComponentsInChildren<T>(includeInactive) ?? [];
+        public T[] GetComponentsInChildren<T>() where T : class => GetComponentsInChildren<T>(false);
 
         public T GetComponentInParent<T>() where T : class => gameObject?.GetComponentInParent<T>();
     }
@@ -124,17 +119,6 @@ namespace UnityEngine
 
     public partial struct Quaternion
     {
-        /// <summary>Turns by z about the forward axis, then x about the right axis, then y about the up axis, in degrees.</summary>
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            static Quaternion About(float degrees, float ax, float ay, float az)
-            {
-                float half = degrees * MathF.PI / 360f, s = MathF.Sin(half);
-                return new Quaternion { x = ax * s, y = ay * s, z = az * s, w = MathF.Cos(half) };
-            }
-            return About(y, 0, 1, 0) * About(x, 1, 0, 0) * About(z, 0, 0, 1);
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) => new()
         {
             w = a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z,
@@ -156,8 +140,6 @@ namespace UnityEngine
 
         public static float Min(float a, float b) => Math.Min(a, b);
         public static float Abs(float f) => Math.Abs(f);
-        public static float Sin(float f) => MathF.Sin(f);
-        public static float Cos(float f) => MathF.Cos(f);
         public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
     }
@@ -192,8 +174,6 @@ namespace UnityEngine
         /// <summary>One of the engine's built-in resources, by its file name.</summary>
         public static T GetBuiltinResource<T>(string path) where T : Object, new() => new() { name = path };
     }
-
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
