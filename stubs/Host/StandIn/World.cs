@@ -18,6 +18,7 @@ public static partial class World
         LoadDraft();
         LoadSlots();
         LoadFollower();
+        LoadEgg();
         LoadIl2CppScheduleOne();
     }
 }
