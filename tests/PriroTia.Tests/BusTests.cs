@@ -3,9 +3,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Photon.Pun;
 using static BepinControl.RPCCommands;
-using World = StandIn.World;
-
 namespace PriroTia.Tests;
+
+using World = StandIn.World;
 
 /// <summary>
 /// BepinControl's message bus under the main start: made when the game's networking starts, run
