@@ -1,3 +1,5 @@
+namespace PriroTia.Tests;
+
 using BepinControl;
 using Il2CppFishNet;
 using Il2CppScheduleOne;
@@ -17,9 +19,6 @@ using PriroTia.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-
-namespace PriroTia.Tests;
-
 using Player = Il2CppScheduleOne.PlayerScripts.Player;
 using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
 

@@ -4,6 +4,9 @@
  * with two officers in its pool; the clock, the law, the navmesh, the teleport places; and a phone
  * whose apps canvas holds one ProductManagerApp.
  */
+
+namespace StandIn;
+
 using Il2CppFishNet;
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.Audio;
@@ -19,8 +22,6 @@ using Il2CppScheduleOne.UI.Phone.ProductManagerApp;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
-namespace StandIn;
-
 using Player = Il2CppScheduleOne.PlayerScripts.Player;
 using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
 

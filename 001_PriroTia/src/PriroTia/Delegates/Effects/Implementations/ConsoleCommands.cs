@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     /// <summary>
     /// Each code is "command_arg". The text before the first underscore picks the command and the
     /// text after it is the single argument. For example, "setTime_0700" gives command "setTime"

@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     [Effect("drugNPC")]
     public class DrugNPC : Effect
     {

@@ -17,6 +17,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 {
     using Player = Il2CppScheduleOne.PlayerScripts.Player;
     using PlayerMovement = Il2CppScheduleOne.PlayerScripts.PlayerMovement;
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     [EffectAttribute("noSprint", 60.0f, ["noSprint", "forceSprint"])]
     public class NoSprint : TimedPlayerEffect
     {

@@ -11,6 +11,7 @@ using PriroTia.Harmony;
 namespace PriroTia.Delegates.Effects.Implementations
 {
     using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     [Effect("level_restart")]
     public class RestartLevel : Effect
     {
