@@ -4,7 +4,6 @@
  */
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.Vehicles;
 using UnityEngine;
 using List = Il2CppSystem.Collections.Generic.List<string>;
@@ -43,7 +42,7 @@ namespace Il2CppScheduleOne.Vehicles
 
 namespace Il2CppScheduleOne.Console
 {
-    using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using Il2CppScheduleOne.PlayerScripts;
 
     /// <summary>A console command over its IL2CPP object.</summary>
     public abstract partial class ConsoleCommand : Il2CppObjectBase
