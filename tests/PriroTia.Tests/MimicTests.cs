@@ -251,8 +251,8 @@ public class MimicTests(ModFixture fx)
             fx.App.WaitForEffect(502, "Retry");
             fx.App.Write(request);
             fx.App.WaitForEffect(502, "Retry");
-            var timeout = DateTime.Now.AddSeconds(5.2);
-            StandIn.Engine.RunUntil(() => DateTime.Now > timeout, 1000, realTime: true);
+            float timeout = UnityEngine.Time.time + 5.2f;
+            StandIn.Engine.RunUntil(() => UnityEngine.Time.time > timeout, 1000, realTime: true);
             fx.App.Write(request);
             fx.App.WaitForEffect(502, "Failure");
         }
