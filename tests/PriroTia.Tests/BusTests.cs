@@ -3,8 +3,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Photon.Pun;
 using static BepinControl.RPCCommands;
-
 namespace PriroTia.Tests;
+
+using World = StandIn.World;
 
 /// <summary>
 /// BepinControl's message bus under the main start: made when the game's networking starts, run
@@ -17,8 +18,8 @@ public class BusTests
     /// <summary>The game's networking has started (the bus is made on the first frame).</summary>
     public BusTests(ModFixture fx) => Until(() => MessageHandler.instance != null);
 
-    private static PlayerAvatar Other => StandIn.World.Avatars[1];
-    private static PlayerAvatar Me => StandIn.World.Avatars[0];
+    private static PlayerAvatar Other => World.Avatars[1];
+    private static PlayerAvatar Me => World.Avatars[0];
 
     private static int Health(PlayerAvatar avatar) => avatar.GetComponent<PlayerHealth>().GetProperty<int>("health");
     private static void SetHealth(PlayerAvatar avatar, int health) => avatar.GetComponent<PlayerHealth>().SetProperty("health", health);
@@ -32,9 +33,9 @@ public class BusTests
     /// <summary>Runs body in a Photon session whose host is actor 1 (the local game) or 2; ends it afterwards.</summary>
     private static void InSession(int master, Action body)
     {
-        StandIn.World.StartSession(master);
+        World.StartSession(master);
         try { body(); }
-        finally { StandIn.World.EndSession(); }
+        finally { World.EndSession(); }
     }
 
     /// <summary>A message from actor 2 arrives over the network.</summary>

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
  * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step),
- * Update, LateUpdate and OnGUI on every enabled one; an exception one of them throws is logged.
+ * Update and OnGUI on every enabled one, then LateUpdate on each; an exception one of them throws
+ * is logged.
  */
 using System.Reflection;
 using UnityEngine;
@@ -23,7 +24,7 @@ public static class Engine
         Time.frameCount++;
         foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().ToArray())
         {
-            if (behaviour.destroyed || !behaviour.enabled || !behaviour.gameObject.activeInHierarchy) continue;
+            if (behaviour.destroyed || !behaviour.enabled || behaviour.gameObject?.activeInHierarchy != true) continue;
             if (!behaviour.started)
             {
                 behaviour.started = true;
@@ -31,9 +32,9 @@ public static class Engine
             }
             Call(behaviour, "FixedUpdate");
             Call(behaviour, "Update");
-            Call(behaviour, "LateUpdate");
             Call(behaviour, "OnGUI");
         }
+        foreach (MonoBehaviour behaviour in UnityEngine.Object.Live.OfType<MonoBehaviour>().Where(b => b.started && !b.destroyed && b.enabled && b.gameObject?.activeInHierarchy == true).ToArray()) Call(behaviour, "LateUpdate");
     }
 
     /// <summary>

@@ -21,6 +21,7 @@ public static partial class World
         LoadFollower();
         LoadEgg();
         LoadBus();
+        LoadIl2CppScheduleOne();
         LoadHeroController();
     }
 }

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the engine members the HeroController family calls: 2D bodies, colliders and
- * queries (each collider a circle at its transform), layers and tags, renderers and primitives,
- * animators, delayed Destroy, stopping a coroutine, searches that include inactive objects, child
- * lookups, the main and orthographic camera, scenes and their loading, asset bundles, and the
+ * queries (each collider a circle at its transform), layers and tag checks, renderers and
+ * primitives, animators, delayed Destroy, stopping a coroutine, searches that include inactive
+ * objects, the main and orthographic camera, scenes and their loading, asset bundles, and the
  * RectTransform that a UI Image brings.
  */
 using System.Collections;
@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     public partial struct Vector2
     {
-        public static Vector2 zero => new(0, 0);
         public static Vector2 one => new(1, 1);
         public static Vector2 up => new(0, 1);
         public static Vector2 down => new(0, -1);
@@ -26,11 +25,6 @@ namespace UnityEngine
     public partial struct Color
     {
         public static Color yellow => new(1, 0.92f, 0.016f);
-    }
-
-    public static partial class Mathf
-    {
-        public const float Deg2Rad = MathF.PI / 180f;
     }
 
     public enum ForceMode2D { Force, Impulse }
@@ -156,22 +150,6 @@ namespace UnityEngine
     public partial class Component
     {
         public T[] GetComponents<T>() where T : class => gameObject.GetComponents<T>();
-    }
-
-    public partial class Transform
-    {
-        public int childCount => Children().Count;
-
-        public Transform GetChild(int index) => Children()[index];
-
-        /// <summary>The descendant at the path of names, "a/b"; null when there is none.</summary>
-        public Transform Find(string path)
-        {
-            Transform found = this;
-            foreach (string name in path.Split('/'))
-                if ((found = found.Children().FirstOrDefault(c => c.gameObject.name == name)) == null) return null;
-            return found;
-        }
     }
 
     public partial class Object
@@ -304,17 +282,6 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public partial struct Quaternion
-    {
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new()
-        {
-            w = a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z,
-            x = a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-            y = a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
-            z = a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
-        };
-    }
-
     public partial class Object
     {
         /// <summary>A copy of a GameObject with its components and children, at the top of the hierarchy.</summary>
