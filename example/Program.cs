@@ -1,8 +1,8 @@
 /*
  * The host's part and no more: loads the stand-in game world, builds the named plugin class the
  * way its loader does, and runs the stand-in engine's frame loop (about 60 frames a second) until
- * standard input closes.
- *   dotnet run --project example -- PriroTiaMod
+ * standard input closes; then the game quits (OnApplicationQuit).
+ *   dotnet run --project example -- PriroTiaMod   (or CCMod, Main, KMod)
  */
 string start = args.FirstOrDefault() ?? "PriroTiaMod";
 
@@ -22,6 +22,13 @@ switch (start)
         var main = new PriroTia.Main();
         if (main.HarmonyPatchAll) PatchMod(typeof(PriroTia.Main));
         main.Start();
+        break;
+    case "KMod":
+        // KMod: the loader applies the mod assembly's Harmony patches; the game then sets up its
+        // database once (the Init hook creates and loads the mod), calls Game.LateUpdate every
+        // frame (the Update hook) and Game.OnApplicationQuit at the end (the Quit hook).
+        KMod.Loader.LoadMod(typeof(PriroTia.PriroTiaMod).Assembly);
+        Db.Get().Initialize();
         break;
     default:
         Console.Error.WriteLine($"unknown start '{start}'");
@@ -44,6 +51,9 @@ while (open)
     StandIn.Engine.RunFrame();
     Thread.Sleep(16);
 }
+// The game quits: every behaviour hears of it.
+foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
+    behaviour.GetType().GetMethod("OnApplicationQuit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(behaviour, null);
 return 0;
 
 // The loader patches the mod's own patch classes (here: those nested in the mod class).

@@ -40,6 +40,9 @@ public enum StandardErrors : long
     Temporary = 1 << 6,
     InvokeError = 1 << 7,
     OperationFailed = 1 << 8,
+    INVALID_PARAM = 1 << 9,
+    INVALID_PARAMETERS = 1 << 10,
+    TargetInvalid = 1 << 11,
 }
 
 /// <summary>A message from the app to the game.</summary>

@@ -522,10 +522,12 @@ namespace PriroTia
 			// Each patch class is processed on its own, so one failing target is logged and
 			// skipped without stopping the rest.
 			var types = AccessTools.GetTypesFromAssembly(typeof(PriroTiaMod).Assembly);
+			// A loader may have applied the patch classes already (the KMod start): those stay as they are.
+			var applied = HarmonyLib.Harmony.GetAllPatchedMethods().Select(HarmonyLib.Harmony.GetPatchInfo).SelectMany(p => p.Prefixes.Concat(p.Postfixes).Concat(p.Transpilers).Concat(p.Finalizers)).Select(p => p.PatchMethod.DeclaringType).ToHashSet();
 
 			foreach (var type in types)
 			{
-				if (type.GetCustomAttributes(typeof(HarmonyPatch), true).Length == 0)
+				if (type.GetCustomAttributes(typeof(HarmonyPatch), true).Length == 0 || applied.Contains(type))
 				{
 					continue;
 				}

@@ -30,6 +30,7 @@ public static class Engine
             }
             Call(behaviour, "FixedUpdate");
             Call(behaviour, "Update");
+            Call(behaviour, "LateUpdate");
         }
     }
 

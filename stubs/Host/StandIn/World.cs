@@ -14,5 +14,6 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadKlei();
     }
 }

@@ -8,6 +8,6 @@ namespace PriroTia.Harmony
         /// <summary>
         /// Runs before Game.OnApplicationQuit so the mod can shut down first.
         /// </summary>
-        public static void Prefix() => Framework.mod.Unload();
+        public static void Prefix() => Framework.mod?.Unload();
     }
 }

@@ -6,8 +6,9 @@ namespace PriroTia.Harmony
     public class Update
     {
         /// <summary>
-        /// Runs before each Game.LateUpdate; requires Init to have already set Framework.mod.
+        /// Runs before each Game.LateUpdate; does nothing until Init has set Framework.mod (the
+        /// other starts, which share the Game type, never set it).
         /// </summary>
-        public static void Prefix() => Framework.mod.Update();
+        public static void Prefix() => Framework.mod?.Update();
     }
 }

@@ -46,8 +46,7 @@ public class Stress : Effect
             Amount stress = Db.Get().Amounts.Stress;
             MinionIdentity m = null;
 
-            // Colonists already at 100 when raising, or at 0 when lowering, are skipped for the
-            // "all" case and for the retry check.
+            // Colonists already at 100 when raising, or at 0 when lowering, are skipped.
             var stressAmounts = Components.LiveMinionIdentities.Items
                 .Select(m => stress.Lookup(m.gameObject))
                 .Where(s =>
@@ -72,9 +71,8 @@ public class Stress : Effect
             }
             else
             {
-                // The random colonist is drawn from all live colonists, not from the filtered set
-                // used for the retry check.
-                m = Components.LiveMinionIdentities.GetRandom();
+                // The random colonist is drawn from those that can still move, as for "all".
+                m = Components.LiveMinionIdentities.Items.Where(x => stressAmounts.Contains(stress.Lookup(x.gameObject))).GetRandom();
 
                 var staminaAmount = stress.Lookup(m.gameObject);
                 staminaAmount.ApplyDelta(amount);

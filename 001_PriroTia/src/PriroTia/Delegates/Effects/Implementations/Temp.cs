@@ -62,16 +62,15 @@ public class Temp : Effect
             {
                 foreach (var amountInstance in tempAmounts)
                 {
-                    Instance.Logger.Msg($"current temp {amountInstance.value}");
+                    Instance.Logger.LogInfo($"current temp {amountInstance.value}");
                     amountInstance.ApplyDelta(amount);
                 }
                 showMessage("Temp " + message, request.viewer + " " + message + " everyone's temp", amount);
             }
             else
             {
-                // Like Stress, the random colonist is drawn from all live colonists, so the 32 to
-                // 44 bounds do not apply to the single-target case.
-                m = Components.LiveMinionIdentities.GetRandom();
+                // Like Stress, the random colonist is drawn from those inside the 32 to 44 bounds.
+                m = Components.LiveMinionIdentities.Items.Where(x => tempAmounts.Contains(temp.Lookup(x.gameObject))).GetRandom();
 
                 var tempAmount = temp.Lookup(m.gameObject);
                 tempAmount.ApplyDelta(amount);
