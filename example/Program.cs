@@ -2,9 +2,12 @@
  * The host's part and no more: loads the stand-in game world, builds the named plugin class the
  * way its loader does, and runs the stand-in engine's frame loop (about 60 frames a second) until
  * standard input closes; then the game quits (OnApplicationQuit).
- *   dotnet run --project example -- PriroTiaMod   (or CCMod, Main, KMod)
+ *   dotnet run --project example -- PriroTiaMod   (or CCMod, Main, KMod; then --port N if the app
+ *   stand-in listens on another port)
  */
 string start = args.FirstOrDefault() ?? "PriroTiaMod";
+// `--port N`: the app stand-in listens on another port (the PriroTiaMod and KMod starts follow it).
+if (Array.IndexOf(args, "--port") is int portAt and >= 0) PriroTia.NetworkClient.CV_PORT = int.Parse(args[portAt + 1]);
 
 StandIn.World.Load();
 switch (start)

@@ -28,6 +28,9 @@ public sealed class AppSocket : IDisposable
 
     public bool IsConnected => m_mod?.Connected ?? false;
 
+    /// <summary>A further connection waits to be accepted.</summary>
+    public bool ConnectionPending => m_listener.Pending();
+
     /// <summary>Waits (running game frames) for the mod to connect.</summary>
     public void AcceptMod()
     {

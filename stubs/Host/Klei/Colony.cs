@@ -22,8 +22,11 @@ public partial class MinionIdentity : KMonoBehaviour
 
     public void SetName(string name) => this.name = name;
 
-    /// <summary>A colonist that starts joins the live colonists.</summary>
-    private void Start() => Components.LiveMinionIdentities.Add(this);
+    /// <summary>A colonist that starts alive joins the live colonists.</summary>
+    private void Start()
+    {
+        if (!GetComponent<Health>().dead) Components.LiveMinionIdentities.Add(this);
+    }
 }
 
 public partial class Health : KMonoBehaviour

@@ -49,8 +49,11 @@ public static partial class World
         return minion;
     }
 
-    private static void LoadKlei()
+    /// <summary>The colony as loaded; a colony loaded before goes first.</summary>
+    public static void LoadKlei()
     {
+        foreach (KMonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<KMonoBehaviour>()) UnityEngine.Object.Destroy(behaviour.gameObject);
+        foreach (GameObject prefab in Assets.Prefabs.Values) UnityEngine.Object.Destroy(prefab);
         Components.LiveMinionIdentities.Items.Clear();
         Components.Telepads.Items.Clear();
         Components.Batteries.Items.Clear();
