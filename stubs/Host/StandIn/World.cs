@@ -15,5 +15,8 @@ public static partial class World
         LoadControl();
         LoadMimic();
         LoadKlei();
+        LoadNewMovement();
+        LoadDraft();
+        LoadSlots();
     }
 }
