@@ -1,7 +1,7 @@
 /*
  * Stand-in for the engine's player loop: the host program calls RunFrame about 60 times a second.
  * Each frame advances Time, starts new behaviours and calls FixedUpdate (one physics step),
- * Update and OnGUI on every enabled one.
+ * Update, LateUpdate and OnGUI on every enabled one.
  */
 using System.Reflection;
 using UnityEngine;
