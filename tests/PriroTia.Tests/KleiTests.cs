@@ -270,7 +270,7 @@ public class KleiTests(ModFixture fx)
     {
         StandIn.World.LoadKlei();
         int objects = UnityEngine.Object.FindObjectsOfType<GameObject>().Length;
-        Assert.Equal("Retry", Run("spawn_crawler"));
+        Assert.Equal("Retry", Run("spawn_nosuchprefab"));
         Assert.Equal(objects, UnityEngine.Object.FindObjectsOfType<GameObject>().Length);
     }
 }
