@@ -29,7 +29,8 @@ public partial class MinionIdentity : KMonoBehaviour
     }
 }
 
-public partial class Health : KMonoBehaviour
+/// <summary>The colony game's part of the global Health (shared with another game's stand-in).</summary>
+public partial class Health
 {
     public bool dead;
 
@@ -78,9 +79,10 @@ public partial class StateMachineController : KMonoBehaviour
     public List<StateMachine.Instance> smis = new();
 }
 
+/// <summary>The colony game's part of the global StateMachine (shared with another game's stand-in): its states and running instances.</summary>
 public partial class StateMachine
 {
-    public partial class State(string name)
+    public partial class BaseState(string name)
     {
         public string name = name;
     }
@@ -88,19 +90,19 @@ public partial class StateMachine
     public partial class Instance
     {
         public bool running;
-        public State currentState;
+        public BaseState currentState;
 
         public void StartSM() => running = true;
 
-        public void GoTo(State state) => currentState = state;
+        public void GoTo(BaseState state) => currentState = state;
     }
 }
 
-public partial class BladderMonitor : StateMachine
+public partial class BladderMonitor
 {
     public static readonly BladderMonitor Def = new();
 
-    public State urgentwant = new("urgentwant");
+    public StateMachine.BaseState urgentwant = new("urgentwant");
 
     public new partial class Instance(KMonoBehaviour master) : StateMachine.Instance
     {

@@ -18,5 +18,7 @@ public static partial class World
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
+        LoadFollower();
+        LoadEgg();
     }
 }

@@ -1,12 +1,7 @@
-/* Stand-in for the engine members the colony game's effects call: TryGetComponent and FindObjectsByType. */
+/* Stand-in for the engine members the colony game's effects call: FindObjectsByType (TryGetComponent is in Engine.Follower.cs). */
 namespace UnityEngine;
 
 public enum FindObjectsSortMode { None }
-
-public partial class Component
-{
-    public bool TryGetComponent<T>(out T component) where T : class => (component = GetComponent<T>()) != null;
-}
 
 public partial class Object
 {
