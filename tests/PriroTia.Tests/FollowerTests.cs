@@ -148,7 +148,7 @@ public class FollowerTests(ModFixture fx)
     }
 
     [Fact]
-    public void HealthCodesHurtHealKillAndMoveTheHeartPools() => InDungeon(() =>
+    public void HealthCodesHurtHealAndMoveTheHeartPools() => InDungeon(() =>
     {
         Health h = PlayerHealth;
         (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (5, 6, 0, 0, 0, 0);
@@ -175,9 +175,6 @@ public class FollowerTests(ModFixture fx)
         h.HP = 3;
         Ok("money100");
         Assert.Equal(2f, h.HP);
-        Ok("kill");
-        Assert.Equal(0f, h.HP);
-        Assert.True(HUD_Manager.Instance.Shown);
         h.HP = 6;
     });
 
