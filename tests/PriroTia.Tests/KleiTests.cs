@@ -38,30 +38,25 @@ public class KleiTests(ModFixture fx)
         return (string)fx.App.WaitFor(m => (uint?)m["id"] == id && m["status"] != null)["status"];
     }
 
+    /// <summary>Sets the colonists' amount, runs the code and checks the amounts it leaves.</summary>
+    private void Changes(string code, Amount amount, float[] before, float[] after)
+    {
+        SetAll(amount, before);
+        Assert.Equal("Success", Run(code));
+        Assert.Equal(after, All(amount));
+    }
+
     [Fact]
     public void AmountCodesChangeOnlyColonistsThatCanStillMoveSo()
     {
         StandIn.World.LoadKlei();
-        SetAll(Amounts.Bladder, 95, 100, 50);
-        Assert.Equal("Success", Run("bladderup_all_10"));
-        Assert.Equal([105f, 100f, 60f], All(Amounts.Bladder));
-
+        Changes("bladderup_all_10", Amounts.Bladder, [95, 100, 50], [105, 100, 60]);
         // One at random: in each case only one colonist can still move that way.
-        SetAll(Amounts.Breath, 0, 40, 0);
-        Assert.Equal("Success", Run("breathdown_one_15"));
-        SetAll(Amounts.Calories, 4000000, 4000000, 1000000);
-        Assert.Equal("Success", Run("caloriesup_one_1000"));
-        SetAll(Amounts.Stamina, 50, 100, 100);
-        Assert.Equal("Success", Run("staminaup_one_10"));
-        SetAll(Amounts.Stress, 100, 100, 20);
-        Assert.Equal("Success", Run("stressup_one_5"));
-        SetAll(Amounts.Temperature, 30, 37, 30);
-        Assert.Equal("Success", Run("tempdown_one_2"));
-        Assert.Equal([0f, 25f, 0f], All(Amounts.Breath));
-        Assert.Equal([4000000f, 4000000f, 2000000f], All(Amounts.Calories));
-        Assert.Equal([60f, 100f, 100f], All(Amounts.Stamina));
-        Assert.Equal([100f, 100f, 25f], All(Amounts.Stress));
-        Assert.Equal([30f, 35f, 30f], All(Amounts.Temperature));
+        Changes("breathdown_one_15", Amounts.Breath, [0, 40, 0], [0, 25, 0]);
+        Changes("caloriesup_one_1000", Amounts.Calories, [4000000, 4000000, 1000000], [4000000, 4000000, 2000000]);
+        Changes("staminaup_one_10", Amounts.Stamina, [50, 100, 100], [60, 100, 100]);
+        Changes("stressup_one_5", Amounts.Stress, [100, 100, 20], [100, 100, 25]);
+        Changes("tempdown_one_2", Amounts.Temperature, [30, 37, 30], [30, 35, 30]);
     }
 
     [Fact]
@@ -72,9 +67,7 @@ public class KleiTests(ModFixture fx)
         Assert.Equal("Retry", Run("stressdown_all_5"));
         SetAll(Amounts.Temperature, 44, 50, 44);
         Assert.Equal("Retry", Run("tempup_one_1"));
-        SetAll(Amounts.Calories, 500000, 600000, 3000000);
-        Assert.Equal("Success", Run("caloriesdown_all_200"));
-        Assert.Equal([500000f, 500000f, 2800000f], All(Amounts.Calories));
+        Changes("caloriesdown_all_200", Amounts.Calories, [500000, 600000, 3000000], [500000, 500000, 2800000]);
         Assert.Equal("Failure", Run("bladderup_all"));
     }
 
