@@ -573,6 +573,7 @@ namespace PriroTia
 				m_gameStatusUpdateTimer = 0;
 			}
 
+			RunQueuedAction();
 			Scheduler?.Tick();
 			TickDraftTimer();
 			_msgs.Tick();

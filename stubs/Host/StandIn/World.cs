@@ -9,6 +9,7 @@ public static partial class World
 {
     public static void Load()
     {
+        foreach (UnityEngine.Object obj in UnityEngine.Object.Live) obj.destroyed = true;
         UnityEngine.Object.Live.Clear();
         UnityEngine.Time.timeScale = 1f;
         LoadLast();
@@ -20,5 +21,6 @@ public static partial class World
         LoadSlots();
         LoadFollower();
         LoadEgg();
+        LoadBus();
     }
 }
