@@ -258,6 +258,36 @@ public class KleiTests(ModFixture fx)
         Assert.Equal(new ScreenMessages.Message("Dupe Available", "tester sent new dupes", 1f, null), ScreenMessages.Shown[^1]);
     }
 
+    /// <summary>
+    /// At the KMod start the loader has applied the patch classes before the Init hook runs Load:
+    /// Load must apply none of them a second time (ReverseControlsPatch, which Load patches by
+    /// hand, is put back as it was).
+    /// </summary>
+    [Fact]
+    public void LoadAppliesNoPatchClassThatIsAppliedAlready()
+    {
+        IEnumerable<(System.Reflection.MethodBase original, System.Reflection.MethodInfo patch)> Patches() =>
+            HarmonyLib.Harmony.GetAllPatchedMethods().ToArray().SelectMany(original =>
+            {
+                HarmonyLib.Patches info = HarmonyLib.Harmony.GetPatchInfo(original);
+                return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Select(p => (original, p.PatchMethod));
+            });
+        Type byHand = typeof(PriroTia.Harmony.ReverseControlsPatch);
+        Assert.Contains(Patches(), p => p.patch.DeclaringType == typeof(PriroTia.Harmony.Init));
+        fx.Mod.CallMethod("PatchEverything");
+        try
+        {
+            Assert.Empty(Patches().Where(p => p.patch.DeclaringType != byHand).GroupBy(p => p).Where(twice => twice.Count() > 1));
+        }
+        finally
+        {
+            var harmony = new HarmonyLib.Harmony("EvveTix.PriroTia");
+            foreach ((System.Reflection.MethodBase original, System.Reflection.MethodInfo patch) in Patches().Where(p => p.patch.DeclaringType == byHand).Distinct().ToArray())
+                harmony.Unpatch(original, patch);
+            PriroTia.Harmony.ReverseControlsPatch.ApplyPatches(harmony);
+        }
+    }
+
     [Fact]
     public void SpawnCodesThatNoExactCodeClaimsRetryWithoutAPrefab()
     {
