@@ -22,5 +22,6 @@ public static partial class World
         LoadFollower();
         LoadEgg();
         LoadBus();
+        LoadIl2CppScheduleOne();
     }
 }

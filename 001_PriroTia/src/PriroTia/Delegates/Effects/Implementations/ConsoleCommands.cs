@@ -4,12 +4,11 @@ using Il2CppScheduleOne.PlayerScripts.Health;
 using Il2CppScheduleOne.Vehicles;
 using Il2CppSystem.Collections.Generic;
 using BepinControl;
-using Il2CppFishNet.Managing.Object;
-using Il2CppFishNet.Object;
 using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     /// <summary>
     /// Each code is "command_arg". The text before the first underscore picks the command and the
     /// text after it is the single argument. For example, "setTime_0700" gives command "setTime"

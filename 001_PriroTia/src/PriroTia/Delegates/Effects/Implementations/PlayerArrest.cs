@@ -4,6 +4,7 @@ using ConnectorLib.JSON;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     [Effect("playerArrest")]
     public class PlayerArrest : Effect
     {

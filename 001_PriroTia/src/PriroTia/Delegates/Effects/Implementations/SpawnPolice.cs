@@ -15,6 +15,8 @@ using EffectResponse = ConnectorLib.JSON.EffectResponse;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
     [EffectAttribute("spawnPolice")]
     public class SpawnPolice : Effect
     {
