@@ -15,6 +15,7 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadKlei();
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
