@@ -2,7 +2,7 @@
  * Stand-in for the HeroController game's hero (global namespace): the hero's body, speeds, held
  * and read input, states, conveyor, noclip, quickening, recoil and death. Plain state; the
  * methods the mod patches are kept out of line so that the patches reach them. The world's
- * frame driver (StandIn/World.Hero.cs) calls them as the game's own loop would.
+ * frame driver (StandIn/World.HeroController.cs) calls them as the game's own loop would.
  */
 using System.Collections;
 using System.Runtime.CompilerServices;
