@@ -183,9 +183,9 @@ public class LastTests(ModFixture fx)
         Ok("armor_upgrade_1");
         Ok("armor_upgrade_1");
         Ok("gauntlets_upgrade_1");
-        Assert.Equal(["Leather Armor", "Bronze Gloves"], new[] { EquipSlotType.Slot3, EquipSlotType.Slot5 }.Select(s => Member(0).EquipmentData[s].NaturalName));
+        Assert.Equal(["Light Armour", "Heavy Gloves"], new[] { EquipSlotType.Slot3, EquipSlotType.Slot5 }.Select(s => Member(0).EquipmentData[s].NaturalName));
         Ok("armor_downgrade_1");
-        Assert.Equal("Bronze Armor", Member(0).EquipmentData[EquipSlotType.Slot3].NaturalName);
+        Assert.Equal("Heavy Armour", Member(0).EquipmentData[EquipSlotType.Slot3].NaturalName);
         Ok("testeffect");
         Assert.Equal([1, 2, 1], new[] { "Potion", "Eye Drops", "Lightning Scroll" }.Select(n => Owned(n).Count));
         Assert.Equal(2, fx.Mod.inventoryDict["Eye Drops"]);

@@ -7,7 +7,7 @@
 using Spine.Unity;
 using UnityEngine;
 
-public enum FollowerLocation { None = 0, Base = 1, Boss_4 = 51 }
+public enum FollowerLocation { None = 0, Base = 1, Boss_4 = 2 }
 
 public enum EquipmentType { None = 0, Helix_Fireball = 1, Spell_TentacleRitual = 2 }
 

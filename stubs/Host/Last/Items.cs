@@ -197,7 +197,7 @@ namespace StandIn
                 Add(101 + i, ContentType.Weapon, i + 1, weapons[i]);
             }
             // A helm, two body armours (slot 3) and two pairs of gauntlets (slot 5), none worn.
-            (string name, int slot, int defense)[] armors = [("Cap", 4, 5), ("Leather Armor", 3, 4), ("Bronze Armor", 3, 8), ("Leather Gloves", 5, 1), ("Bronze Gloves", 5, 2)];
+            (string name, int slot, int defense)[] armors = [("Cap", 4, 5), ("Light Armour", 3, 4), ("Heavy Armour", 3, 8), ("Light Gloves", 5, 1), ("Heavy Gloves", 5, 2)];
             for (int i = 0; i < armors.Length; i++)
             {
                 var parts = new PartsGroup { Equip3Possible = armors[i].slot == 3 ? 1 : 0, Equip4Possible = armors[i].slot == 4 ? 1 : 0, Equip5Possible = armors[i].slot == 5 ? 1 : 0 };
