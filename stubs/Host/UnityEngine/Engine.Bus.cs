@@ -3,11 +3,6 @@
  * resource path and links opened in the browser. */
 namespace UnityEngine;
 
-public sealed partial class GameObject
-{
-    public string tag { get; set; } = "Untagged";
-}
-
 public partial class Component
 {
     public bool CompareTag(string tag) => gameObject.tag == tag;
@@ -16,11 +11,6 @@ public partial class Component
 public partial class Transform
 {
     public Transform root => parent == null ? this : parent.root;
-}
-
-public partial class Behaviour
-{
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 }
 
 public partial class Collider : Component { }
