@@ -40,6 +40,20 @@ public enum StandardErrors : long
     Temporary = 1 << 6,
     InvokeError = 1 << 7,
     OperationFailed = 1 << 8,
+    UnknownError = 1 << 9,
+    Busy = 1 << 10,
+    ActionUnavailable = 1 << 11,
+    EffectUnavailable = 1 << 12,
+    NoPlayer = 1 << 13,
+    InvalidParameter = 1 << 14,
+    InternalClientError = 1 << 15,
+    ResourceFailure = 1 << 16,
+    EffectRetryNow = 1 << 17,
+    DebugOnly = 1 << 18,
+    AlreadyAtMaximum = 1 << 19,
+    Invalid = 1 << 20,
+    CallbackFailed = 1 << 21,
+    FailTempRetry = 1 << 22,
 }
 
 /// <summary>A message from the app to the game.</summary>

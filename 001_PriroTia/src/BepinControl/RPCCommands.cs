@@ -13,6 +13,7 @@ using HarmonyLib;
 using BepinControl.Effects;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
+using PriroTia;
 
 namespace BepinControl
 {
@@ -152,6 +153,9 @@ namespace BepinControl
 
                     PriroTiaMod.mls.LogInfo("Initializing MessageHandler...");
                     
+                    // The custom events' system comes with the bus, so that it sees the room joined.
+                    _ = CustomEventSystem.Instance;
+
                     // Create a new GameObject for our MessageHandler
                     GameObject handlerObject = new GameObject("MessageHandler");
                     instance = handlerObject.AddComponent<MessageHandler>();
@@ -281,6 +285,10 @@ namespace BepinControl
                 }
             }
 
+            /// <summary>Queues a message that every client, this one included, dispatches.</summary>
+            public static void SendMessageToAll(string type, Dictionary<string, object> payload) =>
+                SendMessageToHost(type, senderID: HelperUtils.LocalActorNumber, payload: payload);
+
             public override void OnEnable()
             {
                 base.OnEnable();
@@ -378,6 +386,8 @@ namespace BepinControl
                         // as unknown.
                         if (message.type == "override_voice")
                             PlayerVoiceOverrideEffect.Trigger(message);
+                        if (message.type == "storm_visual")
+                            PriroTia.Delegates.Effects.Implementations.StormEffect.HandleStormVisualMessage(message.payload);
 
                         // All effects below change the shared game state, so only the host runs
                         // them.
@@ -421,6 +431,10 @@ namespace BepinControl
                         case "spawn_enemy":
                             SpawnEnemyEffect.Trigger(message);
                             break;
+                        case "custom_event":
+                            CustomEventSystem.Instance.OnCustomEventRequest(Convert.ToString(message.payload["eventName"]), (message.payload.GetValueOrDefault("data") as JObject)?.ToObject<Dictionary<string, object>>(), message.id.ToString(), message.senderID);
+                            break;
+                        case "storm_visual":
                         case "override_voice":
                             break;
                         default:
@@ -651,7 +665,7 @@ namespace BepinControl
                             targetActor = response["targetActor"]?.Value<int>() ?? 0,
                             payload = response["payload"]?.ToObject<Dictionary<string, object>>() ?? new Dictionary<string, object>(),
                             
-                            status = response["payload"]?["status"]?.ToString(),
+                            status = response["payload"]?["status"]?.ToString() ?? response["status"]?.ToString(),
                             version = response["payload"]?["version"]?.ToString()
 
                         };
@@ -692,6 +706,14 @@ namespace BepinControl
                 if (message.id == 0 && message.version == "1.7.0.0")
                 {
                     PriroTiaMod.modActivated = true;
+                }
+
+                // A custom event's answer goes to the requester's callback.
+                if (message.payload.ContainsKey("custom_event_response"))
+                {
+                    CustomEventSystem.Instance.OnEventResponse(Convert.ToString(message.payload["requestId"]), message.status == CrowdResponse.Status.STATUS_SUCCESS.ToString(),
+                        Convert.ToString(message.payload.GetValueOrDefault("message")), (message.payload.GetValueOrDefault("data") as JObject)?.ToObject<Dictionary<string, object>>());
+                    return;
                 }
 
                 Action<CrowdResponse.Status> responder;

@@ -1,7 +1,7 @@
 using PriroTia;
 using BepInEx.Configuration;
 using BepinControl;
-using BepinControl.RPCCommands;
+using static BepinControl.RPCCommands;
 using ConnectorLib.JSON;
 using HarmonyLib;
 using Newtonsoft.Json;
@@ -179,8 +179,8 @@ namespace PriroTia
                 "custom_event",
                 requestId,
                 PhotonNetwork.LocalPlayer.ActorNumber,
-                type: 0,
-                data: payload);
+                targetActor: 0,
+                payload: payload);
 
             if (EnableDebugLogging)
             {
@@ -265,7 +265,7 @@ namespace PriroTia
             MessageHandler.SendResponse(
                 int.Parse(requestId),
                 senderId,
-                success ? EffectStatus.Success : EffectStatus.Failure,
+                success ? CrowdResponse.Status.STATUS_SUCCESS : CrowdResponse.Status.STATUS_FAILURE,
                 payload);
         }
 
@@ -332,7 +332,7 @@ namespace PriroTia
         }
 
         // Event registration lifecycle methods
-        public override void OnMasterClientSwitched(Player newMasterClient)
+        public override void OnMasterClientSwitched(Photon.Realtime.Player newMasterClient)
         {
             // A player who becomes host registers handlers. One who is no longer host drops them
             // and stops answering requests.

@@ -20,5 +20,6 @@ public static partial class World
         LoadSlots();
         LoadFollower();
         LoadBus();
+        LoadClimbing();
     }
 }

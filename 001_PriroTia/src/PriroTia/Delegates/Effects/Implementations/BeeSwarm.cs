@@ -29,10 +29,10 @@ namespace PriroTia.Delegates.Effects.Implementations
                 localCharacter.transform.rotation, 
                 0, null);
 
-            var swarmComponent = swarmObject.GetComponent<BeeSwarm>();
+            var swarmComponent = swarmObject.GetComponent<global::BeeSwarm>();
             
             // Get angry immediately
-            var getAngryMethod = typeof(BeeSwarm).GetMethod("GetAngry", BindingFlags.NonPublic | BindingFlags.Instance);
+            var getAngryMethod = typeof(global::BeeSwarm).GetMethod("GetAngry", BindingFlags.NonPublic | BindingFlags.Instance);
             // The argument 15 is passed to GetAngry. The call is skipped when the method lookup
             // returns null.
             getAngryMethod?.Invoke(swarmComponent, new object[] { 15f });

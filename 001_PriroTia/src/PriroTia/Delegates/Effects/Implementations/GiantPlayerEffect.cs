@@ -11,6 +11,11 @@ namespace PriroTia.Delegates.Effects.Implementations
     {
         private PriroTiaMod _mod;
 
+        public GiantPlayerEffect(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            _mod = mod;
+        }
+
         // This state is static and shared by all instances, so only one giant effect runs at a
         // time. Further requests get Retry until the restore finishes.
         private static bool _active = false;

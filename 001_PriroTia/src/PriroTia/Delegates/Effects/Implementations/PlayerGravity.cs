@@ -10,6 +10,11 @@ namespace PriroTia.Delegates.Effects.Implementations
     {
         private PriroTiaMod _mod;
 
+        public PlayerGravity(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            _mod = mod;
+        }
+
         // These public statics describe the running effect and are reset to their defaults when
         // the delay ends.
         public static bool IsActive = false;

@@ -5,10 +5,15 @@ using UnityEngine;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
-    [PriroTia.Common.Effect("player_revive", 0, true)]
-    public class PlayerRevive : global::PriroTia.Common.Effect
+    [Effect("player_revive", 0, true)]
+    public class PlayerRevive : Effect
     {
         private PriroTiaMod cc;
+
+        public PlayerRevive(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            cc = mod;
+        }
 
         /// <summary>
         /// Revives only the local character. A dead character comes back near its ghost and a fully

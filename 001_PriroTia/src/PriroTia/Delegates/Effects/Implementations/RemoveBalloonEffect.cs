@@ -11,8 +11,8 @@ namespace PriroTia.Delegates.Effects.Implementations
     /// Registered under the single code "remove_balloon". The 0 and false are passed to the
     /// attribute as they are.
     /// </summary>
-    [PriroTia.Common.Effect(new[] { "remove_balloon" }, 0, false)]
-    public class RemoveBalloonEffect : global::PriroTia.Common.Effect
+    [Effect(new[] { "remove_balloon" }, 0, false)]
+    public class RemoveBalloonEffect : Effect
     {
         public RemoveBalloonEffect(PriroTiaMod mod, NetworkClient client)
             : base(mod, client) { }

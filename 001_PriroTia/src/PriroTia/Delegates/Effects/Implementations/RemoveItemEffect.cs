@@ -247,7 +247,7 @@ public class RemoveItemEffect(PriroTiaMod mod, NetworkClient client) : Effect(mo
             Vector3 position = localCharacter.transform.position + localCharacter.transform.forward * 1.5f + Vector3.up;
             // RpcTarget.All makes every client, including this one, run the drop. The slot index
             // is boxed as an object for the RPC argument list.
-            localCharacter.refs.items.photonView.RPC("DropItemFromSlotRPC", RpcTarget.All, (object)3, (object)position);
+            localCharacter.refs.items.photonView.RPC("DropItemFromSlotRPC", RpcTarget.All, (object)(byte)3, (object)position);
             return EffectResponse.Success(request.ID);
         }
 

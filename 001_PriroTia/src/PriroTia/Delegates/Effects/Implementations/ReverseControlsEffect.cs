@@ -7,8 +7,8 @@ namespace PriroTia.Delegates.Effects.Implementations
     /// <summary>
     /// Registered with 20 and true. Pause, Resume and Stop below are the hooks for a timed effect.
     /// </summary>
-    [PriroTia.Common.Effect(new[] { "reverse_controls" }, 20, true)]
-    public class ReverseControlsEffect : global::PriroTia.Common.Effect
+    [Effect(new[] { "reverse_controls" }, 20, true)]
+    public class ReverseControlsEffect : Effect
     {
         public ReverseControlsEffect(PriroTiaMod mod, NetworkClient client)
             : base(mod, client) { }

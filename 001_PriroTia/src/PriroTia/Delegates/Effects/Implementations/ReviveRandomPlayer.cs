@@ -4,13 +4,19 @@ using Photon.Pun;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
-    [PriroTia.Common.Effect("revive_random_player", 0, true)]
-    public class ReviveRandomPlayer : global::PriroTia.Common.Effect
+    [Effect("revive_random_player", 0, true)]
+    public class ReviveRandomPlayer : Effect
     {
         private PriroTiaMod cd;
+
+        public ReviveRandomPlayer(PriroTiaMod mod, NetworkClient client) : base(mod, client)
+        {
+            cd = mod;
+        }
 
         /// <summary>
         /// Picks one character at random among all that are dead or fully passed out, the local one

@@ -12,8 +12,8 @@ namespace PriroTia.Delegates.Effects.Implementations
     /// One class serves three codes, and request.code selects the prefab name through
     /// HazardPrefabs.
     /// </summary>
-    [PriroTia.Common.Effect(new[] { "spawn_vine_plane", "spawn_shaky_rock", "spawn_scorpion" }, 0, true)]
-    public class SpawnHazardEffect : global::PriroTia.Common.Effect
+    [Effect(new[] { "spawn_vine_plane", "spawn_shaky_rock", "spawn_scorpion" }, 0, true)]
+    public class SpawnHazardEffect : Effect
     {
         public SpawnHazardEffect(PriroTiaMod mod, NetworkClient client)
             : base(mod, client) { }

@@ -218,14 +218,14 @@ public class SpawnItemEffect : Effect
                         facingPlayer
                     );
 
-                    var beeSwarm = instance.GetComponent<BeeSwarm>();
+                    var beeSwarm = instance.GetComponent<global::BeeSwarm>();
 
                     // GetAngry is a non-public BeeSwarm method reached through reflection, and 15f
                     // is passed as its only argument. If the method is not found, or the call
                     // throws, the swarm still counts as spawned, just not angered.
                     try
                     {
-                        var method = typeof(BeeSwarm).GetMethod("GetAngry",
+                        var method = typeof(global::BeeSwarm).GetMethod("GetAngry",
                             System.Reflection.BindingFlags.NonPublic |
                             System.Reflection.BindingFlags.Instance);
 

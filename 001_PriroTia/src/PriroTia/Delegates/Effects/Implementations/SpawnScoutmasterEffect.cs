@@ -79,7 +79,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // The callback runs when the host answers, after Start has already returned, so
                 // its result only reaches the log.
-                bool eventSent = PriroTia.Common.CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
+                bool eventSent = CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
                 {
                     if (response.Success)
                     {
@@ -197,7 +197,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 };
 
                 // Trigger the spawn event on the host
-                bool eventSent = PriroTia.Common.CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
+                bool eventSent = CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
                 {
                     if (response.Success)
                     {

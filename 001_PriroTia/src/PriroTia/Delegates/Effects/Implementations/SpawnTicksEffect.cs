@@ -122,7 +122,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                     };
 
                     // The callback runs later with the host's reply and only writes to the log.
-                    bool eventSent = PriroTia.Common.CustomEventSystem.Instance.TriggerEvent("spawn_ticks", eventData, (response) =>
+                    bool eventSent = CustomEventSystem.Instance.TriggerEvent("spawn_ticks", eventData, (response) =>
                     {
                         if (response.Success)
                         {

@@ -73,7 +73,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // The callback runs after Start has returned, so the host's answer only reaches
                 // the log.
-                bool eventSent = PriroTia.Common.CustomEventSystem.Instance.TriggerEvent("spawn_tornado", eventData, (response) =>
+                bool eventSent = CustomEventSystem.Instance.TriggerEvent("spawn_tornado", eventData, (response) =>
                 {
                     if (response.Success)
                     {
@@ -185,7 +185,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 };
 
                 // Trigger the spawn event on the host
-                bool eventSent = PriroTia.Common.CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
+                bool eventSent = CustomEventSystem.Instance.TriggerEvent("spawn_scoutmaster", eventData, (response) =>
                 {
                     if (response.Success)
                     {

@@ -4,7 +4,6 @@ using ConnectorLib.JSON;
 using Newtonsoft.Json;
 using Photon.Pun;
 using UnityEngine;
-using Zorro.Core;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

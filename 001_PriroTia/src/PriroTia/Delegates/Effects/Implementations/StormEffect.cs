@@ -1,4 +1,4 @@
-using BepinControl.RPCCommands;
+using static BepinControl.RPCCommands;
 using BepinControl;
 using UnityEngine;
 using Photon.Pun;
