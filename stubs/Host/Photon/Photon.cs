@@ -83,11 +83,8 @@ namespace Photon.Pun
             IsConnected = false;
         }
 
-        public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation)
-        {
-            GameObject prefab = Resources.Load<GameObject>(prefabName);
-            return prefab == null ? null : UnityEngine.Object.Instantiate(prefab, position, rotation);
-        }
+        public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation) =>
+            InstantiateRoomObject(prefabName, position, rotation, 0);
     }
 
     public partial class MonoBehaviourPunCallbacks : MonoBehaviour

@@ -40,8 +40,11 @@ namespace StandIn
         /// <summary>The local character and the dead teammate (actor 2).</summary>
         public static Character Climber, Teammate;
 
-        private static void LoadClimbing()
+        /// <summary>Loads the climbing world again: the objects of the last load are destroyed.</summary>
+        public static void LoadClimbing()
         {
+            foreach (GameObject old in s_climbingObjects) UnityEngine.Object.Destroy(old);
+            int first = UnityEngine.Object.Live.Count;
             Character.AllCharacters.Clear();
             GameNotifications.shown.Clear();
             foreach (string item in s_climbingItems) Prefab<Item>(item);
@@ -75,8 +78,17 @@ namespace StandIn
                 go.SetActive(false);
             }
             DayNightManager.instance = new GameObject("DayNightManager").AddComponent<DayNightManager>();
+            AppDomain.CurrentDomain.TypeResolve -= GameTypes;
+            AppDomain.CurrentDomain.TypeResolve += GameTypes;
             new GameObject("Offline Room").AddComponent<ClimbingRoom>();
+            s_climbingObjects = UnityEngine.Object.Live.Skip(first).OfType<GameObject>().Where(g => !g.destroyed).ToList();
         }
+
+        private static List<GameObject> s_climbingObjects = new();
+
+        /// <summary>The game's types that the effects look up by name (in its assembly) are these stand-ins.</summary>
+        private static System.Reflection.Assembly GameTypes(object sender, ResolveEventArgs args) =>
+            args.Name is "WindChillZone" or "StormVisual" or "StormVisual+StormType" or "DayNightManager" or "TornadoSpawner" ? typeof(WindChillZone).Assembly : null;
 
         private static void Prefab<T>(string name) where T : Component, new() => Prefab(name).AddComponent<T>();
 
