@@ -153,9 +153,6 @@ namespace BepinControl
 
                     PriroTiaMod.mls.LogInfo("Initializing MessageHandler...");
                     
-                    // The custom events' system comes with the bus, so that it sees the room joined.
-                    _ = CustomEventSystem.Instance;
-
                     // Create a new GameObject for our MessageHandler
                     GameObject handlerObject = new GameObject("MessageHandler");
                     instance = handlerObject.AddComponent<MessageHandler>();

@@ -496,6 +496,7 @@ namespace PriroTia
 				Client = new NetworkClient(this);
 				EffectLoader = new EffectLoader(this, Client);
 				Scheduler = new Scheduler(this, Client);
+				_ = CustomEventSystem.Instance; // made with the start, so that it sees the room joined
 
 				// Initialize Twitch chat (best-effort)
 				PriroTia.Utilities.TwitchChat.Initialize(this.Config);

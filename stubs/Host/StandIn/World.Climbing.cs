@@ -121,6 +121,10 @@ namespace StandIn
             Child(go, "Hat", position);
             character.player = new GameObject("Player " + owner.ActorNumber).AddComponent<Player>();
             Character.AllCharacters.Add(character);
+            // Not the survival game's characters and players.
+            Character.s_characters.Remove(character);
+            Character.s_characters.Remove(character.player);
+            Player.s_players.Remove(character.player);
             return character;
         }
 
