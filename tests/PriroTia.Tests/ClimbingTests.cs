@@ -4,9 +4,9 @@ using Photon.Pun;
 using PriroTia.Delegates.Effects.Implementations;
 using UnityEngine;
 using static BepinControl.RPCCommands;
-using World = StandIn.World;
-
 namespace PriroTia.Tests;
+
+using World = StandIn.World;
 
 /// <summary>
 /// The Character/CharacterAfflictions family through the running mod: the local player's status,
@@ -107,8 +107,8 @@ public class ClimbingTests
 
         Ok("bananaSlip");
         Assert.Equal(2f, Me.fallSeconds);
-        Assert.Equal(1500f, Me.bodyparts[BodypartType.Hip].forces.Single().force.y);
-        Assert.Equal(ForceMode.Impulse, Me.bodyparts[BodypartType.Arm_L].forces.Single().mode);
+        Assert.Equal(new Vector3(0, 1500, 0), Me.bodyparts[BodypartType.Hip].addedForce);
+        Assert.Equal(new Vector3(0, 200, 200), Me.bodyparts[BodypartType.Arm_L].addedForce);
 
         CharacterBalloons balloons = Me.GetComponent<CharacterBalloons>();
         Ok("add_balloon");

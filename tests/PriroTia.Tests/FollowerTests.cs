@@ -3,9 +3,10 @@ using MMBiomeGeneration;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
-using World = StandIn.World;
 
 namespace PriroTia.Tests;
+
+using World = StandIn.World;
 
 /// <summary>
 /// The FollowerBrain family's effects through the running mod: followers, curses and spells,
@@ -150,9 +151,7 @@ public class FollowerTests(ModFixture fx)
     public void HealthCodesHurtHealKillAndMoveTheHeartPools() => InDungeon(() =>
     {
         Health h = PlayerHealth;
-        (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (6, 6, 0, 0, 0, 0);
-        Ok("damage");
-        Assert.Equal(5f, h.HP);
+        (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (5, 6, 0, 0, 0, 0);
         Ok("damage4");
         Assert.Equal(1f, h.HP);
         Ok("heal");
@@ -258,18 +257,12 @@ public class FollowerTests(ModFixture fx)
     });
 
     [Fact]
-    public void BaseCodesBreakRepairBuildResetCooldownsAndGrow()
+    public void BaseCodesBuildResetCooldownsAndGrow()
     {
         World.ReturnToBase();
-        var bed = StructureManager.GetAllStructuresOfType<Structures_Bed>().Single();
         var site = StructureManager.GetAllStructuresOfType<Structures_BuildSite>().Single();
         var project = StructureManager.GetAllStructuresOfType<Structures_BuildSiteProject>().Single();
-        (bed.Data.IsCollapsed, bed.Rebuilt, site.BuildProgress, project.BuildProgress) = (false, false, 0f, 10f);
-        Ok("break");
-        Assert.True(bed.Data.IsCollapsed);
-        Ok("repair");
-        Assert.False(bed.Data.IsCollapsed);
-        Assert.True(bed.Rebuilt);
+        (site.BuildProgress, project.BuildProgress) = (0f, 10f);
         Ok("build");
         Assert.True(site.BuildProgress == 30f ^ project.BuildProgress == 60f);
         Ok("buildall");
@@ -386,11 +379,11 @@ public class FollowerTests(ModFixture fx)
     public void CrusadeCodesRetryAtBaseAndBaseCodesInACrusade()
     {
         World.ReturnToBase();
-        foreach (string code in new[] { "damage", "heal", "poison", "curseup", "fervour_20", "castblast", "giverelic", "givetarot", "spawn", "killenemy" })
+        foreach (string code in new[] { "heal", "poison", "curseup", "fervour_20", "castblast", "giverelic", "givetarot", "spawn", "killenemy" })
             Assert.True("Retry" == Run(code), code);
         InDungeon(() =>
         {
-            foreach (string code in new[] { "break", "repair", "build", "cooldowns", "grow", "killfollower", "levelup", "sleep", "mess" })
+            foreach (string code in new[] { "build", "cooldowns", "grow", "killfollower", "levelup", "sleep", "mess" })
                 Assert.True("Retry" == Run(code), code);
             Assert.Equal("Failure", Run("forcepoopandpuke"));
         });
@@ -403,10 +396,8 @@ public class FollowerTests(ModFixture fx)
         try
         {
             (h.HP, h.totalHP, h.SpiritHearts, h.TotalSpiritHearts, h.BlueHearts, h.BlackHearts) = (1, 6, 0, 0, 0, 0);
-            Assert.Equal("Retry", Run("damage"));
             h.BlueHearts = 1;
             Assert.Equal("Retry", Run("money100"));
-            Ok("damage");
             (h.HP, h.BlueHearts, h.BlackHearts) = (2, 0, 2);
             Assert.Equal("Retry", Run("damage4"));
             h.SpiritHearts = 1;

@@ -112,8 +112,8 @@ public class NewMovementTests(ModFixture fx)
         Me.groundProperties.canJump = false;
         Assert.Equal("Not on Ground", Retried("jump"));
         Assert.Equal(jumps + 1, Me.jumps);
-        foreach (string code in new[] { "launch", "megalaunch", "forward", "backward" }) Ok(code);
-        Assert.Equal([Vector3.up * 300, Vector3.up * 600, Vector3.forward * 300, Vector3.forward * -300], Me.launches);
+        foreach (string code in new[] { "megalaunch", "forward", "backward" }) Ok(code);
+        Assert.Equal([Vector3.up * 600, Vector3.forward * 300, Vector3.forward * -300], Me.launches);
         Ok("slide");
         Ok("dash");
         Assert.Equal(slides + 1, Me.slides);

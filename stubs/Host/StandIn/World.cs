@@ -19,7 +19,9 @@ public static partial class World
         LoadDraft();
         LoadSlots();
         LoadFollower();
+        LoadEgg();
         LoadBus();
+        LoadIl2CppScheduleOne();
         LoadClimbing();
     }
 }

@@ -1,6 +1,6 @@
-/* Stand-in for the engine members BepinControl's message bus and its effects call: tags, the root
- * of a hierarchy, active-and-enabled behaviours, colliders found by a sphere, prefabs loaded by
- * resource path and links opened in the browser. */
+/* Stand-in for the engine members BepinControl's message bus and its effects call: comparing tags,
+ * the root of a hierarchy, colliders found by a sphere, prefabs loaded by resource path, links
+ * opened in the browser, magenta and rounding up. */
 namespace UnityEngine;
 
 public partial class Component

@@ -1,20 +1,13 @@
 /* Stand-in for the engine members the climbing game's effects call: rigidbodies and the forces
  * they take, renderers, character controllers, collisions, rays cast against the colliders of the
  * world, bounds, curves, and the turns and searches the effects use. */
-using System.Runtime.CompilerServices;
-
 namespace UnityEngine;
 
-public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
-public partial class Rigidbody : Component
+public partial class Rigidbody
 {
     public Vector3 velocity { get; set; }
 
-    /// <summary>Every force added, with its mode, oldest first.</summary>
-    public readonly List<(Vector3 force, ForceMode mode)> forces = new();
-
-    public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => forces.Add((force, mode));
+    public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 }
 
 public partial class Renderer : Component { }
@@ -33,9 +26,6 @@ public partial class Transform
         get => parent == null ? position : position - parent.position;
         set => position = parent == null ? value : parent.position + value;
     }
-
-    /// <summary>The direct child of that name.</summary>
-    public Transform Find(string n) => Children().FirstOrDefault(c => c.name == n);
 }
 
 public partial class Collision
@@ -47,30 +37,16 @@ public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
 public partial struct RaycastHit
 {
-    public Vector3 point;
     public Vector3 normal;
-    public Collider collider;
 }
 
 public static partial class Physics
 {
-    /// <summary>
-    /// The nearest live collider whose position lies on the ray (within half a unit of it) and no
-    /// further than the distance; the hit's normal faces back along the ray.
-    /// </summary>
+    /// <summary>The nearest of the ray's hits; its normal faces back along the ray.</summary>
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
     {
-        Vector3 dir = direction.normalized;
-        hitInfo = default;
-        float best = float.MaxValue;
-        foreach (Collider c in Object.FindObjectsOfType<Collider>().Where(c => c.gameObject.activeInHierarchy))
-        {
-            float along = Vector3.Dot(c.transform.position - origin, dir);
-            Vector3 point = origin + dir * along;
-            if (along < 0 || along > maxDistance || along >= best || Vector3.Distance(point, c.transform.position) > 0.5f) continue;
-            best = along;
-            hitInfo = new RaycastHit { point = point, normal = -dir, collider = c };
-        }
+        hitInfo = RaycastAll(origin, direction, maxDistance).OrderBy(h => h.distance).FirstOrDefault();
+        hitInfo.normal = -direction.normalized;
         return hitInfo.collider != null;
     }
 
@@ -80,7 +56,6 @@ public static partial class Physics
 
 public partial struct Vector3
 {
-    public static Vector3 down => new(0, -1, 0);
     public static Vector3 right => new(1, 0, 0);
 
     public Vector3 normalized => magnitude < 1e-5f ? zero : this / magnitude;
@@ -105,10 +80,7 @@ public partial struct Quaternion
 
 public static partial class Mathf
 {
-    public const float Deg2Rad = MathF.PI / 180f;
-
     public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 }
 
@@ -120,12 +92,7 @@ public static partial class Resources
 
 public partial class Object
 {
-    public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
-
     public static Object[] FindObjectsOfType(Type type) => Live.Where(o => !o.destroyed && type.IsInstanceOfType(o)).ToArray();
-
-    public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
-        FindObjectsOfType<T>().Where(o => includeInactive || o is not Component c || c.gameObject.activeInHierarchy).ToArray();
 }
 
 public sealed partial class GameObject
@@ -142,11 +109,7 @@ public sealed partial class GameObject
         return component;
     }
 
-    public T[] GetComponentsInChildren<T>() where T : class => GetComponentsInChildren<T>(false);
-
     public bool CompareTag(string tag) => this.tag == tag;
-
-    public T GetComponentInParent<T>() where T : class => transform.GetComponentInParent<T>();
 
     public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 }
@@ -154,11 +117,6 @@ public sealed partial class GameObject
 public partial class Component
 {
     public Component GetComponent(string type) => gameObject?.GetComponent(type);
-
-    public T[] GetComponentsInChildren<T>() where T : class => gameObject.GetComponentsInChildren<T>(false);
-
-    /// <summary>The component on this object or the nearest one above it.</summary>
-    public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
 }
 
 public partial class SphereCollider : Collider
@@ -188,10 +146,8 @@ public partial class AnimationCurve
         new() { keys = [(timeStart, valueStart), (timeEnd, valueEnd)] };
 }
 
-public partial struct Vector4(float x, float y, float z, float w)
+public partial struct Vector4
 {
-    public float x = x, y = y, z = z, w = w;
-
     public static Vector4 zero => new(0, 0, 0, 0);
 }
 
@@ -221,9 +177,4 @@ public sealed partial class GameObject
 {
     /// <summary>The loaded scene the object lies in; none for a prefab or asset.</summary>
     public Scene scene => new() { valid = !destroyed };
-}
-
-public partial class Object
-{
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 }
