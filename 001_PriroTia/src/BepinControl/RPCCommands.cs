@@ -583,8 +583,7 @@ namespace BepinControl
 
             /// <summary>
             /// Uses the ResponseMessage shape, with status at the top level rather than inside the
-            /// payload. ProcessMessage reads status from the payload, so responses sent this way
-            /// arrive with a null status.
+            /// payload; ProcessMessage reads it from there when the payload has none.
             /// </summary>
             public static void SendResponse(int id, int senderID, CrowdResponse.Status status, Dictionary<string, object> payload)
             {

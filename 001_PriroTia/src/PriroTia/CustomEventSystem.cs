@@ -251,7 +251,7 @@ namespace PriroTia
 
         private void SendEventResponse(string requestId, int senderId, bool success, string message = "", Dictionary<string, object> data = null)
         {
-            // Success travels only as the EffectStatus argument. The payload carries the id,
+            // Success travels only as the status argument. The payload carries the id,
             // message and data, and null data becomes an empty dictionary.
             var payload = new Dictionary<string, object>
             {
