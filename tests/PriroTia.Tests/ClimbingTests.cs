@@ -273,6 +273,43 @@ public class ClimbingTests
     });
 
     [Fact]
+    public void TheHostMakesAClientsStormAroundItAndSendsTheVisual() => InSession(1, () =>
+    {
+        WindChillZone zone = UnityEngine.Object.FindObjectsOfType<WindChillZone>(true).Single(z => z.name == "SnowStorm");
+        FromOther(new MessageHandler.NetworkMessage("custom_event", 7000003, 2, 0, new()
+        {
+            ["eventName"] = "create_storm",
+            ["data"] = new Dictionary<string, object> { ["stormType"] = "Snow", ["targetPlayerId"] = 2 },
+        }));
+        JObject answer = null;
+        Until(() => (answer = SentToOther().FirstOrDefault(m => (int)m["id"] == 7000003)) != null);
+        Assert.Equal("STATUS_SUCCESS", (string)answer["status"]);
+        Assert.True(zone.windActive);
+        Assert.Equal(CharacterAfflictions.STATUSTYPE.Cold, zone.statusType);
+        Assert.Equal(World.Teammate.Center, zone.transform.position);
+        Until(() => SentToOther().Any(m => (string)m["type"] == "storm_visual"));
+        Assert.Equal(2, (int)SentToOther().Last(m => (string)m["type"] == "storm_visual")["payload"]["targetActor"]);
+        for (int i = 0; i < 35 && StormEffect.IsStormActive; i++) StandIn.Engine.RunFrame(1f);
+        Assert.False(zone.windActive);
+    });
+
+    [Fact]
+    public void AClientShowsTheHostsStormForItsTime() => InSession(2, () =>
+    {
+        FromOther(new MessageHandler.NetworkMessage("storm_visual", 0, 2, 0, new() { ["stormType"] = "Wind", ["duration"] = 2f, ["targetActor"] = 1 }));
+        Assert.True(StormEffect.IsStormActive);
+        WindChillZone local = UnityEngine.Object.FindObjectsOfType<WindChillZone>().Single(z => z.name.StartsWith("StormVisual_Wind_"));
+        Assert.True(local.windActive);
+        Assert.Equal(Me.Center, local.transform.position);
+        Assert.Equal("Wind storm started!", GameNotifications.shown.Last());
+        Fails("storm_rain");
+        for (int i = 0; i < 5 && StormEffect.IsStormActive; i++) StandIn.Engine.RunFrame(1f);
+        Assert.False(StormEffect.IsStormActive);
+        Assert.True(local == null);
+        Assert.Equal("Wind storm ended.", GameNotifications.shown.Last());
+    });
+
+    [Fact]
     public void HandlersFollowTheMasterClient()
     {
         Assert.Contains("create_storm", CustomEventSystem.Instance.GetRegisteredEvents());
