@@ -122,7 +122,6 @@ public partial class Component
 public partial class SphereCollider : Collider
 {
     public float radius;
-    public bool isTrigger;
 }
 
 public partial class MeshRenderer : Renderer { }
