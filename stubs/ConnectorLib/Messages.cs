@@ -43,6 +43,20 @@ public enum StandardErrors : long
     INVALID_PARAM = 1 << 9,
     INVALID_PARAMETERS = 1 << 10,
     TargetInvalid = 1 << 11,
+    UnknownError = 1 << 12,
+    Busy = 1 << 13,
+    ActionUnavailable = 1 << 14,
+    EffectUnavailable = 1 << 15,
+    NoPlayer = 1 << 16,
+    InvalidParameter = 1 << 17,
+    InternalClientError = 1 << 18,
+    ResourceFailure = 1 << 19,
+    EffectRetryNow = 1 << 20,
+    DebugOnly = 1 << 21,
+    AlreadyAtMaximum = 1 << 22,
+    Invalid = 1 << 23,
+    CallbackFailed = 1 << 24,
+    FailTempRetry = 1 << 25,
 }
 
 /// <summary>A message from the app to the game.</summary>

@@ -13,6 +13,7 @@ using HarmonyLib;
 using BepinControl.Effects;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
+using PriroTia;
 
 namespace BepinControl
 {
@@ -281,6 +282,10 @@ namespace BepinControl
                 }
             }
 
+            /// <summary>Queues a message that every client, this one included, dispatches.</summary>
+            public static void SendMessageToAll(string type, Dictionary<string, object> payload) =>
+                SendMessageToHost(type, senderID: HelperUtils.LocalActorNumber, payload: payload);
+
             public override void OnEnable()
             {
                 base.OnEnable();
@@ -378,6 +383,8 @@ namespace BepinControl
                         // as unknown.
                         if (message.type == "override_voice")
                             PlayerVoiceOverrideEffect.Trigger(message);
+                        if (message.type == "storm_visual")
+                            PriroTia.Delegates.Effects.Implementations.StormEffect.HandleStormVisualMessage(message.payload);
 
                         // All effects below change the shared game state, so only the host runs
                         // them.
@@ -421,6 +428,10 @@ namespace BepinControl
                         case "spawn_enemy":
                             SpawnEnemyEffect.Trigger(message);
                             break;
+                        case "custom_event":
+                            CustomEventSystem.Instance.OnCustomEventRequest(Convert.ToString(message.payload["eventName"]), (message.payload.GetValueOrDefault("data") as JObject)?.ToObject<Dictionary<string, object>>(), message.id.ToString(), message.senderID);
+                            break;
+                        case "storm_visual":
                         case "override_voice":
                             break;
                         default:
@@ -572,8 +583,7 @@ namespace BepinControl
 
             /// <summary>
             /// Uses the ResponseMessage shape, with status at the top level rather than inside the
-            /// payload. ProcessMessage reads status from the payload, so responses sent this way
-            /// arrive with a null status.
+            /// payload; ProcessMessage reads it from there when the payload has none.
             /// </summary>
             public static void SendResponse(int id, int senderID, CrowdResponse.Status status, Dictionary<string, object> payload)
             {
@@ -651,7 +661,7 @@ namespace BepinControl
                             targetActor = response["targetActor"]?.Value<int>() ?? 0,
                             payload = response["payload"]?.ToObject<Dictionary<string, object>>() ?? new Dictionary<string, object>(),
                             
-                            status = response["payload"]?["status"]?.ToString(),
+                            status = response["payload"]?["status"]?.ToString() ?? response["status"]?.ToString(),
                             version = response["payload"]?["version"]?.ToString()
 
                         };
@@ -692,6 +702,14 @@ namespace BepinControl
                 if (message.id == 0 && message.version == "1.7.0.0")
                 {
                     PriroTiaMod.modActivated = true;
+                }
+
+                // A custom event's answer goes to the requester's callback.
+                if (message.payload.ContainsKey("custom_event_response"))
+                {
+                    CustomEventSystem.Instance.OnEventResponse(Convert.ToString(message.payload["requestId"]), message.status == CrowdResponse.Status.STATUS_SUCCESS.ToString(),
+                        Convert.ToString(message.payload.GetValueOrDefault("message")), (message.payload.GetValueOrDefault("data") as JObject)?.ToObject<Dictionary<string, object>>());
+                    return;
                 }
 
                 Action<CrowdResponse.Status> responder;

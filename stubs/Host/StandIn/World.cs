@@ -24,5 +24,6 @@ public static partial class World
         LoadBus();
         LoadIl2CppScheduleOne();
         LoadHeroController();
+        LoadClimbing();
     }
 }

@@ -1,7 +1,7 @@
 /* Stand-in for the engine's rigidbody and force modes, as the egg family pushes the egg. */
 namespace UnityEngine;
 
-public enum ForceMode { Acceleration }
+public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
 public partial class Rigidbody : Component
 {
