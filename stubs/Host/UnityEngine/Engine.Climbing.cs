@@ -126,10 +126,6 @@ public partial class SphereCollider : Collider
 
 public partial class MeshRenderer : Renderer { }
 
-public partial class Renderer
-{
-    public bool enabled { get; set; } = true;
-}
 
 public partial struct Bounds(Vector3 center, Vector3 size)
 {
@@ -165,15 +161,4 @@ public static partial class Resources
     public static Object[] FindObjectsOfTypeAll(Type type) => Object.Live.Where(type.IsInstanceOfType).ToArray();
 }
 
-public partial struct Scene
-{
-    public bool valid;
 
-    public bool IsValid() => valid;
-}
-
-public sealed partial class GameObject
-{
-    /// <summary>The loaded scene the object lies in; none for a prefab or asset.</summary>
-    public Scene scene => new() { valid = !destroyed };
-}

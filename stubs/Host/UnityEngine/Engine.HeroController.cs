@@ -131,12 +131,10 @@ namespace UnityEngine
     {
         public int layer;
 
-        public bool CompareTag(string value) => tag == value;
-
         public T[] GetComponents<T>() where T : class => components.OfType<T>().ToArray();
 
-        /// <summary>Every object is in the active scene.</summary>
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
+        /// <summary>Every live object is in the active scene; a destroyed one in none.</summary>
+        public SceneManagement.Scene scene => destroyed ? default : SceneManagement.SceneManager.GetActiveScene();
 
         /// <summary>A new object with a renderer.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -174,12 +172,6 @@ namespace UnityEngine
                 }
             }
         }
-    }
-
-    public static partial class Resources
-    {
-        /// <summary>Every live object of the type, active or not.</summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>();
     }
 
     public partial class MonoBehaviour
