@@ -59,10 +59,5 @@ foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoB
     behaviour.GetType().GetMethod("OnApplicationQuit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(behaviour, null);
 return 0;
 
-// The loader patches the mod's own patch classes (here: those nested in the mod class).
-static void PatchMod(Type mod)
-{
-    var harmony = new HarmonyLib.Harmony(mod.FullName);
-    foreach (Type patch in mod.GetNestedTypes(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
-        harmony.CreateClassProcessor(patch).Patch();
-}
+// With HarmonyPatchAll the loader patches every patch class of the mod's assembly.
+static void PatchMod(Type mod) => new HarmonyLib.Harmony(mod.FullName).PatchAll(mod.Assembly);

@@ -203,4 +203,11 @@ public class MainTests(MainFixture fx) : ControlJobs(fx)
         Assert.NotNull(Main.firstPersonCharacter);
         Assert.NotNull(Main.hudGui);
     }
+
+    [Fact]
+    public void CcIsRegisteredByTheLoadersPatchAll()
+    {
+        Terminal.instance.ExecuteCommand("cc", ["status"]);
+        Assert.Contains(Terminal.Lines, l => l.text == "PriroTia: only available on a server running the PriroTia mod.");
+    }
 }

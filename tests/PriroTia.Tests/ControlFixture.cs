@@ -49,9 +49,7 @@ public sealed class MainFixture() : ControlFixture(StartMain, typeof(Main).FullN
     private static object StartMain()
     {
         var main = new Main();
-        var harmony = new HarmonyLib.Harmony(typeof(Main).FullName);
-        foreach (Type patch in typeof(Main).GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public))
-            harmony.CreateClassProcessor(patch).Patch();
+        new HarmonyLib.Harmony(typeof(Main).FullName).PatchAll(typeof(Main).Assembly);
         main.Start();
         return main;
     }
