@@ -48,7 +48,7 @@ public class ItemSpawnNearCatalogExtraMe : Effect
     private static readonly Dictionary<string, PriroTiaSpawnItemKind> s_codeToKind =
         new Dictionary<string, PriroTiaSpawnItemKind>(StringComparer.Ordinal)
         {
-            ["spawn_coordinator"] = PriroTiaSpawnItemKind.Coordinator,
+            ["spawn_coordinator"] = PriroTiaSpawnItemKind.CoordinatorCamera,
             ["spawn_golden_chip"] = PriroTiaSpawnItemKind.GoldenChip,
             ["spawn_devils_reel"] = PriroTiaSpawnItemKind.DevilsReel,
             ["spawn_angels_reel"] = PriroTiaSpawnItemKind.AngelsReel,
@@ -63,12 +63,12 @@ public class ItemSpawnNearCatalogExtraMe : Effect
             ["spawn_holy_statue"] = PriroTiaSpawnItemKind.HolyStatue,
             ["spawn_voice_wand"] = PriroTiaSpawnItemKind.VoiceWand,
             ["spawn_gacha_sphere"] = PriroTiaSpawnItemKind.GachaSphere,
-            ["spawn_basketball"] = PriroTiaSpawnItemKind.BasketballCluster,
+            ["spawn_basketball"] = PriroTiaSpawnItemKind.Basketball,
             ["spawn_sledding_frog"] = PriroTiaSpawnItemKind.SleddingFrog,
             ["spawn_bongo"] = PriroTiaSpawnItemKind.Bongo,
             ["spawn_dice"] = PriroTiaSpawnItemKind.Dice,
             ["spawn_chess_piece"] = PriroTiaSpawnItemKind.ChessPiece,
-            ["spawn_bingbong"] = PriroTiaSpawnItemKind.Bingbong,
+            ["spawn_bingbong"] = PriroTiaSpawnItemKind.BingBong,
             ["spawn_debt_bag"] = PriroTiaSpawnItemKind.DebtBag
         };
 
