@@ -14,6 +14,8 @@ public static partial class World
         LoadLast();
         LoadControl();
         LoadMimic();
+        LoadNewMovement();
         LoadDraft();
+        LoadSlots();
     }
 }
