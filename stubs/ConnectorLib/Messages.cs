@@ -40,6 +40,14 @@ public enum StandardErrors : long
     Temporary = 1 << 6,
     InvokeError = 1 << 7,
     OperationFailed = 1 << 8,
+    TypeUnavailable = 1 << 9,
+    Failed = 1 << 10,
+    InsufficientCurrency = 1 << 11,
+    ExecutionFailed = 1 << 12,
+    Unknown = 1 << 13,
+    InvalidParameters = 1 << 14,
+    FailTemporarily = 1 << 15,
+    BadGameState = 1 << 16,
 }
 
 /// <summary>A message from the app to the game.</summary>

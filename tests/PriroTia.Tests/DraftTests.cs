@@ -12,8 +12,8 @@ public class DraftTests(ModFixture fx)
     /// <summary>Frames until no notice is left from an earlier test.</summary>
     private static void NoLabels()
     {
-        StandIn.Engine.RunUntil(() => Patches.labels.Count == 0, 2000);
-        Assert.Empty(Patches.labels);
+        StandIn.Engine.RunUntil(() => Harmony.Patches.labels.Count == 0, 2000);
+        Assert.Empty(Harmony.Patches.labels);
     }
 
     [Fact]

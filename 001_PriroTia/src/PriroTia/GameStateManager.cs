@@ -9,7 +9,7 @@ using PriroTia.Delegates.Metadata;
 namespace PriroTia
 {
 
-	public class GameStateManager
+	public partial class GameStateManager
 	{
 		#region Accessors
 

@@ -15,6 +15,8 @@ using UnityEngine;
 
 namespace PriroTia
 {
+    using Object = UnityEngine.Object;
+
     /// <summary>
     /// Server: spawns catalog <see cref="SpawnableSO"/> props near a player's camera
     /// (<see cref="NetworkServer.Spawn"/> for physical toys).
@@ -624,13 +626,13 @@ namespace PriroTia
             spawnedItem = null;
             errorMessage = null;
 
-            if (!NetworkClient.isConnected || NetworkClient.localPlayer == null)
+            if (!Mirror.NetworkClient.isConnected || Mirror.NetworkClient.localPlayer == null)
             {
                 errorMessage = "Not connected or no local player.";
                 return false;
             }
 
-            var inv = NetworkClient.localPlayer.GetComponent<PlayerInventory>();
+            var inv = Mirror.NetworkClient.localPlayer.GetComponent<PlayerInventory>();
             if (inv == null)
             {
                 errorMessage = "Local player has no PlayerInventory.";
@@ -679,13 +681,13 @@ namespace PriroTia
                 return false;
             }
 
-            if (!NetworkClient.isConnected || NetworkClient.localPlayer == null)
+            if (!Mirror.NetworkClient.isConnected || Mirror.NetworkClient.localPlayer == null)
             {
                 errorMessage = "Not connected or no local player.";
                 return false;
             }
 
-            var inv = NetworkClient.localPlayer.GetComponent<PlayerInventory>();
+            var inv = Mirror.NetworkClient.localPlayer.GetComponent<PlayerInventory>();
             if (inv == null)
             {
                 errorMessage = "Local player has no PlayerInventory.";

@@ -11,6 +11,8 @@ using UnityEngine;
 
 namespace PriroTia
 {
+    using Object = UnityEngine.Object;
+
     /// <summary>
     /// Clone <see cref="PlayerSettings"/> onto the local <see cref="PlayerController"/> and scale walk/run/crouch/roll
     /// for the local player only. Remote players keep vanilla.
@@ -65,13 +67,13 @@ namespace PriroTia
         internal static bool TryApplySpeedMultiplier(float multiplier, out string error)
         {
             error = null;
-            if (!NetworkClient.isConnected || NetworkClient.localPlayer == null)
+            if (!Mirror.NetworkClient.isConnected || Mirror.NetworkClient.localPlayer == null)
             {
                 error = "No local player.";
                 return false;
             }
 
-            var pc = NetworkClient.localPlayer.GetComponent<PlayerController>();
+            var pc = Mirror.NetworkClient.localPlayer.GetComponent<PlayerController>();
             if (pc == null)
             {
                 error = "No PlayerController on local player.";

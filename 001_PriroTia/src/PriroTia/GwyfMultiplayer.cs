@@ -21,13 +21,13 @@ namespace PriroTia
         /// (host has both). Use with <see cref="IsServer"/> / <see cref="IsClientConnected"/> to
         /// pick which code path owns gameplay state for a given patch.
         /// </summary>
-        public static bool IsNetworkActive => NetworkServer.active || NetworkClient.active;
+        public static bool IsNetworkActive => NetworkServer.active || Mirror.NetworkClient.active;
 
         /// <summary>True when this process runs the Mirror server.</summary>
         public static bool IsServer => NetworkServer.active;
 
         /// <summary>True for a connected Mirror client including the host on listen servers.</summary>
-        public static bool IsClientConnected => NetworkClient.isConnected;
+        public static bool IsClientConnected => Mirror.NetworkClient.isConnected;
 
         /// <summary>
         /// Relies on the implicit bool conversion of the returned object, so it reports false and
@@ -47,7 +47,7 @@ namespace PriroTia
         /// <summary>
         /// Sends the balance change through a Mirror command so the host performs it.
         /// </summary>
-        public static void RequestChangeBalance(this MoneyManager money, long amount, PlayerProfile changer, ChangeType changeType)
+        public static void RequestChangeBalance(this MoneyManager money, long amount, PlayerProfile changer = null, ChangeType changeType = default)
         {
             // The amount is sent as the BigNumber's mantissa and exponent pair rather than as a
             // long, and the host carries out the change.

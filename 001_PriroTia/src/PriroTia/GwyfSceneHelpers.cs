@@ -17,14 +17,14 @@ public static class GwyfSceneHelpers
     {
         // pv is reset first, so every false return leaves it null.
         pv = null;
-        if (!NetworkClient.active || NetworkClient.localPlayer == null)
+        if (!Mirror.NetworkClient.active || Mirror.NetworkClient.localPlayer == null)
         {
             return false;
         }
 
         // Searches the local player object first, then its descendants, inactive ones included.
-        pv = NetworkClient.localPlayer.GetComponent<PlayerVoiceFX>()
-            ?? NetworkClient.localPlayer.GetComponentInChildren<PlayerVoiceFX>(true);
+        pv = Mirror.NetworkClient.localPlayer.GetComponent<PlayerVoiceFX>()
+            ?? Mirror.NetworkClient.localPlayer.GetComponentInChildren<PlayerVoiceFX>(true);
         return pv != null;
     }
 

@@ -14,6 +14,8 @@ using Sons.FieldOfView;
 
 namespace PriroTia
 {
+    using PlayerInventory = TheForest.Items.Inventory.PlayerInventory;
+
     /// <summary>
     /// Mod entry point. Game objects are captured by Harmony prefixes below, and queued work runs
     /// once per frame on the game's update loop.

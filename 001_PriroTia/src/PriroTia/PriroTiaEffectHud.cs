@@ -425,7 +425,7 @@ public sealed class PriroTiaEffectHud : MonoBehaviour
                 TimedEffectState? st = at.Tracker;
                 string pauseSuf = st?.State == TimedEffectState.EffectState.Paused ? "  (PAUSED)" : "";
                 // Negative remaining time shows as 0, and a row without a tracker also shows 0.
-                double sec = Math.Max(0, st?.TimeRemaining.TotalSeconds ?? 0);
+                double sec = Math.Max(0, st?.TimeRemaining / 1000.0 ?? 0);
                 // The F0 format below rounds the seconds, so 2.6 s left shows 3S and 2.4 s shows
                 // 2S.
                 string t1 = ti.ToUpper(at.Title);

@@ -57,7 +57,7 @@ namespace PriroTia
                 // When this process is both server and client, the local connection is excluded,
                 // so the host's own HUD gets no networked copy of the line. On a server with no
                 // local client, minus is null and every client receives it.
-                var minus = NetworkClient.active &&
+                var minus = Mirror.NetworkClient.active &&
                     NetworkServer.localConnection != null
                     ? NetworkServer.localConnection
                     : null;
@@ -83,7 +83,7 @@ namespace PriroTia
         {
             if (NetworkServer.active)
             {
-                var minus = NetworkClient.active &&
+                var minus = Mirror.NetworkClient.active &&
                     NetworkServer.localConnection != null
                     ? NetworkServer.localConnection
                     : null;

@@ -163,19 +163,19 @@ namespace PriroTia
         internal static bool ClientSendAnnounce(uint requestId, string code, float durationSeconds)
         {
             InstallSerialization();
-            if (!NetworkClient.isConnected)
+            if (!Mirror.NetworkClient.isConnected)
             {
                 return false;
             }
 
-            var c = NetworkClient.connection;
+            var c = Mirror.NetworkClient.connection;
             if (c == null || string.IsNullOrEmpty(code) ||
                 !PriroTiaGlobalHudMirrorCodes.CodesSet.Contains(code))
             {
                 return false;
             }
 
-            NetworkClient.Send(
+            Mirror.NetworkClient.Send(
                 new PriroTiaGlobalHudMirrorAnnounceFromClient
                 {
                     RequestId = requestId,
@@ -192,18 +192,18 @@ namespace PriroTia
         internal static bool ClientSendRemove(uint requestId)
         {
             InstallSerialization();
-            if (!NetworkClient.isConnected)
+            if (!Mirror.NetworkClient.isConnected)
             {
                 return false;
             }
 
-            var c = NetworkClient.connection;
+            var c = Mirror.NetworkClient.connection;
             if (c == null)
             {
                 return false;
             }
 
-            NetworkClient.Send(new PriroTiaGlobalHudMirrorRemoveFromClient { RequestId = requestId });
+            Mirror.NetworkClient.Send(new PriroTiaGlobalHudMirrorRemoveFromClient { RequestId = requestId });
             return true;
         }
     }

@@ -30,11 +30,11 @@ namespace PriroTia
             // Serialization must be in place before handlers are bound, so the code and remove
             // messages can be decoded as soon as they arrive.
             PriroTiaGlobalHudMirrorNetwork.InstallSerialization();
-            NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudMsg>(OnGlobalTimedHud, requireAuthentication: true);
-            NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudCodeMsg>(
+            Mirror.NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudMsg>(OnGlobalTimedHud, requireAuthentication: true);
+            Mirror.NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudCodeMsg>(
                 OnGlobalTimedHudByCode,
                 requireAuthentication: true);
-            NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudRemoveMsg>(
+            Mirror.NetworkClient.ReplaceHandler<PriroTiaGlobalTimedHudRemoveMsg>(
                 OnGlobalTimedHudRemove,
                 requireAuthentication: true);
             _clientHandlersInstalled = true;
@@ -47,9 +47,9 @@ namespace PriroTia
                 return;
             }
 
-            NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudMsg>();
-            NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudCodeMsg>();
-            NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudRemoveMsg>();
+            Mirror.NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudMsg>();
+            Mirror.NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudCodeMsg>();
+            Mirror.NetworkClient.UnregisterHandler<PriroTiaGlobalTimedHudRemoveMsg>();
             _clientHandlersInstalled = false;
         }
 

@@ -220,12 +220,12 @@ internal static class PriroTiaHostCcRelay
     internal static bool ClientSendInstant(PriroTiaHostCcEffectCode code, uint requestId)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return false;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return false;
@@ -240,19 +240,19 @@ internal static class PriroTiaHostCcRelay
         };
         LogRelay(
             $"Client sending: connId={ConnectionLogId(c)} kind=Instant {FormatEffect(m.EffectCode)} requestId={requestId}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
         return true;
     }
 
     internal static bool ClientSendTimedStart(PriroTiaHostCcEffectCode code, uint requestId, float durationSeconds)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return false;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return false;
@@ -267,19 +267,19 @@ internal static class PriroTiaHostCcRelay
         };
         LogRelay(
             $"Client sending: connId={ConnectionLogId(c)} kind=TimedStart {FormatEffect(m.EffectCode)} requestId={requestId} durationSeconds={durationSeconds:F2}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
         return true;
     }
 
     internal static void ClientSendTimedStop(uint requestId)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return;
@@ -293,7 +293,7 @@ internal static class PriroTiaHostCcRelay
             DurationSeconds = 0f,
         };
         LogRelay($"Client sending: connId={ConnectionLogId(c)} kind=TimedStop requestId={requestId}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
     }
 
     private static void OnClientHostCcToClient(PriroTiaHostCcToClient msg)
@@ -304,12 +304,12 @@ internal static class PriroTiaHostCcRelay
     internal static void RegisterClientResponseHandlerIfNeeded()
     {
         InstallSerialization();
-        NetworkClient.ReplaceHandler<PriroTiaHostCcToClient>(OnClientHostCcToClient);
+        Mirror.NetworkClient.ReplaceHandler<PriroTiaHostCcToClient>(OnClientHostCcToClient);
     }
 
     internal static void UnregisterClientResponseHandlerIfNeeded()
     {
-        NetworkClient.UnregisterHandler<PriroTiaHostCcToClient>();
+        Mirror.NetworkClient.UnregisterHandler<PriroTiaHostCcToClient>();
     }
 
     internal static bool NeedsRelayHost(string code)

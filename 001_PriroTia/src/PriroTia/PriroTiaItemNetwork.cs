@@ -70,18 +70,18 @@ internal static class PriroTiaItemNetwork
     internal static bool ClientSendItemRequest(PriroTiaSpawnItemKind kind)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return false;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return false;
         }
 
-        NetworkClient.Send(new PriroTiaItemGiveRequest { Kind = kind });
+        Mirror.NetworkClient.Send(new PriroTiaItemGiveRequest { Kind = kind });
         return true;
     }
 }

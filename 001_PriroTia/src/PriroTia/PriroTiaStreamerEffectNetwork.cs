@@ -303,13 +303,13 @@ namespace PriroTia
         {
             error = null;
 
-            if (!NetworkClient.isConnected || NetworkClient.localPlayer == null)
+            if (!Mirror.NetworkClient.isConnected || Mirror.NetworkClient.localPlayer == null)
             {
                 error = "Not connected or no local player.";
                 return false;
             }
 
-            NetworkIdentity id = NetworkClient.localPlayer.GetComponent<NetworkIdentity>();
+            NetworkIdentity id = Mirror.NetworkClient.localPlayer.GetComponent<NetworkIdentity>();
             if (id == null)
             {
                 error = "Local player has no NetworkIdentity.";
@@ -326,14 +326,14 @@ namespace PriroTia
 
             InstallSerialization();
 
-            if (NetworkClient.connection == null)
+            if (Mirror.NetworkClient.connection == null)
             {
                 error = "No client connection.";
                 return false;
             }
 
             var req = new PriroTiaStreamerEffectRequest {Op = op};
-            NetworkClient.Send(req);
+            Mirror.NetworkClient.Send(req);
             return true;
         }
 

@@ -167,6 +167,8 @@ public partial class NetworkBehaviour : MonoBehaviour
     public bool isServer => NetworkServer.active;
     public bool isLocalPlayer => GetComponent<NetworkIdentity>()?.isLocalPlayer ?? false;
     public NetworkIdentity netIdentity => GetComponent<NetworkIdentity>();
+
+    public virtual void OnStartClient() { }
 }
 
 public partial class NetworkManager : MonoBehaviour

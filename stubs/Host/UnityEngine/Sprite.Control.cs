@@ -15,14 +15,8 @@ namespace UnityEngine
 
     public partial class Object
     {
-        /// <summary>A new object named after the original, at the given place.</summary>
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
-        {
-            var copy = new GameObject(original.name + "(Clone)");
-            copy.transform.position = position;
-            copy.transform.rotation = rotation;
-            return copy;
-        }
+        /// <summary>A copy of the original with its components and children, at the given place.</summary>
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Instantiate(original, position, rotation, null);
     }
 }
 

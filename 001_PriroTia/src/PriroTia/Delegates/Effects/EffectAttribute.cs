@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using PriroTia.Common;
 
 namespace PriroTia.Delegates.Effects;
 
@@ -15,6 +16,9 @@ public class EffectAttribute : Attribute
 
     /// <summary>Seconds; 0 is an instant effect.</summary>
     public float Duration { get; set; }
+
+    /// <summary>The duration when the request names none.</summary>
+    public SITimeSpan DefaultDuration => new(Duration);
 
     /// <summary>The request's own duration is taken over the default one.</summary>
     public bool CustomDuration { get; set; }

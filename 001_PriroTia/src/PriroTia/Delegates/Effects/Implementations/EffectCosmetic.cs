@@ -6,6 +6,7 @@
  */
 using ConnectorLib.JSON;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

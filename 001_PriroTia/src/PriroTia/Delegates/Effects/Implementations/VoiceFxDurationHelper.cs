@@ -2,6 +2,7 @@
  * Picks how long a timed voice filter lasts.
  */
 using ConnectorLib.JSON;
+using PriroTia.Common;
 
 namespace PriroTia.Delegates.Effects.Implementations;
 

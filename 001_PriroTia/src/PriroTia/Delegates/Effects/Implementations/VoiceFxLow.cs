@@ -1,7 +1,7 @@
 /*
  * Starts a timed low-pitch voice filter on the local player and clears voice filters when the
  * effect stops. The filter's length comes from the request when it gives a positive duration,
- * otherwise from EffectAttribute.DefaultDuration.
+ * otherwise from GetAttribute(request.code).DefaultDuration.
  */
 using ConnectorLib.JSON;
 
@@ -21,7 +21,7 @@ public class VoiceFxLow : Effect
         if (!GwyfSceneHelpers.TryGetLocalPlayerVoiceFx(out var voice) || voice == null)
             return EffectResponse.Failure(request.ID, StandardErrors.Unavailable);
 
-        var seconds = VoiceFxDurationHelper.ResolveSeconds(request, EffectAttribute.DefaultDuration);
+        var seconds = VoiceFxDurationHelper.ResolveSeconds(request, GetAttribute(request.code).DefaultDuration);
         // The resolved seconds go to the filter itself, so its length follows the request's
         // duration when one is sent.
         voice.CmdStartTimedVoiceFX(VoipManipulationManager.VoipFX.LowPitch, seconds, true);

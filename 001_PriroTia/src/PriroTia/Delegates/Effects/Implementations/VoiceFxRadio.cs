@@ -1,7 +1,7 @@
 /*
  * Starts a timed radio voice filter on the local player and clears voice filters on stop. Its
  * length is resolved the same way as the low-pitch effect: the request's positive duration, or
- * else EffectAttribute.DefaultDuration.
+ * else GetAttribute(request.code).DefaultDuration.
  */
 using ConnectorLib.JSON;
 
@@ -21,7 +21,7 @@ public class VoiceFxRadio : Effect
         if (!GwyfSceneHelpers.TryGetLocalPlayerVoiceFx(out var voice) || voice == null)
             return EffectResponse.Failure(request.ID, StandardErrors.Unavailable);
 
-        var seconds = VoiceFxDurationHelper.ResolveSeconds(request, EffectAttribute.DefaultDuration);
+        var seconds = VoiceFxDurationHelper.ResolveSeconds(request, GetAttribute(request.code).DefaultDuration);
         // Only the filter type differs from the low-pitch effect; the seconds and the trailing
         // argument are the same.
         voice.CmdStartTimedVoiceFX(VoipManipulationManager.VoipFX.Radio, seconds, true);

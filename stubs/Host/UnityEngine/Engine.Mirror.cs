@@ -1,0 +1,262 @@
+/*
+ * Stand-in for the engine members the Mirror family calls: assets loaded from Resources by path,
+ * object searches by type, instance ids, scenes (a prefab asset is in none), copies of assets and
+ * of prefabs at a pose, component searches up and down the hierarchy, rigidbodies, a physics
+ * raycast (the stand-in world has no colliders, so a ray hits nothing), vector and rotation math,
+ * real time, the immediate-mode GUI's skin, styles, measures (a monospace font: each character is
+ * half the font size wide, a line 1.34 font sizes high), tinted textures and the current event
+ * (OnGUI runs on Repaint), and the attribute that runs a method when the game starts.
+ */
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public partial class ScriptableObject : Object { }
+
+    public partial class Font : Object { }
+
+    /// <summary>Assets by path, as the game's Resources folders hold them.</summary>
+    public static partial class Resources
+    {
+        public static readonly Dictionary<string, Object> Assets = new();
+
+        public static T Load<T>(string path) where T : Object => Assets.GetValueOrDefault(path) as T;
+
+        /// <summary>Every live object of the type, assets included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : class => Object.Live.OfType<T>().Where(o => !(o as Object).destroyed).ToArray();
+    }
+
+    public enum FindObjectsInactive { Exclude, Include }
+
+    public enum FindObjectsSortMode { None, InstanceID }
+
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public struct RaycastHit
+    {
+        public Vector3 point;
+    }
+
+    public static partial class Physics
+    {
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            hitInfo = default;
+            return false;
+        }
+    }
+
+    public partial class Rigidbody : Component
+    {
+        public Vector3 linearVelocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+    }
+
+    public partial class Object
+    {
+        private static readonly ConditionalWeakTable<Object, object> s_ids = new();
+        private static int s_lastId;
+
+        public int GetInstanceID() => (int)s_ids.GetValue(this, _ => Interlocked.Increment(ref s_lastId));
+
+        /// <summary>The objects in loaded scenes (not assets); inactive ones only when asked.</summary>
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
+            Live.OfType<T>().Where(o => !o.destroyed && SceneOf(o).IsValid()
+                && (findObjectsInactive == FindObjectsInactive.Include || o is not Component c || c.gameObject.activeInHierarchy)).ToArray();
+
+        private static Scene SceneOf(Object o) => o switch { GameObject g => g.scene, Component c => c.gameObject.scene, _ => default };
+
+        /// <summary>A copy: of a GameObject with its tree, or of any other object field by field.</summary>
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            if (original is GameObject) return (T)Instantiate(original, (Transform)null);
+            var copy = (T)s_memberwiseClone.Invoke(original, null);
+            copy.Pointer = NewPointer();
+            Live.Add(copy);
+            return copy;
+        }
+    }
+
+    public sealed partial class GameObject
+    {
+        /// <summary>The scene the object is in; a prefab asset is in none.</summary>
+        public Scene scene { get; set; } = Scene.Loaded;
+
+        public T GetComponentInChildren<T>(bool includeInactive) where T : class => transform.GetComponentInChildren<T>(includeInactive);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class => transform.GetComponentsInChildren<T>(includeInactive);
+    }
+
+    public partial class Component
+    {
+        public bool TryGetComponent<T>(out T component) where T : class => (component = GetComponent<T>()) != null;
+
+        public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class =>
+            gameObject.components.OfType<T>().Concat(transform.Children().Where(c => includeInactive || c.gameObject.activeInHierarchy)
+                .SelectMany(c => c.GetComponentsInChildren<T>(includeInactive))).ToArray();
+    }
+
+    public partial class Transform
+    {
+        public Transform root => parent == null ? this : parent.root;
+    }
+
+    public partial struct Vector3
+    {
+        public static Vector3 down => new(0, -1, 0);
+
+        public float sqrMagnitude => x * x + y * y + z * z;
+
+        public void Normalize()
+        {
+            float m = magnitude;
+            if (m > 1e-5f) this /= m;
+            else this = zero;
+        }
+
+        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+
+        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) =>
+            vector - planeNormal * (Dot(vector, planeNormal) / planeNormal.sqrMagnitude);
+    }
+
+    public partial struct Quaternion
+    {
+        /// <summary>The turn about the up axis that faces the direction (the stand-in's world has no roll or pitch).</summary>
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            float half = MathF.Atan2(forward.x, forward.z) / 2f;
+            return new() { y = MathF.Sin(half), w = MathF.Cos(half) };
+        }
+
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
+            var u = new Vector3(q.x, q.y, q.z);
+            Vector3 t = 2f * Cross(u, v);
+            return v + q.w * t + Cross(u, t);
+        }
+
+        private static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+    }
+
+    public static partial class Mathf
+    {
+        public static float Min(float a, float b) => Math.Min(a, b);
+        public static float Abs(float f) => Math.Abs(f);
+        public static float Max(params float[] values) => values.Max();
+        public static float Sqrt(float f) => MathF.Sqrt(f);
+        public static float Ceil(float f) => MathF.Ceiling(f);
+        public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
+        public static int FloorToInt(float f) => (int)MathF.Floor(f);
+    }
+
+    public static partial class Time
+    {
+        private static readonly Stopwatch s_sinceStartup = Stopwatch.StartNew();
+
+        public static float realtimeSinceStartup => (float)s_sinceStartup.Elapsed.TotalSeconds;
+    }
+
+    public static partial class Screen
+    {
+        public static int height { get; set; } = 1080;
+    }
+
+    public enum FontStyle { Normal, Bold }
+
+    public enum ScaleMode { StretchToFill }
+
+    public enum EventType { Repaint, Layout }
+
+    public partial class Event
+    {
+        /// <summary>The engine loop calls OnGUI to paint.</summary>
+        public static Event current { get; } = new() { type = EventType.Repaint };
+
+        public EventType type { get; set; }
+    }
+
+    public partial class GUIContent(string text)
+    {
+        public string text { get; } = text;
+    }
+
+    public partial class GUISkin
+    {
+        public GUIStyle label { get; } = new();
+    }
+
+    public partial class GUIStyle
+    {
+        public GUIStyle() { }
+
+        public GUIStyle(GUIStyle other)
+        {
+            alignment = other.alignment;
+            fontSize = other.fontSize;
+            richText = other.richText;
+            wordWrap = other.wordWrap;
+            font = other.font;
+            fontStyle = other.fontStyle;
+        }
+
+        public bool wordWrap { get; set; }
+        public Font font { get; set; }
+        public FontStyle fontStyle { get; set; }
+
+        private float CharWidth => Math.Max(1, fontSize) / 2f;
+        private float LineHeight => Math.Max(1, fontSize) * 1.34f;
+
+        public Vector2 CalcSize(GUIContent content) => new(content.text.Length * CharWidth, LineHeight);
+
+        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
+        {
+            minWidth = content.text.Split(' ').Max(w => w.Length) * CharWidth;
+            maxWidth = content.text.Length * CharWidth;
+        }
+
+        public float CalcHeight(GUIContent content, float width) =>
+            MathF.Max(1, MathF.Ceiling(content.text.Length * CharWidth / MathF.Max(CharWidth, width))) * LineHeight;
+    }
+
+    public static partial class GUI
+    {
+        public static GUISkin skin { get; } = new();
+        public static int depth { get; set; }
+        public static Color color { get; set; } = Color.white;
+
+        /// <summary>The textures drawn in the current frame, with their tints.</summary>
+        public static readonly List<(int frame, Rect position, Color tint)> Textures = new();
+
+        public static void DrawTexture(Rect position, Texture2D image, ScaleMode scaleMode, bool alphaBlend, float imageAspect, Color color, float borderWidth, float borderRadius)
+        {
+            Textures.RemoveAll(t => t.frame != Time.frameCount);
+            Textures.Add((Time.frameCount, position, color));
+        }
+    }
+
+    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, SubsystemRegistration }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) : Attribute
+    {
+        public RuntimeInitializeLoadType loadType { get; } = loadType;
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public partial struct Scene
+    {
+        private int m_handle;
+
+        /// <summary>The scene the game has loaded.</summary>
+        public static Scene Loaded => new() { m_handle = 1 };
+
+        public bool IsValid() => m_handle != 0;
+    }
+}
