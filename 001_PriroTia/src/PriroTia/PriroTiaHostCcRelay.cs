@@ -18,6 +18,7 @@ internal static class PriroTiaHostCcRelay
 
     private static bool _serverHandlerInstalled;
     private static readonly Dictionary<uint, (byte Status, string Message)> _pendingResults = new();
+    private static readonly HashSet<uint> _sentRequests = new();
 
     private static bool RelayLogEnabled =>
         PriroTiaMod.Instance != null && PriroTiaMod.Instance.ConfigLogClientHostCcRelay.Value;
@@ -310,6 +311,33 @@ internal static class PriroTiaHostCcRelay
     internal static void UnregisterClientResponseHandlerIfNeeded()
     {
         Mirror.NetworkClient.UnregisterHandler<PriroTiaHostCcToClient>();
+    }
+
+    /// <summary>
+    /// On a client, a host-only code is sent to the host once (timed with its seconds) and answered
+    /// Retry until the host's reply has come, then with that reply. Null where this game runs the
+    /// code itself.
+    /// </summary>
+    internal static EffectResponse RelayFromClient(EffectRequest request, long durationMs)
+    {
+        if (NetworkServer.active || !NeedsRelayHost(request.code) || !TryMapCode(request.code, out PriroTiaHostCcEffectCode code))
+        {
+            return null;
+        }
+
+        if (!_sentRequests.Contains(request.id)
+            && (durationMs > 0 ? ClientSendTimedStart(code, request.id, durationMs / 1000f) : ClientSendInstant(code, request.id)))
+        {
+            _sentRequests.Add(request.id);
+        }
+
+        if (!TryConsumeResponse(request.id, out EffectResponse response))
+        {
+            return EffectResponse.Retry(request.id);
+        }
+
+        _sentRequests.Remove(request.id);
+        return response;
     }
 
     internal static bool NeedsRelayHost(string code)

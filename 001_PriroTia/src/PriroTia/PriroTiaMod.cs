@@ -507,6 +507,7 @@ namespace PriroTia
 
 			mls.LogInfo($"PriroTia Initialized");
 			AddComponent<FrameDriver>();
+			AddComponent<PriroTiaEffectHud>().Init(this);
 		}
 
 		/// <summary>
@@ -572,6 +573,7 @@ namespace PriroTia
 			}
 
 			Scheduler?.Tick();
+			PriroTiaHostTimedRelaySessions.Tick(DeltaTime);
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle

@@ -107,15 +107,18 @@ public class Scheduler
             return;
         }
 
-        EffectResponse response = Call(() => effect.Start(request), request);
         long duration = DurationOf(effect, request);
+        EffectResponse response = PriroTiaHostCcRelay.RelayFromClient(request, duration) ?? Call(() => effect.Start(request), request);
         if (response?.status == EffectStatus.Success && duration > 0)
         {
             var state = new TimedEffectState(request, effect, duration);
             m_timed.Add(state);
             response.timeRemaining = duration;
             m_mod.GameStateManager.OnEffectStarted(request.code);
+            PriroTiaEffectHud.NotifyTimedStarted(state, response);
+            PriroTiaGlobalHudMirror.Announce(request.code, request.id, duration / 1000f);
         }
+        else if (response != null) PriroTiaEffectHud.NotifyInstant(request.code, response);
         if (response != null) m_client.Send(response);
     }
 
@@ -131,6 +134,8 @@ public class Scheduler
         state.State = how;
         m_timed.Remove(state);
         m_mod.GameStateManager.OnEffectStopped(state.Request.code);
+        PriroTiaEffectHud.NotifyTimedEnded(state.Request.id);
+        PriroTiaGlobalHudMirror.AnnounceEnd(state.Request.id);
         Send(response, state);
     }
 

@@ -123,8 +123,8 @@ public partial class UpgradeManager : Extensions.NetworkSingleton<UpgradeManager
 /// <summary>A casino table: its bet, limits, estimated value and max-bet multiplier.</summary>
 public partial class GameBase : NetworkBehaviour
 {
-    private bool canBet = true;
-    private float estimatedValue;
+    internal bool canBet = true;
+    internal float estimatedValue;
 
     public bool isPlaying;
     public bool isGoldenChipApplied;
@@ -146,8 +146,8 @@ public partial class Keypad : MonoBehaviour { }
 /// <summary>Roulette: a bet per area name, the area buttons and the total-bet text.</summary>
 public partial class Roulette : GameBase
 {
-    private Dictionary<string, BigNumber> _bets = new();
-    private RouletteButton[] buttons = [];
+    internal Dictionary<string, BigNumber> _bets = new();
+    internal RouletteButton[] buttons = [];
     public string totalBetText;
 
     private void RpcSetTotalBetText(string text) => totalBetText = text;

@@ -51,10 +51,10 @@ public partial class DebtBag : Item { }
 
 public partial class BasketballScoreboard : MonoBehaviour
 {
-    private Basketball basketballPrefab;
+    internal Basketball basketballPrefab;
 }
 
 public partial class DebtBagMachine : MonoBehaviour
 {
-    private DebtBag debtBagPrefab;
+    internal DebtBag debtBagPrefab;
 }

@@ -80,6 +80,9 @@ public partial class NetworkConnectionToClient(int connectionId) : NetworkConnec
     /// <summary>Messages this client was sent while it is not the local game (another player's).</summary>
     public readonly List<object> Received = new();
 
+    /// <summary>What this player's game sends to the server.</summary>
+    public void SendToServer<T>(T message) where T : struct, NetworkMessage => NetworkServer.Deliver(this, Transfer(message));
+
     public override void Send<T>(T message, int channelId = 0)
     {
         T arrived = Transfer(message);

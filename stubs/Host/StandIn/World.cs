@@ -17,5 +17,6 @@ public static partial class World
         LoadNewMovement();
         LoadDraft();
         LoadSlots();
+        LoadMirror();
     }
 }
