@@ -322,6 +322,37 @@ public class MirrorTests
         Assert.Equal(0.4f, Estimated(World.Tables[0]));
     }
 
+    /// <summary>The other player's game asks this host for a host-only code; the host replies to it.</summary>
+    private static void FromOtherPlayer(byte kind, ushort effectCode, uint requestId, float seconds)
+    {
+        object message = Activator.CreateInstance(ModType("PriroTiaHostCcFromClient"));
+        message.GetType().GetField("Kind").SetValue(message, kind);
+        message.GetType().GetField("EffectCode").SetValue(message, effectCode);
+        message.GetType().GetField("RequestId").SetValue(message, requestId);
+        message.GetType().GetField("DurationSeconds").SetValue(message, seconds);
+        typeof(NetworkConnectionToClient).GetMethod(nameof(NetworkConnectionToClient.SendToServer)).MakeGenericMethod(message.GetType()).Invoke(World.OtherPlayer, [message]);
+    }
+
+    private static byte LastReplyStatus()
+    {
+        object reply = World.OtherPlayer.Received.Last(m => m.GetType().Name == "PriroTiaHostCcToClient");
+        return (byte)reply.GetType().GetField("Status").GetValue(reply);
+    }
+
+    [Fact]
+    public void HostedRelaySessionsConflictAndEndWithTheirTime()
+    {
+        const byte timedStart = 1, ok = 0, conflict = 2;
+        const ushort houseCrush = 4, hotTable = 5;
+        FromOtherPlayer(timedStart, houseCrush, 501, 0.3f);
+        Assert.Equal(ok, LastReplyStatus());
+        Assert.Equal(0.04f, Estimated(World.Tables[0]));
+        FromOtherPlayer(timedStart, hotTable, 502, 0.3f);
+        Assert.Equal(conflict, LastReplyStatus());
+        Engine.RunUntil(() => Estimated(World.Tables[0]) != 0.04f, 60);
+        Assert.Equal(0.4f, Estimated(World.Tables[0]));
+    }
+
     // --- 8 HUD ---
 
     [Fact]
