@@ -19,6 +19,7 @@ public class DraftTests(ModFixture fx)
     [Fact]
     public void ShowMsgOfTheLaterEffectsFillsViewerAndAlphaAndFadesInAndOut()
     {
+        fx.Mod.ConfigShowEffectHud.Value = false; // the effect HUD's own labels stay out of this count
         NoLabels();
         PriroTiaMod.ShowMsg("alice", "<color=#FF6B6B{op}>{viewer}</color>", "key");
         PriroTiaMod.ShowMsg(null, "{viewer} here");
@@ -31,5 +32,6 @@ public class DraftTests(ModFixture fx)
         StandIn.Engine.RunUntil(() => Labels()[0].text.Contains("00>alice"), 300);
         Assert.Equal(2, Labels().Count);
         NoLabels();
+        fx.Mod.ConfigShowEffectHud.Value = true;
     }
 }

@@ -242,10 +242,11 @@ public class MirrorTests
         fx.App.WaitForEffect(id, "Success");
         Assert.Equal(7.5f, controller.CurrentSettings.maxSpeed);
         Assert.Equal(5f, controller.settings.maxSpeed);
+        GameStates playing = Tracker.CurrentState;
         Tracker.CurrentState = GameStates.GameOver;
         fx.App.WaitForEffect(id, "Paused");
         Assert.Equal(5f, controller.CurrentSettings.maxSpeed);
-        Tracker.CurrentState = GameStates.Field;
+        Tracker.CurrentState = playing;
         fx.App.WaitForEffect(id, "Resumed");
         Assert.Equal(7.5f, controller.CurrentSettings.maxSpeed);
         fx.App.WaitForEffect(id, "Finished");
@@ -270,10 +271,10 @@ public class MirrorTests
         var wearing = Me.GetComponent<PlayerCustomization>();
         Ok("cosmetic_clear_hats");
         Assert.Equal([3], wearing.worn);
-        Ok("cosmetic_random_piece");
-        Assert.Contains(wearing.worn, id => id != 3);
         Ok("cosmetic_reset_outfit");
         Assert.Empty(wearing.worn);
+        Ok("cosmetic_random_piece");
+        Assert.Single(wearing.worn);
     }
 
     // --- 7 relay ---
@@ -367,11 +368,12 @@ public class MirrorTests
         // The host's broadcast reaches the other player, not the host: one start toast, drawn with its two shadows.
         Assert.Contains(World.OtherPlayer.Received, m => m.GetType().Name == "PriroTiaGlobalTimedHudCodeMsg");
         Assert.Equal(3, HudLines().Count(l => l == "Immunity aura"));
+        GameStates playing = Tracker.CurrentState;
         Tracker.CurrentState = GameStates.GameOver;
         fx.App.WaitForEffect(id, "Paused");
         Engine.RunFrame();
         Assert.Contains(HudLines(), l => l.Contains("IMMUNITY AURA") && l.Contains("(PAUSED)"));
-        Tracker.CurrentState = GameStates.Field;
+        Tracker.CurrentState = playing;
         fx.App.WaitForEffect(id, "Resumed");
 
         // The other player's timed effect shows here as a mirrored line, and goes with its end.
