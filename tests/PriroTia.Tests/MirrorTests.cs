@@ -7,6 +7,8 @@ using UnityEngine;
 
 namespace PriroTia.Tests;
 
+using World = StandIn.World;
+
 /// <summary>
 /// The Mirror family (casino game) through the running mod, as the host and as a client of a
 /// stand-in host: money, the day timer and payout, tables, buffs and upgrades, items, the local

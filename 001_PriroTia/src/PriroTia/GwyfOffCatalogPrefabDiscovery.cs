@@ -63,7 +63,7 @@ internal static class GwyfOffCatalogPrefabDiscovery
     /// </summary>
     private static GameObject TryMirrorSpawnPrefabWithComponent<T>() where T : Component
     {
-        var netManager = NetworkManager.singleton;
+        var netManager = Mirror.NetworkManager.singleton;
         if (netManager?.spawnPrefabs == null)
         {
             return null;
@@ -188,7 +188,7 @@ internal static class GwyfOffCatalogPrefabDiscovery
         // Runs two passes with the same rule: the spawn list first, then loaded Plush assets
         // outside any scene. A plush matches when its own object name contains bing or bong in any
         // letter case. For example, a name such as BongPlush matches on its second word.
-        var netManager = NetworkManager.singleton;
+        var netManager = Mirror.NetworkManager.singleton;
         if (netManager?.spawnPrefabs != null)
         {
             foreach (var listEntry in netManager.spawnPrefabs)

@@ -506,7 +506,7 @@ namespace PriroTia
 			}
 
 			mls.LogInfo($"PriroTia Initialized");
-			AddComponent<FrameDriver>();
+			m_frameDriver = AddComponent<FrameDriver>();
 			AddComponent<PriroTiaEffectHud>().Init(this);
 		}
 
@@ -572,7 +572,9 @@ namespace PriroTia
 				m_gameStatusUpdateTimer = 0;
 			}
 
+			RunQueuedAction();
 			Scheduler?.Tick();
+			TickDraftTimer();
 			PriroTiaHostTimedRelaySessions.Tick(DeltaTime);
 			_msgs.Tick();
 			ViewerBattle.Tick();

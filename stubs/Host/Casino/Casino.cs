@@ -14,7 +14,7 @@ using UnityEngine;
 namespace Extensions
 {
     /// <summary>A networked behaviour of which the game holds one, reachable as Instance.</summary>
-    public partial class NetworkSingleton<T> : NetworkBehaviour where T : NetworkSingleton<T>
+    public partial class NetworkSingleton<T> : NetworkBehaviour where T : class
     {
         public static T Instance { get; set; }
     }
@@ -85,9 +85,15 @@ public partial class GameSettings : ScriptableObject
     public float dayDuration;
 }
 
-/// <summary>The day: the seconds gone on its timer, and the auxiliary money granted.</summary>
-public partial class GameManager : Extensions.NetworkSingleton<GameManager>
+/// <summary>The day: the seconds gone on its timer, and the auxiliary money granted (the casino game's network singleton).</summary>
+public partial class GameManager
 {
+    public static GameManager Instance
+    {
+        get => Extensions.NetworkSingleton<GameManager>.Instance;
+        set => Extensions.NetworkSingleton<GameManager>.Instance = value;
+    }
+
     public float Network_timer;
     public int auxiliaryMoneyGrants;
 
@@ -176,7 +182,8 @@ public partial class PlayerSettings : ScriptableObject
     public float rollAcceleration;
 }
 
-public partial class PlayerController : NetworkBehaviour
+/// <summary>The casino game's player controller (a Mirror behaviour there).</summary>
+public partial class PlayerController
 {
     /// <summary>The shared movement asset; OnStartClient hands it to the controller.</summary>
     public PlayerSettings settings;
@@ -185,7 +192,9 @@ public partial class PlayerController : NetworkBehaviour
 
     public PlayerSettings CurrentSettings => _ps;
 
-    public override void OnStartClient() => _ps = settings;
+    public bool isLocalPlayer => GetComponent<NetworkIdentity>()?.isLocalPlayer ?? false;
+
+    public virtual void OnStartClient() => _ps = settings;
 }
 
 public partial class PlayerInventory : NetworkBehaviour { }
@@ -265,7 +274,7 @@ public partial class PlayerCustomization : NetworkBehaviour
 }
 
 /// <summary>The game's network manager.</summary>
-public partial class CustomNetworkManager : NetworkManager
+public partial class CustomNetworkManager : Mirror.NetworkManager
 {
     public override void OnStartServer() => base.OnStartServer();
     public override void OnStopServer() => base.OnStopServer();

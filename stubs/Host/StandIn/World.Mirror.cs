@@ -33,7 +33,7 @@ public static partial class World
         if (NetworkClient.active) StopMirrorSession();
         foreach (UnityEngine.Object o in s_mirrorObjects) UnityEngine.Object.Destroy(o);
         int first = UnityEngine.Object.Live.Count;
-        Resources.Assets["GameSettings"] = new GameSettings { dayDuration = 600f };
+        Resources.prefabs["GameSettings"] = new GameSettings { dayDuration = 600f };
         GameManager.Instance = new GameObject("GameManager").AddComponent<GameManager>();
         GameManager.Instance.Network_timer = 400f;
         MoneyManager.Instance = new GameObject("MoneyManager").AddComponent<MoneyManager>();
@@ -51,7 +51,7 @@ public static partial class World
         roulette.buttons = [new GameObject("Red").AddComponent<RouletteButton>(), new GameObject("Black").AddComponent<RouletteButton>()];
 
         var catalog = new SpawnableSettings();
-        Resources.Assets["SpawnableSettings"] = catalog;
+        Resources.prefabs["SpawnableSettings"] = catalog;
         Row<GachaSphere>(catalog, 1, "Cosmetic Item");
         Row<Bat>(catalog, 2, "Bat");
         Row<Drink>(catalog, 3, "Drink");
@@ -72,7 +72,7 @@ public static partial class World
         Row<AngelsReel>(catalog, 39, "Angel's Reel");
 
         var manager = new GameObject("NetworkManager").AddComponent<CustomNetworkManager>();
-        NetworkManager.singleton = manager;
+        Mirror.NetworkManager.singleton = manager;
         manager.spawnPrefabs = [Prefab<SleddingFrog>("Sledding Frog"), Prefab<Plush>("BingBong Plush"), Prefab<Bongo>("Bongo"), Prefab<Dice>("Dice"), Prefab<ChessPiece>("Chess Piece")];
         new GameObject("Basketball Scoreboard").AddComponent<BasketballScoreboard>().basketballPrefab = Prefab<Basketball>("Basketball").GetComponent<Basketball>();
         new GameObject("Debt Bag Machine").AddComponent<DebtBagMachine>().debtBagPrefab = Prefab<DebtBag>("Debt Bag").GetComponent<DebtBag>();
@@ -149,9 +149,9 @@ public static partial class World
         NetworkServer.connections[1] = OtherPlayer;
         NetworkServer.active = true;
         StartMirrorClientSide(me);
-        NetworkManager.singleton.OnStartServer();
-        NetworkManager.singleton.OnStartClient();
-        NetworkManager.singleton.OnClientConnect();
+        Mirror.NetworkManager.singleton.OnStartServer();
+        Mirror.NetworkManager.singleton.OnStartClient();
+        Mirror.NetworkManager.singleton.OnClientConnect();
         me.GetComponent<PlayerController>().OnStartClient();
     }
 
@@ -167,10 +167,10 @@ public static partial class World
         NetworkServer.connections[1] = NetworkClient.HostLink;
         StartMirrorClientSide(me);
         NetworkServer.active = true;
-        NetworkManager.singleton.OnStartServer();
+        Mirror.NetworkManager.singleton.OnStartServer();
         NetworkServer.active = false;
-        NetworkManager.singleton.OnStartClient();
-        NetworkManager.singleton.OnClientConnect();
+        Mirror.NetworkManager.singleton.OnStartClient();
+        Mirror.NetworkManager.singleton.OnClientConnect();
         me.GetComponent<PlayerController>().OnStartClient();
     }
 
@@ -186,9 +186,9 @@ public static partial class World
     /// <summary>The session ends: the client and the server stop, and the local player goes.</summary>
     public static void StopMirrorSession()
     {
-        NetworkManager.singleton.OnStopClient();
+        Mirror.NetworkManager.singleton.OnStopClient();
         NetworkServer.active = true;
-        NetworkManager.singleton.OnStopServer();
+        Mirror.NetworkManager.singleton.OnStopServer();
         NetworkServer.active = false;
         NetworkClient.active = false;
         NetworkClient.isConnected = false;

@@ -17,13 +17,8 @@ namespace UnityEngine
 
     public partial class Font : Object { }
 
-    /// <summary>Assets by path, as the game's Resources folders hold them.</summary>
     public static partial class Resources
     {
-        public static readonly Dictionary<string, Object> Assets = new();
-
-        public static T Load<T>(string path) where T : Object => Assets.GetValueOrDefault(path) as T;
-
         /// <summary>Every live object of the type, assets included.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : class => Object.Live.OfType<T>().Where(o => !(o as Object).destroyed).ToArray();
     }
@@ -85,25 +80,15 @@ namespace UnityEngine
         public Scene scene { get; set; } = Scene.Loaded;
 
         public T GetComponentInChildren<T>(bool includeInactive) where T : class => transform.GetComponentInChildren<T>(includeInactive);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class => transform.GetComponentsInChildren<T>(includeInactive);
     }
 
     public partial class Component
     {
-        public bool TryGetComponent<T>(out T component) where T : class => (component = GetComponent<T>()) != null;
-
         public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class =>
-            gameObject.components.OfType<T>().Concat(transform.Children().Where(c => includeInactive || c.gameObject.activeInHierarchy)
-                .SelectMany(c => c.GetComponentsInChildren<T>(includeInactive))).ToArray();
     }
 
     public partial class Transform
-    {
-        public Transform root => parent == null ? this : parent.root;
-    }
+    {    }
 
     public partial struct Vector3
     {
@@ -150,7 +135,6 @@ namespace UnityEngine
         public static float Max(params float[] values) => values.Max();
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Ceil(float f) => MathF.Ceiling(f);
-        public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
     }
 
