@@ -325,16 +325,17 @@ public class MirrorTests
         Assert.Equal(0.4f, Estimated(World.Tables[0]));
     }
 
-    /// <summary>The other player's game asks this host for a host-only code; the host replies to it.</summary>
-    private static void FromOtherPlayer(byte kind, ushort effectCode, uint requestId, float seconds)
+    /// <summary>The other player's game sends the mod's message (named, with its fields) to this host.</summary>
+    private static void OtherPlayerSends(string message, params (string Field, object Value)[] fields)
     {
-        object message = Activator.CreateInstance(ModType("PriroTiaHostCcFromClient"));
-        message.GetType().GetField("Kind").SetValue(message, kind);
-        message.GetType().GetField("EffectCode").SetValue(message, effectCode);
-        message.GetType().GetField("RequestId").SetValue(message, requestId);
-        message.GetType().GetField("DurationSeconds").SetValue(message, seconds);
-        typeof(NetworkConnectionToClient).GetMethod(nameof(NetworkConnectionToClient.SendToServer)).MakeGenericMethod(message.GetType()).Invoke(World.OtherPlayer, [message]);
+        object sent = Activator.CreateInstance(ModType(message));
+        foreach (var (field, value) in fields) sent.GetType().GetField(field).SetValue(sent, value);
+        typeof(NetworkConnectionToClient).GetMethod(nameof(NetworkConnectionToClient.SendToServer)).MakeGenericMethod(sent.GetType()).Invoke(World.OtherPlayer, [sent]);
     }
+
+    /// <summary>The other player's game asks this host for a host-only code; the host replies to it.</summary>
+    private static void FromOtherPlayer(byte kind, ushort effectCode, uint requestId, float seconds) =>
+        OtherPlayerSends("PriroTiaHostCcFromClient", ("Kind", kind), ("EffectCode", effectCode), ("RequestId", requestId), ("DurationSeconds", seconds));
 
     private static byte LastReplyStatus()
     {
@@ -379,13 +380,12 @@ public class MirrorTests
         fx.App.WaitForEffect(id, "Resumed");
 
         // The other player's timed effect shows here as a mirrored line, and goes with its end.
-        object announce = Activator.CreateInstance(ModType("PriroTiaGlobalHudMirrorAnnounceFromClient"));
-        announce.GetType().GetField("RequestId").SetValue(announce, 77u);
-        announce.GetType().GetField("Code").SetValue(announce, "voice_radio");
-        announce.GetType().GetField("DurationSeconds").SetValue(announce, 9f);
-        typeof(NetworkConnectionToClient).GetMethod(nameof(NetworkConnectionToClient.SendToServer)).MakeGenericMethod(announce.GetType()).Invoke(World.OtherPlayer, [announce]);
+        OtherPlayerSends("PriroTiaGlobalHudMirrorAnnounceFromClient", ("RequestId", 77u), ("Code", "voice_radio"), ("DurationSeconds", 9f));
         Engine.RunFrame();
         Assert.Contains(HudLines(), l => l.Contains("RADIO") && l.Contains("9S"));
+        OtherPlayerSends("PriroTiaGlobalHudMirrorRemoveFromClient", ("RequestId", 77u));
+        Engine.RunFrame();
+        Assert.DoesNotContain(HudLines(), l => l.Contains("RADIO"));
         fx.App.WaitForEffect(id, "Finished", 240);
     }
 
