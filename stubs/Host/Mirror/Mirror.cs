@@ -5,7 +5,8 @@
  * local game: as host (server and client at once, the local connection between them), or as a
  * client of a stand-in host in this process, whose handlers run as the server: while a message
  * from the client is handled the server is active, and the host's answers reach the client's
- * handlers. Messages are delivered at once.
+ * handlers. Another player's game sends to the server through its connection (SendToServer).
+ * Messages are delivered at once.
  */
 using System.Text;
 using UnityEngine;
