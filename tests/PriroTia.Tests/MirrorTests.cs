@@ -207,7 +207,7 @@ public class MirrorTests
     [Fact]
     public void ItemsSpawnInFrontOfThePlayer()
     {
-        Me.transform.position = new Vector3(2, 0, 3);
+        Me.transform.position = new Vector3(502, 0, 503);
         Ok("spawn_bat");
         Ok("spawn_holy_statue");
         Ok("spawn_dice");
@@ -219,7 +219,8 @@ public class MirrorTests
         Assert.NotNull(spawned[2].GetComponent<Dice>());
         Assert.NotNull(spawned[3].GetComponent<DebtBag>());
         Assert.Equal("BingBong Plush(Clone)", spawned[4].name);
-        Assert.All(spawned, s => Assert.Equal(new Vector3(2, 0.1f, 4.35f), s.transform.position));
+        // 1.35 ahead, just above the floor.
+        Assert.All(spawned, s => Assert.Equal(new Vector3(502, 0.08f, 504.35f), s.transform.position));
         Assert.All(spawned, s => Assert.Equal(Vector3.zero, s.GetComponent<Rigidbody>().linearVelocity));
     }
 

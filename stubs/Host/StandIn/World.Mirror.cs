@@ -1,12 +1,12 @@
 /*
- * Stand-in for the loaded casino game and its Mirror session: the day (its settings asset and
- * timer), the shared money, the run upgrades, three tables (one roulette), the item catalog and
- * the network prefabs the shop does not list, the cosmetics, and another player. The session
- * starts on the first frame, after the plugin has loaded (unless one runs), as the host (server and client at once);
- * StartMirrorClient makes this game a client of a stand-in host in this process instead. Each
- * session spawns the local player (controller, inventory, profile, buffs, voice, cosmetics) and
- * calls what the game calls: the generated InitReadWriters, the network manager's OnStart*
- * (OnStop* when it ends) and the player controller's OnStartClient.
+ * Stand-in for the loaded casino game and its Mirror session: the casino floor, the day (its
+ * settings asset and timer), the shared money, the run upgrades, three tables (one roulette), the
+ * item catalog and the network prefabs the shop does not list, the cosmetics, and another player.
+ * The session starts on the first frame, after the plugin has loaded (unless one runs), as the
+ * host (server and client at once); StartMirrorClient makes this game a client of a stand-in host
+ * in this process instead. Each session spawns the local player (controller, inventory, profile,
+ * buffs, voice, cosmetics) and calls what the game calls: the generated InitReadWriters, the
+ * network manager's OnStart* (OnStop* when it ends) and the player controller's OnStartClient.
  */
 using Mirror;
 using UnityEngine;
@@ -83,6 +83,9 @@ public static partial class World
         CosmeticDataManager.Cosmetics[3] = CosmeticType.Face;
         CosmeticDataManager.Cosmetics[4] = CosmeticType.Body;
 
+        var floor = new GameObject("Casino floor").AddComponent<Collider>();
+        floor.transform.position = new Vector3(500, -0.5f, 500);
+        floor.size = new Vector3(40, 1, 40);
         s_playerSettings = new PlayerSettings { name = "PlayerSettings", maxSpeed = 5f, sprintMaxSpeed = 8f, crouchMaxSpeed = 2.5f, rollMaxSpeed = 10f, acceleration = 20f, rollAcceleration = 30f };
         s_otherPlayer = new GameObject("Other player");
         s_otherPlayer.AddComponent<NetworkIdentity>().netId = 2;
@@ -119,6 +122,7 @@ public static partial class World
     private static NetworkIdentity SpawnLocalPlayer()
     {
         var player = new GameObject("Player");
+        player.transform.position = new Vector3(500, 0, 500);
         var identity = player.AddComponent<NetworkIdentity>();
         identity.netId = 1;
         identity.isLocalPlayer = true;

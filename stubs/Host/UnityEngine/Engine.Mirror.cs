@@ -1,21 +1,16 @@
 /*
- * Stand-in for the engine members the Mirror family calls: assets loaded from Resources by path,
- * object searches by type, instance ids, scenes (a prefab asset is in none), copies of assets and
- * of prefabs at a pose, component searches up and down the hierarchy, rigidbodies, a physics
- * raycast (the stand-in world has no colliders, so a ray hits nothing), vector and rotation math,
- * real time, the immediate-mode GUI's skin, styles, measures (a monospace font: each character is
- * half the font size wide, a line 1.34 font sizes high), tinted textures and the current event
- * (OnGUI runs on Repaint), and the attribute that runs a method when the game starts.
+ * Stand-in for the engine members the Mirror family calls: all loaded objects of a type, object
+ * searches by type, scenes (a prefab asset is in none), copies of assets and of prefabs, rigidbodies,
+ * a physics raycast (the nearest collider RaycastAll meets), vector and rotation math, the
+ * immediate-mode GUI's skin, styles, measures (a monospace font: each character is half the font
+ * size wide, a line 1.34 font sizes high), tinted textures and the current event (OnGUI runs on
+ * Repaint), and the attribute that runs a method when the game starts.
  */
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
     public partial class ScriptableObject : Object { }
-
-    public partial class Font : Object { }
 
     public static partial class Resources
     {
@@ -29,17 +24,14 @@ namespace UnityEngine
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public struct RaycastHit
-    {
-        public Vector3 point;
-    }
-
     public static partial class Physics
     {
+        /// <summary>The nearest collider the ray meets (triggers too unless they are ignored); the stand-in has no layers.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            hitInfo = default;
-            return false;
+            hitInfo = RaycastAll(origin, direction, maxDistance)
+                .Where(h => !(h.collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)).OrderBy(h => h.distance).FirstOrDefault();
+            return hitInfo.collider != null;
         }
     }
 
@@ -51,11 +43,6 @@ namespace UnityEngine
 
     public partial class Object
     {
-        private static readonly ConditionalWeakTable<Object, object> s_ids = new();
-        private static int s_lastId;
-
-        public int GetInstanceID() => (int)s_ids.GetValue(this, _ => Interlocked.Increment(ref s_lastId));
-
         /// <summary>The objects in loaded scenes (not assets); inactive ones only when asked.</summary>
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
             Live.OfType<T>().Where(o => !o.destroyed && SceneOf(o).IsValid()
@@ -78,22 +65,10 @@ namespace UnityEngine
     {
         /// <summary>The scene the object is in; a prefab asset is in none.</summary>
         public Scene scene { get; set; } = Scene.Loaded;
-
-        public T GetComponentInChildren<T>(bool includeInactive) where T : class => transform.GetComponentInChildren<T>(includeInactive);
     }
-
-    public partial class Component
-    {
-        public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
-    }
-
-    public partial class Transform
-    {    }
 
     public partial struct Vector3
     {
-        public static Vector3 down => new(0, -1, 0);
-
         public float sqrMagnitude => x * x + y * y + z * z;
 
         public void Normalize()
@@ -130,27 +105,16 @@ namespace UnityEngine
 
     public static partial class Mathf
     {
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Abs(float f) => Math.Abs(f);
         public static float Max(params float[] values) => values.Max();
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Ceil(float f) => MathF.Ceiling(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
     }
 
-    public static partial class Time
-    {
-        private static readonly Stopwatch s_sinceStartup = Stopwatch.StartNew();
-
-        public static float realtimeSinceStartup => (float)s_sinceStartup.Elapsed.TotalSeconds;
-    }
-
     public static partial class Screen
     {
         public static int height { get; set; } = 1080;
     }
-
-    public enum FontStyle { Normal, Bold }
 
     public enum ScaleMode { StretchToFill }
 

@@ -10,6 +10,9 @@ using EffectResponse = ConnectorLib.JSON.EffectResponse;
 
 namespace PriroTia.Delegates.Effects.Implementations
 {
+    using Player = Il2CppScheduleOne.PlayerScripts.Player;
+    using PlayerHealth = Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth;
+    using PlayerInventory = Il2CppScheduleOne.PlayerScripts.PlayerInventory;
     [EffectAttribute(new string[6]
         {
         "giveCash_100",
