@@ -6,7 +6,7 @@ namespace PriroTia
 	public partial class GameStateManager
 	{
 		/// <summary>A line of the Mirror family's effects in the mod's log.</summary>
-		public static void LogPriroTia(string message) => PriroTiaMod.mls.LogInfo($"[PriroTia] {message}");
+		public static void LogPriroTia(string message) => PriroTiaMod.mls.LogInfo(message);
 
 		/// <summary>Casino table codes need a running casino day.</summary>
 		public static bool RequiresActiveCasinoPlay(string code) => code?.StartsWith("casino_", StringComparison.Ordinal) ?? false;
