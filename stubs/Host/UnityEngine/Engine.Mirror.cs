@@ -20,8 +20,6 @@ namespace UnityEngine
 
     public enum FindObjectsInactive { Exclude, Include }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public static partial class Physics
