@@ -204,12 +204,23 @@ public static partial class World
         NetworkClient.localPlayer = null;
     }
 
-    /// <summary>Starts the hosted session on the first frame, once the plugin has loaded.</summary>
+    /// <summary>
+    /// Starts the hosted session on the first frame, once the plugin has loaded. What the start
+    /// throws is logged and the game goes on, as the engine does with a behaviour's Start (a start
+    /// of another game that patches this family's hooks in has no mod instance for them).
+    /// </summary>
     private sealed class MirrorSession : MonoBehaviour
     {
         private void Start()
         {
-            if (!NetworkClient.active) StartMirrorHost();
+            try
+            {
+                if (!NetworkClient.active) StartMirrorHost();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
         }
     }
 }
