@@ -108,7 +108,7 @@ public static partial class World
     /// <summary>A networked item prefab (an asset, in no scene).</summary>
     private static GameObject Prefab<T>(string name) where T : Item, new()
     {
-        var prefab = new GameObject(name) { scene = default };
+        var prefab = new GameObject(name) { asset = true };
         prefab.AddComponent<NetworkIdentity>();
         prefab.AddComponent<T>();
         prefab.AddComponent<Rigidbody>().linearVelocity = Vector3.up;

@@ -23,6 +23,7 @@ public static partial class World
         LoadEgg();
         LoadBus();
         LoadIl2CppScheduleOne();
+        LoadHeroController();
         LoadMirror();
     }
 }

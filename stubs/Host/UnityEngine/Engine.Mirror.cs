@@ -12,12 +12,6 @@ namespace UnityEngine
 {
     public partial class ScriptableObject : Object { }
 
-    public static partial class Resources
-    {
-        /// <summary>Every live object of the type, assets included.</summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : class => Object.Live.OfType<T>().Where(o => !(o as Object).destroyed).ToArray();
-    }
-
     public enum FindObjectsInactive { Exclude, Include }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
@@ -48,10 +42,9 @@ namespace UnityEngine
 
         private static Scene SceneOf(Object o) => o switch { GameObject g => g.scene, Component c => c.gameObject.scene, _ => default };
 
-        /// <summary>A copy: of a GameObject with its tree, or of any other object field by field.</summary>
-        public static T Instantiate<T>(T original) where T : Object
+        /// <summary>A copy of an object that is not a GameObject (an asset), field by field.</summary>
+        private static T CopyFields<T>(T original) where T : Object
         {
-            if (original is GameObject) return (T)Instantiate(original, (Transform)null);
             var copy = (T)s_memberwiseClone.Invoke(original, null);
             copy.Pointer = NewPointer();
             Live.Add(copy);
@@ -61,8 +54,8 @@ namespace UnityEngine
 
     public sealed partial class GameObject
     {
-        /// <summary>The scene the object is in; a prefab asset is in none.</summary>
-        public Scene scene { get; set; } = Scene.Loaded;
+        /// <summary>A prefab asset, in no scene.</summary>
+        internal bool asset;
     }
 
     public partial struct Vector3
@@ -191,18 +184,5 @@ namespace UnityEngine
     public class RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) : Attribute
     {
         public RuntimeInitializeLoadType loadType { get; } = loadType;
-    }
-}
-
-namespace UnityEngine.SceneManagement
-{
-    public partial struct Scene
-    {
-        private int m_handle;
-
-        /// <summary>The scene the game has loaded.</summary>
-        public static Scene Loaded => new() { m_handle = 1 };
-
-        public bool IsValid() => m_handle != 0;
     }
 }
