@@ -1,10 +1,10 @@
 /*
- * Stand-in for the engine members the Mirror family calls: all loaded objects of a type, object
- * searches by type, scenes (a prefab asset is in none), copies of assets and of prefabs, rigidbodies,
- * a physics raycast (the nearest collider RaycastAll meets), vector and rotation math, the
- * immediate-mode GUI's skin, styles, measures (a monospace font: each character is half the font
- * size wide, a line 1.34 font sizes high), tinted textures and the current event (OnGUI runs on
- * Repaint), and the attribute that runs a method when the game starts.
+ * Stand-in for the engine members the Mirror family calls: object searches by type in the loaded
+ * scene (a prefab asset is in none), copies of assets, rigidbodies, a physics raycast (the nearest
+ * collider RaycastAll meets), vector and rotation math, the immediate-mode GUI's skin, styles,
+ * measures (a monospace font: each character is half the font size wide, a line 1.34 font sizes
+ * high), tinted textures and the current event (OnGUI runs on Repaint), and the attribute that
+ * runs a method when the game starts.
  */
 using UnityEngine.SceneManagement;
 
