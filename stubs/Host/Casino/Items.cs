@@ -18,8 +18,8 @@ public partial class SpawnableSettings : ScriptableObject
     public List<SpawnableSO> spawnables = new();
 }
 
-/// <summary>A networked item a player can pick up.</summary>
-public partial class Item : NetworkBehaviour
+/// <summary>An item a player can pick up (a networked object in the casino game).</summary>
+public partial class Item
 {
     public GameObject NetworkHolder;
 

@@ -73,9 +73,9 @@ public static partial class World
 
         var manager = new GameObject("NetworkManager").AddComponent<CustomNetworkManager>();
         Mirror.NetworkManager.singleton = manager;
-        manager.spawnPrefabs = [Prefab<SleddingFrog>("Sledding Frog"), Prefab<Plush>("BingBong Plush"), Prefab<Bongo>("Bongo"), Prefab<Dice>("Dice"), Prefab<ChessPiece>("Chess Piece")];
-        new GameObject("Basketball Scoreboard").AddComponent<BasketballScoreboard>().basketballPrefab = Prefab<Basketball>("Basketball").GetComponent<Basketball>();
-        new GameObject("Debt Bag Machine").AddComponent<DebtBagMachine>().debtBagPrefab = Prefab<DebtBag>("Debt Bag").GetComponent<DebtBag>();
+        manager.spawnPrefabs = [CasinoPrefab<SleddingFrog>("Sledding Frog"), CasinoPrefab<Plush>("BingBong Plush"), CasinoPrefab<Bongo>("Bongo"), CasinoPrefab<Dice>("Dice"), CasinoPrefab<ChessPiece>("Chess Piece")];
+        new GameObject("Basketball Scoreboard").AddComponent<BasketballScoreboard>().basketballPrefab = CasinoPrefab<Basketball>("Basketball").GetComponent<Basketball>();
+        new GameObject("Debt Bag Machine").AddComponent<DebtBagMachine>().debtBagPrefab = CasinoPrefab<DebtBag>("Debt Bag").GetComponent<DebtBag>();
 
         CosmeticDataManager.Cosmetics.Clear();
         CosmeticDataManager.Cosmetics[1] = CosmeticType.Hat;
@@ -106,7 +106,7 @@ public static partial class World
     }
 
     /// <summary>A networked item prefab (an asset, in no scene).</summary>
-    private static GameObject Prefab<T>(string name) where T : Item, new()
+    private static GameObject CasinoPrefab<T>(string name) where T : Item, new()
     {
         var prefab = new GameObject(name) { asset = true };
         prefab.AddComponent<NetworkIdentity>();
@@ -116,7 +116,7 @@ public static partial class World
     }
 
     private static void Row<T>(SpawnableSettings catalog, int id, string name) where T : Item, new() =>
-        catalog.spawnables.Add(new SpawnableSO { spawnableID = id, spawnableName = name, prefab = Prefab<T>(name) });
+        catalog.spawnables.Add(new SpawnableSO { spawnableID = id, spawnableName = name, prefab = CasinoPrefab<T>(name) });
 
     /// <summary>The local player of the session, as Mirror spawns it for this game's connection.</summary>
     private static NetworkIdentity SpawnLocalPlayer()

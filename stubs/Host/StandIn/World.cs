@@ -24,6 +24,7 @@ public static partial class World
         LoadBus();
         LoadIl2CppScheduleOne();
         LoadHeroController();
+        LoadClimbing();
         LoadMirror();
     }
 }

@@ -1,10 +1,9 @@
 /*
  * Stand-in for the engine members the Mirror family calls: object searches by type in the loaded
- * scene (a prefab asset is in none), copies of assets, rigidbodies, a physics raycast (the nearest
- * collider RaycastAll meets), vector and rotation math, the immediate-mode GUI's skin, styles,
- * measures (a monospace font: each character is half the font size wide, a line 1.34 font sizes
- * high), tinted textures and the current event (OnGUI runs on Repaint), and the attribute that
- * runs a method when the game starts.
+ * scene (a prefab asset is in none), copies of assets, rigidbodies, vector and rotation math, the
+ * immediate-mode GUI's skin, styles, measures (a monospace font: each character is half the font
+ * size wide, a line 1.34 font sizes high), tinted textures and the current event (OnGUI runs on
+ * Repaint), and the attribute that runs a method when the game starts.
  */
 using UnityEngine.SceneManagement;
 
@@ -13,19 +12,6 @@ namespace UnityEngine
     public partial class ScriptableObject : Object { }
 
     public enum FindObjectsInactive { Exclude, Include }
-
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-
-    public static partial class Physics
-    {
-        /// <summary>The nearest collider the ray meets (triggers too unless they are ignored); the stand-in has no layers.</summary>
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
-        {
-            hitInfo = RaycastAll(origin, direction, maxDistance)
-                .Where(h => !(h.collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)).OrderBy(h => h.distance).FirstOrDefault();
-            return hitInfo.collider != null;
-        }
-    }
 
     public partial class Rigidbody : Component
     {
@@ -61,15 +47,6 @@ namespace UnityEngine
     public partial struct Vector3
     {
         public float sqrMagnitude => x * x + y * y + z * z;
-
-        public void Normalize()
-        {
-            float m = magnitude;
-            if (m > 1e-5f) this /= m;
-            else this = zero;
-        }
-
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) =>
             vector - planeNormal * (Dot(vector, planeNormal) / planeNormal.sqrMagnitude);
