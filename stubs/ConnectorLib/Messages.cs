@@ -57,6 +57,14 @@ public enum StandardErrors : long
     Invalid = 1 << 23,
     CallbackFailed = 1 << 24,
     FailTempRetry = 1 << 25,
+    TypeUnavailable = 1 << 26,
+    Failed = 1 << 27,
+    InsufficientCurrency = 1 << 28,
+    ExecutionFailed = 1 << 29,
+    Unknown = 1 << 30,
+    InvalidParameters = 1L << 31,
+    FailTemporarily = 1L << 32,
+    BadGameState = 1L << 33,
 }
 
 /// <summary>A message from the app to the game.</summary>

@@ -7,6 +7,8 @@ using UnityStandardAssets.Characters.FirstPerson;
 
 namespace PriroTia.Tests;
 
+using Patches = PriroTia.Harmony.Patches;
+
 /// <summary>
 /// The room-drafting family through the running mod: the HUD counters, stars and steps, the next
 /// room's overrides, redrafts, the draft patches, the move speeds and the notices drawn by the
@@ -173,6 +175,7 @@ public class DraftTests(ModFixture fx)
     [Fact]
     public void ShowMsgOfTheLaterEffectsFillsViewerAndAlphaAndFadesInAndOut()
     {
+        fx.Mod.ConfigShowEffectHud.Value = false; // the effect HUD's own labels stay out of this count
         NoLabels();
         PriroTiaMod.ShowMsg("alice", "<color=#FF6B6B{op}>{viewer}</color>", "key");
         PriroTiaMod.ShowMsg(null, "{viewer} here");
@@ -185,6 +188,7 @@ public class DraftTests(ModFixture fx)
         StandIn.Engine.RunUntil(() => Labels()[0].text.Contains("00>alice"), 300);
         Assert.Equal(2, Labels().Count);
         NoLabels();
+        fx.Mod.ConfigShowEffectHud.Value = true;
     }
 
     [Fact]

@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace PriroTia.Tests;
 
+using Patches = PriroTia.Harmony.Patches;
+
 /// <summary>The egg family's effects through the running mod: egg state, course progress, pushes, the narrator and the timed physics.</summary>
 [Collection("mod")]
 public class EggTests(ModFixture fx)

@@ -18,6 +18,7 @@ internal static class PriroTiaHostCcRelay
 
     private static bool _serverHandlerInstalled;
     private static readonly Dictionary<uint, (byte Status, string Message)> _pendingResults = new();
+    private static readonly HashSet<uint> _sentRequests = new();
 
     private static bool RelayLogEnabled =>
         PriroTiaMod.Instance != null && PriroTiaMod.Instance.ConfigLogClientHostCcRelay.Value;
@@ -220,12 +221,12 @@ internal static class PriroTiaHostCcRelay
     internal static bool ClientSendInstant(PriroTiaHostCcEffectCode code, uint requestId)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return false;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return false;
@@ -240,19 +241,19 @@ internal static class PriroTiaHostCcRelay
         };
         LogRelay(
             $"Client sending: connId={ConnectionLogId(c)} kind=Instant {FormatEffect(m.EffectCode)} requestId={requestId}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
         return true;
     }
 
     internal static bool ClientSendTimedStart(PriroTiaHostCcEffectCode code, uint requestId, float durationSeconds)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return false;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return false;
@@ -267,19 +268,19 @@ internal static class PriroTiaHostCcRelay
         };
         LogRelay(
             $"Client sending: connId={ConnectionLogId(c)} kind=TimedStart {FormatEffect(m.EffectCode)} requestId={requestId} durationSeconds={durationSeconds:F2}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
         return true;
     }
 
     internal static void ClientSendTimedStop(uint requestId)
     {
         InstallSerialization();
-        if (!NetworkClient.isConnected)
+        if (!Mirror.NetworkClient.isConnected)
         {
             return;
         }
 
-        NetworkConnection c = NetworkClient.connection;
+        NetworkConnection c = Mirror.NetworkClient.connection;
         if (c == null)
         {
             return;
@@ -293,7 +294,7 @@ internal static class PriroTiaHostCcRelay
             DurationSeconds = 0f,
         };
         LogRelay($"Client sending: connId={ConnectionLogId(c)} kind=TimedStop requestId={requestId}");
-        NetworkClient.Send(m);
+        Mirror.NetworkClient.Send(m);
     }
 
     private static void OnClientHostCcToClient(PriroTiaHostCcToClient msg)
@@ -304,12 +305,39 @@ internal static class PriroTiaHostCcRelay
     internal static void RegisterClientResponseHandlerIfNeeded()
     {
         InstallSerialization();
-        NetworkClient.ReplaceHandler<PriroTiaHostCcToClient>(OnClientHostCcToClient);
+        Mirror.NetworkClient.ReplaceHandler<PriroTiaHostCcToClient>(OnClientHostCcToClient);
     }
 
     internal static void UnregisterClientResponseHandlerIfNeeded()
     {
-        NetworkClient.UnregisterHandler<PriroTiaHostCcToClient>();
+        Mirror.NetworkClient.UnregisterHandler<PriroTiaHostCcToClient>();
+    }
+
+    /// <summary>
+    /// On a client, a host-only code is sent to the host once (timed with its seconds) and answered
+    /// Retry until the host's reply has come, then with that reply. Null where this game runs the
+    /// code itself.
+    /// </summary>
+    internal static EffectResponse RelayFromClient(EffectRequest request, long durationMs)
+    {
+        if (NetworkServer.active || !NeedsRelayHost(request.code) || !TryMapCode(request.code, out PriroTiaHostCcEffectCode code))
+        {
+            return null;
+        }
+
+        if (!_sentRequests.Contains(request.id)
+            && (durationMs > 0 ? ClientSendTimedStart(code, request.id, durationMs / 1000f) : ClientSendInstant(code, request.id)))
+        {
+            _sentRequests.Add(request.id);
+        }
+
+        if (!TryConsumeResponse(request.id, out EffectResponse response))
+        {
+            return EffectResponse.Retry(request.id);
+        }
+
+        _sentRequests.Remove(request.id);
+        return response;
     }
 
     internal static bool NeedsRelayHost(string code)

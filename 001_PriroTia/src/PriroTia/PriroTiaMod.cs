@@ -508,6 +508,7 @@ namespace PriroTia
 
 			mls.LogInfo($"PriroTia Initialized");
 			m_frameDriver = AddComponent<FrameDriver>();
+			AddComponent<PriroTiaEffectHud>().Init(this);
 		}
 
 		/// <summary>
@@ -577,6 +578,7 @@ namespace PriroTia
 			RunQueuedAction();
 			Scheduler?.Tick();
 			TickDraftTimer();
+			PriroTiaHostTimedRelaySessions.Tick(DeltaTime);
 			_msgs.Tick();
 			ViewerBattle.Tick();
 			// Poll Twitch chat and feed viewer battle

@@ -25,5 +25,6 @@ public static partial class World
         LoadIl2CppScheduleOne();
         LoadHeroController();
         LoadClimbing();
+        LoadMirror();
     }
 }

@@ -133,8 +133,8 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() where T : class => components.OfType<T>().ToArray();
 
-        /// <summary>Every live object is in the active scene; a destroyed one in none.</summary>
-        public SceneManagement.Scene scene => destroyed ? default : SceneManagement.SceneManager.GetActiveScene();
+        /// <summary>Every live object is in the active scene; a destroyed one, or a prefab asset, in none.</summary>
+        public SceneManagement.Scene scene => destroyed || asset ? default : SceneManagement.SceneManager.GetActiveScene();
 
         /// <summary>A new object with a renderer.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -276,7 +276,7 @@ namespace UnityEngine
 {
     public partial class Object
     {
-        /// <summary>A copy of a GameObject with its components and children, at the top of the hierarchy.</summary>
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original, null);
+        /// <summary>A copy of a GameObject with its components and children, at the top of the hierarchy (of another object, its fields).</summary>
+        public static T Instantiate<T>(T original) where T : Object => original is GameObject ? (T)Instantiate((Object)original, null) : CopyFields(original);
     }
 }

@@ -12,7 +12,7 @@ namespace PriroTia.Patches;
 /// <summary>
 /// Host / listen servers do not use <see cref="CustomNetworkManager.OnStartServer"/>; register handlers here too.
 /// </summary>
-[HarmonyPatch(typeof(NetworkManager), "OnStartServer")]
+[HarmonyPatch(typeof(Mirror.NetworkManager), "OnStartServer")]
 internal static class NetworkManager_OnStartServer_PriroTiaItemNet
 {
     /// <summary>
@@ -28,7 +28,7 @@ internal static class NetworkManager_OnStartServer_PriroTiaItemNet
     }
 }
 
-[HarmonyPatch(typeof(NetworkManager), "OnStopServer")]
+[HarmonyPatch(typeof(Mirror.NetworkManager), "OnStopServer")]
 internal static class NetworkManager_OnStopServer_PriroTiaItemNet
 {
     private static void Postfix()
@@ -40,7 +40,7 @@ internal static class NetworkManager_OnStopServer_PriroTiaItemNet
     }
 }
 
-[HarmonyPatch(typeof(NetworkManager), "OnStartClient")]
+[HarmonyPatch(typeof(Mirror.NetworkManager), "OnStartClient")]
 internal static class NetworkManager_OnStartClient_PriroTiaNet
 {
     private static void Postfix()
@@ -50,7 +50,7 @@ internal static class NetworkManager_OnStartClient_PriroTiaNet
     }
 }
 
-[HarmonyPatch(typeof(NetworkManager), "OnStopClient")]
+[HarmonyPatch(typeof(Mirror.NetworkManager), "OnStopClient")]
 internal static class NetworkManager_OnStopClient_PriroTiaNet
 {
     /// <summary>
