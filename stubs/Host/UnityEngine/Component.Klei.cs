@@ -5,5 +5,5 @@ public enum FindObjectsSortMode { None }
 
 public partial class Object
 {
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Live.OfType<T>().Where(o => !o.destroyed).ToArray();
+    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
 }
