@@ -216,13 +216,13 @@ public class EggTests(ModFixture fx)
     });
 
     [Fact]
-    public void TimedCodesRunFifteenSecondsAndOneGroupRunsTogether() => Restoring(() =>
+    public void TimedCodesRunFifteenSecondsAndOneGroupWaitsForTheOther() => Restoring(() =>
     {
         uint high = fx.App.Send("jump_high");
         Assert.Equal(15000, (long)fx.App.WaitForEffect(high, "Success")["timeRemaining"]);
-        uint low = fx.App.Send("jump_low");
-        fx.App.WaitForEffect(low, "Success");
-        foreach (uint id in new[] { high, low }) fx.App.Send(null, type: ConnectorLib.JSON.RequestType.Stop, id: id);
-        AllAnswer([high, low], "Finished");
+        Retry("jump_low");
+        fx.App.Send(null, type: ConnectorLib.JSON.RequestType.Stop, id: high);
+        fx.App.WaitForEffect(high, "Finished");
+        Assert.Equal(10f, Private(Egg, "eggJumpForce"));
     });
 }

@@ -9,9 +9,9 @@ namespace PriroTia;
 
 /// <summary>
 /// Runs requests on the game frame. A request waits in a queue until the next Tick; if the game
-/// is not ready it is answered with Retry. A started timed effect is ticked every frame, paused
-/// while the game is not ready and resumed after, and stopped with a Finished answer when its
-/// time is up.
+/// is not ready, or its declared conflicts meet a running timed effect, it is answered with
+/// Retry. A started timed effect is ticked every frame, paused while the game is not ready and
+/// resumed after, and stopped with a Finished answer when its time is up.
 /// </summary>
 public partial class Scheduler
 {
@@ -108,7 +108,8 @@ public partial class Scheduler
         }
 
         long duration = DurationOf(effect, request);
-        EffectResponse response = PriroTiaHostCcRelay.RelayFromClient(request, duration) ?? Call(() => effect.Start(request), request);
+        EffectResponse response = PriroTiaHostCcRelay.RelayFromClient(request, duration)
+            ?? (HasConflict(effect, request) ? EffectResponse.Retry(request.ID) : Call(() => effect.Start(request), request));
         if (response?.status == EffectStatus.Success && duration > 0)
         {
             var state = new TimedEffectState(request, effect, duration);
