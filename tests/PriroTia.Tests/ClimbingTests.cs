@@ -189,6 +189,12 @@ public class ClimbingTests
         Assert.Equal(["VinePlane", "ShakyRock", "Scorpion", "TumbleWeed", "MushroomZombie"],
             new[] { "VinePlane", "ShakyRock", "Scorpion", "TumbleWeed", "MushroomZombie" }.Where(p => Spawned(p).Length == 1));
         Assert.Equal(PhotonNetwork.LocalPlayer, Spawned("MushroomZombie")[0].GetComponent<PhotonView>().Owner);
+        VinePlane vine = Spawned("VinePlane")[0].GetComponent<VinePlane>();
+        Assert.Equal((false, 1), (vine.liveEdit, vine.blasts));
+        Assert.Equal(1, Spawned("ShakyRock")[0].GetComponent<ShakyRock>().shakes);
+        Scorpion scorpion = Spawned("Scorpion")[0].GetComponent<Scorpion>();
+        Assert.Equal((Me, false, false, 25f, 1), (scorpion.forcedTarget, scorpion.sleeping, scorpion.forceNoMovement, scorpion.aggroDistance, scorpion.sleepingUpdates));
+        Assert.Equal("Walking", typeof(Scorpion).GetField("_mobState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scorpion).ToString());
 
         Ok("spawn_ticks");
         Assert.Equal(Me.photonView.ViewID, Spawned("BugfixOnYou")[0].GetComponent<BugfixOnYou>().attachedViewID);

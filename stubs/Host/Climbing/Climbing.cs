@@ -2,8 +2,8 @@
  * Stand-in for the climbing game's own types (global namespace, and Peak.Afflictions) that the
  * Character/CharacterAfflictions family of effects reads and changes: the characters with their
  * data, references, ghost, body parts, afflictions, movement, items and balloons; the bee swarm,
- * scoutmaster, tornado and its spawner, the wind-chill zone and storm visuals, the day-night
- * manager and the on-screen notifications. Character and Player are shared with the survival
+ * scoutmaster, tornado and its spawner, the vine, shaky rock, scorpion and tumbleweed hazards, the
+ * wind-chill zone and storm visuals, the day-night manager and the on-screen notifications. Character and Player are shared with the survival
  * game's stand-ins. Plain state: every change is held so that it can be read back.
  */
 using Peak.Afflictions;
@@ -231,6 +231,45 @@ public partial class Tornado : MonoBehaviour
 }
 
 public partial class TornadoSpawner : MonoBehaviour { }
+
+public partial class VinePlane : MonoBehaviour
+{
+    public enum VineType { Normal }
+
+    public VineType vineType;
+    public bool liveEdit;
+    /// <summary>Times the vine was blasted out.</summary>
+    public int blasts;
+
+    public void Blast() => blasts++;
+}
+
+public partial class ShakyRock : MonoBehaviour
+{
+    /// <summary>Times the rock was shaken.</summary>
+    public int shakes;
+
+    [PunRPC]
+    private void ShakeRock() => shakes++;
+}
+
+public partial class Scorpion : MonoBehaviour
+{
+    private enum MobState { Sleeping, Walking }
+
+    public Character forcedTarget;
+    public bool sleeping, forceNoMovement;
+    public float aggroDistance;
+    private MobState _mobState;
+    /// <summary>Times the sleeping state was applied.</summary>
+    public int sleepingUpdates;
+
+    public void SetForcedTarget(Character target) => forcedTarget = target;
+
+    public void UpdateSleeping() => sleepingUpdates++;
+}
+
+public partial class TumbleWeed : MonoBehaviour { }
 
 public static partial class PlayerHandler
 {

@@ -5,7 +5,8 @@
  * three item slots (two full, the first one held and selected) and a backpack; a dead teammate
  * (actor 2) whose ghost watches the local character; the rain, snow and wind zones and the
  * day-night manager; and the prefabs that the effects spawn: every item, the bee swarm, the
- * hazards, the tumbleweed, the tick bug, the zombie, the scoutmaster and the tornado.
+ * hazards (a vine in live edit, a shaky rock, a sleeping scorpion that may not move), the
+ * tumbleweed, the tick bug, the zombie, the scoutmaster and the tornado.
  */
 using Photon.Pun;
 using UnityEngine;
@@ -49,7 +50,12 @@ namespace StandIn
             GameNotifications.shown.Clear();
             foreach (string item in s_climbingItems) Prefab<Item>(item);
             Prefab<global::BeeSwarm>("BeeSwarm");
-            foreach (string hazard in new[] { "VinePlane", "ShakyRock", "Scorpion", "TumbleWeed", "MushroomZombie" }) Prefab(hazard);
+            Prefab("VinePlane").AddComponent<VinePlane>().liveEdit = true;
+            Prefab<ShakyRock>("ShakyRock");
+            Scorpion scorpion = Prefab("Scorpion").AddComponent<Scorpion>();
+            scorpion.sleeping = scorpion.forceNoMovement = true;
+            Prefab<TumbleWeed>("TumbleWeed");
+            Prefab("MushroomZombie");
             Prefab<BugfixOnYou>("BugfixOnYou");
             Prefab<Scoutmaster>("Character_Scoutmaster");
             Prefab<Tornado>("Tornado");
