@@ -115,6 +115,7 @@ public class MirrorTests
         uint hot = fx.App.Send("casino_hot_table", 300);
         fx.App.WaitForEffect(hot, "Success");
         Assert.Equal([0.86f, 1.72f, 1.075f], tables.Select(t => MathF.Round(Estimated(t), 3)));
+        fx.App.WaitForEffect(fx.App.Send("casino_hot_table", 300), "Retry");
         fx.App.WaitForEffect(hot, "Finished");
         Assert.Equal([0.4f, 0.8f, 0.5f], tables.Select(Estimated));
 

@@ -84,9 +84,7 @@ internal static class CasinoTimedOdds
     }
 
     /// <summary>
-    /// Unknown ids do nothing, so a second restore for the same id has no effect. When sessions
-    /// overlap, a later snapshot holds already-changed values, so restoring in reverse order of
-    /// starting brings back the originals.
+    /// Unknown ids do nothing, so a second restore for the same id has no effect.
     /// </summary>
     public static void RestoreEstimatedSession(uint priroTiaRequestId)
     {

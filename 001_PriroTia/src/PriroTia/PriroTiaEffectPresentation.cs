@@ -88,7 +88,7 @@ namespace PriroTia
                 ["casino_house_crush"] = ("Cold tables", "Payouts crash toward zero on every table (whole group)."),
                 ["casino_hot_table"] = ("Hot tables", "Better table payouts (whole group)."),
                 ["casino_maxbet_surge"] = ("Double Cap on Bets", "Doubles max-bet limits on every table (whole group)."),
-                ["casino_oops_max_bets"] = ("Opps, all max bets!", "Snaps open tables to max wager (whole group)."),
+                ["casino_oops_max_bets"] = ("Oops, all max bets!", "Snaps open tables to max wager (whole group)."),
                 ["luck_tipsy_surge"] = ("Tipsy fortune ↑", "Better win slice for you."),
                 ["luck_tipsy_hangover"] = ("Tipsy fortune ↓", "Worse win slice for you."),
                 ["buff_drink_tipsy"] =

@@ -118,7 +118,7 @@ public class RemoveItemEffect(PriroTiaMod mod, NetworkClient client) : Effect(mo
 {
     // Maps each slug to the prefab name compared against inventory slots with ==, so each value
     // must match the prefab name exactly. Lookup ignores case. "bingbong" and "toy" both resolve
-    // to "BingBong", while "toyscout" resolves to "Toy".
+    // to "BingBong", "book" and "guidebook" to "Guidebook", while "toyscout" resolves to "Toy".
     private static readonly Dictionary<string, string> ItemMap = new(System.StringComparer.OrdinalIgnoreCase)
     {
         { "airplanefood", "Airplane Food" },
@@ -157,6 +157,7 @@ public class RemoveItemEffect(PriroTiaMod mod, NetworkClient client) : Effect(mo
         { "flagturtle", "Flag_Plantable_Turtle" },
         { "flare", "Flare" },
         { "granolabar", "Granola Bar" },
+        { "book", "Guidebook" },
         { "guidebook", "Guidebook" },
         { "heatpack", "Heat Pack" },
         { "coconut", "Item_Coconut" },
