@@ -173,13 +173,15 @@ public class Il2CppScheduleOneTests(ModFixture fx)
     {
         try
         {
-            Me.Paranoid = true;
+            uint first = fx.App.Send("player_Paranoia", durationMs: 300);
+            fx.App.WaitForEffect(first, "Success");
             Assert.Equal("Player is already under the influence of Paranoia effect.", Message(fx.App.Send("player_Paranoia", durationMs: 300), "Failure"));
-            Assert.Empty(Me.Statuses);
+            Assert.Equal(["Paranoia"], Me.Statuses);
+            fx.App.WaitForEffect(first, "Finished");
 
             uint id = fx.App.Send("player_Schizophrenic", durationMs: 300);
             fx.App.WaitForEffect(id, "Success");
-            Me.Disoriented = Me.Schizophrenic = true;
+            Me.Disoriented = true;
             Singleton<AudioManager>.Instance.SetDistorted(true, 0f);
             fx.App.WaitForEffect(id, "Finished");
             Assert.False(Me.Disoriented || Me.Schizophrenic || Singleton<AudioManager>.Instance.Distorted);

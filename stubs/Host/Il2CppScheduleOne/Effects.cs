@@ -1,6 +1,7 @@
 /*
  * Stand-in for the drug statuses of the game under Il2CppScheduleOne: each one, applied to the
- * player or to an NPC, is listed among its statuses until cleared.
+ * player or to an NPC, is listed among its statuses until cleared; six of them also set the player's
+ * flag of that name (Disorienting sets Disoriented, Paranoia Paranoid) while they last.
  */
 namespace Il2CppScheduleOne.Effects;
 
@@ -11,9 +12,31 @@ public abstract partial class Effect
 {
     public string Name => GetType().Name;
 
-    public void ApplyToPlayer(Player player) => player.Statuses.Add(Name);
+    public void ApplyToPlayer(Player player)
+    {
+        player.Statuses.Add(Name);
+        SetFlag(player, true);
+    }
 
-    public void ClearFromPlayer(Player player) => player.Statuses.Remove(Name);
+    public void ClearFromPlayer(Player player)
+    {
+        player.Statuses.Remove(Name);
+        SetFlag(player, false);
+    }
+
+    /// <summary>Sets or clears the player's flag of this status, for the six that have one.</summary>
+    private void SetFlag(Player player, bool on)
+    {
+        switch (Name)
+        {
+            case "Disorienting": player.Disoriented = on; break;
+            case "Paranoia": player.Paranoid = on; break;
+            case "Schizophrenic": player.Schizophrenic = on; break;
+            case "Seizure": player.Seizure = on; break;
+            case "Slippery": player.Slippery = on; break;
+            case "Sneaky": player.Sneaky = on; break;
+        }
+    }
 
     public void ApplyToNPC(NPC npc) => npc.Statuses.Add(Name);
 }
