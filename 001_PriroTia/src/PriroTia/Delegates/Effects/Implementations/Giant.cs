@@ -183,10 +183,10 @@ namespace PriroTia.Delegates.Effects.Implementations
                     if (!GameHelpers.IsHost() && request?.code != null)
                     {
                         // 6 is the length of "giant_". For example, "giant_abc" becomes
-                        // "giantRemove_abc", while a bare "giant" becomes "giantRemove_giant".
+                        // "giantRemove_abc", while a bare "giant" becomes plain "giantRemove".
                         string removeCode = request.code.StartsWith("giant_")
                             ? "giantRemove_" + request.code.Substring(6)
-                            : "giantRemove_" + request.code;
+                            : "giantRemove";
                         ClientHostCommunication.HandleClientHostRequest(CloneRequestWithCode(request, removeCode), removeCode,
                             (req) => EffectExecutor.ExecuteGiantRemove(req, Mod.Logger));
                     }

@@ -154,11 +154,10 @@ namespace PriroTia.Delegates.Effects.Implementations
                     if (!GameHelpers.IsHost() && request != null && request.code != null)
                     {
                         // Substring(6) drops the six-character "small_" prefix, so "small_abc"
-                        // becomes "smallRemove_abc"; any other code gets the prefix added to the
-                        // whole code.
+                        // becomes "smallRemove_abc"; any other code becomes plain "smallRemove".
                         string removeRequestCode = request.code.StartsWith("small_") 
                             ? "smallRemove_" + request.code.Substring(6) 
-                            : "smallRemove_" + request.code;
+                            : "smallRemove";
                         ClientHostCommunication.HandleClientHostRequest(Giant.CloneRequestWithCode(request, removeRequestCode), removeRequestCode, (req) => 
                             EffectExecutor.ExecuteSmallRemove(req, Mod.Logger));
                     }
