@@ -944,8 +944,8 @@ namespace PriroTia.Delegates.Effects
         }
 
         /// <summary>
-        /// These are keyed by ActorID and hold the delta and the pre-effect speed needed to undo
-        /// exactly one application.
+        /// These are keyed by ActorID and hold the delta needed to undo exactly one application
+        /// (and the pre-effect speed).
         /// </summary>
         private static readonly ConcurrentDictionary<int, SpeedEffectState> ActiveSpeedBoosts = new ConcurrentDictionary<int, SpeedEffectState>();
         private static readonly ConcurrentDictionary<int, SpeedEffectState> ActiveSlowDowns = new ConcurrentDictionary<int, SpeedEffectState>();
@@ -992,10 +992,10 @@ namespace PriroTia.Delegates.Effects
                     vActor.StatControlUnit.AddDebugStat(StatType.STAT_RUN, -effectState.RunDelta);
                 }
 
-                // The synced speed is set to the recorded pre-effect value rather than computed
-                // back from the delta.
-                targetPlayer.netSyncActorData.MoveSpeedWalk = effectState.OriginalWalkSpeed;
-                targetPlayer.netSyncActorData.MoveSpeedRun = effectState.OriginalRunSpeed;
+                // The synced speed loses the same delta, so an overlapping boost and slow down
+                // each undo only their own part.
+                targetPlayer.netSyncActorData.MoveSpeedWalk -= effectState.WalkDelta;
+                targetPlayer.netSyncActorData.MoveSpeedRun -= effectState.RunDelta;
 
                 ShowEffectNotificationToTarget(targetPlayer, notificationName, 0f, true, logger);
                 return EffectResponse.Finished(request.ID);
