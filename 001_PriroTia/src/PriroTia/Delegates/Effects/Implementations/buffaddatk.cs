@@ -145,9 +145,9 @@ public class BuffAddAtk : Effect
                                                 bpd, condition);
                                             success = true;
                                         }
-                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                            $"{ocd.Name}'s attack");
                                     }
+                                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
+                                        $"{ocd.Name}'s attack");
                                 }
                             }
                         }

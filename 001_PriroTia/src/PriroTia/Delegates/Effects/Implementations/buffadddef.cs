@@ -144,9 +144,9 @@ public class BuffAddDef : Effect
                                                 bpd, condition);
                                             success = true;                                        
                                         }
-                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                            $"{ocd.Name}'s defense");
                                     }
+                                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
+                                        $"{ocd.Name}'s defense");
                                 }
                             }
                         }

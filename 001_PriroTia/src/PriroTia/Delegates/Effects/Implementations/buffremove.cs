@@ -147,13 +147,13 @@ public class BuffRemove : Effect
                                             bpm.BattleConditionController.InterruptRemoveCondition(
                                                 bpd, condition);                                            
                                             success = true;
-
-                                            // Queued once for each condition that was removed, so
-                                            // a member who loses three buffs gets three messages.
-                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed " +
-                                                $"{ocd.Name}'s buffs");
                                         }
                                     }
+
+                                    // Queued once, for the member who lost any buffs.
+                                    if (success)
+                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} removed " +
+                                            $"{ocd.Name}'s buffs");
                                 }
                             }
                         }
