@@ -92,6 +92,10 @@ public class LastTests(ModFixture fx)
         Assert.Contains(ConditionType.ATK_UP_SMALL, Unit(0).BattleUnitDataInfo.GetConditionType());
         Ok("buffregen_random");
         Assert.Single(BattlePlugManager.instance.GetPlayerUnits(), u => u.BattleUnitDataInfo.GetConditionType().Contains(ConditionType.HP_AUTO_RECOVERY));
+        PriroTiaMod._msgs.Clear();
+        Ok("buffremove_random");
+        StandIn.Engine.RunUntil(() => false, 200);
+        Assert.False(Il2CppSystem.SingletonMonoBehaviour<SystemMessageWindowManager>.Instance.IsOpen);
         Ok("buffremove_all");
         Assert.DoesNotContain(ConditionType.ATK_UP_SMALL, Unit(0).BattleUnitDataInfo.GetConditionType());
     });
@@ -183,9 +187,9 @@ public class LastTests(ModFixture fx)
         Ok("armor_upgrade_1");
         Ok("armor_upgrade_1");
         Ok("gauntlets_upgrade_1");
-        Assert.Equal(["Light Armour", "Heavy Gloves"], new[] { EquipSlotType.Slot3, EquipSlotType.Slot5 }.Select(s => Member(0).EquipmentData[s].NaturalName));
+        Assert.Equal(["Heavy Armour", "Light Gloves"], new[] { EquipSlotType.Slot3, EquipSlotType.Slot5 }.Select(s => Member(0).EquipmentData[s].NaturalName));
         Ok("armor_downgrade_1");
-        Assert.Equal("Heavy Armour", Member(0).EquipmentData[EquipSlotType.Slot3].NaturalName);
+        Assert.Equal("Light Armour", Member(0).EquipmentData[EquipSlotType.Slot3].NaturalName);
         Ok("testeffect");
         Assert.Equal([1, 2, 1], new[] { "Potion", "Eye Drops", "Lightning Scroll" }.Select(n => Owned(n).Count));
         Assert.Equal(2, fx.Mod.inventoryDict["Eye Drops"]);

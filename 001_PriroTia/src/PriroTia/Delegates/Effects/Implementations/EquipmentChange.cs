@@ -391,16 +391,16 @@ public class EquipmentChange(PriroTiaMod mod, NetworkClient client) : Effect(mod
 
             if (eligible.Count == 0) return false;
 
-            // The order is SortId, then higher Defense first, then higher EvasionRate, then Id.
-            // For example, with equal SortId, defense 20 sorts before 12, so upgrading from the 20
-            // piece moves to the 12 one.
+            // The order is SortId, then lower Defense first, then lower EvasionRate, then Id, as
+            // for weapons. For example, with equal SortId, defense 12 sorts before 20, so
+            // upgrading from the 12 piece gives the 20 one.
             eligible.Sort((x, y) =>
             {
                 var c = x.SortId.CompareTo(y.SortId);
                 if (c != 0) return c;
-                c = y.Defense.CompareTo(x.Defense);
+                c = x.Defense.CompareTo(y.Defense);
                 if (c != 0) return c;
-                c = y.EvasionRate.CompareTo(x.EvasionRate);
+                c = x.EvasionRate.CompareTo(y.EvasionRate);
                 if (c != 0) return c;
                 return x.Id.CompareTo(y.Id);
             });
