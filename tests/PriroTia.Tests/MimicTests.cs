@@ -46,7 +46,9 @@ public class MimicTests(ModFixture fx)
         fx.App.WaitForEffect(giant, "Success");
         Assert.True(Me.netSyncActorData.MoveSpeedWalk > walk);
         Assert.True(Me.transform.localScale.y > 1f);
+        uint slow = fx.App.Send("slowDown", durationMs: 500);
         fx.App.WaitForEffect(giant, "Finished");
+        fx.App.WaitForEffect(slow, "Finished");
         Assert.Equal(walk, Me.netSyncActorData.MoveSpeedWalk);
         Assert.Equal(UnityEngine.Vector3.one, Me.transform.localScale);
     }
@@ -232,11 +234,19 @@ public class MimicTests(ModFixture fx)
             fx.App.WaitForEffect(501, "Success");
             Assert.Equal(75, Me.netSyncActorData.hp);
             Assert.Equal(100, host.netSyncActorData.hp);
+            var giant = new ConnectorLib.JSON.EffectRequest { id = 503, code = "giant", requestID = "relay-503", viewer = "tester", duration = 300 };
+            fx.App.Write(giant);
+            fx.App.WaitForEffect(503, "Retry");
+            fx.App.Write(giant);
+            fx.App.WaitForEffect(503, "Success");
+            fx.App.WaitForEffect(503, "Finished");
+            Assert.Equal(UnityEngine.Vector3.one, Me.transform.localScale);
         }
         finally
         {
             StandIn.World.EndHosting(host);
             Me.netSyncActorData.hp = 100;
+            Me.transform.localScale = UnityEngine.Vector3.one;
         }
     }
 
