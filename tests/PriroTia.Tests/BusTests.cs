@@ -155,6 +155,26 @@ public class BusTests
         Assert.Equal(1, UnityEngine.Object.FindObjectOfType<PunManager>().upgrades[(Other.steamID, "health")]);
     });
 
+    /// <summary>spawn_collectable, spawn_custom and spawn_enemy share one path: the payload's resource at the target.</summary>
+    [Fact]
+    public void HostSpawnsThePayloadsResourceAtTheTarget() => InSession(1, () =>
+    {
+        UnityEngine.Resources.prefabs["Enemies/Bus Enemy"] = new UnityEngine.GameObject("Bus Enemy");
+        try
+        {
+            FromOther("spawn_enemy", 571, 2, 2, new() { ["path"] = "Enemies/Bus Enemy" });
+            Assert.Equal("STATUS_SUCCESS", AnswerToOther(571).status);
+            UnityEngine.GameObject enemy = UnityEngine.GameObject.Find("Bus Enemy(Clone)");
+            Assert.Equal(Other.transform.position, enemy.transform.position);
+            UnityEngine.Object.Destroy(enemy);
+        }
+        finally
+        {
+            UnityEngine.Resources.prefabs.Remove("Enemies/Bus Enemy", out UnityEngine.Object prefab);
+            UnityEngine.Object.Destroy(prefab);
+        }
+    });
+
     [Fact]
     public void VoiceOverrideSetsThePitchHereAndIsSentToTheOthers() => InSession(2, () =>
     {
