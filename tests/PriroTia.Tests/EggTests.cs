@@ -60,8 +60,6 @@ public class EggTests(ModFixture fx)
     [Fact]
     public void BreakDamageRepairFryAndUnfryChangeTheEgg() => Restoring(() =>
     {
-        Ok("break", "broke the egg");
-        Assert.Equal((Egg.highestPoint, Egg.lowestPoint, false), Egg.fullCrack);
         Egg.transform.position = new Vector3(1, 2, 3);
         Ok("damage", "damaged the egg");
         Assert.Equal((new Vector3(1, 2.3f, 3), 32f), Egg.preCrack);
@@ -69,7 +67,8 @@ public class EggTests(ModFixture fx)
         Ok("repair", "repaired the egg");
         Assert.Equal(1.5f, Egg.coreData.fragility);
 
-        Egg.coreData.yolkState = true;
+        Ok("break", "broke the egg");
+        Assert.Equal((Egg.highestPoint, Egg.lowestPoint, false), Egg.fullCrack);
         Ok("fry", "fried the egg");
         Assert.Equal(180.1f, W.rawEgg.fryProgress, 3);
         Ok("unfry", "unfried the egg");
@@ -85,7 +84,8 @@ public class EggTests(ModFixture fx)
         Retry("unfry");
         Assert.Equal(0f, W.rawEgg.fryProgress);
 
-        Egg.coreData.yolkState = true;
+        Ok("break", "broke the egg");
+        Egg.fullCrack = null;
         Retry("break");
         Retry("damage");
         Assert.Null(Egg.fullCrack);
@@ -178,8 +178,8 @@ public class EggTests(ModFixture fx)
         Retry("narrate_fail");
         Assert.Equal("progressloss", W.narrator.line);
 
-        W.narrator.line = null;
-        Retry("narrate_foul");
+        StandIn.Engine.RunUntil(() => W.narrator.line == null);
+        Ok("narrate_foul", "triggered the narrator");
         Assert.Equal("foul", W.narrator.line);
     });
 

@@ -2,7 +2,8 @@
  * Stand-in for the egg game's types that the egg effects read and change (global namespace): the
  * world and its getters, the save data, the course's progress manager and points, the egg, its
  * core data, the raw egg, the shell and the narrator. Plain state: every change is held so that it
- * can be read back, and each call that the game would act on is recorded or counted.
+ * can be read back, and each call that the game would act on is recorded or counted. A full crack
+ * leaves the egg in its yolk state; a narrator line ends three seconds of game time after it starts.
  */
 using Cinemachine;
 using UnityEngine;
@@ -87,7 +88,11 @@ public partial class EggController : MonoBehaviour
     public Vector3 GetLowestPoint() => lowestPoint;
     public EggShell GetShell() => shell;
 
-    public void FullCrack(Vector3 from, Vector3 to, bool flag) => fullCrack = (from, to, flag);
+    public void FullCrack(Vector3 from, Vector3 to, bool flag)
+    {
+        fullCrack = (from, to, flag);
+        coreData.yolkState = true;
+    }
     public void PreCrack(Vector3 point, float force) => preCrack = (point, force);
     public void SemiCrack(float force) => semiCrack = force;
     public void Unstuck() => unstuckCount++;
@@ -129,8 +134,9 @@ public partial class Narrator : MonoBehaviour
     public bool narratorEnabled;
     public bool active;
 
-    /// <summary>The line playing, null when none.</summary>
+    /// <summary>The line playing, null when none, and the game time at which it ends (three seconds on).</summary>
     public string line;
+    public float lineEnds;
 
     public void EnableNarrator(bool value) => narratorEnabled = value;
     public void SetActive(bool value) => active = value;
@@ -139,6 +145,12 @@ public partial class Narrator : MonoBehaviour
     public bool Play(string name)
     {
         line = name;
+        lineEnds = Time.time + 3f;
         return true;
+    }
+
+    private void Update()
+    {
+        if (Time.time >= lineEnds) line = null;
     }
 }

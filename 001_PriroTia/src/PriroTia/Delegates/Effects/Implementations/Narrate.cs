@@ -25,16 +25,16 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // The narrator is enabled and activated before any line is tried.
                 narrator.EnableNarrator(true);
                 narrator.SetActive(true);
-                // ok stays false unless a Try call reports a line played; a false result retries
-                // the request and shows no message.
+                // ok is what a Try call reports (the foul and eight-ball lines report nothing and
+                // count as played); a false result retries the request and shows no message.
                 bool ok = false;
                 switch (request.code)
                 {
                     case "narrate_fall": ok = World.instance.GetEggCore().TryPlayProgressLossNarratorAction(); break;
                     case "narrate_bigfall": ok = World.instance.GetEggCore().TryPlayHugeProgressLossNarratorAction(); break;
                     case "narrate_fail": ok = World.instance.GetEggCore().TryPlayEggFailNarratorAction(); break;
-                    case "narrate_foul": World.instance.PlayFoulNarrator(); break;
-                    case "narrate_ball": World.instance.PlayEightBallNarrator(); break;
+                    case "narrate_foul": World.instance.PlayFoulNarrator(); ok = true; break;
+                    case "narrate_ball": World.instance.PlayEightBallNarrator(); ok = true; break;
                 }
                 if (!ok) return EffectResponse.Retry(request.ID);
                 PriroTiaMod.ShowMsg(request.viewer, "<color=#FF6B6B{op}>{viewer}</color> <color=#FFFFFF{op}> triggered the narrator!</color>!");
