@@ -54,7 +54,7 @@ public class FollowerTests(ModFixture fx)
     {
         World.ReturnToBase();
         int count = Data.Followers.Count;
-        Ok("addfollower");
+        InDungeon(() => Ok("addfollower"));
         FollowerInfo added = Data.Followers[^1];
         Assert.Equal(count + 1, Data.Followers.Count);
         Assert.Null(FollowerManager.FindFollowerByID(added.ID));
@@ -98,6 +98,7 @@ public class FollowerTests(ModFixture fx)
 
         Ok("sleep");
         Assert.All(Brains.Where(b => b.Info.HP > 0), b => Assert.True(b.Sleeping));
+        Assert.True(FollowerBrain.GetOrCreateBrain(dead).Sleeping);
         int poops = StructureManager.Structures.Count(s => s.Data.Type == StructureBrain.TYPES.POOP);
         Ok("mess");
         Assert.Equal(poops + Data.Followers.Count(f => f.HP > 0), StructureManager.Structures.Count(s => s.Data.Type == StructureBrain.TYPES.POOP));
@@ -139,12 +140,15 @@ public class FollowerTests(ModFixture fx)
         Assert.Equal(coins + 10, dropped.Length);
         Assert.Contains(dropped, p => p.transform.position == new Vector3(2, 3, -1) && p.quantity == 1 && p.Angle is >= 180 and < 360);
 
-        Inventory.ChangeItemQuantity(InventoryItem.ITEM_TYPE.WOOD, 30 - (Inventory.GetItemByType(InventoryItem.ITEM_TYPE.WOOD)?.quantity ?? 0), 0);
+        InventoryItem wood = Inventory.GetItemByType(InventoryItem.ITEM_TYPE.WOOD), gold = Inventory.GetItemByType(InventoryItem.ITEM_TYPE.GOLD_REWARD);
+        (int woodHeld, int goldHeld) = (wood.quantity, gold.quantity);
         Ok("wood_-25");
-        Assert.Equal(5, Inventory.GetItemByType(InventoryItem.ITEM_TYPE.WOOD).quantity);
-        Assert.Equal("Retry", Run("wood_-25"));
-        Assert.Equal(5, Inventory.GetItemByType(InventoryItem.ITEM_TYPE.WOOD).quantity);
-        Assert.Equal("Retry", Run("berries_-5"));
+        Assert.Equal(woodHeld - 25, wood.quantity);
+        Ok("coins_-100");
+        Assert.Equal(goldHeld - 100, gold.quantity);
+        Assert.Equal("Retry", Run("coins_-100"));
+        Assert.Equal(goldHeld - 100, gold.quantity);
+        (wood.quantity, gold.quantity) = (woodHeld, goldHeld);
     }
 
     [Fact]
@@ -237,10 +241,10 @@ public class FollowerTests(ModFixture fx)
 
         Ok("spawnhelp");
         Assert.Contains(Data.Followers, f => f.ID == BiomeGenerator.Instance.Demons[^1].followerId);
-        Ok("killenemy");
-        Assert.Equal(0f, patroller.HP);
-        patroller.HP = 3;
         Ok("killenemies");
+        Assert.All(chest.Skip(enemies).Append(patroller), h => Assert.Equal(0f, h.HP));
+        patroller.HP = 3;
+        Ok("killenemy");
         Assert.Equal(0f, patroller.HP);
         patroller.HP = 3;
         Assert.Equal("Retry", Run("killboss"));
@@ -516,15 +520,10 @@ public class FollowerTests(ModFixture fx)
         Assert.Equal(("Failure", "Unknown follower species: Unicorn"), ((string)unknown["status"], (string)unknown["message"]));
         Assert.DoesNotContain(Data.Followers, f => f.Name == "carl");
 
-        LocationManager.LocationManagers[FollowerLocation.Base] = new GameObject("Base").AddComponent<LocationManager>();
-        try
-        {
-            Assert.Equal("Success", (string)RunFor("dora", "addself_Crab")["status"]);
-            Follower dora = FollowerManager.FindFollowerByID(Data.Followers[^1].ID);
-            Assert.Equal(("dora", FollowerOutfitType.Builder), (dora.Brain.Info.Name, dora.Brain.Info.Outfit));
-            Assert.Equal(Player.transform.position, dora.transform.position);
-        }
-        finally { LocationManager.LocationManagers.Clear(); }
+        Assert.Equal("Success", (string)RunFor("dora", "addself_Crab")["status"]);
+        Follower dora = FollowerManager.FindFollowerByID(Data.Followers[^1].ID);
+        Assert.Equal(("dora", FollowerOutfitType.Builder), (dora.Brain.Info.Name, dora.Brain.Info.Outfit));
+        Assert.Equal(Player.transform.position, dora.transform.position);
     }
 
     [Fact]

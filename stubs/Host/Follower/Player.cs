@@ -1,8 +1,9 @@
 /*
  * Stand-in for the FollowerBrain game's player: PlayerFarming with its location, weapon, curse
  * (spells, faith ammo, a private state machine), relic and tarot cards; Health with its hearts,
- * immunities, ailments (private counters, -1 for none) and the enemy team list; the managers the
- * player effects call (equipment, trinkets, tarot deck, HUD, visual effects).
+ * immunities, ailments (private counters, -1 for none) and the enemy team list (an enemy joins it
+ * when enabled); the managers the player effects call (equipment, trinkets, tarot deck, HUD, visual
+ * effects).
  */
 using Spine.Unity;
 using UnityEngine;
@@ -149,6 +150,12 @@ public partial class Health : MonoBehaviour
     public event Action<GameObject> OnHit;
 
     public bool IsAilemented => poisonCounter != -1 || iceCounter != -1 || electrifiedCounter != -1 || charmCounter != -1;
+
+    /// <summary>An enemy that comes alive joins team2.</summary>
+    private void OnEnable()
+    {
+        if (team == Team.Team2) team2.Add(this);
+    }
 
     public void AddPoison(GameObject attacker, int amount) => poisonCounter = 0;
     public void ClearPoison() => poisonCounter = -1;

@@ -2,7 +2,8 @@
  * Stand-in for the loaded world of the room-drafting game: a first-person controller that can
  * move, the HUD counters (gold, gems, keys, dice) with their FSMs and texts, the FSMs for steps,
  * the eat popup, the observatory's stars and the draft's picker, the draft helper with its deck,
- * room pools and database, the PlayMaker GUI and the stats logger.
+ * room pools and database, the PlayMaker GUI and the stats logger. The terminal's `draft` (a typed
+ * line) starts a draft, as the player opening a door does.
  */
 using HutongGames.PlayMaker;
 using TMPro;
@@ -66,6 +67,7 @@ public static partial class World
         }
         FillDeck(draft);
         picker.Transitions["Pick a Plan"] = draft.Draw;
+        new Terminal.ConsoleCommand("draft", "The player opens a door: a draft starts.", _ => draft.StartDraft());
 
         new GameObject("PlayMakerGUI").AddComponent<PlayMakerGUI>();
         new GameObject("StatsLogger").AddComponent<StatsLogger>();

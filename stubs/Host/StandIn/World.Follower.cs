@@ -1,8 +1,10 @@
 /*
- * Stand-in for the loaded world of the FollowerBrain game: the player at base with a curse, fervour
- * and a weapon; three followers and one dead one with its corpse; buildings (a bed, two build
- * sites); the species table; a crusade's biome with a start room and a room holding an enemy
- * template, a patroller with its hit flashes and the chest. Tests enter the crusade room.
+ * Stand-in for the loaded world of the FollowerBrain game: the player at base (its location manager
+ * registered) with a curse, fervour, a weapon and some of each resource; three followers and one
+ * dead one with its corpse; buildings (a bed, two build sites); the species table; a crusade's
+ * biome with a start room and a room holding an enemy template, a patroller with its hit flashes
+ * and the chest. The terminal's `crusade` and `base` (typed lines) and the tests move the player
+ * between the base and the crusade room.
  */
 using MMBiomeGeneration;
 using MMRoomGeneration;
@@ -34,18 +36,22 @@ namespace StandIn
 
         public static EnemyPatroller Patroller { get; private set; }
 
-        /// <summary>The player walks into the crusade room.</summary>
+        private static LocationManager s_baseManager;
+
+        /// <summary>The player walks into the crusade room; the base's location manager is gone.</summary>
         public static void EnterDungeon()
         {
             PlayerFarming.Location = (FollowerLocation)7;
             BiomeGenerator.Instance.CurrentRoom = DungeonRoom;
+            LocationManager.LocationManagers.Remove(FollowerLocation.Base);
         }
 
-        /// <summary>The player is back at the cult base.</summary>
+        /// <summary>The player is back at the cult base, which its location manager holds.</summary>
         public static void ReturnToBase()
         {
             PlayerFarming.Location = FollowerLocation.Base;
             BiomeGenerator.Instance.CurrentRoom = null;
+            LocationManager.LocationManagers[FollowerLocation.Base] = s_baseManager;
         }
 
         private static void LoadFollower()
@@ -81,10 +87,13 @@ namespace StandIn
             new GameObject("ObjectPool").AddComponent<ObjectPool>();
             CultFaithManager.StaticFaith = 40f;
 
+            s_baseManager = new GameObject("Base").AddComponent<LocationManager>();
             LoadFollowerPlayer();
             LoadFollowerCult();
             LoadFollowerBiome();
-            PlayerFarming.Location = FollowerLocation.Base;
+            ReturnToBase();
+            new Terminal.ConsoleCommand("crusade", "The player walks into the crusade room.", _ => EnterDungeon());
+            new Terminal.ConsoleCommand("base", "The player goes back to the cult base.", _ => ReturnToBase());
         }
 
         private static void LoadFollowerPlayer()
@@ -112,6 +121,8 @@ namespace StandIn
             EquipmentManager.Relics.Add(new RelicData { RelicType = RelicType.Blessed });
             EquipmentManager.Relics.Add(new RelicData { RelicType = RelicType.Damned });
             foreach (string card in new[] { "Hearts", "Swords", "Moon" }) TarotCards.Deck.Add(new TarotCards.TarotCard { Name = card });
+            foreach (InventoryItem.ITEM_TYPE item in new[] { InventoryItem.ITEM_TYPE.GOLD_REWARD, InventoryItem.ITEM_TYPE.WOOD, InventoryItem.ITEM_TYPE.STONE, InventoryItem.ITEM_TYPE.BONE, InventoryItem.ITEM_TYPE.MEAT, InventoryItem.ITEM_TYPE.BERRY })
+                Inventory.items.Add(new InventoryItem { type = item, quantity = 100 });
         }
 
         private static void LoadFollowerCult()
@@ -136,7 +147,6 @@ namespace StandIn
             }
 
             FollowerInfo dead = FollowerInfo.NewCharacter(FollowerLocation.Base, "Dax");
-            dead.HP = 0f;
             dead.Age = 50;
             dead.LifeExpectancy = 45;
             DataManager.Instance.Followers_Dead.Add(dead);

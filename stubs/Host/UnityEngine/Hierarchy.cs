@@ -1,4 +1,4 @@
-/* Stand-in for the engine's object hierarchy: the IL2CPP base of Object, hideFlags, Instantiate under a parent, component names and sibling order. */
+/* Stand-in for the engine's object hierarchy: the IL2CPP base of Object, hideFlags, Instantiate under a parent (an active copy's behaviours are enabled), component names and sibling order. */
 using System.Collections;
 using System.Reflection;
 using Il2CppInterop.Runtime.InteropTypes;
@@ -16,7 +16,7 @@ public partial class Object : Il2CppSystem.Object
     /// <summary>
     /// A copy of a GameObject with its components and children, placed under the parent, as the
     /// engine copies it: the copy's references into the copied tree point at the copies, and its
-    /// lists and IL2CPP data objects are its own.
+    /// lists and IL2CPP data objects are its own; an active copy's enabled behaviours hear OnEnable.
     /// </summary>
     public static Object Instantiate(Object original, Transform parent)
     {
@@ -24,6 +24,7 @@ public partial class Object : Il2CppSystem.Object
         GameObject copy = CopyTree((GameObject)original, parent, copies);
         copy.name = original.name + "(Clone)";
         foreach (Component component in copies.Values.OfType<Component>()) Relink(component, copies);
+        foreach (Behaviour behaviour in copies.Values.OfType<Behaviour>().Where(b => b.enabled && b.gameObject.activeInHierarchy).ToArray()) StandIn.Engine.Call(behaviour, "OnEnable");
         return copy;
     }
 
