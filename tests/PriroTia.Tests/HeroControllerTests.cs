@@ -151,6 +151,9 @@ public class HeroControllerTests
         Data.ShellShards = 49;
         Assert.Equal("Not enough shell shards to remove.", Failed("remove_shell_50"));
         Assert.Equal(49, Data.ShellShards);
+        Data.silk = 3;
+        Assert.Equal("Not enough silk to remove.", Failed("remove_silk_5"));
+        Assert.Equal(3, Data.silk);
         Data.silk = 0;
         Assert.Equal("No silk to remove.", Failed("remove_silk_10"));
         Assert.Equal(0, Data.silk);
@@ -166,6 +169,8 @@ public class HeroControllerTests
         Assert.True(Data.infiniteAirJump);
         Assert.True(CheatManager.CanChangeEquipsAnywhere);
         Refused("equipany");
+        Assert.Equal("Player already has Double Jump ability!", Failed("give_doublejump"));
+        Assert.Equal("Player needs to have Brolly ability first!", Failed("disable_brolly"));
         Await("Finished", timed);
         Assert.False(Data.hasWalljump);
         Assert.True(Data.hasDash);

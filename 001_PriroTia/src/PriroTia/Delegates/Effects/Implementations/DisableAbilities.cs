@@ -65,15 +65,17 @@ namespace PriroTia.Delegates.Effects.Implementations
                     return EffectResponse.Failure(request.ID, $"Unknown ability: {request.code}");
                 }
 
-                (abilityName, abilityField) = abilityInfo.Value;
+                // The shared instance's fields take the pair only past the refusals, so a refusal
+                // leaves a running request's pair.
+                var (name, fieldName) = abilityInfo.Value;
 
                 // Check if player has the ability
-                var field = heroController.playerData.GetType().GetField(abilityField);
+                var field = heroController.playerData.GetType().GetField(fieldName);
                 // GetField by name finds only a public instance field, so an absent name gives
                 // null and the effect fails before anything is changed.
                 if (field == null)
                 {
-                    return EffectResponse.Failure(request.ID, $"Ability field '{abilityField}' not found!");
+                    return EffectResponse.Failure(request.ID, $"Ability field '{fieldName}' not found!");
                 }
 
                 var value = field.GetValue(heroController.playerData);
@@ -82,9 +84,10 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // switched off.
                 if (!(value is bool hasAbility && hasAbility))
                 {
-                    return EffectResponse.Failure(request.ID, $"Player needs to have {abilityName} ability first!");
+                    return EffectResponse.Failure(request.ID, $"Player needs to have {name} ability first!");
                 }
 
+                (abilityName, abilityField) = (name, fieldName);
                 originalValue = hasAbility;
 
                 // Disable the ability

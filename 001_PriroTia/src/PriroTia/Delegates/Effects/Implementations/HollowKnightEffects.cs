@@ -81,18 +81,18 @@ namespace PriroTia.Delegates.Effects.Implementations
                 }
                 
                 // Item1 is the display name used in messages and logs, and Item2 is the field
-                // name. For example, give_dash gives ("Dash", "hasDash").
-                abilityName = abilityInfo.Value.Item1;
-                abilityField = abilityInfo.Value.Item2;
+                // name. For example, give_dash gives ("Dash", "hasDash"). The shared instance's
+                // fields take them only past the refusals, so a refusal leaves a running one's.
+                var (name, fieldName) = abilityInfo.Value;
                 
                 // Use reflection to set the ability
                 var playerDataType = heroController.playerData.GetType();
                 // GetField with only a name finds public fields only, so a non-public field comes
                 // back null and takes the failure path below.
-                var field = playerDataType.GetField(abilityField);
+                var field = playerDataType.GetField(fieldName);
                 if (field == null)
                 {
-                    return EffectResponse.Failure(request.ID, "Ability field '" + abilityField + "' not found!");
+                    return EffectResponse.Failure(request.ID, "Ability field '" + fieldName + "' not found!");
                 }
                 
                 // Get current value
@@ -110,10 +110,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 {
                     // Fails both when the ability is already true and when the field is not a bool
                     // at all. Only a bool field that currently holds false gets past this point.
-                    return EffectResponse.Failure(request.ID, "Player already has " + abilityName + " ability!");
+                    return EffectResponse.Failure(request.ID, "Player already has " + name + " ability!");
                 }
                 
                 // Store original value and give ability
+                (abilityName, abilityField) = (name, fieldName);
                 originalValue = currentValue;
                 // The boxed true is written straight into the live playerData object. Tick keeps
                 // it in place, and Stop later overwrites it with originalValue.

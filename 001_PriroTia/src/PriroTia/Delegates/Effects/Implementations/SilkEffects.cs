@@ -84,14 +84,14 @@ namespace PriroTia.Delegates.Effects.Implementations
                     int currentSilk = playerData.silk;
                     int newAmount = currentSilk - amount;
                     
-                    // Zero silk is refused before anything is written.
+                    // Zero silk, or less silk than the amount, is refused before anything is
+                    // written.
                     if (currentSilk == 0)
                     {
                         return EffectResponse.Failure(request.ID, "No silk to remove.");
                     }
                     else if (newAmount < 0)
                     {
-                        playerData.silk = newAmount;
                         return EffectResponse.Failure(request.ID, "Not enough silk to remove.");
                     }
                     
