@@ -86,9 +86,9 @@ public class NewMovementTests(ModFixture fx)
         fx.App.Send("invul", durationMs: 500);
         uint nojump = fx.App.Send("nojump", durationMs: 500);
         fx.App.WaitForEffect(nojump, "Success");
-        Me.hp = 10;
+        (Me.hp, Me.antiHp) = (10, 30f);
         Ok("testeffect2");
-        Assert.Equal(100, Me.hp);
+        Assert.Equal(70, Me.hp);
         Assert.True(Me.modNoJump);
         (Me.hp, Me.dead) = (0, true);
         fx.App.WaitForEffect(nojump, "Finished");
@@ -158,7 +158,7 @@ public class NewMovementTests(ModFixture fx)
     });
 
     [Fact]
-    public void EnemyCodesExplodeBuffAndBlessTheirTargets() => Restoring(() =>
+    public void EnemyCodesExplodeAndBuffTheirTargets() => Restoring(() =>
     {
         Ok("explodeproj");
         Assert.True(Shot("Projectile").exploded && Shot("Far Projectile").exploded);

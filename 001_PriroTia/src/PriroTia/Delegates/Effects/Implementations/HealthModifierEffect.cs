@@ -63,8 +63,7 @@ public class HealthModifierEffect : Effect
             return null;
         }
 
-        // Same cap as GameHelper.MaxHealth but without subtracting antiHp, e.g. 200 on difficulty
-        // 0.
+        // The cap of GameHelper.MaxHealth, antiHp subtracted, e.g. 200 - 30 = 170 on difficulty 0.
         var maxHealth = 100f;
         var difficulty = ReflectionEx.GetProperty<int>(player, "difficulty");
         if (difficulty == 0 || (difficulty == 1 && player.sameCheckpointRestarts > 2))
@@ -72,7 +71,7 @@ public class HealthModifierEffect : Effect
             maxHealth = 200f;
         }
 
-        player.hp = (int)maxHealth;
+        player.hp = (int)(maxHealth - player.antiHp);
 
         _frames++;
         // Flashes the health bar once per 16 ticks, e.g. on ticks 16, 32 and 48.
@@ -103,7 +102,7 @@ public class HealthModifierEffect : Effect
                 maxHealth = 200f;
             }
 
-            player.hp = (int)maxHealth;
+            player.hp = (int)(maxHealth - player.antiHp);
         }
 
         return EffectResponse.Finished(request.ID);
