@@ -234,6 +234,7 @@ public class FollowerTests(ModFixture fx)
             Assert.EndsWith("(Clone)", spawned.name);
             Assert.All(spawned.GetComponentsInChildren<SimpleSpineFlash>(true), f => Assert.False(f.FlashingRed));
         }
+        Assert.All(Enumerable.Range(0, 20), _ => Assert.True(EnemySpawnHelper.TryPickEnemyPrefab(out GameObject picked) && !picked.name.EndsWith("(Clone)")));
 
         Ok("spawnhelp");
         Assert.Contains(Data.Followers, f => f.ID == BiomeGenerator.Instance.Demons[^1].followerId);

@@ -226,9 +226,9 @@ public static class EnemySpawnHelper
 
         string normalizedName = NormalizeEnemyTypeName(prefab.name);
 
-        // The early return happens only when both the type name and the object were already seen,
-        // so two distinct objects that share a type name both become candidates.
-        if (!seenTypes.Add(normalizedName) && seenObjects.Contains(prefab))
+        // An object whose type name was already seen, or that is already listed, is skipped, so
+        // the first object of each type (inactive templates before live enemies) stands for it.
+        if (!seenTypes.Add(normalizedName) || seenObjects.Contains(prefab))
         {
             return;
         }
