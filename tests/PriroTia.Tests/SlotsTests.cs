@@ -57,6 +57,7 @@ public class SlotsTests
         Ok("takecoins50per");
         Ok("takecoins100");
         Ok("takecoins1000");
+        Assert.Equal("<color=#FF6B6B>tester</color> <color=#FFFFFF>took 1000 coins!</color>", Harmony.Patches.labels[^1].text);
         BigInteger half = (big + 1100) * 3 / 2;
         Assert.Equal(half - half / 2 - 1100, Data.coins);
 

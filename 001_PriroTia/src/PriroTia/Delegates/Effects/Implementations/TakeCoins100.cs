@@ -25,7 +25,7 @@ public class TakeCoins100 : Effect
 
             GameplayData.CoinsAdd(-100);
             PriroTiaMod.ShowMsg(request.viewer,
-                "<color=#FF6B6B>{viewer}</color> <color=#FFFFFF>gave took 100 coins!</color>");
+                "<color=#FF6B6B>{viewer}</color> <color=#FFFFFF>took 100 coins!</color>");
             return EffectResponse.Success(request.ID);
         }
         catch (Exception e)

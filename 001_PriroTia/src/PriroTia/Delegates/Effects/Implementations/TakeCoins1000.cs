@@ -25,7 +25,7 @@ public class TakeCoins1000 : Effect
 
             GameplayData.CoinsAdd(-1000);
             PriroTiaMod.ShowMsg(request.viewer,
-                "<color=#FF6B6B>{viewer}</color> <color=#FFFFFF>gave took 1000 coins!</color>");
+                "<color=#FF6B6B>{viewer}</color> <color=#FFFFFF>took 1000 coins!</color>");
             return EffectResponse.Success(request.ID);
         }
         catch (Exception e)
