@@ -247,6 +247,9 @@ public class FollowerTests(ModFixture fx)
         patroller.HP = 3;
         Ok("killenemy");
         Assert.Equal(0f, patroller.HP);
+        World.EnemyTemplate.GetComponent<Health>().HP = 0;
+        Ok("spawn");
+        Ok("killenemy");
         patroller.HP = 3;
         Assert.Equal("Retry", Run("killboss"));
         World.DungeonRoom.IsBoss = true;

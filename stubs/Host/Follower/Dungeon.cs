@@ -155,11 +155,12 @@ public static partial class EnemySpawner
 
     public static void Preload() => Preloaded = true;
 
-    /// <summary>A live copy of the prefab at the position under the parent.</summary>
+    /// <summary>A live copy of the prefab at the position under the parent, at its full health.</summary>
     public static GameObject Create(Vector3 position, Transform parent, GameObject prefab)
     {
         var enemy = (GameObject)UnityEngine.Object.Instantiate(prefab, parent);
         enemy.transform.position = position;
+        if (enemy.TryGetComponent(out Health health)) health.HP = health.totalHP;
         enemy.SetActive(true);
         return enemy;
     }
