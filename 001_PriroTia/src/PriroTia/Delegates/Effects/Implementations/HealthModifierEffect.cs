@@ -64,14 +64,7 @@ public class HealthModifierEffect : Effect
         }
 
         // The cap of GameHelper.MaxHealth, antiHp subtracted, e.g. 200 - 30 = 170 on difficulty 0.
-        var maxHealth = 100f;
-        var difficulty = ReflectionEx.GetProperty<int>(player, "difficulty");
-        if (difficulty == 0 || (difficulty == 1 && player.sameCheckpointRestarts > 2))
-        {
-            maxHealth = 200f;
-        }
-
-        player.hp = (int)(maxHealth - player.antiHp);
+        player.hp = (int)GameHelper.MaxHealth(player);
 
         _frames++;
         // Flashes the health bar once per 16 ticks, e.g. on ticks 16, 32 and 48.
@@ -95,14 +88,7 @@ public class HealthModifierEffect : Effect
         var player = GameHelper.Player;
         if (player != null)
         {
-            var maxHealth = 100f;
-            var difficulty = ReflectionEx.GetProperty<int>(player, "difficulty");
-            if (difficulty == 0 || (difficulty == 1 && player.sameCheckpointRestarts > 2))
-            {
-                maxHealth = 200f;
-            }
-
-            player.hp = (int)(maxHealth - player.antiHp);
+            player.hp = (int)GameHelper.MaxHealth(player);
         }
 
         return EffectResponse.Finished(request.ID);
