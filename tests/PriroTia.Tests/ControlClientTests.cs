@@ -91,6 +91,11 @@ public abstract class ControlJobs(ControlFixture fx)
         Until(() => monsters.All(c => c.GetHealth() == 0));
         Assert.Equal(100, deer.GetHealth());
         Assert.Equal(100, Me.GetHealth());
+
+        Character[] wild = Character.GetAllCharacters().Where(c => !c.IsTamed()).ToArray();
+        foreach (Character c in wild) c.m_tamed = true;
+        try { Answer("killenemy", "Retry"); }
+        finally { foreach (Character c in wild) c.m_tamed = false; }
     }
 
     [Fact]

@@ -592,6 +592,10 @@ namespace BepinControl
 
         public static EffectResponse KillNearbyEnemy(ControlClient client, EffectRequest req)
         {
+            // Retry while no enemy that the action below may target is loaded.
+            if (!Character.GetAllCharacters().Any(c => !c.IsPlayer() && !c.IsTamed() && c.m_faction != Character.Faction.AnimalsVeg))
+                return new EffectResponse(req.ID, EffectStatus.Retry, "");
+
             EffectStatus status = EffectStatus.Success;
             string message = "";
             bool found = false;
@@ -619,6 +623,7 @@ namespace BepinControl
                         }
                     }
 
+                    if (!found) return;
                     char[] letters = name.ToCharArray();
                     char[] special = new char[] { 'a', 'e', 'i', 'o', 'u' };
                     string prefix = "a";
@@ -1221,8 +1226,9 @@ namespace BepinControl
         public static void setSubProperty(object a, string prop, string prop2, object val)
         {
             FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            FieldInfo info2 = info.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            info2.SetValue(info, val);
+            object sub = info.GetValue(a);
+            FieldInfo info2 = sub.GetType().GetField(prop2, BindingFlags.NonPublic | BindingFlags.Instance);
+            info2.SetValue(sub, val);
         }
 
         public static void callSubFunc(object a, string prop, string func, object val)
@@ -1233,8 +1239,9 @@ namespace BepinControl
         public static void callSubFunc(object a, string prop, string func, object[] vals)
         {
             FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            var method = info.GetType().GetMethod(func, BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            method.Invoke(info, vals);
+            object sub = info.GetValue(a);
+            var method = sub.GetType().GetMethod(func, BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            method.Invoke(sub, vals);
         }
 
         //Having to use a bunch of types probably isn't the best way to do this
