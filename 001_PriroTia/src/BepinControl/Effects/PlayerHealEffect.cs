@@ -46,24 +46,32 @@ namespace BepinControl.Effects
                         // outcome comes back through tcs.
                         PriroTiaMod.ActionQueue.Enqueue(() =>
                         {
-                            // Access private health via reflection
-                            var healthField = typeof(PlayerHealth).GetField("health", BindingFlags.NonPublic | BindingFlags.Instance);
-                            var maxHealthField = typeof(PlayerHealth).GetField("maxHealth", BindingFlags.NonPublic | BindingFlags.Instance);
-                            int healthValue = (int)healthField.GetValue(playerHealth);
-                            int maxHealthValue = (int)maxHealthField.GetValue(playerHealth);
-                            // A player already at full health gets FAILURE with a reason, not
-                            // SUCCESS for a heal that changes nothing.
-                            if (maxHealthValue != healthValue)
+                            try
                             {
-                                playerHealth.HealOther(amount, true);
-                                tcs.TrySetResult(true);
+                                // Access private health via reflection
+                                var healthField = typeof(PlayerHealth).GetField("health", BindingFlags.NonPublic | BindingFlags.Instance);
+                                var maxHealthField = typeof(PlayerHealth).GetField("maxHealth", BindingFlags.NonPublic | BindingFlags.Instance);
+                                int healthValue = (int)healthField.GetValue(playerHealth);
+                                int maxHealthValue = (int)maxHealthField.GetValue(playerHealth);
+                                // A player already at full health gets FAILURE with a reason, not
+                                // SUCCESS for a heal that changes nothing.
+                                if (maxHealthValue != healthValue)
+                                {
+                                    playerHealth.HealOther(amount, true);
+                                    tcs.TrySetResult(true);
+                                }
+                                else
+                                {
+                                    responseMessage = "Player is already at full health.";
+                                    tcs.TrySetResult(false);
+                                }
+                                return;
                             }
-                            else
+                            catch (Exception ex)
                             {
-                                responseMessage = "Player is already at full health.";
+                                PriroTiaMod.mls.LogError($"PlayerHealEffect error: {ex}");
                                 tcs.TrySetResult(false);
                             }
-                            return;
                         });
 
                         bool success = await tcs.Task;
