@@ -149,6 +149,11 @@ public class BusTests
         FromOther("update_haul", 562, 2, 2, new() { ["decrease"] = true });
         Assert.Equal("STATUS_SUCCESS", AnswerToOther(562).status);
         Assert.Equal(990, point.haulGoal);
+        point.haulGoal = 0;
+        FromOther("update_haul", 564, 2, 2, new() { ["decrease"] = false });
+        Assert.Equal("STATUS_FAILURE", AnswerToOther(564).status);
+        StandIn.Engine.RunUntil(() => SentToOther().Count(m => (int)m["id"] == 564) > 1, 30, realTime: true);
+        Assert.Single(SentToOther(), m => (int)m["id"] == 564);
 
         FromOther("upgrade_player", 563, 2, 2, new() { ["upgrade"] = "Health" });
         Assert.Equal("STATUS_SUCCESS", AnswerToOther(563).status);

@@ -68,8 +68,8 @@ namespace BepinControl.Effects
                         // If something isn’t initialized, fail
                         if (extractionPoint == null)
                         {
-                            // This sends a failure here and again after the await below, so the
-                            // sender receives two replies.
+                            // This sends the failure reply; nothing more is sent after the await
+                            // below.
                             RPCCommands.MessageHandler.SendResponse(message.id, message.senderID, CrowdResponse.Status.STATUS_FAILURE);
                             tcs.TrySetResult(false);
                             return;
@@ -114,6 +114,7 @@ namespace BepinControl.Effects
                     catch (Exception ex)
                     {
                         PriroTiaMod.mls.LogError("Error updating extraction goal: " + ex.Message);
+                        RPCCommands.MessageHandler.SendResponse(message.id, message.senderID, CrowdResponse.Status.STATUS_FAILURE);
                         tcs.TrySetResult(false);
                     }
                 });
@@ -121,14 +122,15 @@ namespace BepinControl.Effects
             catch (Exception ex)
             {
                 PriroTiaMod.mls.LogError("Unexpected error in extraction goal trigger: " + ex.Message);
+                RPCCommands.MessageHandler.SendResponse(message.id, message.senderID, CrowdResponse.Status.STATUS_FAILURE);
                 // Only exceptions thrown while queueing reach here, since the queued action
                 // catches its own.
                 tcs.TrySetResult(false);
             }
 
             bool result = await tcs.Task;
-            RPCCommands.MessageHandler.SendResponse(message.id, message.senderID,
-                result ? CrowdResponse.Status.STATUS_SUCCESS : CrowdResponse.Status.STATUS_FAILURE);
+            if (result)
+                RPCCommands.MessageHandler.SendResponse(message.id, message.senderID, CrowdResponse.Status.STATUS_SUCCESS);
         }
 
         /// <summary>
