@@ -351,7 +351,7 @@ namespace BepinControl
         public static bool WaitForMainThread<T>(TaskCompletionSource<T> tcs, out T result)
         {
             // Wait for the value to be set, or timeout
-            if (!tcs.Task.Wait(CrowdDelegates.SERVER_TIMEOUT))
+            if (!((IAsyncResult)tcs.Task).AsyncWaitHandle.WaitOne(CrowdDelegates.SERVER_TIMEOUT))
             {
                 // Cancelling makes any later result from the game thread a no-op.
                 tcs.TrySetCanceled();
