@@ -285,6 +285,13 @@ namespace BepinControl
             activeEffects.Clear();
         }
 
+        private void OnDestroy()
+        {
+            // The template persists across scenes, so it goes with the system. Its circle sprite
+            // stays: the effects cloned from it still show it until they run out.
+            if (effectPrefab != null) Destroy(effectPrefab);
+        }
+
         void Update()
         {
             if (!isAnchored)
