@@ -122,6 +122,7 @@ namespace PriroTia.Delegates.Effects
                     // a second entry.
                     info.StartTime = Time.time;
                     info.Duration = durationSeconds;
+                    info.IsInstant = false;
                     
                     // Update text to show new duration
                     info.TextComponent.text = $"{effectName}: {durationSeconds:F1}s";
@@ -163,8 +164,8 @@ namespace PriroTia.Delegates.Effects
 
                 // Add content size fitter for auto-width
                 ContentSizeFitter sizeFitter = effectObj.AddComponent<ContentSizeFitter>();
-                // The row width follows the preferred size reported by its children, which is the
-                // text's LayoutElement.
+                // The row width follows the preferred width of the row's own LayoutElement, which
+                // is set from the text's width.
                 sizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
                 sizeFitter.verticalFit = ContentSizeFitter.FitMode.Unconstrained;
 
@@ -186,7 +187,7 @@ namespace PriroTia.Delegates.Effects
                 textRect.offsetMax = new Vector2(-10, 0);
                 
                 // Add layout element to let text determine width
-                LayoutElement layoutElement = textObj.AddComponent<LayoutElement>();
+                LayoutElement layoutElement = effectObj.AddComponent<LayoutElement>();
                 layoutElement.preferredWidth = 200; // Initial width
                 layoutElement.minWidth = 80;        // Minimum width
                 // The LayoutElement's preferredWidth is overwritten every frame from the measured
@@ -442,6 +443,11 @@ namespace PriroTia.Delegates.Effects
                     return;
                 }
 
+                if (_activeEffects.ContainsKey(effectName))
+                {
+                    RemoveEffect(effectName, logger);
+                }
+
                 // Use 2 seconds for instant effects (no duration)
                 float displayDuration = 2.0f;
 
@@ -481,7 +487,7 @@ namespace PriroTia.Delegates.Effects
                 textRect.offsetMax = new Vector2(-10, 0);
                 
                 // Add layout element to let text determine width
-                LayoutElement layoutElement = textObj.AddComponent<LayoutElement>();
+                LayoutElement layoutElement = effectObj.AddComponent<LayoutElement>();
                 layoutElement.preferredWidth = 200; // Initial width
                 layoutElement.minWidth = 80;        // Minimum width
                 layoutElement.flexibleWidth = 1;    // Allow to stretch
