@@ -33,7 +33,8 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // Try to find balloons through reflection on the character
                 var balloonsField = player.GetType().GetField("balloons", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 var balloonsValue = balloonsField?.GetValue(player);
-                if (balloonsValue == null)
+                balloons = balloonsValue as CharacterBalloons;
+                if (balloons == null)
                 {
                     return EffectResponse.Failure(request.ID, "Unable to add balloon!");
                 }

@@ -33,7 +33,8 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // Use reflection to access balloons field
                 var balloonsField = character.GetType().GetField("balloons", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 var balloons = balloonsField?.GetValue(character);
-                if (balloons == null)
+                balloonsComponent = balloons as CharacterBalloons;
+                if (balloonsComponent == null)
                 {
                     return EffectResponse.Failure(request.ID, "Character balloons component not found");
                 }
