@@ -23,6 +23,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         private float lastTargetUpdate;
         private List<Character> ignored = new List<Character>();
         private float targetUpdateInterval = 0.5f; // Update target every 0.5 seconds
+        private Vector3 wanderDir = -Vector3.right;
         
         /// <summary>
         /// Forces are re-rolled here, so the inspector defaults of 15 and 20 never apply on the
@@ -64,7 +65,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             
             // Roll towards target or randomly if no target
-            var targetDir = -Vector3.right;
+            var targetDir = wanderDir;
             
             if (currentTarget != null)
             {
@@ -84,7 +85,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // Random movement when no target found
                 if (UnityEngine.Random.value < 0.1f) // 10% chance per frame to change direction
                 {
-                    targetDir = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized;
+                    wanderDir = targetDir = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized;
                 }
             }
             
