@@ -77,10 +77,11 @@ public class KleiTests(ModFixture fx)
         StandIn.World.LoadKlei();
         AttributeInstance Attr(MinionIdentity m, string id) => m.GetComponent<MinionModifiers>().attributes.Get(id);
         Assert.Equal("Success", Run("Digging_up"));
-        Assert.Equal([5f, 5f, 6f], Colonists.Select(m => Attr(m, "Digging").GetBaseValue()).Order());
+        Assert.Equal([5f, 5f, 6f], Colonists.Select(m => Attr(m, "Digging").GetTotalValue()).Order());
+        Assert.Equal(5f, Attr(Colonists[0], "Digging").GetBaseValue());
         Assert.Equal("Excavation increased", ScreenMessages.Shown[^1].title);
         Assert.Equal("Success", Run("Ranching_down"));
-        Assert.Equal([4f, 5f, 5f], Colonists.Select(m => Attr(m, "Ranching").GetBaseValue()).Order());
+        Assert.Equal([4f, 5f, 5f], Colonists.Select(m => Attr(m, "Ranching").GetTotalValue()).Order());
 
         foreach (MinionIdentity m in Colonists) Attr(m, "Construction").Attribute.BaseValue = 20;
         Assert.Equal("Retry", Run("Construction_up"));

@@ -193,7 +193,7 @@ public partial class Personality(string name, Tag model)
     public Tag model = model;
 }
 
-/// <summary>A new colonist's starting stats: the personality's name, its own amounts and attributes.</summary>
+/// <summary>A new colonist's starting stats: the personality's name, its own amounts and its instances of the shared attributes.</summary>
 public partial class MinionStartingStats(Personality personality)
 {
     public Personality personality = personality;
@@ -203,7 +203,7 @@ public partial class MinionStartingStats(Personality personality)
         minion.GetComponent<MinionIdentity>().SetName(personality.Name);
         var modifiers = minion.GetComponent<MinionModifiers>();
         modifiers.amounts = Db.Get().Amounts.All.Select(a => new AmountInstance(a, a.startValue)).ToList();
-        modifiers.attributes = new Attributes(Attributes.Ids.Select(id => new AttributeInstance(new Klei.AI.Attribute(id, 5f))));
+        modifiers.attributes = new Attributes(Db.Get().Attributes.Select(a => new AttributeInstance(a)));
         minion.GetComponent<StateMachineController>().smis = [new BladderMonitor.Instance(minion.GetComponent<MinionIdentity>())];
     }
 }

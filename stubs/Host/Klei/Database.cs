@@ -12,6 +12,7 @@ public partial class Db
     private static readonly Db s_instance = new();
 
     public readonly Database.Amounts Amounts = new();
+    public readonly List<Klei.AI.Attribute> Attributes = new();
     public readonly ChoreTypes ChoreTypes = new();
     public readonly DuplicantStatusItems DuplicantStatusItems = new();
     public readonly Personalities Personalities = new();
@@ -86,7 +87,21 @@ namespace Klei.AI
     {
         public Attribute Attribute { get; } = attribute;
 
+        public readonly List<AttributeModifier> Modifiers = new();
+
         public float GetBaseValue() => Attribute.BaseValue;
+
+        public float GetTotalValue() => GetBaseValue() + Modifiers.Sum(m => m.Value);
+
+        public void Add(AttributeModifier modifier) => Modifiers.Add(modifier);
+    }
+
+    /// <summary>An amount added to one colonist's attribute, with the text that names it.</summary>
+    public partial class AttributeModifier(string attributeId, float value, string description)
+    {
+        public string AttributeId { get; } = attributeId;
+        public float Value { get; } = value;
+        public string Description { get; } = description;
     }
 
     /// <summary>A colonist's attributes by id.</summary>

@@ -63,6 +63,8 @@ public static partial class World
         Assets.Prefabs.Clear();
         ScreenMessages.Shown.Clear();
         Db.Get().Personalities.All.Clear();
+        Db.Get().Attributes.Clear();
+        Db.Get().Attributes.AddRange(Attributes.Ids.Select(id => new Klei.AI.Attribute(id, 5f)));
 
         Element oxygen = NewElement(SimHashes.Oxygen, "OXYGEN", Element.State.Gas, 1f, 293f);
         NewElement(SimHashes.ChlorineGas, "CHLORINEGAS", Element.State.Gas, 1f, 293f);

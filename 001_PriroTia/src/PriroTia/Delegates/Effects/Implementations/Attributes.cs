@@ -1,4 +1,5 @@
 using ConnectorLib.JSON;
+using Klei.AI;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -103,12 +104,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 var modifiers = minionIdentity.GetComponent<MinionModifiers>();
                 // The lookup uses the raw code prefix, not the display name in str1.
                 var attributeInstance = modifiers.attributes.Get(strArray[0]);
-                // Keeps the base value within 0 to 20; for example, 20 plus 1 is refused and the
+                // Keeps the total value within 0 to 20; for example, 20 plus 1 is refused and the
                 // request is retried.
-                if (attributeInstance.GetBaseValue() + amount > 20f || attributeInstance.GetBaseValue() + amount < 0f)
+                if (attributeInstance.GetTotalValue() + amount > 20f || attributeInstance.GetTotalValue() + amount < 0f)
                     return EffectResponse.Retry(request.ID);
                 
-                attributeInstance.Attribute.BaseValue += amount;
+                attributeInstance.Add(new AttributeModifier(attributeInstance.Attribute.Id, amount, str1));
                 PriroTiaMod.showMessage(str1 + " " + msg,
                     request.viewer + " " + msg + " " + minionIdentity.GetProperName() + "'s " + str1, amount,
                     minionIdentity.gameObject.transform);
