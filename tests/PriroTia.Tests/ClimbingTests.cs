@@ -124,6 +124,7 @@ public class ClimbingTests
     public void MovementAndSizeAreUndoneAfterTheRequestsTime()
     {
         CharacterMovement movement = Me.GetComponent<CharacterMovement>();
+        foreach (string code in new[] { "player_speed_fast", "player_gravity_floaty", "big_player", "giant_player" }) Ok(code);
         Ok("player_speed_fast", 300);
         Ok("player_gravity_floaty", 300);
         Ok("big_player", 300);

@@ -53,7 +53,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             // The duration is used as milliseconds. The checked cast throws if it exceeds the int
             // range, and then the scale and the active flag are not reset.
-            await Task.Delay(checked((int)request.duration.Value));
+            await Task.Delay(checked((int)(request.duration ?? 0)));
             transform.localScale = _originalScale;
             _active = false;
         }

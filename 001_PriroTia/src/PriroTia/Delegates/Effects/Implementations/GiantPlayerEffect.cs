@@ -50,7 +50,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         private async Task ResetSizeAfterDelay(Character character, EffectRequest request)
         {
             // The request duration is used as milliseconds and truncated to int.
-            await Task.Delay((int)request.duration.Value);
+            await Task.Delay((int)(request.duration ?? 0));
 
             for (int i = 0; i < _scaledObjects.Count && i < _originalScales.Count; i++)
             {

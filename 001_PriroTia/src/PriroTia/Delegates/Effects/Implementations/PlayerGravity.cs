@@ -166,7 +166,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
         private async Task ResetGravityAfterDelay(CharacterMovement movement, EffectRequest request)
         {
-            await Task.Delay((int)request.duration.Value);
+            await Task.Delay((int)(request.duration ?? 0));
 
             // All four saved values are written back, including ones the chosen branch left
             // unchanged.

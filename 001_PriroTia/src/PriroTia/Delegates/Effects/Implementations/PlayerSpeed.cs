@@ -58,7 +58,7 @@ public class PlayerSpeed : Effect
     {
         // A duration beyond int range throws here, so the speed and the active flag stay as they
         // are.
-        await Task.Delay(checked((int) request.duration.Value));
+        await Task.Delay(checked((int) (request.duration ?? 0)));
         movement.movementModifier = _movementModifier;
         movement.sprintMultiplier = _sprintMultiplier;
         
