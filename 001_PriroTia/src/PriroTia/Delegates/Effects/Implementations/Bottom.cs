@@ -43,10 +43,9 @@ namespace PriroTia.Delegates.Effects.Implementations
                         var p = point.GetSub(j);
                         if (ind == -1 || p.GetHeight() < height)
                         {
-                            height = point.GetHeight();
+                            height = p.GetHeight();
                             ind = i;
                             sub = j;
-                            break;
                         }
                     }
                 }
