@@ -65,25 +65,23 @@ namespace PriroTia.Delegates.Effects.Implementations
             if (command.Contains("spawnVehicle"))
             {
                 bool validLocation = false;
-                // Cast downward for up to two units, starting one unit above the player. The first
+                // Cast downward for up to two units, starting one unit above the player. The nearest
                 // hit not under the player's transform decides the result. Only objects whose name
                 // contains Main, Sidewalk, Concrete, Roof or Road allow a spawn.
                 Vector3 origin = player.transform.position + Vector3.up;
                 Vector3 direction = Vector3.down;
                 float maxDistance = 2f;
                 var hits = Physics.RaycastAll(origin, direction, maxDistance);
+                float closestDistance = float.MaxValue;
                 foreach (var hit in hits)
                 {
-                    if (!hit.collider.transform.IsChildOf(player.transform))
+                    if (!hit.collider.transform.IsChildOf(player.transform) && hit.distance < closestDistance)
                     {
+                        closestDistance = hit.distance;
                         string name = hit.collider.gameObject.name;
-                        if (name.Contains("Main") || name.Contains("Sidewalk") || name.Contains("Concrete") || name.Contains("Roof") || name.Contains("Road"))
-                        {
-                            validLocation = true;
-                        }
-                        // Stop at the first non-player collider even if its name does not match,
-                        // so a matching surface further along the array never counts.
-                        break;
+                        // Only the nearest non-player collider counts, even if its name does not
+                        // match, so a matching surface further along the ray never counts.
+                        validLocation = name.Contains("Main") || name.Contains("Sidewalk") || name.Contains("Concrete") || name.Contains("Roof") || name.Contains("Road");
                     }
                 }
 
