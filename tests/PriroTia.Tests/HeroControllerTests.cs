@@ -135,6 +135,7 @@ public class HeroControllerTests
         Data.geo = 9950;
         Ok("add_geo_1000");
         Assert.Equal(9999, Data.geo);
+        Assert.Contains("<color=#FFD93D>49 Rosary</color>", Harmony.Patches.labels[^1].text);
         Assert.Equal("Already at maximum geo.", Failed("add_geo_100"));
         Data.ShellShards = 390;
         Ok("add_shell_100");

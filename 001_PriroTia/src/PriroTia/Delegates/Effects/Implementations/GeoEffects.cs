@@ -74,6 +74,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         }
                         
                         playerData.geo = maxGeo;
+                        amount = actualAdded;
                         PriroTiaMod.LogDebug($"Added {actualAdded} geo (capped at max)! Total: {playerData.geo}/{maxGeo}");
                     }
                     else
