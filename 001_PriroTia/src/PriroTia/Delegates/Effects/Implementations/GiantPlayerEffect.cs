@@ -37,8 +37,8 @@ namespace PriroTia.Delegates.Effects.Implementations
             _originalScales.Clear();
             _scaledObjects.Clear();
             
-            // Each chosen transform's local scale is multiplied, so nested ones compound. For
-            // example, a parent ×4 and its child ×4 gives the child ×16 in world size.
+            // Each chosen transform's local scale is multiplied. A transform nested above or below
+            // one already chosen is skipped, so sizes do not compound.
             ScaleVisualModelOnly(localCharacter, 4f);
             // This is not awaited. Start reports success immediately, and the restore runs after
             // the delay.
@@ -74,7 +74,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             foreach (Renderer renderer in renderers)
             {
                 // The character's root transform is never scaled, only its descendants.
-                if (renderer != null && renderer.transform != character.transform)
+                if (renderer != null && renderer.transform != character.transform && !OverlapsScaled(renderer.transform))
                 {
                     _originalScales.Add(renderer.transform.localScale);
                     _scaledObjects.Add(renderer.transform);
@@ -89,7 +89,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             {
                 // The Contains check stops a transform already scaled through its renderer from
                 // being multiplied a second time.
-                if (trans != null && trans != character.transform && !_scaledObjects.Contains(trans))
+                if (trans != null && trans != character.transform && !_scaledObjects.Contains(trans) && !OverlapsScaled(trans))
                 {
                     // Only scale if it's a visual element (not collider, rigidbody, etc.)
                     if (trans.GetComponent<Collider>() == null && 
@@ -105,6 +105,16 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
 
             _mod.Logger.LogInfo($"[GiantPlayerEffect] Scaled {_scaledObjects.Count} visual objects to {scaleMultiplier}x size");
+        }
+
+        private static bool OverlapsScaled(Transform trans)
+        {
+            foreach (Transform scaled in _scaledObjects)
+            {
+                if (scaled != null && (trans.IsChildOf(scaled) || scaled.IsChildOf(trans)))
+                    return true;
+            }
+            return false;
         }
     }
 }
