@@ -632,10 +632,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 }
             }
 
-            // When no name matches, any compatible one-arg method is ranked by GetMethodPriority
-            // and then by shortest name. A method named in neither list can still be picked.
+            // When no name matches exactly, a compatible one-arg method whose name matches a
+            // candidate case-insensitively is ranked by GetMethodPriority and then by shortest name.
             return statusType.GetMethods(StatusMethodFlags)
                 .Where(method => IsCompatibleStatusMethod(method, targetType))
+                .Where(method => GetMethodPriority(method.Name, candidateNames) < int.MaxValue / 2)
                 .OrderBy(method => GetMethodPriority(method.Name, candidateNames))
                 .ThenBy(method => method.Name.Length)
                 .FirstOrDefault();
@@ -676,8 +677,8 @@ namespace PriroTia.Delegates.Effects.Implementations
                 return candidateIndex;
             }
 
-            // Names that merely contain one of these words rank after every listed name, whichever
-            // list is in use. All other names rank last at int.MaxValue.
+            // Names that merely contain one of these words rank after every listed name, and all
+            // other names rank last at int.MaxValue; ResolveStatusMethod's fallback skips both.
             if (methodName.Contains("Apply", StringComparison.OrdinalIgnoreCase) ||
                 methodName.Contains("Clear", StringComparison.OrdinalIgnoreCase) ||
                 methodName.Contains("Remove", StringComparison.OrdinalIgnoreCase) ||
