@@ -137,6 +137,9 @@ public class EggTests(ModFixture fx)
         Assert.Equal(0, Persistent.instance.saveData.progress);
         Assert.Equal(swaps + 3, W.progress.biomeSwaps);
         Assert.Equal(unstuck + 3, Egg.unstuckCount);
+        Persistent.instance.saveData.progress = 20;
+        Ok("prev", "sent you to the last area");
+        Assert.Equal(15, Persistent.instance.saveData.progress);
     });
 
     [Fact]

@@ -57,14 +57,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                     {
                         var p = point.GetSub(j);
                         // A candidate must lie below the current height and above the best found
-                        // so far. Once one sub-point of a main point qualifies, that point's
-                        // remaining sub-points are skipped.
+                        // so far.
                         if (p.GetHeight() < height && (ind == -1 || p.GetHeight() > nheight))
                         {
-                            nheight = point.GetHeight();
+                            nheight = p.GetHeight();
                             ind = i;
                             sub = j;
-                            break;
                         }
                     }
                 }
