@@ -112,6 +112,10 @@ public class MimicTests(ModFixture fx)
         puppet.ActorID = 50;
         puppet.playerMasterID = Me.playerMasterID = 3;
         puppet.transform.position = new UnityEngine.Vector3(1, 0, 1);
+        ProtoActor generic = new UnityEngine.GameObject("generic puppet").AddComponent<ProtoActor>();
+        generic.ActorID = 51;
+        generic.puppetName = "prefab_MimicPuppet";
+        generic.transform.position = new UnityEngine.Vector3(5, 0, 6);
         Hub.s.PData.main.OutdoorTeleporters.Add(new UnityEngine.Vector3(40, 0, 40));
         try
         {
@@ -147,6 +151,7 @@ public class MimicTests(ModFixture fx)
         {
             StandIn.World.RemoveMimicPlayer(other);
             UnityEngine.Object.Destroy(puppet.gameObject);
+            UnityEngine.Object.Destroy(generic.gameObject);
             Hub.s.PData.main.OutdoorTeleporters.Clear();
             Me.transform.position = UnityEngine.Vector3.zero;
             Me.playerMasterID = 0;

@@ -21,7 +21,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
     public partial class PuppetSwap
     {
-        /// <summary>Host: the requester (else the local player) and its nearest puppet trade places.</summary>
+        /// <summary>Host: the requester (else the local player) and its best-matching puppet trade places.</summary>
         private EffectResponse ProcessPuppetSwapAsHost(EffectRequest request)
         {
             ProtoActor player = GameHelpers.GetRequesterPlayer(request, Mod.Logger) ?? GameHelpers.GetLocalPlayer();

@@ -171,15 +171,17 @@ namespace PriroTia.Delegates.Effects.Implementations
                                 (p.playerMasterID == playerMasterID || // Primary: playerMasterID match
                                  (!string.IsNullOrEmpty(tppPuppetName) && !string.IsNullOrEmpty(p.puppetName) && p.puppetName == tppPuppetName) || // Fallback: TPP puppetname match
                                  (!string.IsNullOrEmpty(p.puppetName) && p.puppetName == "prefab_MimicPuppet"))) // Fallback: common puppet name
-                    .OrderBy(p => Vector3.Distance(localPlayerPosition, p.transform.position)) // Closest first
+                    .OrderBy(p => p.playerMasterID == playerMasterID ? 0 :
+                                  (!string.IsNullOrEmpty(tppPuppetName) && p.puppetName == tppPuppetName) ? 1 : 2) // Master ID match first, then TPP puppetname
+                    .ThenBy(p => Vector3.Distance(localPlayerPosition, p.transform.position)) // Closest first
                     .ToList();
 
-                // The list is sorted by distance, so index 0 is the nearest candidate; one at
-                // exactly 75 units still counts. Any puppet named prefab_MimicPuppet qualifies
-                // whatever its master ID, so it can outrank the player's own puppet if nearer.
+                // The list is sorted by match kind, then distance, so index 0 is the best candidate;
+                // one at exactly 75 units still counts. Any puppet named prefab_MimicPuppet qualifies
+                // whatever its master ID, but ranks below a master ID or TPP puppetname match.
                 Mod.Logger.Msg($"PuppetSwap: Found {matchingPuppets.Count} puppets matching (playerMasterID: {playerMasterID}, TPP puppetName: '{tppPuppetName}') out of {allActors.Length} total actors");
                 
-                // Return closest match
+                // Return best match
                 return matchingPuppets.Count > 0 ? matchingPuppets[0] : null;
             }
             catch (Exception ex)
