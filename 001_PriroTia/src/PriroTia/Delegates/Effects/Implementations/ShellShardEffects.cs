@@ -73,6 +73,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         
                         playerData.ShellShards = maxShells;
                         int actualIncrease = actualAmount;
+                        amount = actualAmount;
                         
                         PriroTiaMod.LogDebug($"Added {actualIncrease} shell shards (capped at max)! Total: {playerData.ShellShards}/{maxShells}");
                     }

@@ -70,6 +70,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         
                         playerData.silk = maxSilk;
                         int actualIncrease = actualAmount;
+                        amount = actualAmount;
                         
                         PriroTiaMod.LogDebug($"Added {actualIncrease} silk (capped at max)! Total: {playerData.silk}/{maxSilk}");
                     }
