@@ -32,11 +32,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // The unscaled speeds are captured before scaling so Stop can put them back.
                 oldwalk = firstPersonController.m_WalkSpeed;
                 oldrun = firstPersonController.m_RunSpeed;
-                firstPersonController._actualRunSpeed = firstPersonController.m_RunSpeed;
-                firstPersonController._actualWalkSpeed = firstPersonController.m_WalkSpeed;
-
                 firstPersonController.m_WalkSpeed *= mult;
                 firstPersonController.m_RunSpeed *= mult;
+
+                firstPersonController._actualRunSpeed = firstPersonController.m_RunSpeed;
+                firstPersonController._actualWalkSpeed = firstPersonController.m_WalkSpeed;
                 Harmony.Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
                 return EffectResponse.Success(request.ID);
             }

@@ -38,16 +38,19 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // Save the speeds before halving them so Stop can put them back, e.g. walk 6
                 // becomes 3 and is restored to 6.
-                oldwalk = p.m_WalkSpeed;
-                oldrun = p.m_RunSpeed;
+                if (oldwalk == 0)
+                {
+                    oldwalk = p.m_WalkSpeed;
+                    oldrun = p.m_RunSpeed;
+                }
+
+                p.m_WalkSpeed = oldwalk * mult;
+                p.m_RunSpeed = oldrun * mult;
 
                 // The _actual speeds are set to match the m_ speeds at every step that changes
                 // them.
                 p._actualRunSpeed = p.m_RunSpeed;
                 p._actualWalkSpeed = p.m_WalkSpeed;
-
-                p.m_WalkSpeed *= mult;
-                p.m_RunSpeed *= mult;
                 Harmony.Patches.ShowMsg(request.viewer, "{viewer} decreased your movement speed");
             }
             catch (Exception e)

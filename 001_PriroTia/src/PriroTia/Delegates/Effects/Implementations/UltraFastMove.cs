@@ -37,11 +37,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 oldwalk = localPlayer.m_WalkSpeed;
                 oldrun = localPlayer.m_RunSpeed;
 
-                localPlayer._actualRunSpeed = localPlayer.m_RunSpeed;
-                localPlayer._actualWalkSpeed = localPlayer.m_WalkSpeed;
-
                 localPlayer.m_WalkSpeed *= mult;
                 localPlayer.m_RunSpeed *= mult;
+
+                localPlayer._actualRunSpeed = localPlayer.m_RunSpeed;
+                localPlayer._actualWalkSpeed = localPlayer.m_WalkSpeed;
 
                 Harmony.Patches.ShowMsg(request.viewer, "{viewer} increased your movement speed");
 
