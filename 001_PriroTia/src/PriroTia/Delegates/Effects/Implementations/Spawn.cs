@@ -47,6 +47,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         }
                     }
 
+                    if (Components.Telepads.Items.Count == 0 && Components.LiveMinionIdentities.Items.Count == 0) return EffectResponse.Retry(request.ID);
                     GameObject gameObject = Util.KInstantiate(Assets.GetPrefab(MinionConfig.ID));
                     // Sets the name back to the prefab's name, in place of the one KInstantiate
                     // gives the clone.
@@ -59,7 +60,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                     List<Telepad> telepads = Components.Telepads.Items;
                     // Appears at a random printing pod, or next to a random living colonist if
-                    // there is no pod; with neither, the random pick throws and the catch retries.
+                    // there is no pod; with neither, the request is retried before a colonist is made.
                     Vector3 position = (telepads.Count <= 0 ? ((KMonoBehaviour)Util.GetRandom<MinionIdentity>(Components.LiveMinionIdentities.Items)).transform.position : ((KMonoBehaviour)telepads.GetRandom()).transform.position);
 
                     gameObject.transform.SetLocalPosition(position);
