@@ -27,8 +27,8 @@ namespace PriroTia.Delegates.Effects.Implementations
             { "spawn_scorpion", "Scorpion" }
         };
 
-        // Shared by all instances for the life of the process. Misses are cached as null, so a
-        // failed lookup is never retried.
+        // Shared by all instances for the life of the process. Misses are not cached, so a
+        // failed lookup is retried on the next request.
         private static readonly Dictionary<string, GameObject> CachedPrefabs = new();
 
         public override EffectResponse Start(EffectRequest request)
@@ -143,13 +143,13 @@ namespace PriroTia.Delegates.Effects.Implementations
         }
 
         // Lookup order is cache, then Resources.Load by name, then a scan of every loaded
-        // GameObject for a component with that type name. When all three fail it caches null and
-        // returns false.
+        // GameObject for a component with that type name. When all three fail it drops any cached
+        // entry and returns false.
         internal static bool TryResolveHazardPrefab(string prefabPath, out GameObject prefab)
         {
-            if (CachedPrefabs.TryGetValue(prefabPath, out prefab))
+            if (CachedPrefabs.TryGetValue(prefabPath, out prefab) && prefab != null)
             {
-                return prefab != null;
+                return true;
             }
 
             prefab = Resources.Load<GameObject>(prefabPath);
@@ -184,7 +184,7 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
 
             prefab = null;
-            CachedPrefabs[prefabPath] = null;
+            CachedPrefabs.Remove(prefabPath);
             return false;
         }
 
