@@ -21,7 +21,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
-                var args = request.code.Split('_');
+                var args = request.code.Split(new[] { '_' }, 2);
                 if (args.Length < 2) return EffectResponse.Failure(request.ID, StandardErrors.TargetInvalid);
 
                 if (args[1] == "arrive")

@@ -17,9 +17,9 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
-                var args = request.code.Split('_');
-                // Only args[1] is used, so a tag with an underscore in it is cut short at that
-                // underscore.
+                var args = request.code.Split(new[] { '_' }, 2);
+                // Only args[1] is used; it holds everything after the first underscore, so the
+                // tag may itself contain underscores.
                 if (args.Length < 2) return EffectResponse.Failure(request.ID, StandardErrors.TargetInvalid);
 
                 int cell = PriroTiaMod.getCursorCell();
