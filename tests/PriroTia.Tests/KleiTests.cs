@@ -166,8 +166,9 @@ public class KleiTests(ModFixture fx)
         Assert.Equal("Retry", Run("gas_oxygen"));
         GameCursor.position = new Vector3(2.5f, 8.5f, 0);
         Assert.Equal("Retry", Run("sponge_water"));
-        Assert.Equal("Retry", Run("gas_argon"));
-        Assert.Equal("Retry", Run("spawnore_UNOBTAINIUM"));
+        Assert.Equal("Failure", Run("gas_argon"));
+        Assert.Equal("Failure", Run("flood_lava"));
+        Assert.Equal("Failure", Run("spawnore_UNOBTAINIUM"));
     }
 
     [Fact]

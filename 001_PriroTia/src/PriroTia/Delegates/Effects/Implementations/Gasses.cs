@@ -69,8 +69,8 @@ namespace PriroTia.Delegates.Effects.Implementations
                     }
 
                     // An unknown gas name, or a name the element table does not hold, leaves gas
-                    // null; this is retried, not failed.
-                    if (gas == null) return EffectResponse.Retry(request.ID);
+                    // null; this fails the request.
+                    if (gas == null) return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
 
                     foreach (int c in cells)
                     {

@@ -142,8 +142,8 @@ namespace PriroTia.Delegates.Effects.Implementations
                             break;
                     }
 
-                    // Any other liquid name leaves liquid null and is retried.
-                    if (liquid == null) return EffectResponse.Retry(request.ID);
+                    // Any other liquid name leaves liquid null and fails the request.
+                    if (liquid == null) return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
 
                     foreach (int c in cells)
                     {

@@ -43,9 +43,12 @@ public class SpawnOre : Effect
 
             Vector3 nextPos = CellToPos(cell);
 
-            // Any exception from here on, such as an element name that is not found, ends in the
-            // catch and is retried.
+            // An element name that is not found fails the request; any other exception from here
+            // on ends in the catch and is retried.
             Element element = ElementLoader.FindElementByName(s[1]);
+
+            if (element == null)
+                return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
 
             GameObject prefab = Assets.GetPrefab(element.tag);
             GameObject gameObject = GameUtil.KInstantiate(prefab, Grid.SceneLayer.Ore);
