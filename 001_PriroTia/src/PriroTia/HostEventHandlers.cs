@@ -2032,7 +2032,7 @@ namespace PriroTia
                     
                     // Add PhotonView for synchronization
                     var photonViewComp = tornadoSpawnerObj.AddComponent<PhotonView>();
-                    photonViewComp.ViewID = UnityEngine.Random.Range(1000, 9999);
+                    PhotonNetwork.AllocateViewID(photonViewComp);
                     photonViewComp.Synchronization = ViewSynchronization.UnreliableOnChange;
                     
                     // Create TornadoPoints child

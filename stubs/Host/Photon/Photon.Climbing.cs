@@ -49,9 +49,16 @@ namespace Photon.Pun
             if (prefab == null) return null;
             GameObject copy = UnityEngine.Object.Instantiate(prefab, position, rotation, null);
             PhotonView view = copy.GetComponent<PhotonView>() ?? copy.AddComponent<PhotonView>();
-            view.ViewID = Interlocked.Increment(ref s_lastViewID);
+            AllocateViewID(view);
             view.Owner = owner;
             return copy;
+        }
+
+        /// <summary>Gives the view the next view number that no other view holds.</summary>
+        public static bool AllocateViewID(PhotonView view)
+        {
+            view.ViewID = Interlocked.Increment(ref s_lastViewID);
+            return true;
         }
     }
 

@@ -308,9 +308,9 @@ namespace PriroTia.Delegates.Effects.Implementations
                     
                     // Add a PhotonView to the temporary spawner
                     PhotonView viewSpawner = spawnerService.AddComponent<PhotonView>();
-                    // The view ID is picked at random from 1000 to 9998 without any check against
-                    // IDs already in use, and no other client gets the same object.
-                    viewSpawner.ViewID = UnityEngine.Random.Range(1000, 9999);
+                    // The view ID is allocated through Photon so it does not clash with IDs
+                    // already in use; no other client gets the same object.
+                    PhotonNetwork.AllocateViewID(viewSpawner);
                     viewSpawner.Synchronization = ViewSynchronization.UnreliableOnChange;
                     
                     // Create temporary TornadoPoints transform
