@@ -1424,7 +1424,7 @@ namespace PriroTia
                     if (stormObj.GetComponent<PhotonView>() == null)
                     {
                         PhotonView pv = stormObj.AddComponent<PhotonView>();
-                        pv.ViewID = UnityEngine.Random.Range(1000, 9999); // Random ID
+                        PhotonNetwork.AllocateViewID(pv);
                         pv.Synchronization = ViewSynchronization.UnreliableOnChange; // Update on change only
                     }
                     

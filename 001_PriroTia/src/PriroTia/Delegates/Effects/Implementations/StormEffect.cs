@@ -360,6 +360,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
             // Track storm state - single storm per map
             SetStormActive(true);
+            SetLocalVisualActive(true);
 
             CaptureStormAudioBaseline();
             SetStormAudioObjectsActive(true);
@@ -1185,9 +1186,9 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
         }
 
-        // Sets up a zone this mod created on the host. It adds a PhotonView with a random ViewID
-        // between 1000 and 9998 only when none exists; that ID is not registered through
-        // PhotonNetwork allocation. The trigger sphere has a 50 m radius while the bounds are a
+        // Sets up a zone this mod created on the host. It adds a PhotonView with a ViewID
+        // allocated through PhotonNetwork only when none exists. The trigger sphere has a 50 m
+        // radius while the bounds are a
         // 200 m cube (±100 m), so the two describe different areas.
         private void SetupWindZone(Component windZone, Character character, StormType stormType)
         {
@@ -1197,7 +1198,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 if (windZone.gameObject.GetComponent<PhotonView>() == null)
                 {
                     var photonView = windZone.gameObject.AddComponent<PhotonView>();
-                    photonView.ViewID = UnityEngine.Random.Range(1000, 9999);
+                    PhotonNetwork.AllocateViewID(photonView);
                     photonView.Synchronization = ViewSynchronization.UnreliableOnChange;
                 }
 
