@@ -132,7 +132,8 @@ public class StatusRemoveAll : Effect
                                                 actionTaken = true;
                                             }
                                         }
-                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {name.Name}'s statuses");
+                                        if (actionTaken)
+                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {name.Name}'s statuses");
                                     }
                                 }
                             }
