@@ -98,6 +98,12 @@ public class LastTests(ModFixture fx)
         Assert.False(Il2CppSystem.SingletonMonoBehaviour<SystemMessageWindowManager>.Instance.IsOpen);
         Ok("buffremove_all");
         Assert.DoesNotContain(ConditionType.ATK_UP_SMALL, Unit(0).BattleUnitDataInfo.GetConditionType());
+        var members = UserDataManager.Instance().Members;
+        var benched = members.GetRange(3, 2);
+        members.RemoveRange(3, 2);
+        try { Ok("buffaddmega_random"); }
+        finally { members.AddRange(benched); }
+        Assert.Single(BattlePlugManager.instance.GetPlayerUnits(), u => u.BattleUnitDataInfo.GetConditionType().Contains(ConditionType.DEF_UP2));
     });
 
     [Fact]

@@ -99,7 +99,8 @@ public class BuffAddAtk : Effect
                     }
                 }
 
-                PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed your team's attack");
+                if (success)
+                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed your team's attack");
             }
             else if (request.code.Split('_')[1] == "random")
             {
@@ -115,9 +116,9 @@ public class BuffAddAtk : Effect
                     OwnedCharacterData target = Last.Management.UserDataManager.
                     Instance().GetMemberData(randomTeam[i]);
 
-                    // Unlike the all branch, one empty slot makes the whole request retry.
+                    // As in the all branch, empty slots are skipped.
                     if (target == null)
-                        return EffectResponse.Retry(request.ID);
+                        continue;
 
 
                     bool isKO = PriroTiaMod.KOcheck(randomTeam[i]);
@@ -146,8 +147,9 @@ public class BuffAddAtk : Effect
                                             success = true;
                                         }
                                     }
-                                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                        $"{ocd.Name}'s attack");
+                                    if (success)
+                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
+                                            $"{ocd.Name}'s attack");
                                 }
                             }
                         }

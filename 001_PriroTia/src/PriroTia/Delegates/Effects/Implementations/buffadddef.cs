@@ -101,7 +101,8 @@ public class BuffAddDef : Effect
                     }
                 }
 
-                PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed your team's defense");
+                if (success)
+                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed your team's defense");
             }
             else if (request.code.Split('_')[1] == "random")
             {
@@ -115,9 +116,9 @@ public class BuffAddDef : Effect
                     OwnedCharacterData target = Last.Management.UserDataManager.
                     Instance().GetMemberData(randomTeam[i]);
 
-                    // An empty slot anywhere in the shuffled order makes the whole request retry.
+                    // Empty slots in the shuffled order are skipped.
                     if (target == null)
-                        return EffectResponse.Retry(request.ID);
+                        continue;
 
 
                     bool isKO = PriroTiaMod.KOcheck(randomTeam[i]);
@@ -145,8 +146,9 @@ public class BuffAddDef : Effect
                                             success = true;                                        
                                         }
                                     }
-                                    PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                        $"{ocd.Name}'s defense");
+                                    if (success)
+                                        PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
+                                            $"{ocd.Name}'s defense");
                                 }
                             }
                         }

@@ -105,8 +105,9 @@ public class BuffAddMega : Effect
                     }
                 }
 
-                PriroTiaMod._msgs.Enqueue(
-                    $"{request.viewer} gave your team a mega buff");
+                if (success)
+                    PriroTiaMod._msgs.Enqueue(
+                        $"{request.viewer} gave your team a mega buff");
             }
             else if (request.code.Split('_')[1] == "random")
             {
@@ -120,10 +121,9 @@ public class BuffAddMega : Effect
                     OwnedCharacterData target = Last.Management.UserDataManager.
                     Instance().GetMemberData(randomTeam[i]);
 
-                    // One empty slot makes the whole request retry, even if other members could be
-                    // buffed.
+                    // Empty slots are skipped without stopping the loop.
                     if (target == null)
-                        return EffectResponse.Retry(request.ID);
+                        continue;
 
 
                     bool isKO = PriroTiaMod.KOcheck(randomTeam[i]);
@@ -152,10 +152,11 @@ public class BuffAddMega : Effect
                                         }
                                     }
 
-                                    // Queued once per matched unit, after its conditions have been
-                                    // processed.
-                                    PriroTiaMod._msgs.Enqueue(
-                                            $"{request.viewer} gave {ocd.Name} a mega buff");
+                                    // Queued for the matched unit, after its conditions have been
+                                    // processed, only when at least one was added.
+                                    if (success)
+                                        PriroTiaMod._msgs.Enqueue(
+                                                $"{request.viewer} gave {ocd.Name} a mega buff");
                                 }
                             }
                         }
