@@ -92,7 +92,8 @@ public class BuffRegen : Effect
                     }
                 }
 
-                PriroTiaMod._msgs.Enqueue($"{request.viewer} gave your team regen");
+                if (success)
+                    PriroTiaMod._msgs.Enqueue($"{request.viewer} gave your team regen");
             }
             else if (request.code.Split('_')[1] == "random")
             {
@@ -106,9 +107,13 @@ public class BuffRegen : Effect
                     OwnedCharacterData target = Last.Management.UserDataManager.
                     Instance().GetMemberData(randomTeam[i]);
 
-                    // An empty slot in the shuffled order retries the whole request.
+                    // An empty slot reached before regen was granted retries the whole request.
                     if (target == null)
+                    {
+                        if (success)
+                            continue;
                         return EffectResponse.Retry(request.ID);
+                    }
 
 
                     bool isKO = PriroTiaMod.KOcheck(randomTeam[i]);
