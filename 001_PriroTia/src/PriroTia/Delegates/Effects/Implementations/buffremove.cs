@@ -105,7 +105,8 @@ public class BuffRemove : Effect
                     }
                 }
 
-                PriroTiaMod._msgs.Enqueue($"{request.viewer} removed your team's buffs");
+                if (success)
+                    PriroTiaMod._msgs.Enqueue($"{request.viewer} removed your team's buffs");
             }
             else if (request.code.Split('_')[1] == "random")
             {
@@ -119,9 +120,13 @@ public class BuffRemove : Effect
                     OwnedCharacterData target = Last.Management.UserDataManager.
                     Instance().GetMemberData(randomTeam[i]);
 
-                    // One empty slot makes the whole request retry.
+                    // One empty slot makes the whole request retry unless buffs were already removed.
                     if (target == null)
+                    {
+                        if (success)
+                            break;
                         return EffectResponse.Retry(request.ID);
+                    }
 
 
                     bool isKO = PriroTiaMod.KOcheck(randomTeam[i]);
