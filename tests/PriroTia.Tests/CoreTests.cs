@@ -63,6 +63,15 @@ public class CoreTests(ModFixture fx)
         }
         finally { Tracker.CurrentState = GameStates.Field; }
         fx.App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
+
+        var battleUi = new UnityEngine.GameObject("BattleUIManager").AddComponent<Last.UI.BattleUIManager>();
+        Tracker.CurrentState = GameStates.Battle;
+        try
+        {
+            fx.App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "SafeArea");
+        }
+        finally { Tracker.CurrentState = GameStates.Field; UnityEngine.Object.Destroy(battleUi.gameObject); }
+        fx.App.WaitFor(m => (string)m["type"] == "GameUpdate" && (string)m["state"] == "Ready");
     }
 
     [Fact]

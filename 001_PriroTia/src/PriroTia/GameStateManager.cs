@@ -27,9 +27,10 @@ namespace PriroTia
 		public bool IsReady(string code = "") => GetGameState() == GameState.Ready;
 
 		/// <summary>
-		/// Checks run in order and the first match wins. Battle is reported Ready before the
-		/// field-input test, which would otherwise report Menu during battle. Any exception, such
-		/// as a tracker singleton not yet present, is logged and reported as Error.
+		/// Checks run in order and the first match wins. Battle is reported Ready, or SafeArea when
+		/// its pause view is open, before the field-input test, which would otherwise report Menu
+		/// during battle. Any exception, such as a tracker singleton not yet present, is logged and
+		/// reported as Error.
 		/// </summary>
 		public GameState GetGameState()
 		{
@@ -37,6 +38,13 @@ namespace PriroTia
 			{
 				if (Il2CppSystem.SingletonMonoBehaviour<Last.Management.GameStateTracker>.instance.CurrentState == Last.Management.GameStates.Battle)
 				{
+					if (Il2CppSystem.SingletonMonoBehaviour<Last.UI.BattleUIManager>.instance)
+					{
+						if (Il2CppSystem.SingletonMonoBehaviour<Last.UI.BattleUIManager>.instance.pauseController.view.pauseRoot.activeInHierarchy)
+						{
+							return GameState.SafeArea;
+						}
+					}
 					return GameState.Ready;
 				}
 				if (Il2CppSystem.SingletonMonoBehaviour<Last.Management.GameStateTracker>.instance.CurrentState == Last.Management.GameStates.BootStartup)
