@@ -53,6 +53,9 @@ namespace PriroTia.Harmony
         // One pass per page.
         private static readonly HashSet<IntPtr> m_injected = new HashSet<IntPtr>();
 
+        // One entry-row pass per page, kept apart from the row pass above.
+        private static readonly HashSet<IntPtr> m_entryInjected = new HashSet<IntPtr>();
+
         // Error sites already reported, so a broken patch shows up once rather than
         // every frame.
         private static readonly HashSet<string> m_complained = new HashSet<string>();
@@ -352,9 +355,9 @@ namespace PriroTia.Harmony
             // untouched.
             m_entryFocused = false;
             // Only once per page
-            if (m_injected.Contains(page.Pointer) || HasEntryRow(commands)) return;
+            if (m_entryInjected.Contains(page.Pointer) || HasEntryRow(commands)) return;
             // Even if the clone below throws, this page is not retried every tick
-            m_injected.Add(page.Pointer);
+            m_entryInjected.Add(page.Pointer);
             var selector = commands[boosterRow];
             ConfigCommandController entry = Clone(selector, ENTRY_NAME);
             if (entry == null) return;
