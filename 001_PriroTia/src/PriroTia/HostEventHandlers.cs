@@ -47,6 +47,7 @@ namespace PriroTia
             CustomEventSystem.Instance.UnregisterEvent("spawn_scoutmaster");
             CustomEventSystem.Instance.UnregisterEvent("spawn_tornado");
             CustomEventSystem.Instance.UnregisterEvent("spawn_ticks");
+            CustomEventSystem.Instance.UnregisterEvent("revive_random_player");
             CustomEventSystem.Instance.UnregisterEvent("spawn_zombie");
             CustomEventSystem.Instance.UnregisterEvent("create_storm");
 
@@ -606,7 +607,7 @@ namespace PriroTia
                 PriroTiaMod.Instance.Logger.LogInfo($"[HandleReviveRandomPlayer]   - Owner ID: {ownerID}");
                 PriroTiaMod.Instance.Logger.LogInfo($"[HandleReviveRandomPlayer]   - IsMine: {isMine}");
                 
-                // Only dead (ghost state) players are revived here
+                // Check if player is dead (ghost state) or fullyPassedOut
                 if (randomCharacter.data.dead)
                 {
                     // Revive from ghost state at a position near the ghost or its target
@@ -655,6 +656,27 @@ namespace PriroTia
                     {
                         photonView.RPC("RPCA_ReviveAtPosition", RpcTarget.All, new object[] { 
                             revivePosition, // position in air 4 units above ground (or ghost position)
+                            false, // refreshPos
+                            -1 // revivedBySelfieStickPlayerID
+                        });
+                        PriroTiaMod.Instance.Logger.LogInfo($"[HandleReviveRandomPlayer] Successfully sent RPCA_ReviveAtPosition RPC to player {randomCharacter.name} (ID: {targetPlayerId}) at position {revivePosition}");
+                    }
+                    catch (Exception rpcEx)
+                    {
+                        PriroTiaMod.Instance.Logger.LogError($"[HandleReviveRandomPlayer] RPC failed: {rpcEx.Message}");
+                        PriroTiaMod.Instance.Logger.LogError($"[HandleReviveRandomPlayer] Stack trace: {rpcEx.StackTrace}");
+                        return EventResult.FailureResult($"RPC failed: {rpcEx.Message}");
+                    }
+                }
+                else if (randomCharacter.data.fullyPassedOut)
+                {
+                    // For fullyPassedOut players, use RPCA_ReviveAtPosition at target's head position + 4
+                    Vector3 revivePosition = randomCharacter.Head + Vector3.up * 4f;
+                    PriroTiaMod.Instance.Logger.LogInfo($"[HandleReviveRandomPlayer] Attempting to revive from fullyPassedOut state at position: {revivePosition}");
+                    try
+                    {
+                        photonView.RPC("RPCA_ReviveAtPosition", RpcTarget.All, new object[] { 
+                            revivePosition, // position: target's head + 4 up
                             false, // refreshPos
                             -1 // revivedBySelfieStickPlayerID
                         });
