@@ -238,6 +238,12 @@ public class MimicTests(ModFixture fx)
             fx.App.Write(request);
             fx.App.WaitForEffect(501, "Success");
             Assert.Equal(75, Me.netSyncActorData.hp);
+            var plain = new ConnectorLib.JSON.EffectRequest { id = 504, code = "damagePlayer", viewer = "tester" };
+            fx.App.Write(plain);
+            fx.App.WaitForEffect(504, "Retry");
+            fx.App.Write(plain);
+            fx.App.WaitForEffect(504, "Success");
+            Assert.Equal(50, Me.netSyncActorData.hp);
             Assert.Equal(100, host.netSyncActorData.hp);
             var giant = new ConnectorLib.JSON.EffectRequest { id = 503, code = "giant", requestID = "relay-503", viewer = "tester", duration = 300 };
             fx.App.Write(giant);

@@ -13,8 +13,9 @@ namespace PriroTia.Network
     {
         /// <summary>
         /// Keyed by request id. For effect and spawn requests this is the viewer's effect request
-        /// id itself; teleport requests get a fresh GUID instead. An entry stays here after it is
-        /// answered, until RemoveRequest, so a later poll can still read the result.
+        /// id itself, or a fresh GUID when there is none; teleport requests always get a fresh
+        /// GUID. An entry stays here after it is answered, until RemoveRequest, so a later poll
+        /// can still read the result.
         /// </summary>
         private static readonly Dictionary<string, PendingSpawnRequest> PendingRequests = new Dictionary<string, PendingSpawnRequest>();
         // Thread-safe mapping from effectRequestId to requestId for robust lookup
@@ -315,9 +316,9 @@ namespace PriroTia.Network
                 }
             }
             
-            // The request id reuses the effect request id. That lets the host echo it back and
-            // HandleEffectResponse find the entry by direct lookup.
-            string requestId = effectRequestId;
+            // The request id reuses the effect request id when there is one. That lets the host
+            // echo it back and HandleEffectResponse find the entry by direct lookup.
+            string requestId = effectRequestId ?? Guid.NewGuid().ToString();
             var pendingRequest = new PendingSpawnRequest
             {
                 RequestId = requestId,
@@ -415,8 +416,8 @@ namespace PriroTia.Network
                 }
             }
             
-            // As with effect requests, the tracking id equals the effect request id.
-            string requestId = effectRequestId;
+            // As with effect requests, the tracking id equals the effect request id when there is one.
+            string requestId = effectRequestId ?? Guid.NewGuid().ToString();
             var pendingRequest = new PendingSpawnRequest
             {
                 RequestId = requestId,
