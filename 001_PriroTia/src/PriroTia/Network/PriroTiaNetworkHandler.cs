@@ -489,7 +489,7 @@ namespace PriroTia.Network
             }
             catch (Exception ex)
             {
-                // Silent exception handling
+                PriroTiaMod.Instance?.Logger?.Error($"ProcessRelayPacket error: {ex}");
             }
         }
 
