@@ -136,6 +136,7 @@ namespace PriroTia
 				var member = Last.Management.UserDataManager.Instance().GetMemberData(charid);
 				var fieldMap = GameObject.FindObjectOfType<FieldMap>();
 				var fieldcontroll = fieldMap?.fieldController;
+				if (fieldcontroll == null) return false;
 
 				if (value > 0)
 				{

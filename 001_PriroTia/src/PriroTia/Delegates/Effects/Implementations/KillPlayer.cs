@@ -137,6 +137,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                                     PriroTiaMod.changeHP(characterOrder[index], -99999, true);
                                     FieldMap field = UnityEngine.Object.FindObjectOfType<FieldMap>();
                                     FieldController fieldController = field?.fieldController;
+                                    if (fieldController == null) return EffectResponse.Retry(request.ID);
                                     fieldController.Last_Map_IEntityAccessor_AddConditionToPartyCharacter(playerUnit.Id, 5);
                                     PriroTiaMod._msgs.Enqueue(request.viewer + " killed " + playerUnit.Name);
                                 }
@@ -207,6 +208,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         PriroTiaMod.changeHP((int)charIndex, -99999, true);
                         FieldMap field = UnityEngine.Object.FindObjectOfType<FieldMap>();
                         FieldController fieldController = field?.fieldController;
+                        if (fieldController == null) return EffectResponse.Retry(request.ID);
                         fieldController.Last_Map_IEntityAccessor_AddConditionToPartyCharacter(playerUnit.Id, 4);
                         PriroTiaMod._msgs.Enqueue(request.viewer + " killed " + playerUnit.Name);
                     }
