@@ -434,6 +434,8 @@ public class Il2CppScheduleOneTests(ModFixture fx)
 
             Click("Reconnect");
             Assert.Contains("Reconnecting to PriroTia...", Banners());
+            StandIn.Engine.RunUntil(() => !Texts().Contains("Reconnecting..."), 30, realTime: true);
+            Assert.Contains("Reconnecting...", Texts());
             fx.App.AcceptMod();
             Assert.True(fx.App.IsConnected);
         }

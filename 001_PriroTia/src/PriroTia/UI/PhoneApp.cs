@@ -47,6 +47,7 @@ namespace PriroTia.UI
         private static Font _font;
         private static Sprite _logo;
         private static float _nextRefresh;
+        private static float _detailHeldUntil;
 
         /// <summary>
         /// Holds a reference to every listener added to a button, for as long as the class lives.
@@ -176,6 +177,7 @@ namespace PriroTia.UI
             _app = null;
             _buildOnFrame = -1;
             _nextRefresh = 0f;
+            _detailHeldUntil = 0f;
             _statusDot = null;
             _statusText = null;
             _statusDetail = null;
@@ -612,7 +614,7 @@ namespace PriroTia.UI
                 _statusText.color = connected ? CcTheme.Teal200 : CcTheme.Red200;
             }
 
-            if (_statusDetail != null)
+            if (_statusDetail != null && Time.realtimeSinceStartup >= _detailHeldUntil)
             {
                 _statusDetail.text = connected
                     ? $"Game state: {mod?.GameStateManager?.CurrentState}"
@@ -738,6 +740,8 @@ namespace PriroTia.UI
 
             // A missing client counts as a failed request.
             bool ok = mod.Client?.RequestReconnect() ?? false;
+            // Refresh leaves the line below on screen as long as the banner shows.
+            _detailHeldUntil = Time.realtimeSinceStartup + ModSettings.MessageSeconds;
             if (ok)
             {
                 if (_statusDetail != null) _statusDetail.text = "Reconnecting...";
