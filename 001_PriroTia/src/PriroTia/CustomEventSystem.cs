@@ -52,6 +52,8 @@ namespace PriroTia
             {
                 _instance = this;
                 DontDestroyOnLoad(gameObject);
+                // Made here, on the main thread, before a response from a network thread needs it.
+                _ = UnityMainThreadDispatcher.Instance;
             }
             else if (_instance != this)
             {
