@@ -98,6 +98,14 @@ public static class PrefabLoader {
         // Waits for the additive load to finish before reading the scene's root objects.
         yield return op;            
         ops.Remove(op);
+        if (!SceneManager.GetSceneByName(loading[0].scene).isLoaded)
+        {
+            PriroTiaMod.Instance.Logger.LogError("Scene " + loading[0].scene + " could not be loaded for preloading");
+            asyncops.Remove(loading[0].scene);
+            if (myAssetBundle != null)
+                myAssetBundle.Unload(false);
+            yield break;
+        }
         yield return GetObjects(loading[0].scene, loading);
 
         yield return null;
@@ -208,19 +216,14 @@ public static class PrefabLoader {
                 // Transform.Find looks up "Child/Leaf" beneath it.
                 var nameparts = name.name.Split('/');
                 item = roots.FirstOrDefault(t => t.name == nameparts[0]);
-                    
-                if (item == null)
-                    continue;
 
-                if (nameparts.Length > 1)
+                if (item != null && nameparts.Length > 1)
                 {
                     nameparts = nameparts.Where((source, index) => index != 0).ToArray();
                     var search = String.Join("/", nameparts);
 
                     var child = item.transform.Find(search);
-                    if (child == null)
-                        continue;
-                    item = child.gameObject;
+                    item = child == null ? null : child.gameObject;
                 }
             }
             catch (Exception)
