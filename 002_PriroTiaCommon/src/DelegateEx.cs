@@ -45,7 +45,7 @@ namespace PriroTia.Common
                     // Walking the invocation list is needed because invoking a multicast Func
                     // directly would keep only the last return value.
                     foreach (var target in @event.GetInvocationList())
-                        result = aggregator(result, (T)target.DynamicInvoke(e));
+                        result = aggregator(result, (T)target.DynamicInvoke());
 
                     return true;
                 }
