@@ -107,16 +107,19 @@ namespace PriroTia.Common
             // included too, e.g. value 0b011 yields 1, 2 and a member declared as 3.
             foreach (T flag in (T[])Enum.GetValues(typeof(T)))
             {
-                var flagVal = Convert.ToUInt64(flag);
+                var flagVal = ToUInt64Bits(flag);
 
                 // Zero is a subset of every value, so it is skipped unless explicitly requested.
                 if (!includeZero && flagVal == 0)
                     continue;
 
-                if ((flagVal & Convert.ToUInt64(value)) == flagVal)
+                if ((flagVal & ToUInt64Bits(value)) == flagVal)
                     yield return flag;
             }
         }
+
+        private static ulong ToUInt64Bits<T>(T value) where T : unmanaged, Enum
+            => Type.GetTypeCode(typeof(T)) == TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value));
         #endregion
 
         public static bool IsObsolete<T>(string name) where T : unmanaged, Enum
@@ -133,14 +136,13 @@ namespace PriroTia.Common
 
         public static T NextValue<T>(this T value) where T : unmanaged, Enum
         {
-            var values = EnumEx<T>.Values;
+            var values = EnumEx<T>.DistinctValues;
             var index = values.IndexOf(value);
 
             if (index < 0)
                 throw new ArgumentException("Only enumerated values are allowed.", nameof(value));
 
-            // Wraps around, so the last value is followed by the first. With duplicate values,
-            // IndexOf finds the first occurrence.
+            // Wraps around, so the last value is followed by the first.
             index = ((index + 1) % values.Length);
             return values[index];
         }
@@ -169,14 +171,14 @@ namespace PriroTia.Common
         }
 
         /// <summary>
-        /// Copies the raw bytes of value into TResult without range checks. The buffer is sized by
-        /// TResult, so a wider enum would overrun it.
+        /// Copies the raw bytes of value into TResult without range checks. The buffer is sized to
+        /// fit both types.
         /// </summary>
         public static bool TryConvert<TEnum, TResult>(this TEnum value, out TResult result)
             where TEnum : unmanaged, Enum
             where TResult : unmanaged
         {
-            Span<byte> span = stackalloc byte[Unsafe.SizeOf<TResult>()];
+            Span<byte> span = stackalloc byte[Math.Max(Unsafe.SizeOf<TEnum>(), Unsafe.SizeOf<TResult>())];
             Unsafe.WriteUnaligned(ref span[0], value);
             result = Unsafe.ReadUnaligned<TResult>(in span[0]);
             return true;
@@ -297,7 +299,7 @@ namespace PriroTia.Common
 
         public static bool TryConvert<TValue>(TValue value, out T result) where TValue : unmanaged
         {
-            Span<byte> span = stackalloc byte[Unsafe.SizeOf<T>()];
+            Span<byte> span = stackalloc byte[Math.Max(Unsafe.SizeOf<T>(), Unsafe.SizeOf<TValue>())];
             Unsafe.WriteUnaligned(ref span[0], value);
             result = Unsafe.ReadUnaligned<T>(in span[0]);
             return true;
@@ -316,7 +318,7 @@ namespace PriroTia.Common
             for (int i = 0; i < EnumEx<T>.Values.Length; i++)
             {
                 var testValue = EnumEx<T>.Values[i];
-                if (value == Convert.ToUInt64(testValue))
+                if (value == (Type.GetTypeCode(typeof(T)) == TypeCode.UInt64 ? Convert.ToUInt64(testValue) : unchecked((ulong)Convert.ToInt64(testValue))))
                 {
                     result = testValue;
                     return true;
