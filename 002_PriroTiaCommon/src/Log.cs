@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
@@ -27,7 +28,13 @@ namespace PriroTia.Common
 
         public static bool IncludeTimestamps { get; set; } = true;
 
-        public static int SuppressionCount { get; set; } = 0;
+        private static int _suppressionCount = 0;
+
+        public static int SuppressionCount
+        {
+            get => Volatile.Read(ref _suppressionCount);
+            set => Volatile.Write(ref _suppressionCount, value);
+        }
 
 
         /// <summary>
@@ -70,7 +77,7 @@ namespace PriroTia.Common
                     }
                     catch { }
             }
-            catch (IOException)
+            catch (Exception)
             {
                 // File logging is disabled for the whole process, whatever FileOutput is later set
                 // to.
@@ -116,8 +123,8 @@ namespace PriroTia.Common
         {
             if (suppress)
             {
-                ++SuppressionCount;
-                Debug($"An error was suppressed. Suppression count: {SuppressionCount}");
+                int count = Interlocked.Increment(ref _suppressionCount);
+                Debug($"An error was suppressed. Suppression count: {count}");
             }
             else Write(Console.Error, message, LogLevel.Error);
         }
