@@ -43,8 +43,8 @@ namespace PriroTia.Common
         }
 
         /// <summary>
-        /// Returns the marshalled byte size of the value's runtime type, with enums measured by
-        /// their underlying integer type.
+        /// Returns the marshalled byte size of the value's runtime type, with bool and char measured
+        /// by their in-memory size and enums measured by their underlying integer type.
         /// </summary>
         public static int GetUnmanagedSize(this object value)
         {
@@ -66,11 +66,16 @@ namespace PriroTia.Common
                 type = type.GetElementType();
                 // Checked, so a huge array throws OverflowException rather than wrapping to a
                 // small size.
-                return checked(Marshal.SizeOf(type) * ((Array)value).Length);
+                return checked(SizeOfType(type) * ((Array)value).Length);
             }
 
-            return Marshal.SizeOf(type);
+            return SizeOfType(type);
         }
+
+        private static int SizeOfType(Type type)
+            => type == typeof(bool) ? sizeof(bool)
+             : type == typeof(char) ? sizeof(char)
+             : Marshal.SizeOf(type);
 
         /// <summary>
         /// Reinterprets the first bytes of the value as an Int64; values shorter than 8 bytes are
