@@ -141,9 +141,13 @@ namespace PriroTia.Common
                                              // A JSON null element reads as 1, so [null, 4] gives
                                              // 1..4.
                                              reader.Read();
+                                             if (reader.TokenType == JsonToken.EndArray)
+                                                 return new QuantityRange();
                                              var min = reader.Value is null ? 1u : Convert.ToUInt32(reader.Value);
 
                                              reader.Read();
+                                             if (reader.TokenType == JsonToken.EndArray)
+                                                 return new QuantityRange(min);
                                              var max = reader.Value is null ? 1u : Convert.ToUInt32(reader.Value);
 
                                              return new QuantityRange(min, max);
@@ -153,7 +157,7 @@ namespace PriroTia.Common
                                              // Leaves the reader on the closing bracket, the last
                                              // token of this value, where Newtonsoft expects a
                                              // converter to stop.
-                                             reader.Read();
+                                             while (reader.TokenType != JsonToken.EndArray && reader.Read()) { }
                                          }
                                      })(),
 
