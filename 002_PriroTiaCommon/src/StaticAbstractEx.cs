@@ -28,7 +28,7 @@ namespace PriroTia.Common
             if (!interfaceType.IsInterface) throw new ArgumentException($"{interfaceType.Name} must be an interface.");
 
             foreach (var property in interfaceType.GetProperties())
-                if (property.GetMethod.IsAbstract && !HasProperty(property.Name, property.PropertyType))
+                if ((property.GetMethod ?? property.SetMethod).IsAbstract && !HasProperty(property.Name, property.PropertyType))
                     throw new ObjectEx.PropertyNotFoundException(typeof(TClass), property.Name);
 
             foreach (var method in interfaceType.GetMethods())
@@ -50,7 +50,7 @@ namespace PriroTia.Common
             if (!interfaceType.IsInterface) throw new ArgumentException($"{interfaceType.Name} must be an interface.");
 
             foreach (var property in interfaceType.GetProperties())
-                if (property.GetMethod.IsAbstract && !HasProperty(property.Name, property.PropertyType))
+                if ((property.GetMethod ?? property.SetMethod).IsAbstract && !HasProperty(property.Name, property.PropertyType))
                     return false;
 
             foreach (var method in interfaceType.GetMethods())
