@@ -33,7 +33,7 @@ namespace PriroTia.Common
 
             var charLocation = text.IndexOf(stopAt, StringComparison.Ordinal);
 
-            if (charLocation > 0) return text.Substring(0, charLocation);
+            if (charLocation >= 0) return text.Substring(0, charLocation);
 
             return text;
         }
@@ -44,7 +44,7 @@ namespace PriroTia.Common
 
             var charLocation = text.IndexOf(stopAt.ToString(), StringComparison.Ordinal);
 
-            if (charLocation > 0) return text.Substring(0, charLocation);
+            if (charLocation >= 0) return text.Substring(0, charLocation);
 
             return text;
         }
@@ -76,7 +76,7 @@ namespace PriroTia.Common
         {
             var stringLength = value.Length;
             char* piece = stackalloc char[chopLength];
-            var choppedValues = new string[stringLength];
+            var choppedValues = new string[(stringLength + chopLength - 1) / chopLength];
 
             for (var i = 0; i < stringLength; i += chopLength)
             {
