@@ -102,7 +102,15 @@ namespace PriroTia.Common
                 // Only the first element is inspected, and only when it is an object; arrays of
                 // primitives give no guess.
                 if (array.First is JObject first)
+                {
+                    if (typeof(T1).IsArray)
+                        return (typeof(T1), typeof(T1));
+
+                    if (typeof(T2).IsArray)
+                        return (typeof(T2), typeof(T2));
+
                     return GuessType(first);
+                }
 
                 return default;
             }
@@ -164,14 +172,14 @@ namespace PriroTia.Common
 
                 // 0.5 survives the round trip through float; 0.1 does not, so it moves on to
                 // decimal.
-                if ((float)serialized == serialized && GuessType<float>().HasValue)
-                    return (typeof(float), typeof(float));
+                if ((float)serialized == serialized && GuessType<float>() is { } floatGuess)
+                    return floatGuess;
 
-                if (decimal.TryParse(token.ToString(), out decimal original) && (double)original == serialized && GuessType<decimal>().HasValue)
-                    return (typeof(decimal), typeof(decimal));
+                if (decimal.TryParse(token.ToString(), out decimal original) && (double)original == serialized && GuessType<decimal>() is { } decimalGuess)
+                    return decimalGuess;
 
                 // Double is the fallback whether or not either type accepts it.
-                return (typeof(double), typeof(double));
+                return GuessType<double>() ?? (typeof(double), typeof(double));
             }
             /// <summary>
             /// The first integral type whose range holds the value wins. Union&lt;byte, long&gt;
@@ -209,7 +217,7 @@ namespace PriroTia.Common
                     case JTokenType.Integer:
                         // Reading as BigInteger lets values beyond the long range reach the range
                         // checks instead of overflowing during the read.
-                        return GuessType(token.ToObject<BigInteger>());
+                        return GuessType(token.ToObject<BigInteger>()) ?? GuessType<double>() ?? GuessType<decimal>();
 
                     case JTokenType.Float:
                         return DetermineFloatingPointType(token);
@@ -223,7 +231,7 @@ namespace PriroTia.Common
                     // Complex JSON standard
 
                     case JTokenType.Date:
-                        return GuessType<DateTimeOffset>();
+                        return GuessType<DateTimeOffset>() ?? GuessType<DateTime>() ?? GuessType<string>();
 
                     case JTokenType.Bytes:
                         return GuessType<byte[]>();
