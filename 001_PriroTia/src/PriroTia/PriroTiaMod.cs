@@ -69,9 +69,9 @@ namespace PriroTia
 		/// </summary>
 		public static bool changeHP(int charid, int value, bool zeroAllowed = false)
 		{
-			var _instance = Last.Battle.BattlePlugManager.instance;
+			var battleManager = Last.Battle.BattlePlugManager.instance;
 			// Check if we're in a battle
-			if (_instance.IsBattle())
+			if (battleManager.IsBattle())
 			{
 				var battleUnits = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
 				foreach (var player in battleUnits)
@@ -106,7 +106,7 @@ namespace PriroTia
 
 							Last.Battle.BattleUtility.CreateDamageView(player, value, true);
 							// Any positive heal clears KO, so this path also revives a unit.
-							_instance.BattleConditionController.InterruptRemoveCondition(player, Last.Defaine.ConditionType.KO);
+							battleManager.BattleConditionController.InterruptRemoveCondition(player, Last.Defaine.ConditionType.KO);
 							return true;
 						}
 
@@ -125,7 +125,7 @@ namespace PriroTia
 
 						if (player.BattleUnitDataInfo.Parameter.currentHP <= hpScale)
 						{
-							_instance.BattleConditionController.InterruptAddCondition(player, Last.Defaine.ConditionType.KO);
+							battleManager.BattleConditionController.InterruptAddCondition(player, Last.Defaine.ConditionType.KO);
 						}
 						return true;
 					}
@@ -135,15 +135,15 @@ namespace PriroTia
 			{
 				var member = Last.Management.UserDataManager.Instance().GetMemberData(charid);
 				var fieldMap = GameObject.FindObjectOfType<FieldMap>();
-				var fieldcontroll = fieldMap?.fieldController;
-				if (fieldcontroll == null) return false;
+				var fieldController = fieldMap?.fieldController;
+				if (fieldController == null) return false;
 
 				if (value > 0)
 				{
 					if (member.parameter.currentHP >= member.parameter.ConfirmedMaxHp()) return false;
 					if (member.parameter.currentHP + value > member.parameter.ConfirmedMaxHp()) value = member.parameter.ConfirmedMaxHp() - member.parameter.currentHP;
 
-					fieldcontroll.Last_Map_IEntityAccessor_AddHpToPartyCharacter(member.Id, value);
+					fieldController.Last_Map_IEntityAccessor_AddHpToPartyCharacter(member.Id, value);
 					return true;
 				}
 				else
@@ -157,7 +157,7 @@ namespace PriroTia
 					// 29.
 					if (member.parameter.currentHP > 1 && zeroAllowed == false && member.parameter.currentHP - value < 1) value = member.parameter.currentHP - 1;
 
-					fieldcontroll.Last_Map_IEntityAccessor_SubtractionHpToPartyCharacter(member.Id, value, zeroAllowed);
+					fieldController.Last_Map_IEntityAccessor_SubtractionHpToPartyCharacter(member.Id, value, zeroAllowed);
 					return true;
 				}
 
@@ -171,9 +171,9 @@ namespace PriroTia
 		/// </summary>
 		public static bool setHP(int charid, int value)
 		{
-			var _instance = Last.Battle.BattlePlugManager.instance;
+			var battleManager = Last.Battle.BattlePlugManager.instance;
 			// Check if we're in a battle
-			if (_instance.IsBattle())
+			if (battleManager.IsBattle())
 			{
 				var battleUnits = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
 				foreach (var player in battleUnits)
@@ -189,14 +189,14 @@ namespace PriroTia
 							Last.Battle.BattleUtility.CreateDamageView(player, value, true);
 							if (player.BattleUnitDataInfo.GetConditionType().Contains(Last.Defaine.ConditionType.KO))
 							{
-								_instance.BattleConditionController.InterruptRemoveCondition(player, Last.Defaine.ConditionType.KO);
+								battleManager.BattleConditionController.InterruptRemoveCondition(player, Last.Defaine.ConditionType.KO);
 							}
 						}
 						else
 						{
 							Last.Battle.BattleUtility.CreateDamageView(player, (player.BattleUnitDataInfo.Parameter.currentHP - 1), false);
 
-							_instance.BattleConditionController.InterruptAddCondition(player, Last.Defaine.ConditionType.KO);
+							battleManager.BattleConditionController.InterruptAddCondition(player, Last.Defaine.ConditionType.KO);
 						}
 
 						// HP is written after the popup, which still reads the old HP.
@@ -213,12 +213,12 @@ namespace PriroTia
 				if (member.parameter.currentHP == value) return false;
 
 				var fieldMap = GameObject.FindObjectOfType<FieldMap>();
-				var fieldcontroll = fieldMap.fieldController;
+				var fieldController = fieldMap.fieldController;
 				// Out of battle the accessors can only add or subtract, so HP is first driven to 0
 				// (zero allowed) and then raised by value. Reversing the order would land on the
 				// wrong total.
-				fieldcontroll.Last_Map_IEntityAccessor_SubtractionHpToPartyCharacter(member.Id, 999999, true);
-				fieldcontroll.Last_Map_IEntityAccessor_AddHpToPartyCharacter(member.Id, value);
+				fieldController.Last_Map_IEntityAccessor_SubtractionHpToPartyCharacter(member.Id, 999999, true);
+				fieldController.Last_Map_IEntityAccessor_AddHpToPartyCharacter(member.Id, value);
 
 				return true;
 			}
@@ -231,24 +231,24 @@ namespace PriroTia
 		/// </summary>
 		public static bool KOcheck(int charid)
 		{
-			var TheBool = false;
-			var _instance = Last.Battle.BattlePlugManager.instance;
-			if (!_instance.IsBattle())
+			var isDown = false;
+			var battleManager = Last.Battle.BattlePlugManager.instance;
+			if (!battleManager.IsBattle())
 			{
 				var member = Last.Management.UserDataManager.Instance().GetMemberData(charid);
-				var myList = member.parameter.CurrentConditionList;
-				if (myList.Count > 0)
+				var conditions = member.parameter.CurrentConditionList;
+				if (conditions.Count > 0)
 				{
-					var MyEnumerator = myList.GetEnumerator();
+					var conditionEnumerator = conditions.GetEnumerator();
 
-					while (MyEnumerator.MoveNext())
+					while (conditionEnumerator.MoveNext())
 					{
 
-						var MyCondition = MyEnumerator.Current;
+						var condition = conditionEnumerator.Current;
 
-						if (MyCondition.ConditionType == (int)Last.Defaine.ConditionType.KO || MyCondition.ConditionType == (int)Last.Defaine.ConditionType.Dead || MyCondition.ConditionType == (int)Last.Defaine.ConditionType.Stone)
+						if (condition.ConditionType == (int)Last.Defaine.ConditionType.KO || condition.ConditionType == (int)Last.Defaine.ConditionType.Dead || condition.ConditionType == (int)Last.Defaine.ConditionType.Stone)
 						{
-							if (member.parameter.currentHP <= 0) TheBool = true;
+							if (member.parameter.currentHP <= 0) isDown = true;
 						}
 					}
 				}
@@ -263,11 +263,11 @@ namespace PriroTia
 					{
 						var info = player.BattleUnitDataInfo;
 						var ailmentsList = info.GetConditionType();
-						if (ailmentsList.Contains(Last.Defaine.ConditionType.Dead)) TheBool = true;
+						if (ailmentsList.Contains(Last.Defaine.ConditionType.Dead)) isDown = true;
 					}
 				}
 			}
-			return TheBool;
+			return isDown;
 		}
 
 		/// <summary>
@@ -277,23 +277,23 @@ namespace PriroTia
 		public static bool Statuscheck(int charid, int condition)
 		{
 			var member = Last.Management.UserDataManager.Instance().GetMemberData(charid);
-			var myList = member.parameter.ConfirmedConditionList();
-			var MyBool = false;
-			if (myList.Count > 0)
+			var conditions = member.parameter.ConfirmedConditionList();
+			var hasCondition = false;
+			if (conditions.Count > 0)
 			{
-				var MyEnumerator = myList.GetEnumerator();
+				var conditionEnumerator = conditions.GetEnumerator();
 
-				while (MyEnumerator.MoveNext())
+				while (conditionEnumerator.MoveNext())
 				{
 
-					var MyCondition = MyEnumerator.Current;
-					if (MyCondition.ConditionType == condition)
+					var currentCondition = conditionEnumerator.Current;
+					if (currentCondition.ConditionType == condition)
 					{
-						MyBool = true;
+						hasCondition = true;
 					}
 				}
 			}
-			return MyBool;
+			return hasCondition;
 		}
 
 		/// <summary>
@@ -302,11 +302,11 @@ namespace PriroTia
 		/// </summary>
 		public static bool BattleSubstateCheck()
 		{
-			var _instance = Last.Battle.BattlePlugManager.instance;
-			if (_instance.IsBattle())
+			var battleManager = Last.Battle.BattlePlugManager.instance;
+			if (battleManager.IsBattle())
 			{
-				var battleCon = GameObject.FindObjectOfType<Last.Battle.BattleController>();
-				if (battleCon.stateMachine.Current != Last.Battle.BattleController.BattleState.BattleCommand)
+				var battleController = GameObject.FindObjectOfType<Last.Battle.BattleController>();
+				if (battleController.stateMachine.Current != Last.Battle.BattleController.BattleState.BattleCommand)
 				{
 					return false;
 				}
