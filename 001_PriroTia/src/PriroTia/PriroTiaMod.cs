@@ -595,72 +595,72 @@ namespace PriroTia
 		/// These reflection helpers look up non-public instance fields by name on the runtime type.
 		/// A name that is not found leaves a null FieldInfo, and the call throws.
 		/// </summary>
-		public static void setProperty(object a, string prop, object val)
+		public static void setProperty(object target, string fieldName, object val)
 		{
-			FieldInfo fieldInfo = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo fieldInfo = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
 			// Use the SetValue method to set the private field value
-			fieldInfo.SetValue(a, val);
+			fieldInfo.SetValue(target, val);
 
 		}
 
-		public static object getProperty(object a, string prop)
+		public static object getProperty(object target, string fieldName)
 		{
-			FieldInfo fieldInfo = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-			return fieldInfo.GetValue(a);
+			FieldInfo fieldInfo = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+			return fieldInfo.GetValue(target);
 		}
 
-		public static void setSubProperty(object a, string prop, string prop2, object val)
+		public static void setSubProperty(object target, string fieldName, string nestedFieldName, object val)
 		{
-			FieldInfo fieldInfo = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-			object sub = fieldInfo.GetValue(a);
+			FieldInfo fieldInfo = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+			object sub = fieldInfo.GetValue(target);
 
-			FieldInfo subInfo = sub.GetType().GetField(prop2, BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo subInfo = sub.GetType().GetField(nestedFieldName, BindingFlags.NonPublic | BindingFlags.Instance);
 
 			subInfo.SetValue(sub, val);
 		}
 
-		public static void callSubFunc(object a, string prop, string func, object val)
+		public static void callSubFunc(object target, string fieldName, string methodName, object val)
 		{
 			// A single argument is wrapped in a one-element array for the overload below.
-			callSubFunc(a, prop, func, [val]);
+			callSubFunc(target, fieldName, methodName, [val]);
 		}
 
-		public static void callSubFunc(object a, string prop, string func, object[] vals)
+		public static void callSubFunc(object target, string fieldName, string methodName, object[] args)
 
 		{
-			FieldInfo fieldInfo = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-			object sub = fieldInfo.GetValue(a);
+			FieldInfo fieldInfo = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+			object sub = fieldInfo.GetValue(target);
 
 			// Unlike callFunc, this method lookup also matches public methods.
-			MethodInfo subinfo = sub.GetType().GetMethod(func, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
+			MethodInfo subinfo = sub.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
 
-			subinfo.Invoke(sub, vals);
+			subinfo.Invoke(sub, args);
 		}
 
-		public static void callFunc(object a, string func, object val)
+		public static void callFunc(object target, string methodName, object val)
 		{
-			callFunc(a, func, [val]);
+			callFunc(target, methodName, [val]);
 		}
 
-		public static void callFunc(object a, string func, object[] vals)
+		public static void callFunc(object target, string methodName, object[] args)
 
 		{
-			MethodInfo subinfo = a.GetType().GetMethod(func, BindingFlags.NonPublic | BindingFlags.Instance);
+			MethodInfo subinfo = target.GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance);
 
-			subinfo.Invoke(a, vals);
+			subinfo.Invoke(target, args);
 		}
 
-		public static object callAndReturnFunc(object a, string func, object val)
+		public static object callAndReturnFunc(object target, string methodName, object val)
 		{
-			return callAndReturnFunc(a, func, [val]);
+			return callAndReturnFunc(target, methodName, [val]);
 		}
 
-		public static object callAndReturnFunc(object a, string func, object[] vals)
+		public static object callAndReturnFunc(object target, string methodName, object[] args)
 
 		{
-			MethodInfo subinfo = a.GetType().GetMethod(func, BindingFlags.NonPublic | BindingFlags.Instance);
+			MethodInfo subinfo = target.GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance);
 
-			return subinfo.Invoke(a, vals);
+			return subinfo.Invoke(target, args);
 		}
 
 	}
