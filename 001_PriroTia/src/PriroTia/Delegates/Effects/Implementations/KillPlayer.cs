@@ -58,16 +58,16 @@ namespace PriroTia.Delegates.Effects.Implementations
                         {
                             // Battle units are matched to party slots through corpsIndex.
                             Il2CppReferenceArray<BattlePlayerData> playerUnits = BattlePlugManager.instance.GetPlayerUnits();
-                            foreach (BattlePlayerData bedback in playerUnits)
+                            foreach (BattlePlayerData battleUnit in playerUnits)
                             {
-                                OwnedCharacterData playerUnit2 = bedback.GetOwnedCharacterData();
-                                if (bedback.corpsIndex == index)
+                                OwnedCharacterData ownedCharacter = battleUnit.GetOwnedCharacterData();
+                                if (battleUnit.corpsIndex == index)
                                 {
                                     // HP is set to 0 and the HP0 condition is added. The 9999 only
                                     // sets the number shown.
-                                    bedback.BattleUnitDataInfo.Parameter.currentHP = 0;
-                                    plugManager.BattleConditionController.InterruptAddCondition(bedback, Last.Defaine.ConditionType.HP0);
-                                    BattleUtility.CreateDamageView(bedback, 9999, isHPRecovery: false);
+                                    battleUnit.BattleUnitDataInfo.Parameter.currentHP = 0;
+                                    plugManager.BattleConditionController.InterruptAddCondition(battleUnit, Last.Defaine.ConditionType.HP0);
+                                    BattleUtility.CreateDamageView(battleUnit, 9999, isHPRecovery: false);
                                 }
                             }
                         }
@@ -101,15 +101,15 @@ namespace PriroTia.Delegates.Effects.Implementations
                                 if (plugManager.IsBattle())
                                 {
                                     Il2CppReferenceArray<BattlePlayerData> playerUnits = BattlePlugManager.instance.GetPlayerUnits();
-                                    foreach (BattlePlayerData bedback in playerUnits)
+                                    foreach (BattlePlayerData battleUnit in playerUnits)
                                     {
-                                        OwnedCharacterData playerUnit2 = bedback.GetOwnedCharacterData();
-                                        if (bedback.corpsIndex == characterOrder[index])
+                                        OwnedCharacterData ownedCharacter = battleUnit.GetOwnedCharacterData();
+                                        if (battleUnit.corpsIndex == characterOrder[index])
                                         {
-                                            bedback.BattleUnitDataInfo.Parameter.currentHP = 0;
-                                            plugManager.BattleConditionController.InterruptAddCondition(bedback, Last.Defaine.ConditionType.HP0);
-                                            BattleUtility.CreateDamageView(bedback, 9999, isHPRecovery: false);
-                                            PriroTiaMod._msgs.Enqueue(request.viewer + " killed " + playerUnit2.Name);
+                                            battleUnit.BattleUnitDataInfo.Parameter.currentHP = 0;
+                                            plugManager.BattleConditionController.InterruptAddCondition(battleUnit, Last.Defaine.ConditionType.HP0);
+                                            BattleUtility.CreateDamageView(battleUnit, 9999, isHPRecovery: false);
+                                            PriroTiaMod._msgs.Enqueue(request.viewer + " killed " + ownedCharacter.Name);
                                         }
                                     }
                                 }
@@ -156,15 +156,15 @@ namespace PriroTia.Delegates.Effects.Implementations
                 else
                 {
                     // "killplayer_3" gives slot index 2.
-                    int? charIndex = Int32.Parse(request.code.Split('_')[1]) - 1;
+                    int charIndex = Int32.Parse(request.code.Split('_')[1]) - 1;
 
-                    OwnedCharacterData playerUnit = UserDataManager.Instance().GetMemberData((int)charIndex);
+                    OwnedCharacterData playerUnit = UserDataManager.Instance().GetMemberData(charIndex);
                     // An empty slot or a member who is already KO'd is retried rather than failed.
                     if (playerUnit == null)
                     {
                         return EffectResponse.Retry(request.ID);
                     }
-                    bool isKo = PriroTiaMod.KOcheck((int)charIndex);
+                    bool isKo = PriroTiaMod.KOcheck(charIndex);
 
                     if (isKo)
                     {
@@ -176,14 +176,14 @@ namespace PriroTia.Delegates.Effects.Implementations
                     if(plugManager.IsBattle())
                     {
                         Il2CppReferenceArray<BattlePlayerData> playerUnits = BattlePlugManager.instance.GetPlayerUnits();
-                        foreach (BattlePlayerData bedback in playerUnits)
+                        foreach (BattlePlayerData battleUnit in playerUnits)
                         {
-                            OwnedCharacterData playerUnit2 = bedback.GetOwnedCharacterData();
-                            if (bedback.corpsIndex == (int)charIndex)
+                            OwnedCharacterData ownedCharacter = battleUnit.GetOwnedCharacterData();
+                            if (battleUnit.corpsIndex == charIndex)
                             {
-                                bedback.BattleUnitDataInfo.Parameter.currentHP = 0;
-                                plugManager.BattleConditionController.InterruptAddCondition(bedback, Last.Defaine.ConditionType.HP0);
-                                BattleUtility.CreateDamageView(bedback, 9999, isHPRecovery: false);
+                                battleUnit.BattleUnitDataInfo.Parameter.currentHP = 0;
+                                plugManager.BattleConditionController.InterruptAddCondition(battleUnit, Last.Defaine.ConditionType.HP0);
+                                BattleUtility.CreateDamageView(battleUnit, 9999, isHPRecovery: false);
                                 PriroTiaMod._msgs.Enqueue(request.viewer + " killed " + playerUnit.Name);
                             }
                         }
@@ -205,7 +205,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                             return EffectResponse.Retry(request.ID);
                         }
 
-                        PriroTiaMod.changeHP((int)charIndex, -99999, true);
+                        PriroTiaMod.changeHP(charIndex, -99999, true);
                         FieldMap field = UnityEngine.Object.FindObjectOfType<FieldMap>();
                         FieldController fieldController = field?.fieldController;
                         if (fieldController == null) return EffectResponse.Retry(request.ID);
