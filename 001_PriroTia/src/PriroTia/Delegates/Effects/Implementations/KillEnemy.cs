@@ -36,23 +36,23 @@ namespace PriroTia.Delegates.Effects.Implementations
                     return EffectResponse.Retry(request.ID);
                 }
 
-                bool didStuff = false;
+                bool anyAffected = false;
 
                 if (request.code.Split('_')[1] == "all")
                 {
                     Il2CppReferenceArray<BattleEnemyData> enemyUnits = plugManager.GetEnemyUnits();
                     if (enemyUnits.Length > 0)
                     {
-                        foreach (BattleEnemyData bedback in enemyUnits)
+                        foreach (BattleEnemyData enemy in enemyUnits)
                         {
                             // 99999 is subtracted from currentHP and shown as the damage number,
                             // instead of HP being set to zero.
-                            int num = 99999;
-                            Il2CppSystem.Collections.Generic.List<Condition> bedbackconditions = bedback.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
+                            int overkillDamage = 99999;
+                            Il2CppSystem.Collections.Generic.List<Condition> enemyConditions = enemy.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
                             bool dead = false;
-                            if (bedbackconditions.Count > 0)
+                            if (enemyConditions.Count > 0)
                             {
-                                foreach (Condition cond in bedbackconditions)
+                                foreach (Condition cond in enemyConditions)
                                 {
                                     // Units with condition type 5 count as dead and are skipped,
                                     // so the hit only lands on a living enemy.
@@ -64,9 +64,9 @@ namespace PriroTia.Delegates.Effects.Implementations
                             }
                             if (!dead)
                             {
-                                bedback.BattleUnitDataInfo.Parameter.currentHP -= num;
-                                didStuff = true;
-                                BattleUtility.CreateDamageView(bedback, num, isHPRecovery: false);
+                                enemy.BattleUnitDataInfo.Parameter.currentHP -= overkillDamage;
+                                anyAffected = true;
+                                BattleUtility.CreateDamageView(enemy, overkillDamage, isHPRecovery: false);
                             }
 
                         }
@@ -83,17 +83,17 @@ namespace PriroTia.Delegates.Effects.Implementations
                         List<int> enemyOrders = Enumerable.Range(0, enemyUnits.Length).OrderBy(_ => PriroTiaMod.rnd.Next()).ToList();
                         for (int i = 0; i < enemyOrders.Count; i++)
                         {
-                            BattleEnemyData bedback = enemyUnits[enemyOrders[i]];
+                            BattleEnemyData enemy = enemyUnits[enemyOrders[i]];
                             // After the first living enemy is hit, the rest of the loop does
                             // nothing.
-                            if (!didStuff)
+                            if (!anyAffected)
                             {
-                                int num = 99999;
-                                Il2CppSystem.Collections.Generic.List<Condition> bedbackconditions = bedback.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
+                                int overkillDamage = 99999;
+                                Il2CppSystem.Collections.Generic.List<Condition> enemyConditions = enemy.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
                                 bool dead = false;
-                                if (bedbackconditions.Count > 0)
+                                if (enemyConditions.Count > 0)
                                 {
-                                    foreach (Condition cond in bedbackconditions)
+                                    foreach (Condition cond in enemyConditions)
                                     {
                                         if (cond.ConditionType == 5)
                                         {
@@ -103,9 +103,9 @@ namespace PriroTia.Delegates.Effects.Implementations
                                 }
                                 if (!dead)
                                 {
-                                    bedback.BattleUnitDataInfo.Parameter.currentHP -= num;
-                                    didStuff = true;
-                                    BattleUtility.CreateDamageView(bedback, num, isHPRecovery: false);
+                                    enemy.BattleUnitDataInfo.Parameter.currentHP -= overkillDamage;
+                                    anyAffected = true;
+                                    BattleUtility.CreateDamageView(enemy, overkillDamage, isHPRecovery: false);
                                 }
                             }
                         }
@@ -114,7 +114,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // If no enemy is alive or the suffix is not recognised, the result is a retry
                 // rather than a success.
-                if (!didStuff)
+                if (!anyAffected)
                 {
                     return EffectResponse.Retry(request.ID);
                 }
