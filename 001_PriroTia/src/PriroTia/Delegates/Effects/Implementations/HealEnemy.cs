@@ -38,28 +38,28 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // This stays false if no enemy was healed, and the request is then retried instead
                 // of reported as a success.
-                bool didStuff = false;
+                bool anyAffected = false;
 
                 if (request.code.Split('_')[1] == "all")
                 {
                     Il2CppReferenceArray<BattleEnemyData> enemyUnits = plugManager.GetEnemyUnits();
                     if (enemyUnits.Length > 0)
                     {
-                        foreach (BattleEnemyData bedback in enemyUnits)
+                        foreach (BattleEnemyData enemy in enemyUnits)
                         {
                             // Enemies heal their full max HP up to 800 and half of it above that.
                             // Max HP 600 heals 600, 800 heals 800, and 2000 heals 1000.
-                            int num = bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp();
-                            if(bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() > 800)
+                            int healAmount = enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp();
+                            if(enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() > 800)
                             {
-                                num = bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() / 2;
+                                healAmount = enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() / 2;
                             }
                             
-                            Il2CppSystem.Collections.Generic.List<Condition> bedbackconditions = bedback.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
+                            Il2CppSystem.Collections.Generic.List<Condition> enemyConditions = enemy.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
                             bool dead = false;
-                            if (bedbackconditions.Count > 0)
+                            if (enemyConditions.Count > 0)
                             {
-                                foreach (Condition cond in bedbackconditions)
+                                foreach (Condition cond in enemyConditions)
                                 {
                                     // A unit carrying condition type 5 is treated as dead and is
                                     // not healed.
@@ -71,9 +71,9 @@ namespace PriroTia.Delegates.Effects.Implementations
                             }
                             if (!dead)
                             {
-                                bedback.BattleUnitDataInfo.Parameter.currentHP += num;
-                                didStuff = true;
-                                BattleUtility.CreateDamageView(bedback, num, isHPRecovery: true);
+                                enemy.BattleUnitDataInfo.Parameter.currentHP += healAmount;
+                                anyAffected = true;
+                                BattleUtility.CreateDamageView(enemy, healAmount, isHPRecovery: true);
                             }
 
                         }
@@ -90,21 +90,21 @@ namespace PriroTia.Delegates.Effects.Implementations
                         List<int> enemyOrders = Enumerable.Range(0, enemyUnits.Length).OrderBy(_ => PriroTiaMod.rnd.Next()).ToList();
                         for (int i = 0; i < enemyOrders.Count; i++)
                         {
-                            BattleEnemyData bedback = enemyUnits[enemyOrders[i]];
+                            BattleEnemyData enemy = enemyUnits[enemyOrders[i]];
                             // Dead enemies are passed over until one living enemy is healed. After
                             // that, the remaining shuffled entries do nothing.
-                            if (!didStuff)
+                            if (!anyAffected)
                             {
-                                int num = bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp();
-                                if (bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() > 800)
+                                int healAmount = enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp();
+                                if (enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() > 800)
                                 {
-                                    num = bedback.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() / 2;
+                                    healAmount = enemy.BattleUnitDataInfo.Parameter.ConfirmedMaxHp() / 2;
                                 }
-                                Il2CppSystem.Collections.Generic.List<Condition> bedbackconditions = bedback.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
+                                Il2CppSystem.Collections.Generic.List<Condition> enemyConditions = enemy.BattleUnitDataInfo.Parameter.ConfirmedConditionList();
                                 bool dead = false;
-                                if (bedbackconditions.Count > 0)
+                                if (enemyConditions.Count > 0)
                                 {
-                                    foreach (Condition cond in bedbackconditions)
+                                    foreach (Condition cond in enemyConditions)
                                     {
                                         if (cond.ConditionType == 5)
                                         {
@@ -114,18 +114,18 @@ namespace PriroTia.Delegates.Effects.Implementations
                                 }
                                 if (!dead)
                                 {
-                                    bedback.BattleUnitDataInfo.Parameter.currentHP += num;
-                                    didStuff = true;
-                                    BattleUtility.CreateDamageView(bedback, num, isHPRecovery: true);
+                                    enemy.BattleUnitDataInfo.Parameter.currentHP += healAmount;
+                                    anyAffected = true;
+                                    BattleUtility.CreateDamageView(enemy, healAmount, isHPRecovery: true);
                                 }
                             }
                         }
                     }
                 }
 
-                // If every enemy is dead or the suffix is not recognised, didStuff stays false and
+                // If every enemy is dead or the suffix is not recognised, anyAffected stays false and
                 // the result is a retry.
-                if (!didStuff)
+                if (!anyAffected)
                 {
                     return EffectResponse.Retry(request.ID);
                 }
