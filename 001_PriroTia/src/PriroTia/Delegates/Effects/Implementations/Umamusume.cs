@@ -23,7 +23,6 @@ public class StatusRemoveAll : Effect
         {
             BattlePlugManager bpm = BattlePlugManager.instance;
             bool actionTaken = false;
-            ConditionType phCondition = ConditionType.POISON;
             ConditionType[] conditionList = { ConditionType.POISON, ConditionType.BURN, ConditionType.SHORT_UNIT_IM_HEAL,
                                               ConditionType.SLEEP, ConditionType.STRIKE_BACK, ConditionType.NORMALITY_COUNT,
                                               ConditionType.COUNTDOWN_GAUGE_00, ConditionType.DRAIN};
@@ -42,25 +41,25 @@ public class StatusRemoveAll : Effect
             {
                 // Party slots are 0 to 3. Empty slots (null member) and members for whom KOcheck
                 // is true are skipped.
-                for (int character = 0; character < 4; character++)
+                for (int slot = 0; slot < 4; slot++)
                 {
-                    OwnedCharacterData horse = UserDataManager.Instance().GetMemberData(character);
+                    OwnedCharacterData member = UserDataManager.Instance().GetMemberData(slot);
 
-                    if (horse == null) continue;
+                    if (member == null) continue;
 
-                    bool kocheck = PriroTiaMod.KOcheck(character);
+                    bool isDown = PriroTiaMod.KOcheck(slot);
 
-                    if (kocheck == false)
+                    if (isDown == false)
                     {
                         if (bpm.IsBattle())
                         {
                             Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<BattlePlayerData> battleChars = BattlePlugManager.instance.GetPlayerUnits();
                             foreach (var item in battleChars)
                             {
-                                OwnedCharacterData name = item.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = item.GetOwnedCharacterData();
                                 // Battle units are matched to the slot by corpsIndex. Only
                                 // conditions the unit currently has are removed.
-                                if (item.corpsIndex == character)
+                                if (item.corpsIndex == slot)
                                 {
                                     foreach (var condition in conditionList)
                                     {
@@ -79,7 +78,7 @@ public class StatusRemoveAll : Effect
                             // member counts as an action even if it had no condition.
                             foreach (int condition in intConditionList)
                             {
-                                Character.RemoveCondition(horse.Id, condition, null);
+                                Character.RemoveCondition(member.Id, condition, null);
                                 actionTaken = true;
                             }
                         }
@@ -97,17 +96,17 @@ public class StatusRemoveAll : Effect
                 int[] intList = { 0, 1, 2, 3 };
                 // Random sort keys shuffle slots 0 to 3, so the target is the first non-null,
                 // non-KO member in that order.
-                List<int> randList = intList.OrderBy(x => PriroTiaMod.rnd.Next()).ToList();
+                List<int> shuffledSlots = intList.OrderBy(x => PriroTiaMod.rnd.Next()).ToList();
 
-                for (int character = 0; character < 4; character++)
+                for (int slot = 0; slot < 4; slot++)
                 {
-                    OwnedCharacterData horse = UserDataManager.Instance().GetMemberData(randList[character]);
+                    OwnedCharacterData member = UserDataManager.Instance().GetMemberData(shuffledSlots[slot]);
 
-                    if (horse == null) continue;
+                    if (member == null) continue;
 
-                    bool kocheck = PriroTiaMod.KOcheck(randList[character]);
+                    bool isDown = PriroTiaMod.KOcheck(shuffledSlots[slot]);
 
-                    if (kocheck == false)
+                    if (isDown == false)
                     {
                         // Once one member has been acted on, the remaining shuffled members are
                         // passed over.
@@ -118,8 +117,8 @@ public class StatusRemoveAll : Effect
                                 Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<BattlePlayerData> battleChars = BattlePlugManager.instance.GetPlayerUnits();
                                 foreach (var item in battleChars)
                                 {
-                                    var name = item.GetOwnedCharacterData();
-                                    if (item.corpsIndex == randList[character])
+                                    var memberData = item.GetOwnedCharacterData();
+                                    if (item.corpsIndex == shuffledSlots[slot])
                                     {
                                         foreach (var condition in conditionList)
                                         {
@@ -133,7 +132,7 @@ public class StatusRemoveAll : Effect
                                             }
                                         }
                                         if (actionTaken)
-                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {name.Name}'s statuses");
+                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {memberData.Name}'s statuses");
                                     }
                                 }
                             }
@@ -141,10 +140,10 @@ public class StatusRemoveAll : Effect
                             {
                                 foreach (int condition in intConditionList)
                                 {
-                                    Character.RemoveCondition(horse.Id, condition, null);
+                                    Character.RemoveCondition(member.Id, condition, null);
                                     actionTaken = true;
                                 }
-                                PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {horse.Name}'s statuses");
+                                PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {member.Name}'s statuses");
                             }
                             
 
@@ -190,7 +189,7 @@ public class StatusRemovePoison : Effect
         {
             BattlePlugManager bpm = BattlePlugManager.instance;
             bool actionTaken = false;
-            ConditionType phCondition = ConditionType.POISON;
+            ConditionType poisonCondition = ConditionType.POISON;
 
             if (!PriroTiaMod.BattleSubstateCheck())
             {
@@ -199,27 +198,27 @@ public class StatusRemovePoison : Effect
 
             if (request.code.Split('_')[1] == "all")
             {
-                for (int character = 0; character < 4; character++)
+                for (int slot = 0; slot < 4; slot++)
                 {
-                    OwnedCharacterData horse = UserDataManager.Instance().GetMemberData(character);
+                    OwnedCharacterData member = UserDataManager.Instance().GetMemberData(slot);
 
-                    if (horse == null) continue;
+                    if (member == null) continue;
 
-                    bool kocheck = PriroTiaMod.KOcheck(character);
+                    bool isDown = PriroTiaMod.KOcheck(slot);
 
-                    if (kocheck == false)
+                    if (isDown == false)
                     {
                         if (bpm.IsBattle())
                         {
                             Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<BattlePlayerData> battleChars = BattlePlugManager.instance.GetPlayerUnits();
                             foreach (var item in battleChars)
                             {
-                                var name = item.GetOwnedCharacterData();
-                                if (item.corpsIndex == character)
+                                var memberData = item.GetOwnedCharacterData();
+                                if (item.corpsIndex == slot)
                                 {
-                                    if (item.BattleUnitDataInfo.GetConditionType().Contains(phCondition))
+                                    if (item.BattleUnitDataInfo.GetConditionType().Contains(poisonCondition))
                                     {
-                                        bpm.BattleConditionController.InterruptRemoveCondition(item, phCondition);
+                                        bpm.BattleConditionController.InterruptRemoveCondition(item, poisonCondition);
                                         actionTaken = true;
                                     }
                                 }
@@ -229,7 +228,7 @@ public class StatusRemovePoison : Effect
                         {
                             // Outside battle the removal runs without a check and counts as an
                             // action for each eligible member.
-                            Character.RemoveCondition(horse.Id, 10, null);
+                            Character.RemoveCondition(member.Id, 10, null);
                             actionTaken = true;
                         }
                     }
@@ -242,17 +241,17 @@ public class StatusRemovePoison : Effect
             {
 
                 int[] intList = { 0, 1, 2, 3 };
-                List<int> randList = intList.OrderBy(x => PriroTiaMod.rnd.Next()).ToList();
+                List<int> shuffledSlots = intList.OrderBy(x => PriroTiaMod.rnd.Next()).ToList();
 
-                for (int character = 0; character < 4; character++)
+                for (int slot = 0; slot < 4; slot++)
                 {
-                    OwnedCharacterData horse = UserDataManager.Instance().GetMemberData(randList[character]);
+                    OwnedCharacterData member = UserDataManager.Instance().GetMemberData(shuffledSlots[slot]);
 
-                    if (horse == null) continue;
+                    if (member == null) continue;
 
-                    bool kocheck = PriroTiaMod.KOcheck(randList[character]);
+                    bool isDown = PriroTiaMod.KOcheck(shuffledSlots[slot]);
 
-                    if (kocheck == false)
+                    if (isDown == false)
                     {
                         if (!actionTaken)
                         {
@@ -261,25 +260,25 @@ public class StatusRemovePoison : Effect
                                 Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<BattlePlayerData> battleChars = BattlePlugManager.instance.GetPlayerUnits();
                                 foreach (var item in battleChars)
                                 {
-                                    var name = item.GetOwnedCharacterData();
-                                    if (item.corpsIndex == randList[character])
+                                    var memberData = item.GetOwnedCharacterData();
+                                    if (item.corpsIndex == shuffledSlots[slot])
                                     {
                                         // In battle the random pick counts only if the member has
                                         // poison; otherwise the next shuffled member is tried.
-                                        if (item.BattleUnitDataInfo.GetConditionType().Contains(phCondition))
+                                        if (item.BattleUnitDataInfo.GetConditionType().Contains(poisonCondition))
                                         {
-                                            bpm.BattleConditionController.InterruptRemoveCondition(item, phCondition);
+                                            bpm.BattleConditionController.InterruptRemoveCondition(item, poisonCondition);
                                             actionTaken = true;
-                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {name.Name}'s poison");
+                                            PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {memberData.Name}'s poison");
                                         }
                                     }
                                 }
                             }
                             else
                             {
-                                Character.RemoveCondition(horse.Id, 10, null);
+                                Character.RemoveCondition(member.Id, 10, null);
                                 actionTaken = true;
-                                PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {horse.Name}'s poison");
+                                PriroTiaMod._msgs.Enqueue($"{request.viewer} removed {member.Name}'s poison");
                             }
                         }
 
