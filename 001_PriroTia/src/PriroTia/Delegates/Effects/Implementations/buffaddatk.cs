@@ -77,7 +77,7 @@ public class BuffAddAtk : Effect
                         Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                         foreach (BattlePlayerData bpd in units)
                         {
-                            OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                            OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                             // Only the battle unit whose corpsIndex equals the party slot is
                             // changed.
@@ -105,10 +105,10 @@ public class BuffAddAtk : Effect
             else if (request.code.Split('_')[1] == "random")
             {
 
-                int[] Array = { 0, 1, 2, 3 };
+                int[] slots = { 0, 1, 2, 3 };
                 // Each slot gets a random sort key, which gives a shuffled order such as 2, 0, 3,
                 // 1.
-                List<int> randomTeam = Enumerable.ToList(Array.OrderBy(x => PriroTiaMod.rnd
+                List<int> randomTeam = Enumerable.ToList(slots.OrderBy(x => PriroTiaMod.rnd
                     .Next()));
 
                 for (int i = 0; i < 4; i++)
@@ -133,7 +133,7 @@ public class BuffAddAtk : Effect
                             Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                             foreach (BattlePlayerData bpd in units)
                             {
-                                OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                                 if (bpd.corpsIndex == randomTeam[i])
                                 {
@@ -149,7 +149,7 @@ public class BuffAddAtk : Effect
                                     }
                                     if (success)
                                         PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                            $"{ocd.Name}'s attack");
+                                            $"{memberData.Name}'s attack");
                                 }
                             }
                         }
