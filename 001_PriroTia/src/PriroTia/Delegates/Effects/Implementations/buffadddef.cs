@@ -79,7 +79,7 @@ public class BuffAddDef : Effect
                         Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                         foreach (BattlePlayerData bpd in units)
                         {
-                            OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                            OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                             // Matches the battle unit to the party slot by corpsIndex.
                             if (bpd.corpsIndex == i)
@@ -106,9 +106,9 @@ public class BuffAddDef : Effect
             }
             else if (request.code.Split('_')[1] == "random")
             {
-                int[] Array = { 0, 1, 2, 3 };
+                int[] slots = { 0, 1, 2, 3 };
                 // Random sort keys shuffle the slots. Example: 3, 1, 0, 2 tries slot 3 first.
-                List<int> randomTeam = Enumerable.ToList(Array.OrderBy(x => PriroTiaMod.rnd
+                List<int> randomTeam = Enumerable.ToList(slots.OrderBy(x => PriroTiaMod.rnd
                     .Next()));
 
                 for (int i = 0; i < 4; i++)
@@ -133,7 +133,7 @@ public class BuffAddDef : Effect
                             Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                             foreach (BattlePlayerData bpd in units)
                             {
-                                OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                                 if (bpd.corpsIndex == randomTeam[i])
                                 {
@@ -148,7 +148,7 @@ public class BuffAddDef : Effect
                                     }
                                     if (success)
                                         PriroTiaMod._msgs.Enqueue($"{request.viewer} buffed " +
-                                            $"{ocd.Name}'s defense");
+                                            $"{memberData.Name}'s defense");
                                 }
                             }
                         }
