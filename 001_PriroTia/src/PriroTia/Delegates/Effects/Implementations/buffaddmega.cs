@@ -83,7 +83,7 @@ public class BuffAddMega : Effect
                         Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                         foreach (BattlePlayerData bpd in units)
                         {
-                            OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                            OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                             // corpsIndex ties the battle unit to party slot i.
                             if (bpd.corpsIndex == i)
@@ -111,9 +111,9 @@ public class BuffAddMega : Effect
             }
             else if (request.code.Split('_')[1] == "random")
             {
-                int[] Array = { 0, 1, 2, 3 };
+                int[] slots = { 0, 1, 2, 3 };
                 // Sorting on random keys shuffles the four slots, for example into 1, 3, 0, 2.
-                List<int> randomTeam = Enumerable.ToList(Array.OrderBy(x => PriroTiaMod.rnd
+                List<int> randomTeam = Enumerable.ToList(slots.OrderBy(x => PriroTiaMod.rnd
                     .Next()));
 
                 for (int i = 0; i < 4; i++)
@@ -138,7 +138,7 @@ public class BuffAddMega : Effect
                             Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                             foreach (BattlePlayerData bpd in units)
                             {
-                                OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
                                 
                                 if (bpd.corpsIndex == randomTeam[i])
                                 {
@@ -156,7 +156,7 @@ public class BuffAddMega : Effect
                                     // processed, only when at least one was added.
                                     if (success)
                                         PriroTiaMod._msgs.Enqueue(
-                                                $"{request.viewer} gave {ocd.Name} a mega buff");
+                                                $"{request.viewer} gave {memberData.Name} a mega buff");
                                 }
                             }
                         }
