@@ -71,7 +71,7 @@ public class BuffRegen : Effect
                         Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                         foreach (BattlePlayerData bpd in units)
                         {
-                            OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                            OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                             // The unit for slot i is found by its corpsIndex.
                             if (bpd.corpsIndex == i)
@@ -97,9 +97,9 @@ public class BuffRegen : Effect
             }
             else if (request.code.Split('_')[1] == "random")
             {
-                int[] Array = { 0, 1, 2, 3 };
+                int[] slots = { 0, 1, 2, 3 };
                 // Random sort keys give a shuffled slot order such as 0, 2, 3, 1.
-                List<int> randomTeam = Enumerable.ToList(Array.OrderBy(x => PriroTiaMod.rnd
+                List<int> randomTeam = Enumerable.ToList(slots.OrderBy(x => PriroTiaMod.rnd
                     .Next()));
 
                 for (int i = 0; i < 4; i++)
@@ -128,7 +128,7 @@ public class BuffRegen : Effect
                             Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                             foreach (BattlePlayerData bpd in units)
                             {
-                                OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                                 if (bpd.corpsIndex == randomTeam[i])
                                 {
@@ -143,7 +143,7 @@ public class BuffRegen : Effect
                                             // In random mode the message is queued only when regen
                                             // was actually added.
                                             PriroTiaMod._msgs.Enqueue($"{request.viewer} " +
-                                                $"gave {ocd.Name} regen");
+                                                $"gave {memberData.Name} regen");
 
                                         }                                      
                                     }
