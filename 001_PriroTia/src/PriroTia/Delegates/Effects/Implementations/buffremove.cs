@@ -82,7 +82,7 @@ public class BuffRemove : Effect
                         Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                         foreach (BattlePlayerData bpd in units)
                         {
-                            OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                            OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                             // The matching battle unit is the one whose corpsIndex equals slot i.
                             if (bpd.corpsIndex == i)
@@ -110,9 +110,9 @@ public class BuffRemove : Effect
             }
             else if (request.code.Split('_')[1] == "random")
             {
-                int[] Array = { 0, 1, 2, 3 };
+                int[] slots = { 0, 1, 2, 3 };
                 // Random sort keys shuffle the slots, for example into 2, 3, 1, 0.
-                List<int> randomTeam = Enumerable.ToList(Array.OrderBy(x => PriroTiaMod.rnd
+                List<int> randomTeam = Enumerable.ToList(slots.OrderBy(x => PriroTiaMod.rnd
                     .Next()));
 
                 for (int i = 0; i < 4; i++)
@@ -141,7 +141,7 @@ public class BuffRemove : Effect
                             Il2CppReferenceArray<BattlePlayerData> units = Last.Battle.BattlePlugManager.instance.GetPlayerUnits();
                             foreach (BattlePlayerData bpd in units)
                             {
-                                OwnedCharacterData ocd = bpd.GetOwnedCharacterData();
+                                OwnedCharacterData memberData = bpd.GetOwnedCharacterData();
 
                                 if (bpd.corpsIndex == randomTeam[i])
                                 {
@@ -158,7 +158,7 @@ public class BuffRemove : Effect
                                     // Queued once, for the member who lost any buffs.
                                     if (success)
                                         PriroTiaMod._msgs.Enqueue($"{request.viewer} removed " +
-                                            $"{ocd.Name}'s buffs");
+                                            $"{memberData.Name}'s buffs");
                                 }
                             }
                         }
