@@ -44,53 +44,53 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
-                string[] strArray = request.code.Split('_');
-                if (strArray.Length < 2)
+                string[] codeParts = request.code.Split('_');
+                if (codeParts.Length < 2)
                     return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAM);
                 float amount = 1f;
                 string msg = "increased";
-                if (strArray[1] == "down")
+                if (codeParts[1] == "down")
                 {
                     amount *= -1f;
                     msg = "decreased";
                 }
                 // The displayed name can differ from the code's prefix, for example "Digging" is
                 // shown as "Excavation"; an unknown prefix leaves it empty.
-                string str1 = "";
-                switch (strArray[0])
+                string attributeDisplayName = "";
+                switch (codeParts[0])
                 {
                     case "Construction":
-                        str1 = "Construction";
+                        attributeDisplayName = "Construction";
                         break;
                     case "Digging":
-                        str1 = "Excavation";
+                        attributeDisplayName = "Excavation";
                         break;
                     case "Machinery":
-                        str1 = "Machinery";
+                        attributeDisplayName = "Machinery";
                         break;
                     case "Athletics":
-                        str1 = "Athletics";
+                        attributeDisplayName = "Athletics";
                         break;
                     case "Learning":
-                        str1 = "Science";
+                        attributeDisplayName = "Science";
                         break;
                     case "Cooking":
-                        str1 = "Cuisine";
+                        attributeDisplayName = "Cuisine";
                         break;
                     case "Art":
-                        str1 = "Creativity";
+                        attributeDisplayName = "Creativity";
                         break;
                     case "Caring":
-                        str1 = "Medicine";
+                        attributeDisplayName = "Medicine";
                         break;
                     case "Strength":
-                        str1 = "Strength";
+                        attributeDisplayName = "Strength";
                         break;
                     case "Botanist":
-                        str1 = "Agriculture";
+                        attributeDisplayName = "Agriculture";
                         break;
                     case "Ranching":
-                        str1 = "Husbandry";
+                        attributeDisplayName = "Husbandry";
                         break;
                 }
                 MinionIdentity minionIdentity = null;
@@ -102,16 +102,16 @@ namespace PriroTia.Delegates.Effects.Implementations
                 minionIdentity = Util.GetRandom(Components.LiveMinionIdentities);
                 
                 var modifiers = minionIdentity.GetComponent<MinionModifiers>();
-                // The lookup uses the raw code prefix, not the display name in str1.
-                var attributeInstance = modifiers.attributes.Get(strArray[0]);
+                // The lookup uses the raw code prefix, not the display name in attributeDisplayName.
+                var attributeInstance = modifiers.attributes.Get(codeParts[0]);
                 // Keeps the total value within 0 to 20; for example, 20 plus 1 is refused and the
                 // request is retried.
                 if (attributeInstance.GetTotalValue() + amount > 20f || attributeInstance.GetTotalValue() + amount < 0f)
                     return EffectResponse.Retry(request.ID);
                 
-                attributeInstance.Add(new AttributeModifier(attributeInstance.Attribute.Id, amount, str1));
-                PriroTiaMod.showMessage(str1 + " " + msg,
-                    request.viewer + " " + msg + " " + minionIdentity.GetProperName() + "'s " + str1, amount,
+                attributeInstance.Add(new AttributeModifier(attributeInstance.Attribute.Id, amount, attributeDisplayName));
+                PriroTiaMod.showMessage(attributeDisplayName + " " + msg,
+                    request.viewer + " " + msg + " " + minionIdentity.GetProperName() + "'s " + attributeDisplayName, amount,
                     minionIdentity.gameObject.transform);
                 return EffectResponse.Success(request.ID);
             }
