@@ -21,15 +21,15 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
-                string[] strArray = request.code.Split('_');
-                if (strArray.Length < 3)
+                string[] codeParts = request.code.Split('_');
+                if (codeParts.Length < 3)
                     return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAM);
-                var str = strArray[1];
+                var target = codeParts[1];
                 // Codes look like "caloriesup_all_N" or "caloriesdown_<x>_N", with N in
                 // kilocalories.
-                float amount = float.Parse(strArray[2]);
+                float amount = float.Parse(codeParts[2]);
                 string msg = "increased";
-                if (strArray[0] == "caloriesdown")
+                if (codeParts[0] == "caloriesdown")
                 {
                     amount *= -1f;
                     msg = "decreased";
@@ -41,7 +41,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // Eligible colonists have calories under 3950000 when increasing, or over 500000
                 // when decreasing.
-                var useable_stress = from m in Components.LiveMinionIdentities.Items
+                var eligibleColonists = from m in Components.LiveMinionIdentities.Items
                     select new
                     {
                         MinionIdentity =m,
@@ -53,13 +53,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                                                        (amount < 0 && s.AmountInstance.value > 500000f))
                     select s;
 
-                if (useable_stress.Count() == 0)
+                if (eligibleColonists.Count() == 0)
                     return EffectResponse.Retry(request.ID);
 
                 // The "all" branch shows no message, unlike the single-colonist branch.
-                if (str == "all")
+                if (target == "all")
                 {
-                    foreach (var s in useable_stress)
+                    foreach (var s in eligibleColonists)
                     {
                         s.AmountInstance.ApplyDelta(amount);
                         // Never lets calories drop below 500000. For example, 600000 minus 200000
@@ -71,7 +71,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 }
                 else
                 {
-                    var random = Util.GetRandom(useable_stress);
+                    var random = Util.GetRandom(eligibleColonists);
                     var current = calories.Lookup(random.MinionIdentity.gameObject);
                     current.ApplyDelta(amount);
                     if (current.value < 500000f)
