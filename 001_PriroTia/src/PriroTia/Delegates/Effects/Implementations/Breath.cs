@@ -23,13 +23,13 @@ namespace PriroTia.Delegates.Effects.Implementations
         {
             try
             {
-                string[] strArray = request.code.Split('_');
-                if (strArray.Length < 3)
+                string[] codeParts = request.code.Split('_');
+                if (codeParts.Length < 3)
                     return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAM);
-                var str = strArray[1];
-                float amount = float.Parse(strArray[2]);
+                var target = codeParts[1];
+                float amount = float.Parse(codeParts[2]);
                 string msg = "increased";
-                if (strArray[0] == "breathdown")
+                if (codeParts[0] == "breathdown")
                 {
                     amount *= -1f;
                     msg = "decreased";
@@ -39,7 +39,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 // Eligible colonists have a breath amount that is below 100 when increasing, or
                 // above 0 when decreasing.
-                var useable_stress = from m in Components.LiveMinionIdentities.Items
+                var eligibleColonists = from m in Components.LiveMinionIdentities.Items
                     select new
                     {
                         MinionIdentity =m,
@@ -51,13 +51,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                                                        (amount < 0 && s.AmountInstance.value > 0f))
                     select s;
 
-                if (useable_stress.Count() == 0)
+                if (eligibleColonists.Count() == 0)
                     return EffectResponse.Retry(request.ID);
 
                 // "all" changes every eligible colonist; otherwise one is picked at random.
-                if (str == "all")
+                if (target == "all")
                 {
-                    foreach (var s in useable_stress)
+                    foreach (var s in eligibleColonists)
                     {
                         s.AmountInstance.ApplyDelta(amount);
                     }
@@ -67,7 +67,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 }
                 else
                 {
-                    var random = Util.GetRandom(useable_stress);
+                    var random = Util.GetRandom(eligibleColonists);
                     var current = breath.Lookup(random.MinionIdentity.gameObject);
                     current.ApplyDelta(amount);
                     PriroTiaMod.showMessage("Breath " + msg,
