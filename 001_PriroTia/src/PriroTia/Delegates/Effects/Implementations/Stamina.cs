@@ -27,19 +27,19 @@ public class Stamina : Effect
     {
         try
         {
-            string[] s = request.code.Split('_');
-            if (s.Length < 3)
+            string[] codeParts = request.code.Split('_');
+            if (codeParts.Length < 3)
             {
                 return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
             }
 
-            string type = s[1];
+            string type = codeParts[1];
             // float.Parse can throw on bad input; the catch turns that into a retry, not an
             // invalid-parameters failure.
-            float amount = float.Parse(s[2]);
+            float amount = float.Parse(codeParts[2]);
             string message = "increased";
 
-            if (s[0] == "staminadown")
+            if (codeParts[0] == "staminadown")
             {
                 amount = amount * -1;
                 message = "decreased";
