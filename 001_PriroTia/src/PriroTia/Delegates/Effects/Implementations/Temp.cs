@@ -27,17 +27,17 @@ public class Temp : Effect
     {
         try
         {
-            string[] s = request.code.Split('_');
-            if (s.Length < 3)
+            string[] codeParts = request.code.Split('_');
+            if (codeParts.Length < 3)
             {
                 return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
             }
 
-            string type = s[1];
-            float amount = float.Parse(s[2]);
+            string type = codeParts[1];
+            float amount = float.Parse(codeParts[2]);
             string message = "increased";
 
-            if (s[0] == "tempdown")
+            if (codeParts[0] == "tempdown")
             {
                 amount = amount * -1;
                 message = "decreased";
