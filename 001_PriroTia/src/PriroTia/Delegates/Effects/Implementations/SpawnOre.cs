@@ -26,9 +26,9 @@ public class SpawnOre : Effect
     {
         try
         {
-            string[] s = request.code.Split('_');
+            string[] codeParts = request.code.Split('_');
 
-            if (s.Length < 2)
+            if (codeParts.Length < 2)
             {
                 return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
             }
@@ -45,7 +45,7 @@ public class SpawnOre : Effect
 
             // An element name that is not found fails the request; any other exception from here
             // on ends in the catch and is retried.
-            Element element = ElementLoader.FindElementByName(s[1]);
+            Element element = ElementLoader.FindElementByName(codeParts[1]);
 
             if (element == null)
                 return EffectResponse.Failure(request.ID, StandardErrors.INVALID_PARAMETERS);
