@@ -74,8 +74,8 @@ public class Stress : Effect
                 // The random colonist is drawn from those that can still move, as for "all".
                 m = Components.LiveMinionIdentities.Items.Where(x => stressAmounts.Contains(stress.Lookup(x.gameObject))).GetRandom();
 
-                var staminaAmount = stress.Lookup(m.gameObject);
-                staminaAmount.ApplyDelta(amount);
+                var stressAmount = stress.Lookup(m.gameObject);
+                stressAmount.ApplyDelta(amount);
 
                 showMessage("Stress " + message, request.viewer + " " + message + " " + m.GetProperName() + "'s stress", -amount, m.gameObject.transform);
             }
