@@ -31,37 +31,37 @@ namespace PriroTia.Delegates.Effects.Implementations
                         PriroTiaMod.showMessage("Research Completed", request.viewer + " completed the current research", 1);
                         break;
                     case "reset":
-                        TechInstance stuff = Research.Instance.GetActiveResearch();
+                        TechInstance researchToReset = Research.Instance.GetActiveResearch();
                         // The keys are copied first because RemoveResearchPoints may change
                         // PointsByTypeID while the loop runs.
-                        List<string> keys = new List<string>(stuff.progressInventory.PointsByTypeID.Keys.ToList());
+                        List<string> keys = new List<string>(researchToReset.progressInventory.PointsByTypeID.Keys.ToList());
                         foreach (string key in keys)
                         {
                             // Takes away every point stored for each type, bringing progress back
                             // to zero.
-                            stuff.progressInventory.RemoveResearchPoints(key, stuff.progressInventory.PointsByTypeID[key]);
+                            researchToReset.progressInventory.RemoveResearchPoints(key, researchToReset.progressInventory.PointsByTypeID[key]);
                         }
                         PriroTiaMod.showMessage("Research Reset", request.viewer + " reset the current research progress");
                         break;
                     case "plus":
-                        TechInstance stuff2 = Research.Instance.GetActiveResearch();
-                        foreach (KeyValuePair<string, float> kvp in stuff2.tech.costsByResearchTypeID)
+                        TechInstance researchToAdvance = Research.Instance.GetActiveResearch();
+                        foreach (KeyValuePair<string, float> kvp in researchToAdvance.tech.costsByResearchTypeID)
                         {
                             // Adds a quarter of each type's cost, so a cost of 50 gives 12.5
                             // points, and then caps the total at the cost.
-                            stuff2.progressInventory.AddResearchPoints(kvp.Key, kvp.Value * 0.25f);
-                            if(stuff2.progressInventory.PointsByTypeID[kvp.Key] > stuff2.tech.costsByResearchTypeID[kvp.Key]) stuff2.progressInventory.PointsByTypeID[kvp.Key] = stuff2.tech.costsByResearchTypeID[kvp.Key];
+                            researchToAdvance.progressInventory.AddResearchPoints(kvp.Key, kvp.Value * 0.25f);
+                            if(researchToAdvance.progressInventory.PointsByTypeID[kvp.Key] > researchToAdvance.tech.costsByResearchTypeID[kvp.Key]) researchToAdvance.progressInventory.PointsByTypeID[kvp.Key] = researchToAdvance.tech.costsByResearchTypeID[kvp.Key];
                         }
                         PriroTiaMod.showMessage("Research Advanced", request.viewer + " advanced the current research", 1);
                         break;
                     case "minus":
-                        TechInstance stuff3 = Research.Instance.GetActiveResearch();
-                        foreach (KeyValuePair<string, float> kvp in stuff3.tech.costsByResearchTypeID)
+                        TechInstance researchToRegress = Research.Instance.GetActiveResearch();
+                        foreach (KeyValuePair<string, float> kvp in researchToRegress.tech.costsByResearchTypeID)
                         {
-                            stuff3.progressInventory.RemoveResearchPoints(kvp.Key, kvp.Value * 0.25f);
+                            researchToRegress.progressInventory.RemoveResearchPoints(kvp.Key, kvp.Value * 0.25f);
                             // Takes away a quarter of each cost and then sets any negative total
                             // back to 0.
-                            if (stuff3.progressInventory.PointsByTypeID[kvp.Key] < 0) stuff3.progressInventory.PointsByTypeID[kvp.Key] = 0;
+                            if (researchToRegress.progressInventory.PointsByTypeID[kvp.Key] < 0) researchToRegress.progressInventory.PointsByTypeID[kvp.Key] = 0;
                         }
                         PriroTiaMod.showMessage("Research Regressed", request.viewer + " regressed the current research");
                         break;
