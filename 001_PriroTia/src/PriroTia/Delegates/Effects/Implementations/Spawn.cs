@@ -61,33 +61,32 @@ namespace PriroTia.Delegates.Effects.Implementations
                     List<Telepad> telepads = Components.Telepads.Items;
                     // Appears at a random printing pod, or next to a random living colonist if
                     // there is no pod; with neither, the request is retried before a colonist is made.
-                    Vector3 position = (telepads.Count <= 0 ? ((KMonoBehaviour)Util.GetRandom<MinionIdentity>(Components.LiveMinionIdentities.Items)).transform.position : ((KMonoBehaviour)telepads.GetRandom()).transform.position);
+                    Vector3 position = (telepads.Count <= 0 ? Util.GetRandom(Components.LiveMinionIdentities.Items).transform.position : telepads.GetRandom().transform.position);
 
                     gameObject.transform.SetLocalPosition(position);
-                    MinionIdentity target1 = gameObject.GetComponent<MinionIdentity>();
+                    MinionIdentity minionIdentity = gameObject.GetComponent<MinionIdentity>();
                     // Plays the upgrade effect slightly in front of the new colonist.
-                    UpgradeFX.Instance target = new UpgradeFX.Instance(target1, new Vector3(0f, 0f, -0.1f));
-                    ((StateMachine.Instance)target).StartSM();
+                    UpgradeFX.Instance upgradeFx = new UpgradeFX.Instance(minionIdentity, new Vector3(0f, 0f, -0.1f));
+                    upgradeFx.StartSM();
                     if (args[1] == "self")
                     {
-                        target1.SetName(request.viewer);
+                        minionIdentity.SetName(request.viewer);
                         PriroTiaMod.showMessage("Viewer Joined", request.viewer + " joined the colony", 1, gameObject.transform);
                     }
                     else PriroTiaMod.showMessage("Dupe Spawned", request.viewer + " spawned " + gameObject.GetProperName(), 1, gameObject.transform);
                     return EffectResponse.Success(request.ID);
                 }
 
-                int cell2 = PriroTiaMod.getCursorCell();
-                cell2 = PriroTiaMod.SearchCell(cell2, 4, c => PriroTiaMod.IsEmpty(c));
+                int cell = PriroTiaMod.getCursorCell();
+                cell = PriroTiaMod.SearchCell(cell, 4, c => PriroTiaMod.IsEmpty(c));
                 // -1 means no empty cell was found within 4 of the cursor.
-                if (cell2 == -1) return EffectResponse.Retry(request.ID);
-                Vector3 position1 = Grid.CellToPos(cell2);
-                GameObject gameObject1 = null;
+                if (cell == -1) return EffectResponse.Retry(request.ID);
+                Vector3 cellPosition = Grid.CellToPos(cell);
                 // An unknown tag makes GetPrefab fail, and the catch then turns that into Retry.
-                gameObject1 = Util.KInstantiate(Assets.GetPrefab(new Tag(args[1])));
-                gameObject1.name = Assets.GetPrefab(new Tag(args[1])).name;
-                gameObject1.SetActive(true);
-                gameObject1.transform.SetLocalPosition(position1);
+                GameObject spawnedObject = Util.KInstantiate(Assets.GetPrefab(new Tag(args[1])));
+                spawnedObject.name = Assets.GetPrefab(new Tag(args[1])).name;
+                spawnedObject.SetActive(true);
+                spawnedObject.transform.SetLocalPosition(cellPosition);
 
                 return EffectResponse.Success(request.ID);
             }
