@@ -19,8 +19,8 @@ public class TestEffect : Effect
         try
         {
             PriroTiaMod.mls.LogInfo("printing item list");
-            var tempOwn = MasterManager.Instance.GetList<Content>();
-            var dictionaryEnum = tempOwn.GetEnumerator();
+            var contents = MasterManager.Instance.GetList<Content>();
+            var dictionaryEnum = contents.GetEnumerator();
 
             while (dictionaryEnum.MoveNext())
             {
@@ -28,23 +28,23 @@ public class TestEffect : Effect
                 var value = pair.Value;
 
 
-                // TypeId is cast through int so it can be compared with ContentType.
-                var TypeID = (ContentType)(int)value.TypeId;
+                // The int TypeId is cast so it can be compared with ContentType.
+                var contentType = (ContentType)value.TypeId;
                 var TypeValue = value.TypeValue;
                 var Id = value.Id;
 
-                if (TypeID == ContentType.Item)
+                if (contentType == ContentType.Item)
                 {
-                    var tmpTypeMaster = ContentUtitlity.GetContentOfTypeValue(TypeID, TypeValue);
+                    var content = ContentUtitlity.GetContentOfTypeValue(contentType, TypeValue);
 
                     // Entries that resolve to no content are skipped, so they get no item and no
                     // log block.
-                    if (tmpTypeMaster == null)
+                    if (content == null)
                     {
                         continue;
                     }
 
-                    new OwnedItemClient().AddOwnedItem(tmpTypeMaster, 1);
+                    new OwnedItemClient().AddOwnedItem(content, 1);
                     
 
                     PriroTiaMod.mls.LogInfo("-------------------");
@@ -54,18 +54,18 @@ public class TestEffect : Effect
                     var ownedEnum = UserDataManager.instance.normalOwnedItems.GetEnumerator();
                     while (ownedEnum.MoveNext())
                     {
-                        var pair2 = ownedEnum.Current;
-                        var value2 = pair2.value;
+                        var ownedEntry = ownedEnum.Current;
+                        var ownedItem = ownedEntry.value;
 
                         // Entries named "None" or null are never tracked or logged.
-                        if (value2.NaturalName == "None" || value2.NaturalName == null)
+                        if (ownedItem.NaturalName == "None" || ownedItem.NaturalName == null)
                         {
                             continue;
                         }
 
-                        if (PriroTiaMod.Instance.inventoryDict.ContainsKey(value2.NaturalName))
+                        if (PriroTiaMod.Instance.inventoryDict.ContainsKey(ownedItem.NaturalName))
                         {
-                            if (value2.Count == PriroTiaMod.Instance.inventoryDict[value2.NaturalName])
+                            if (ownedItem.Count == PriroTiaMod.Instance.inventoryDict[ownedItem.NaturalName])
                             {
                                 continue;
                             }
@@ -73,22 +73,22 @@ public class TestEffect : Effect
                             {
                                 // Remove then Add replaces the stored count, since Add alone
                                 // throws on a key already present.
-                                PriroTiaMod.Instance.inventoryDict.Remove(value2.NaturalName);
-                                PriroTiaMod.Instance.inventoryDict.Add(value2.NaturalName, value2.Count);
+                                PriroTiaMod.Instance.inventoryDict.Remove(ownedItem.NaturalName);
+                                PriroTiaMod.Instance.inventoryDict.Add(ownedItem.NaturalName, ownedItem.Count);
                             }
                             
                         }
                         else
                         {
-                            PriroTiaMod.Instance.inventoryDict.Add(value2.NaturalName, value2.Count);
+                            PriroTiaMod.Instance.inventoryDict.Add(ownedItem.NaturalName, ownedItem.Count);
                         }
 
-                        PriroTiaMod.mls.LogInfo(value2.NaturalName);
-                        PriroTiaMod.mls.LogInfo(value2.Count);
+                        PriroTiaMod.mls.LogInfo(ownedItem.NaturalName);
+                        PriroTiaMod.mls.LogInfo(ownedItem.Count);
 
 
                     }
-                    PriroTiaMod.mls.LogInfo(TypeID);
+                    PriroTiaMod.mls.LogInfo(contentType);
                     PriroTiaMod.mls.LogInfo(TypeValue);
                     PriroTiaMod.mls.LogInfo("-------------------");
                 }
