@@ -471,25 +471,25 @@ namespace PriroTia.Delegates.Effects.Implementations
 
             // "player_Spicy" yields "Spicy". A code with no underscore yields empty here and fails
             // as a missing code.
-            string swcode = GetStatusCode(request.code);
+            string statusName = GetStatusCode(request.code);
 
-            if (!string.IsNullOrEmpty(swcode))
+            if (!string.IsNullOrEmpty(statusName))
             {
                 // Block stacking a status that is already active.
-                if (swcode == "Disorienting" && player.Disoriented) return EffectResponse.Failure(request.ID, "Player is already under the influence of Disorienting effect.");
-                if (swcode == "Paranoia" && player.Paranoid) return EffectResponse.Failure(request.ID, "Player is already under the influence of Paranoia effect.");
-                if (swcode == "Schizophrenic" && player.Schizophrenic) return EffectResponse.Failure(request.ID, "Player is already under the influence of Schizophrenic effect.");
-                if (swcode == "Seizure" && player.Seizure) return EffectResponse.Failure(request.ID, "Player is already under the influence of Seizure effect.");
-                if (swcode == "Slippery" && player.Slippery) return EffectResponse.Failure(request.ID, "Player is already under the influence of Slippery effect.");
-                if (swcode == "Sneaky" && player.Sneaky) return EffectResponse.Failure(request.ID, "Player is already under the influence of Sneaky effect.");
+                if (statusName == "Disorienting" && player.Disoriented) return EffectResponse.Failure(request.ID, "Player is already under the influence of Disorienting effect.");
+                if (statusName == "Paranoia" && player.Paranoid) return EffectResponse.Failure(request.ID, "Player is already under the influence of Paranoia effect.");
+                if (statusName == "Schizophrenic" && player.Schizophrenic) return EffectResponse.Failure(request.ID, "Player is already under the influence of Schizophrenic effect.");
+                if (statusName == "Seizure" && player.Seizure) return EffectResponse.Failure(request.ID, "Player is already under the influence of Seizure effect.");
+                if (statusName == "Slippery" && player.Slippery) return EffectResponse.Failure(request.ID, "Player is already under the influence of Slippery effect.");
+                if (statusName == "Sneaky" && player.Sneaky) return EffectResponse.Failure(request.ID, "Player is already under the influence of Sneaky effect.");
 
                 // Only the six statuses above are checked for being active already; any other is
                 // applied again even while active.
-                object? status = StatusFactory.CreateStatus(swcode);
+                object? status = StatusFactory.CreateStatus(statusName);
                 if (status == null)
                 {
-                    PriroTiaMod.Instance.Logger.Warning($"No status constructor found for player status '{swcode}'.");
-                    return EffectResponse.Failure(request.ID, $"Unsupported player status '{swcode}'.");
+                    PriroTiaMod.Instance.Logger.Warning($"No status constructor found for player status '{statusName}'.");
+                    return EffectResponse.Failure(request.ID, $"Unsupported player status '{statusName}'.");
                 }
 
                 // These names are tried exactly, in this order, before the fallback in
@@ -499,7 +499,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 if (!applied)
                 {
-                    return EffectResponse.Failure(request.ID, $"Unable to apply player status '{swcode}'.");
+                    return EffectResponse.Failure(request.ID, $"Unable to apply player status '{statusName}'.");
                 }
             }
             else
@@ -509,7 +509,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
             // This is reached only after a successful apply, because every failure returns
             // earlier.
-            StatusEffectSystem.CustomUIMessage($"Activated {swcode} Effect!");
+            StatusEffectSystem.CustomUIMessage($"Activated {statusName} Effect!");
             return EffectResponse.Success(request.ID);
         }
 
@@ -518,14 +518,14 @@ namespace PriroTia.Delegates.Effects.Implementations
             Player player = PlayerReference.Instance;
             // Unlike Start, a code without an underscore is used whole, so "Spicy" still resolves
             // to Spicy.
-            string swcode = GetStatusCode(request.code, keepWholeCodeWhenNoSeparator: true);
+            string statusName = GetStatusCode(request.code, keepWholeCodeWhenNoSeparator: true);
 
-            if (!string.IsNullOrEmpty(swcode))
+            if (!string.IsNullOrEmpty(statusName))
             {
-                object? status = StatusFactory.CreateStatus(swcode);
+                object? status = StatusFactory.CreateStatus(statusName);
                 if (status == null)
                 {
-                    PriroTiaMod.Instance.Logger.Warning($"No status constructor found while clearing player status '{swcode}'.");
+                    PriroTiaMod.Instance.Logger.Warning($"No status constructor found while clearing player status '{statusName}'.");
                     // This early return also skips the banner reset and the Schizophrenic cleanup
                     // below.
                     return EffectResponse.Finished(request.ID);
@@ -535,7 +535,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                     ["ClearFromPlayer", "Clear", "Disable", "Deactivate", "RemoveFromPlayer", "Remove"]);
                 if (!cleared)
                 {
-                    PriroTiaMod.Instance.Logger.Warning($"Unable to find a clear method for player status '{swcode}'.");
+                    PriroTiaMod.Instance.Logger.Warning($"Unable to find a clear method for player status '{statusName}'.");
                 }
             }
 
@@ -544,7 +544,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
             // These flags and the audio distortion are reset directly, whether or not a clear
             // method ran. Disoriented is reset along with Schizophrenic.
-            if (swcode == "Schizophrenic")
+            if (statusName == "Schizophrenic")
             {
                 player.Disoriented = false;
                 player.Schizophrenic = false;
