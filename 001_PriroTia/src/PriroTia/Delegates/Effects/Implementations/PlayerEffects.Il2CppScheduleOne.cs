@@ -202,7 +202,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         /// <summary>
         /// Holds the last scale sent to SetScale, so Tick can tell when the target has moved.
         /// </summary>
-        private float m_applied;
+        private float m_appliedScale;
 
         protected abstract float Scale { get; }
 
@@ -212,8 +212,8 @@ namespace PriroTia.Delegates.Effects.Implementations
 
         protected override bool Apply(Player player, PlayerMovement movement, out string error)
         {
-            m_applied = Scale;
-            player.SetScale(m_applied, LERP_TIME);
+            m_appliedScale = Scale;
+            player.SetScale(m_appliedScale, LERP_TIME);
 
             error = null;
             return true;
@@ -222,16 +222,16 @@ namespace PriroTia.Delegates.Effects.Implementations
         public override EffectResponse Tick(EffectRequest request)
         {
             var player = PlayerReference.Instance;
-            // With no player the tick is skipped and m_applied is kept, so the change is retried
+            // With no player the tick is skipped and m_appliedScale is kept, so the change is retried
             // on the next tick.
             if (player == null) return null;
 
             float scale = Scale;
             // A value within 0.01 of the last one sent counts as unchanged, so the lerp isn't
             // restarted every tick. PlayerTiny's Scale is constant, so only Apply ever sets it.
-            if (Mathf.Abs(scale - m_applied) < 0.01f) return null;
+            if (Mathf.Abs(scale - m_appliedScale) < 0.01f) return null;
 
-            m_applied = scale;
+            m_appliedScale = scale;
             player.SetScale(scale, LERP_TIME);
 
             return null;
