@@ -111,7 +111,7 @@ namespace BepinControl
         private Queue<ConnectorLib.JSON.SimpleJSONRequest> Requests { get; }  //incoming requests
 
         /// <summary>
-        /// Stop clears this flag; the network, client and request loops, plus Recieve, check it and
+        /// Stop clears this flag; the network, client and request loops, plus Receive, check it and
         /// exit on their next pass.
         /// </summary>
         private bool Running { get; set; }  //is the client intended to run? use for stopping child threads
@@ -213,8 +213,8 @@ namespace BepinControl
                 //listen for any new requests
                 while (Running)
                 {
-                    //recieve and handle requests
-                    var request = Recieve(this, Socket);
+                    //receive and handle requests
+                    var request = Receive(this, Socket);
 
                     //check for keep alive
                     if (request == null || request.IsKeepAlive == true)
@@ -243,13 +243,13 @@ namespace BepinControl
         }
 
         /// <summary>
-        /// What arrived after the end of the last message returned; the next Recieve starts there.
+        /// What arrived after the end of the last message returned; the next Receive starts there.
         /// </summary>
         private string receivedRest = "";
 
-        public ConnectorLib.JSON.SimpleJSONRequest Recieve(ControlClient client, Socket socket)
+        public ConnectorLib.JSON.SimpleJSONRequest Receive(ControlClient client, Socket socket)
         {
-            byte[] request = new byte[RECV_BUF];
+            byte[] buffer = new byte[RECV_BUF];
             string requestStr = receivedRest;
             int msgLength = 0;
 
@@ -264,14 +264,14 @@ namespace BepinControl
                 if (socket.Poll(RECV_TIME, SelectMode.SelectRead))
                 {
                     //read pending data
-                    msgLength = socket.Receive(request);
+                    msgLength = socket.Receive(buffer);
 
                     //nothing to read from a readable socket: the app closed the connection
                     if (msgLength <= 0)
                         throw new SocketException((int)SocketError.ConnectionReset);
 
                     //add data to request string
-                    requestStr += System.Text.Encoding.ASCII.GetString(request, 0, msgLength);
+                    requestStr += System.Text.Encoding.ASCII.GetString(buffer, 0, msgLength);
                 }
                 else
                 {
@@ -313,7 +313,7 @@ namespace BepinControl
 
             var responseStr = JsonConvert.SerializeObject(message);
             var responseRaw = System.Text.Encoding.ASCII.GetBytes(responseStr);
-            // Every outgoing message ends in one zero byte, the same terminator Recieve looks for
+            // Every outgoing message ends in one zero byte, the same terminator Receive looks for
             // on incoming data.
             var response = new byte[responseRaw.Length + 1];  //add 1 byte for null terminator
 
