@@ -497,10 +497,10 @@ namespace BepinControl
         public static EffectResponse SkipToDay(ControlClient client, EffectRequest req)
         {
             // Fraction of the current day from 0 to 1. Here 0.25 to 0.75 counts as daytime.
-            float DayTimer = (float)getProperty(Mod.envMan, "m_smoothDayFraction");
+            float dayFraction = (float)getProperty(Mod.envMan, "m_smoothDayFraction");
 
             // Already day, so there is nothing to skip to. Answer Retry.
-            if (DayTimer >= 0.25f && DayTimer <= 0.75f) return new EffectResponse(req.ID, EffectStatus.Retry, "");
+            if (dayFraction >= 0.25f && dayFraction <= 0.75f) return new EffectResponse(req.ID, EffectStatus.Retry, "");
 
             EffectStatus status = EffectStatus.Success;
             string message = "";
@@ -514,18 +514,18 @@ namespace BepinControl
             {
                 Mod.ActionQueue.Enqueue(() =>
                 {
-                    double sec = ZNet.instance.GetTimeSeconds();
+                    double now = ZNet.instance.GetTimeSeconds();
                     // Shifts the current time back by 15% of a day length before asking for the
                     // day number, so the "next morning" is counted from that shifted point.
-                    double fraction = sec - (Mod.envMan.m_dayLengthSec * 0.15f);
-                    int day = Mod.envMan.GetDay(fraction);
+                    double shiftedTime = now - (Mod.envMan.m_dayLengthSec * 0.15f);
+                    int day = Mod.envMan.GetDay(shiftedTime);
                     // Target is 200 seconds after the next morning starts, so the skip lands
                     // inside daytime rather than on its edge.
-                    double time = Mod.envMan.GetMorningStartSec(day + 1) + 200;
+                    double targetTime = Mod.envMan.GetMorningStartSec(day + 1) + 200;
 
                     setProperty(Mod.envMan, "m_skipTime", true);
-                    setProperty(Mod.envMan, "m_skipToTime", time);
-                    double diff = time - sec;
+                    setProperty(Mod.envMan, "m_skipToTime", targetTime);
+                    double diff = targetTime - now;
                     // The skip speed scales with the gap, so long and short skips take a similar
                     // span. E.g. a 2400 s gap gives a speed of 200.
                     setProperty(Mod.envMan, "m_timeSkipSpeed", diff / 12);
@@ -548,11 +548,11 @@ namespace BepinControl
 
         public static EffectResponse SkipToNight(ControlClient client, EffectRequest req)
         {
-            float DayTimer = (float)getProperty(Mod.envMan, "m_smoothDayFraction");
+            float dayFraction = (float)getProperty(Mod.envMan, "m_smoothDayFraction");
 
             // Retry unless it is strictly daytime, the only case where skipping to night makes
             // sense.
-            if (DayTimer <= 0.25f || DayTimer >= 0.75f) return new EffectResponse(req.ID, EffectStatus.Retry, "");
+            if (dayFraction <= 0.25f || dayFraction >= 0.75f) return new EffectResponse(req.ID, EffectStatus.Retry, "");
 
             EffectStatus status = EffectStatus.Success;
             string message = "";
@@ -564,16 +564,16 @@ namespace BepinControl
             {
                 Mod.ActionQueue.Enqueue(() =>
                 {
-                    double sec = ZNet.instance.GetTimeSeconds();
-                    double fraction = sec - (Mod.envMan.m_dayLengthSec * 0.15f);
-                    int day = Mod.envMan.GetDay(fraction);
+                    double now = ZNet.instance.GetTimeSeconds();
+                    double shiftedTime = now - (Mod.envMan.m_dayLengthSec * 0.15f);
+                    int day = Mod.envMan.GetDay(shiftedTime);
                     // Target is 400 seconds before the next morning starts, so the skip ends while
                     // it is still night.
-                    double time = Mod.envMan.GetMorningStartSec(day + 1) - 400;
+                    double targetTime = Mod.envMan.GetMorningStartSec(day + 1) - 400;
 
                     setProperty(Mod.envMan, "m_skipTime", true);
-                    setProperty(Mod.envMan, "m_skipToTime", time);
-                    double diff = time - sec;
+                    setProperty(Mod.envMan, "m_skipToTime", targetTime);
+                    double diff = targetTime - now;
                     setProperty(Mod.envMan, "m_timeSkipSpeed", diff / 12);
 
                     if (code != "proxy") Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, req.viewer + " skipped to night");
