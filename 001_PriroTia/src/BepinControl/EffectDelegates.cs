@@ -1047,7 +1047,7 @@ namespace BepinControl
 
             try
             {
-                Dictionary<string, (string, int, int, int, int)> prefabStats = new Dictionary<string, (string, int, int, int, int)>()
+                Dictionary<string, (string name, int min, int max, int distMin, int distMax)> prefabStats = new Dictionary<string, (string name, int min, int max, int distMin, int distMax)>()
                     {
                         //   prefab = { name, min, max, dist min, dist max }
                         { "Skeleton", ("skeleton", 1,2,2,6) },
@@ -1124,12 +1124,12 @@ namespace BepinControl
                         GameObject gameObject = ZNetScene.instance.GetPrefab(choice);
                         // Random.Next excludes its upper bound, so the count runs from min to max
                         // - 1. A row of (1,2) always spawns one.
-                        int count = Mod.rnd.Next(prefabStats[choice].Item2, prefabStats[choice].Item3);
+                        int count = Mod.rnd.Next(prefabStats[choice].min, prefabStats[choice].max);
                         for (int i = 0; i < count; i++)
                         {
                             // Distance ahead of the player also excludes the max, e.g. (2,6) gives
                             // 2 to 5 units.
-                            float dist = Mod.rnd.Next(prefabStats[choice].Item4, prefabStats[choice].Item5);
+                            float dist = Mod.rnd.Next(prefabStats[choice].distMin, prefabStats[choice].distMax);
                             UnityEngine.Object.Instantiate(gameObject, Player.m_localPlayer.transform.position + Player.m_localPlayer.transform.forward * dist + Vector3.up, Quaternion.identity);
                         }
                         Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, String.Format("{0} spawned {1} {2}", req.viewer, count, choice));
