@@ -1203,72 +1203,72 @@ namespace BepinControl
         }
 
         //Function that sets a private member
-        public static void setProperty(object a, string prop, object val)
+        public static void setProperty(object target, string fieldName, object val)
         {
             // Reflection helper that writes a non-public instance field declared on the runtime
-            // type of a. GetField returns null when no field of that name exists, so a renamed
+            // type of target. GetField returns null when no field of that name exists, so a renamed
             // field ends in a NullReferenceException on the next line. A private field declared
             // only on a base class is not found this way.
-            FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            info.SetValue(a, val);
+            FieldInfo info = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            info.SetValue(target, val);
         }
 
-        public static object getProperty(object a, string prop)
+        public static object getProperty(object target, string fieldName)
         {
             // Same lookup as setProperty. The caller casts the result, so the field's runtime type
             // must match the cast it uses: float for m_smoothDayFraction, List<StatusEffect> and
             // HashSet<int> for the status-effect fields.
-            FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            return info.GetValue(a);
+            FieldInfo info = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            return info.GetValue(target);
         }
 
         //Setting a property of a property
-        public static void setSubProperty(object a, string prop, string prop2, object val)
+        public static void setSubProperty(object target, string fieldName, string nestedFieldName, object val)
         {
-            FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            object sub = info.GetValue(a);
-            FieldInfo info2 = sub.GetType().GetField(prop2, BindingFlags.NonPublic | BindingFlags.Instance);
-            info2.SetValue(sub, val);
+            FieldInfo info = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            object sub = info.GetValue(target);
+            FieldInfo nestedField = sub.GetType().GetField(nestedFieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            nestedField.SetValue(sub, val);
         }
 
-        public static void callSubFunc(object a, string prop, string func, object val)
+        public static void callSubFunc(object target, string fieldName, string methodName, object val)
         {
-            callSubFunc(a, prop, func, new object[] { val });
+            callSubFunc(target, fieldName, methodName, new object[] { val });
         }
 
-        public static void callSubFunc(object a, string prop, string func, object[] vals)
+        public static void callSubFunc(object target, string fieldName, string methodName, object[] args)
         {
-            FieldInfo info = a.GetType().GetField(prop, BindingFlags.NonPublic | BindingFlags.Instance);
-            object sub = info.GetValue(a);
-            var method = sub.GetType().GetMethod(func, BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            method.Invoke(sub, vals);
+            FieldInfo info = target.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            object sub = info.GetValue(target);
+            var method = sub.GetType().GetMethod(methodName, BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            method.Invoke(sub, args);
         }
 
         //Having to use a bunch of types probably isn't the best way to do this
-        public static void callFunc(object a, string func, object val)
+        public static void callFunc(object target, string methodName, object val)
         {
-            callFunc(a, func, new object[] { val });
+            callFunc(target, methodName, new object[] { val });
         }
 
-        public static void callFunc(object a, string func, object[] vals)
+        public static void callFunc(object target, string methodName, object[] args)
         {
             // Finds a non-public instance method by name only. If the type has several overloads
             // of that name, GetMethod throws AmbiguousMatchException, and a missing method gives a
             // null reference. The array must match the parameter list in count and type, e.g.
             // UpdateFood is called with (0f, true).
-            a.GetType().GetMethod(func, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(a, vals);
+            target.GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
 
-        public static object callAndReturnFunc(object a, string func, object val)
+        public static object callAndReturnFunc(object target, string methodName, object val)
         {
-            return callAndReturnFunc(a, func, new object[] { val });
+            return callAndReturnFunc(target, methodName, new object[] { val });
         }
 
-        public static object callAndReturnFunc(object a, string func, object[] vals)
+        public static object callAndReturnFunc(object target, string methodName, object[] args)
         {
             // Same lookup as callFunc, but hands back what Invoke returns. A value-type result
             // comes back boxed, and a void method returns null.
-            return a.GetType().GetMethod(func, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(a, vals);
+            return target.GetType().GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
     }
 }
