@@ -2770,56 +2770,56 @@ public static class GameEffects
     /// declared on a base class are not found. A missing member makes GetField return null, and the
     /// next call then throws NullReferenceException.
     /// </summary>
-    public static void setProperty(object a, string prop, object val)
+    public static void setProperty(object target, string fieldName, object val)
     {
-        a.GetType().GetField(prop, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(a, val);
+        target.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, val);
     }
-    public static object getProperty(object a, string prop)
+    public static object getProperty(object target, string fieldName)
     {
-        return a.GetType().GetField(prop, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a);
+        return target.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     /// <summary>
     /// Writes a private field of the object held in another private field of the first object.
     /// </summary>
-    public static void setSubProperty(object a, string prop, string prop2, object val)
+    public static void setSubProperty(object target, string fieldName, string nestedFieldName, object val)
     {
-        object b = a.GetType().GetField(prop, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a);
-        b.GetType().GetField(prop2, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(b, val);
+        object b = target.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        b.GetType().GetField(nestedFieldName, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(b, val);
     }
-    public static void callSubFunc(object a, string prop, string func, object val)
+    public static void callSubFunc(object target, string fieldName, string methodName, object val)
     {
-        callSubFunc(a, prop, func, new object[] { val });
+        callSubFunc(target, fieldName, methodName, new object[] { val });
     }
     /// <summary>
     /// Calls a method on the object held in a private field. Unlike callFunc, this lookup also
     /// accepts public methods and uses FlattenHierarchy. The single-value overloads wrap their
     /// argument in a one-element array.
     /// </summary>
-    public static void callSubFunc(object a, string prop, string func, object[] vals)
+    public static void callSubFunc(object target, string fieldName, string methodName, object[] args)
     {
-        object b = a.GetType().GetField(prop, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a);
-        b.GetType().GetMethod(func, BindingFlags.FlattenHierarchy | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, vals);
+        object b = target.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        b.GetType().GetMethod(methodName, BindingFlags.FlattenHierarchy | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, args);
     }
-    public static void callFunc(object a, string func, object val)
+    public static void callFunc(object target, string methodName, object val)
     {
-        callFunc(a, func, new object[] { val });
+        callFunc(target, methodName, new object[] { val });
     }
     /// <summary>
     /// callFunc and callAndReturnFunc find only non-public instance methods. GetMethod throws
     /// AmbiguousMatchException when several overloads share the name.
     /// </summary>
-    public static void callFunc(object a, string func, object[] vals)
+    public static void callFunc(object target, string methodName, object[] args)
     {
-        a.GetType().GetMethod(func, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, vals);
+        target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
-    public static object callAndReturnFunc(object a, string func, object val)
+    public static object callAndReturnFunc(object target, string methodName, object val)
     {
-        return callAndReturnFunc(a, func, new object[] { val });
+        return callAndReturnFunc(target, methodName, new object[] { val });
     }
-    public static object callAndReturnFunc(object a, string func, object[] vals)
+    public static object callAndReturnFunc(object target, string methodName, object[] args)
     {
-        return a.GetType().GetMethod(func, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, vals);
+        return target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
 
     /// <summary>
