@@ -672,7 +672,7 @@ namespace BepinControl
                     
                     try
                     {
-                        RequestMessage message2 = JsonConvert.DeserializeObject<RequestMessage>(message, jsonSettings);
+                        RequestMessage requestMsg = JsonConvert.DeserializeObject<RequestMessage>(message, jsonSettings);
                     }
                     catch (Exception e)
                     {
