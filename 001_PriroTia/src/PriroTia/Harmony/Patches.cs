@@ -43,12 +43,12 @@ namespace PriroTia.Harmony
         }
 
         /// <summary>
-        /// Keeps the active draft helper. checkColor and Postfix3 read its room pools and database,
-        /// and they fail until a draft has started.
+        /// Keeps the active draft helper. checkColor and RoomDeck_PickTop_Postfix read its room pools
+        /// and database, and they fail until a draft has started.
         /// </summary>
         [HarmonyPatch(typeof(RoomDraftHelper), "StartDraft")]
         [HarmonyPrefix]
-        public static void Prefix2(RoomDraftHelper __instance)
+        public static void RoomDraftHelper_StartDraft_Prefix(RoomDraftHelper __instance)
         {
             PriroTiaMod.mls.LogError($"Starting Room Draft");
             draft = __instance;
@@ -163,7 +163,7 @@ namespace PriroTia.Harmony
             typeof(bool)
         })]
         [HarmonyPostfix]
-        public static void Postfix3(RoomDeck __instance, ref RoomCard __result)
+        public static void RoomDeck_PickTop_Postfix(RoomDeck __instance, ref RoomCard __result)
         {
             try
             {
@@ -203,7 +203,7 @@ namespace PriroTia.Harmony
         /// </summary>
         [HarmonyPatch(typeof(IntAdd), "OnEnter", null)]
         [HarmonyPrefix]
-        public static void Prefix9(IntAdd __instance)
+        public static void IntAdd_OnEnter_Prefix(IntAdd __instance)
         {
             if (__instance.intVariable.Name.ToLower() == "round") return;
 
@@ -261,7 +261,7 @@ namespace PriroTia.Harmony
         /// </summary>
         [HarmonyPatch(typeof(PlayMakerGUI), "OnGUI", null)]
         [HarmonyPostfix]
-        public static void Prefix32()
+        public static void PlayMakerGUI_OnGUI_Postfix()
         {
             if (!init)
             {
