@@ -41,7 +41,7 @@ public class DraftTests(ModFixture fx)
         {
             Patches.roomover = Patches.roomcolor = "";
             Patches.drafting = Patches.coloronce = false;
-            Patches.drafttimer = Patches.slotcount = 0;
+            Patches.drafttimer = Patches.currentSlot = 0;
             Patches.slotlock = -1;
             Patches.rooms = ["", "", "", ""];
             StandIn.World.FillDeck(Draft);

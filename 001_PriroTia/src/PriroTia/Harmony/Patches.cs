@@ -23,13 +23,13 @@ namespace PriroTia.Harmony
         public static int drafttimer = 0;
         /// <summary>
         /// -1 means no slot is locked. Otherwise it holds a 0-based slot index that is compared
-        /// with slotcount.
+        /// with currentSlot.
         /// </summary>
         public static int slotlock = -1;
-        public static int slotcount = 0;
+        public static int currentSlot = 0;
         public static bool coloronce = false;
         /// <summary>
-        /// Last room name seen per draft slot, indexed by slotcount. It has four entries, so only
+        /// Last room name seen per draft slot, indexed by currentSlot. It has four entries, so only
         /// slots 0 to 3 are valid.
         /// </summary>
         public static string[] rooms = {"","","","",};
@@ -53,7 +53,7 @@ namespace PriroTia.Harmony
             PriroTiaMod.mls.LogError($"Starting Room Draft");
             draft = __instance;
             drafting = true;
-            slotcount = 0;
+            currentSlot = 0;
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace PriroTia.Harmony
                 // SLOT is 1-based, so SLOT 1 gives index 0. A value outside 1..4 makes rooms[]
                 // throw after any name or colour override has already been applied. The catch
                 // swallows that exception.
-                slotcount = num.Value - 1;
+                currentSlot = num.Value - 1;
 
                 if (roomover != "") __result.Template = draft.Database.GetRoomByName(roomover);
 
@@ -183,14 +183,14 @@ namespace PriroTia.Harmony
                 // While a lock is active, every slot other than the locked one gets back the room
                 // it last showed, if one was recorded. Otherwise the current pick is recorded for
                 // that slot.
-                if ((slotlock >= 0) && (slotlock != slotcount) && rooms[slotcount] != "")
+                if ((slotlock >= 0) && (slotlock != currentSlot) && rooms[currentSlot] != "")
                 {
-                    __result.Template = draft.Database.GetRoomByName(rooms[slotcount]);
+                    __result.Template = draft.Database.GetRoomByName(rooms[currentSlot]);
                 }
                 else
                 {
                     string name = __result.Template.Prefab.name;
-                    rooms[slotcount] = name;
+                    rooms[currentSlot] = name;
                 }
             }
             catch { }
@@ -214,7 +214,7 @@ namespace PriroTia.Harmony
                 drafting = false;
                 coloronce = false;
                 slotlock = -1;
-                slotcount = 0;
+                currentSlot = 0;
             }
         }
 

@@ -27,12 +27,12 @@ namespace PriroTia.Delegates.Effects.Implementations
                 {
                     return EffectResponse.Retry(request.ID);
                 }
-                // SLOT, slotcount and drafttimer are all set before "Pick a Plan" is sent, so they
+                // SLOT, currentSlot and drafttimer are all set before "Pick a Plan" is sent, so they
                 // are in place when the picker runs.
                 slot.Value = 1;
 
                 string s = "";
-                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.currentSlot = 0;
                 Harmony.Patches.drafttimer = 30;
                 script.SendEvent("Pick a Plan");
                 script.SendEvent("Update");

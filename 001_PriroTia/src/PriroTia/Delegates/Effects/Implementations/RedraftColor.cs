@@ -31,7 +31,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 PlayMakerFSM script = PriroTiaMod.getScript("MASTER PICKER - OVERRIDE");
                 string s = "";
                 // drafttimer 30 blocks further redraft effects until it is back to zero.
-                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.currentSlot = 0;
                 Harmony.Patches.drafttimer = 30;
                 // roomcolor and coloronce are set before "Pick a Plan" is sent.
                 Harmony.Patches.roomcolor = param;

@@ -33,7 +33,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 slot.Value = 1;
 
                 // drafttimer 30 makes other redraft effects retry until it is zero again.
-                Harmony.Patches.slotcount = 0;
+                Harmony.Patches.currentSlot = 0;
                 Harmony.Patches.drafttimer = 30;
 
                 // The 1-based slot in the code maps to the 0-based slotlock, e.g. "redraft_3"
@@ -50,7 +50,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         Harmony.Patches.slotlock = 2;
                         break;
                 }
-                // SLOT, slotcount, drafttimer and slotlock are all set before "Pick a Plan", then
+                // SLOT, currentSlot, drafttimer and slotlock are all set before "Pick a Plan", then
                 // "Update", is sent.
                 script.SendEvent(s);
                 script.SendEvent("Update");
