@@ -169,12 +169,12 @@ namespace PriroTia.Harmony
             {
                 PlayMakerFSM script;
                 script = PriroTiaMod.getScript("MASTER PICKER - OVERRIDE");
-                FsmInt num;
-                num = PriroTiaMod.getVariableInt(script, "SLOT");
+                FsmInt slotVar;
+                slotVar = PriroTiaMod.getVariableInt(script, "SLOT");
                 // SLOT is 1-based, so SLOT 1 gives index 0. A value outside 1..4 makes rooms[]
                 // throw after any name or colour override has already been applied. The catch
                 // swallows that exception.
-                currentSlot = num.Value - 1;
+                currentSlot = slotVar.Value - 1;
 
                 if (roomover != "") __result.Template = draft.Database.GetRoomByName(roomover);
 
