@@ -31,17 +31,17 @@ namespace PriroTia.Common
             => cond ? elseExpr() : thenExpr();
 
         /// <summary>
-        /// Invokes each subscriber in order and folds its return value into initialVaue with
+        /// Invokes each subscriber in order and folds its return value into initialValue with
         /// aggregator. One throwing subscriber aborts the whole fold, is logged and yields false
         /// with default result.
         /// </summary>
-        public static bool TryMulticastInvokeSafe<T>(this Func<T> @event, T e, T initialVaue, Func<T, T, T> aggregator, [MaybeNullWhen(false)] out T result)
+        public static bool TryMulticastInvokeSafe<T>(this Func<T> @event, T argument, T initialValue, Func<T, T, T> aggregator, [MaybeNullWhen(false)] out T result)
         {
             if (@event != null)
             {
                 try
                 {
-                    result = initialVaue;
+                    result = initialValue;
                     // Walking the invocation list is needed because invoking a multicast Func
                     // directly would keep only the last return value.
                     foreach (var target in @event.GetInvocationList())
@@ -62,15 +62,15 @@ namespace PriroTia.Common
         /// Same fold as above for a one-argument Func whose return type differs from its argument
         /// type.
         /// </summary>
-        public static bool TryMulticastInvokeSafe<T1, T2>(this Func<T1, T2> @event, T1 e, T2 initialVaue, Func<T2, T2, T2> aggregator, [MaybeNullWhen(false)] out T2 result)
+        public static bool TryMulticastInvokeSafe<T1, T2>(this Func<T1, T2> @event, T1 argument, T2 initialValue, Func<T2, T2, T2> aggregator, [MaybeNullWhen(false)] out T2 result)
         {
             if (@event != null)
             {
                 try
                 {
-                    result = initialVaue;
+                    result = initialValue;
                     foreach (var target in @event.GetInvocationList())
-                        result = aggregator(result, (T2)target.DynamicInvoke(e));
+                        result = aggregator(result, (T2)target.DynamicInvoke(argument));
 
                     return true;
                 }
