@@ -145,22 +145,22 @@ namespace PriroTia.Common
             var text = (message?.ToString()?.Replace("\0", Environment.NewLine).Trim()) ?? "(null)";
 
             // Timestamps are UTC.
-            var str = IncludeTimestamps && !omitTimestamp ? $"[{DateTimeOffset.UtcNow}] {text}" : text;
+            var line = IncludeTimestamps && !omitTimestamp ? $"[{DateTimeOffset.UtcNow}] {text}" : text;
 
             if (ConsoleOutput)
             {
                 writer.Write("> ");
-                writer.WriteLine(str);
+                writer.WriteLine(line);
             }
 
             // The file name is the level's name, so each level goes to its own file.
             if (OverrideFileOutput ?? FileOutput)
-                LogToFile(EnumEx.GetName(level), str);
+                LogToFile(EnumEx.GetName(level), line);
 
             // A throwing listener must not break the caller, so its exception is ignored.
             try
             {
-                OnMessage?.Invoke(str, level);
+                OnMessage?.Invoke(line, level);
             }
             catch { }
         }
@@ -178,13 +178,13 @@ namespace PriroTia.Common
         /// </summary>
         public static void PostEvent(object message, object source, LogLevel level = LogLevel.Message, IEnumerable<string> tags = null)
         {
-            var s_message = message == null
+            var messageJson = message == null
                 ? "(null)"
                 : JsonConvert.SerializeObject(value: message, JSON_SETTINGS);
 
-            var s_source = source?.ToString() ?? "(null)";
+            var sourceText = source?.ToString() ?? "(null)";
 
-            PostEvent(s_message, s_source, level, tags);
+            PostEvent(messageJson, sourceText, level, tags);
         }
 
         public static void PostEvent(string message, string source, LogLevel level = LogLevel.Message, IEnumerable<string> tags = null)
@@ -196,7 +196,7 @@ namespace PriroTia.Common
             // together may reach handlers in any order, and handler exceptions are swallowed.
             Task.Factory.StartNew(() =>
             {
-                var val = new Event()
+                var logEvent = new Event()
                 {
                     Message = message,
                     Level   = level,
@@ -206,7 +206,7 @@ namespace PriroTia.Common
 
                 try
                 {
-                    EventPosted(val);
+                    EventPosted(logEvent);
                 }
                 catch (Exception) { }
             });
