@@ -16,10 +16,10 @@ namespace PriroTia
             // Reflection returns object[]; each element is cast so callers get a typed array,
             // empty when none match.
             object[] customAttributes = methodInfo.GetCustomAttributes(typeof (TAttribute), inherit);
-            TAttribute[] customAttributes1 = new TAttribute[customAttributes.Length];
+            TAttribute[] typedAttributes = new TAttribute[customAttributes.Length];
             for (int index = 0; index < customAttributes.Length; ++index)
-                customAttributes1[index] = (TAttribute) customAttributes[index];
-            return customAttributes1;
+                typedAttributes[index] = (TAttribute) customAttributes[index];
+            return typedAttributes;
         }
     }
 }

@@ -13,10 +13,10 @@ namespace PriroTia
             where TAttribute : Attribute
         {
             object[] customAttributes = type.GetCustomAttributes(typeof (TAttribute), inherit);
-            TAttribute[] customAttributes1 = new TAttribute[customAttributes.Length];
+            TAttribute[] typedAttributes = new TAttribute[customAttributes.Length];
             for (int index = 0; index < customAttributes.Length; ++index)
-                customAttributes1[index] = (TAttribute) customAttributes[index];
-            return customAttributes1;
+                typedAttributes[index] = (TAttribute) customAttributes[index];
+            return typedAttributes;
         }
     }
 }
