@@ -415,25 +415,25 @@ public sealed class PriroTiaEffectHud : MonoBehaviour
                 = Mathf.Max(_mod.ConfigTimedHudTicketStripLeftPx.Value * stackScale, 4f * scale + 36f * scale),
                 lineH = Mathf.Max(20f, 24f * scale);
             GUIStyle timedBoldCenter = StyleBodyBold(scale, true);
-            System.Globalization.TextInfo ti = System.Globalization.CultureInfo.InvariantCulture.TextInfo;
+            System.Globalization.TextInfo invariantText = System.Globalization.CultureInfo.InvariantCulture.TextInfo;
             float timedRowH = TimedRowHeight(lineH, rowGap);
             float nextY = y;
             // The row width runs to the right screen edge, less a margin of at least 2 px.
             float timedBoxW = Screen.width - x - Mathf.Max(2f, 4f * scale);
-            foreach (ActiveTimed at in _activeTimed.Values)
+            foreach (ActiveTimed timed in _activeTimed.Values)
             {
-                TimedEffectState? st = at.Tracker;
+                TimedEffectState? st = timed.Tracker;
                 string pauseSuf = st?.State == TimedEffectState.EffectState.Paused ? "  (PAUSED)" : "";
                 // Negative remaining time shows as 0, and a row without a tracker also shows 0.
                 double sec = Math.Max(0, st?.TimeRemaining / 1000.0 ?? 0);
                 // The F0 format below rounds the seconds, so 2.6 s left shows 3S and 2.4 s shows
                 // 2S.
-                string t1 = ti.ToUpper(at.Title);
+                string upperTitle = invariantText.ToUpper(timed.Title);
                 // Name in off-white; countdown is a green accent.
                 string line
                     = string.IsNullOrEmpty(pauseSuf)
-                        ? $"<color=#FAF6F0>{t1}</color> - <color=#7CFFB2>{sec:F0}S</color>"
-                        : $"<color=#FAF6F0>{t1}</color> - <color=#7CFFB2>{sec:F0}S</color><color=#C8CCD4>{pauseSuf}</color>";
+                        ? $"<color=#FAF6F0>{upperTitle}</color> - <color=#7CFFB2>{sec:F0}S</color>"
+                        : $"<color=#FAF6F0>{upperTitle}</color> - <color=#7CFFB2>{sec:F0}S</color><color=#C8CCD4>{pauseSuf}</color>";
                 {
                     Rect lr = new Rect(x, nextY, timedBoxW, lineH * 1.1f);
                     DrawLabelSoftShadow(lr, line, timedBoldCenter, scale, true);
@@ -454,9 +454,9 @@ public sealed class PriroTiaEffectHud : MonoBehaviour
                 float rem = Mathf.Max(0f, kv.Value.EndRealtimeSinceStartup - Time.realtimeSinceStartup);
                 // Rounded up, so 2.3 s left shows 3S and only a finished countdown shows 0S.
                 double sec = rem <= 0f ? 0 : Mathf.CeilToInt(rem);
-                string t1 = ti.ToUpper(kv.Value.Title);
+                string upperTitle = invariantText.ToUpper(kv.Value.Title);
                 string line
-                    = $"<color=#FAF6F0>{t1}</color> - <color=#7CFFB2>{sec:F0}S</color>";
+                    = $"<color=#FAF6F0>{upperTitle}</color> - <color=#7CFFB2>{sec:F0}S</color>";
                 {
                     Rect lr = new Rect(x, nextY, timedBoxW, lineH * 1.1f);
                     DrawLabelSoftShadow(lr, line, timedBoldCenter, scale, true);
