@@ -552,12 +552,12 @@ namespace PriroTia
             try
             {
                 // Debug: Log all character states first
-                foreach (var char_ in Character.AllCharacters)
+                foreach (var character in Character.AllCharacters)
                 {
-                    string name = char_.name;
-                    bool charIsDead = char_.data.dead;
-                    bool charIsFullyPassedOut = char_.data.fullyPassedOut;
-                    bool charIsGhost = char_.Ghost != null;
+                    string name = character.name;
+                    bool charIsDead = character.data.dead;
+                    bool charIsFullyPassedOut = character.data.fullyPassedOut;
+                    bool charIsGhost = character.Ghost != null;
                     PriroTiaMod.Instance.Logger.LogInfo($"[ReviveRandomPlayer] Character: {name}, dead: {charIsDead}, fullyPassedOut: {charIsFullyPassedOut}, isGhost: {charIsGhost}");
                 }
 
