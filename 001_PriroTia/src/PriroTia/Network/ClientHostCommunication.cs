@@ -178,9 +178,9 @@ namespace PriroTia.Network
                     }
                     // Keys are collected first because removing from a Dictionary while
                     // enumerating it throws.
-                    foreach (var key2 in toRemove)
+                    foreach (var matchedKey in toRemove)
                     {
-                        PendingRequests.Remove(key2);
+                        PendingRequests.Remove(matchedKey);
                     }
                 }
             }
