@@ -427,13 +427,13 @@ namespace PriroTia
             object? vroomMgr = GetVRoomManager();
             if (vroomMgr == null) return null;
             
-            FieldInfo vroomsField2 = vroomMgr.GetType().GetField(
+            FieldInfo managerVroomsField = vroomMgr.GetType().GetField(
                 "_vrooms",
                 BindingFlags.NonPublic | BindingFlags.Instance
             );
-            if (vroomsField2 != null)
+            if (managerVroomsField != null)
             {
-                System.Collections.IDictionary? vrooms = vroomsField2.GetValue(vroomMgr) as System.Collections.IDictionary;
+                System.Collections.IDictionary? vrooms = managerVroomsField.GetValue(vroomMgr) as System.Collections.IDictionary;
                 if (vrooms != null)
                 {
                     // 現在のプレイヤー位置を取得
