@@ -1687,7 +1687,7 @@ namespace PriroTia
             if (actor == null) return Vector3.zero;
             
             // Puppetから位置を取得
-            PropertyInfo puppetProperty = ((object)actor).GetType().GetProperty(
+            PropertyInfo puppetProperty = actor.GetType().GetProperty(
                 "puppet",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance
             );
@@ -1716,7 +1716,7 @@ namespace PriroTia
             }
             
             // フォールバック: アクターのTransformから位置を取得
-            Vector3 position = ((Component)actor).transform.position;
+            Vector3 position = actor.transform.position;
             PriroTiaMod.Instance!.Logger.Msg($"GetCurrentPosition: Using actor.transform.position = {position}");
             return position;
         }
