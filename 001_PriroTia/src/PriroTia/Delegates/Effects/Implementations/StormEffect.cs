@@ -420,7 +420,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                 var directionField = zone.GetType().GetField("currentWindDirection", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 directionField?.SetValue(zone, windDir);
 
-                zone.windIntensity = 1f;
+                zone.windIntensity = WIND_INTENSITY;
                 zone.windTimeRangeOn = new Vector2(duration, duration);
                 zone.windTimeRangeOff = new Vector2(duration, duration);
                 zone.windForce = stormType == StormType.Wind ? 15f : 0f;
@@ -1065,7 +1065,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
                 var intensityField = windZoneComponentType.GetField("windIntensity",
                     BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                intensityField?.SetValue(windZone, 1f);
+                intensityField?.SetValue(windZone, WIND_INTENSITY);
 
                 var windFactorField = windZoneComponentType.GetField("windFactor",
                     BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
