@@ -36,14 +36,13 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch { }
             
-            long sec2 = durationSeconds;
             string handlerCode = request.code ?? "adjustDungeonDuration";
 
             // Nothing here caps the value, so any positive long reaches the executor.
             return PriroTia.Network.ClientHostCommunication.HandleClientHostRequest(
                 request,
                 handlerCode,
-                (req) => EffectExecutor.ExecuteAdjustDungeonDuration(req, sec2, Mod.Logger));
+                (req) => EffectExecutor.ExecuteAdjustDungeonDuration(req, durationSeconds, Mod.Logger));
         }
     }
 }
