@@ -37,13 +37,12 @@ namespace PriroTia.Delegates.Effects.Implementations
             }
             catch { }
             
-            int amt2 = pollutionAmount;
             string handlerCode = request.code ?? "addPollution";
 
             return PriroTia.Network.ClientHostCommunication.HandleClientHostRequest(
                 request,
                 handlerCode,
-                (req) => EffectExecutor.ExecuteAddPollution(req, amt2, Mod.Logger));
+                (req) => EffectExecutor.ExecuteAddPollution(req, pollutionAmount, Mod.Logger));
         }
     }
 }
