@@ -158,10 +158,11 @@ public class ClimbingTests
         Ok("spawn_food");
 
         Player player = Me.player;
+        int berries = Spawned("Apple Berry Red").Length;
         Ok("drop_item");
         Assert.True(player.itemSlots[0].IsEmpty());
         Assert.Null(Me.data.currentItem);
-        Assert.Equal(2, Spawned("Apple Berry Red").Length);
+        Assert.Equal(berries + 1, Spawned("Apple Berry Red").Length);
         Ok("remove_item_rope");
         Assert.True(player.itemSlots[1].IsEmpty());
         Fails("remove_item_rope");
