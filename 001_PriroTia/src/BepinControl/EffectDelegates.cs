@@ -592,8 +592,10 @@ namespace BepinControl
 
         public static EffectResponse KillNearbyEnemy(ControlClient client, EffectRequest req)
         {
-            // Retry while no enemy that the action below may target is loaded.
-            if (!Character.GetAllCharacters().Any(c => !c.IsPlayer() && !c.IsTamed() && c.m_faction != Character.Faction.AnimalsVeg))
+            // Players, tamed creatures and the AnimalsVeg faction are never targeted; retry while
+            // no other character is loaded.
+            Func<Character, bool> isTarget = c => !c.IsPlayer() && !c.IsTamed() && c.m_faction != Character.Faction.AnimalsVeg;
+            if (!Character.GetAllCharacters().Any(isTarget))
                 return new EffectResponse(req.ID, EffectStatus.Retry, "");
 
             EffectStatus status = EffectStatus.Success;
@@ -610,9 +612,8 @@ namespace BepinControl
 
                     foreach (Character character in characters)
                     {
-                        // Players, tamed creatures and the AnimalsVeg faction are never targeted.
                         // found stops further kills, but the loop still visits every character.
-                        if (!character.IsPlayer() && !character.IsTamed() && character.m_faction != Character.Faction.AnimalsVeg && !found)
+                        if (isTarget(character) && !found)
                         {
                             HitData hit = new HitData();
                             // Far above any creature's health, so one hit kills.
