@@ -149,6 +149,11 @@ public class DraftTests(ModFixture fx)
         Assert.Equal("Success", Status("redraft_2"));
         Assert.Equal(["Kitchen", "Chapel", "Gymnasium"], Drawn());
         Patches.drafttimer = 0;
+        FsmVariables picker = Fsm("MASTER PICKER - OVERRIDE").FsmVariables;
+        FsmInt[] variables = picker.IntVariables;
+        picker.IntVariables = [];
+        Assert.Equal("Retry", Status("redraft_green"));
+        picker.IntVariables = variables;
         Assert.Equal("Success", Status("redraft_green"));
         Assert.Equal("Kitchen", Drawn()[0]);
         Assert.StartsWith("GreenRooms ", Drawn()[1]);

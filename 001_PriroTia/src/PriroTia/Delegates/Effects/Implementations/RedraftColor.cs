@@ -29,6 +29,11 @@ namespace PriroTia.Delegates.Effects.Implementations
                 string param = request.code.Split('_')[1];
 
                 PlayMakerFSM script = PriroTiaMod.getScript("MASTER PICKER - OVERRIDE");
+                FsmInt slot = PriroTiaMod.getVariableInt(script, "SLOT");
+                if (slot == null)
+                {
+                    return EffectResponse.Retry(request.ID);
+                }
                 string s = "";
                 // drafttimer 30 blocks further redraft effects until it is back to zero.
                 Harmony.Patches.currentSlot = 0;
@@ -36,11 +41,6 @@ namespace PriroTia.Delegates.Effects.Implementations
                 // roomcolor and coloronce are set before "Pick a Plan" is sent.
                 Harmony.Patches.roomcolor = param;
                 Harmony.Patches.coloronce = true;
-                FsmInt slot = PriroTiaMod.getVariableInt(script, "SLOT");
-                if (slot == null)
-                {
-                    return EffectResponse.Retry(request.ID);
-                }
                 slot.Value = 1;
                 script.SendEvent("Pick a Plan");
                 script.SendEvent("Update");
