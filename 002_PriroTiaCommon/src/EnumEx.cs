@@ -286,6 +286,7 @@ namespace PriroTia.Common
                     {
                         if (string.Equals(value, enumWrapper.ToString(), comparisonType))
                         {
+                            result = enumWrapper.Value;
                             _stringEnumCache[value] = result;
                             return true;
                         }

@@ -22,6 +22,8 @@ namespace PriroTia.Common
         public static IEnumerable<EnumWrapper<T>> FromType()
             => EnumEx<T>.Values.Select(v => new EnumWrapper<T>(v));
 
+        public T Value => _value;
+
         public override string ToString() => _value.GetFriendlyName();
     }
 }
